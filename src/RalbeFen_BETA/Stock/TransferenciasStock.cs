@@ -1,0 +1,9 @@
+namespace RalbeFen.Stock
+{
+    #region Enums
+    public enum TipoCambioEstadoRemito
+    {
+        ENVIAR, ENTREGAR, TODO
+    }
+    #endregion
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+public partial class BarResources : ResourceDictionary
+{
+    public BarResources()
+    {
+    }
+}
