@@ -1,12 +1,4 @@
-using DevExpress.Xpf.Core;
-using MileLio.Commons.Entities.ParamObjects.SecurityServices.SessionServices;
-using MileLio.Commons.Properties;
-using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.DbConfig;
-using MileLio.Commons.UI.Helpers;
-using MileLio.Commons.UI.Utils;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
 using System;
 using System.Threading;
 using System.Windows;

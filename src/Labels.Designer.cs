@@ -4035,6 +4035,24 @@ namespace RalbeFen.Properties {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to Venta de Vales.
+        /// </summary>
+        public static string Principal_TipoDoc_VENTA_VALE {
+            get {
+                return ResourceManager.GetString("Principal_TipoDoc_VENTA_VALE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Venta de Vales Manual.
+        /// </summary>
+        public static string Principal_TipoDoc_VENTA_VALE_MANUAL {
+            get {
+                return ResourceManager.GetString("Principal_TipoDoc_VENTA_VALE_MANUAL", resourceCulture);
+            }
+        }
+        
         public static string Principal_TipoDocManualLabel {
             get {
                 return ResourceManager.GetString("Principal_TipoDocManualLabel", resourceCulture);

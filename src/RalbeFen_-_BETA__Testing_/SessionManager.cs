@@ -1,11 +1,9 @@
 using IPoint.Common.BL;
-using MileLio.Commons;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using IPoint.Branch.BL;
-using IPoint.Common.BL.Model;
 using System;
 using System.Collections.Generic;
 

@@ -1,0 +1,327 @@
+using IPoint.Entities;
+using Microsoft.Data.Sqlite;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace IPoint.Common.BL
+{
+    /// <summary>
+    /// Acceso a la base de datos (SQLite). Crea la base desde Database/schema.sql y seed.sql cuando su archivo no existe,
+    /// y lee y escribe las entidades por una sola convención: la tabla lleva el nombre de la clase, con una columna
+    /// por propiedad simple y una columna &lt;Propiedad&gt;ID por cada propiedad que es otra entidad.
+    /// </summary>
+    public class AccesoDatos
+    {
+        #region Constants
+        public const string FormatoFecha = "yyyy-MM-dd HH:mm:ss.fff";
+        #endregion
+
+        #region Class members
+        static readonly Dictionary<string, HashSet<string>> columnasPorTabla = new Dictionary<string, HashSet<string>>();
+        SqliteConnection conexionActual;
+        SqliteTransaction transaccionActual;
+        #endregion
+
+        #region Constructors
+        public AccesoDatos(string connectionString)
+        {
+            ConnectionString = connectionString;
+            CrearBaseSiNoExiste(connectionString);
+        }
+        #endregion
+
+        #region Properties
+        public string ConnectionString { get; private set; }
+        #endregion
+
+        #region Database
+        /// <summary>
+        /// Crea la base de datos desde el esquema y los datos iniciales si su archivo no existe.
+        /// </summary>
+        public static void CrearBaseSiNoExiste(string connectionString)
+        {
+            string archivo = new SqliteConnectionStringBuilder(connectionString).DataSource;
+            if (File.Exists(archivo))
+                return;
+            string carpeta = Path.GetDirectoryName(Path.GetFullPath(archivo));
+            Directory.CreateDirectory(carpeta);
+            using (var conexion = new SqliteConnection(connectionString))
+            {
+                conexion.Open();
+                using (var transaccion = conexion.BeginTransaction())
+                {
+                    foreach (string script in new[] { "schema.sql", "seed.sql" })
+                    {
+                        using (var comando = conexion.CreateCommand())
+                        {
+                            comando.Transaction = transaccion;
+                            comando.CommandText = LeerScript(script);
+                            comando.ExecuteNonQuery();
+                        }
+                    }
+                    transaccion.Commit();
+                }
+            }
+        }
+
+        static string LeerScript(string nombre)
+        {
+            using (Stream stream = typeof(AccesoDatos).Assembly.GetManifestResourceStream("IPoint.Database." + nombre))
+            using (var reader = new StreamReader(stream))
+                return reader.ReadToEnd();
+        }
+
+        /// <summary>
+        /// Ejecuta la acción en una transacción: todo lo que hace se guarda junto, o nada.
+        /// </summary>
+        public void EjecutarEnTransaccion(Action accion)
+        {
+            if (transaccionActual != null)
+            {
+                accion();
+                return;
+            }
+            using (conexionActual = new SqliteConnection(ConnectionString))
+            {
+                conexionActual.Open();
+                using (transaccionActual = conexionActual.BeginTransaction())
+                {
+                    try
+                    {
+                        accion();
+                        transaccionActual.Commit();
+                    }
+                    finally
+                    {
+                        transaccionActual = null;
+                    }
+                }
+            }
+            conexionActual = null;
+        }
+
+        R Ejecutar<R>(string sql, object[] parametros, Func<SqliteCommand, R> ejecutar)
+        {
+            if (conexionActual != null)
+                return EjecutarComando(conexionActual, sql, parametros, ejecutar);
+            using (var conexion = new SqliteConnection(ConnectionString))
+            {
+                conexion.Open();
+                return EjecutarComando(conexion, sql, parametros, ejecutar);
+            }
+        }
+
+        R EjecutarComando<R>(SqliteConnection conexion, string sql, object[] parametros, Func<SqliteCommand, R> ejecutar)
+        {
+            using (var comando = conexion.CreateCommand())
+            {
+                comando.Transaction = transaccionActual;
+                comando.CommandText = sql;
+                for (int i = 0; parametros != null && i < parametros.Length; i++)
+                    comando.Parameters.AddWithValue("@p" + i, AValorDB(parametros[i]));
+                return ejecutar(comando);
+            }
+        }
+
+        public DataTable ExecuteSelect(string sql, params object[] parametros)
+        {
+            return Ejecutar(sql, parametros, comando =>
+            {
+                var tabla = new DataTable();
+                using (var reader = comando.ExecuteReader())
+                {
+                    for (int i = 0; i < reader.FieldCount; i++)
+                        tabla.Columns.Add(reader.GetName(i), typeof(object));
+                    while (reader.Read())
+                    {
+                        object[] valores = new object[reader.FieldCount];
+                        reader.GetValues(valores);
+                        tabla.Rows.Add(valores);
+                    }
+                }
+                return tabla;
+            });
+        }
+
+        public int ExecuteNonQuery(string sql, params object[] parametros)
+        {
+            return Ejecutar(sql, parametros, comando => comando.ExecuteNonQuery());
+        }
+
+        public object ExecuteScalar(string sql, params object[] parametros)
+        {
+            return Ejecutar(sql, parametros, comando =>
+            {
+                object valor = comando.ExecuteScalar();
+                return valor == DBNull.Value ? null : valor;
+            });
+        }
+        #endregion
+
+        #region Entities
+        public T GetObjectByID<T>(long id) where T : Entity, new()
+        {
+            return (T)CargarPorID(typeof(T), id, new Dictionary<Tuple<Type, long>, Entity>());
+        }
+
+        /// <summary>
+        /// Las entidades de la tabla de T que cumplen la condición (SQL con parámetros @p0, @p1 ...), en orden de ID.
+        /// </summary>
+        public List<T> GetAll<T>(string condicion = null, params object[] parametros) where T : Entity, new()
+        {
+            string sql = "SELECT * FROM " + typeof(T).Name + (condicion == null ? string.Empty : " WHERE " + condicion) + " ORDER BY ID";
+            return Cargar(typeof(T), sql, parametros, new Dictionary<Tuple<Type, long>, Entity>()).Cast<T>().ToList();
+        }
+
+        public T GetFirst<T>(string condicion, params object[] parametros) where T : Entity, new()
+        {
+            return GetAll<T>(condicion, parametros).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Inserta la entidad si su ID es 0 (y le asigna el nuevo ID), o la actualiza.
+        /// </summary>
+        public void Save(Entity entidad)
+        {
+            string tabla = entidad.GetType().Name;
+            var valores = new List<Tuple<string, object>>();
+            foreach (var columna in ColumnasMapeadas(entidad.GetType()))
+            {
+                object valor = columna.Item2.GetValue(entidad, null);
+                if (valor is Entity)
+                    valor = ((Entity)valor).ID == 0 ? null : (object)((Entity)valor).ID;
+                valores.Add(Tuple.Create(columna.Item1, valor));
+            }
+            object[] parametros = valores.Select(v => v.Item2).ToArray();
+            if (entidad.ID == 0)
+            {
+                string sql = "INSERT INTO " + tabla + " (" + string.Join(", ", valores.Select(v => v.Item1)) + ") VALUES (" +
+                    string.Join(", ", valores.Select((v, i) => "@p" + i)) + "); SELECT last_insert_rowid();";
+                entidad.ID = Convert.ToInt64(ExecuteScalar(sql, parametros));
+            }
+            else
+            {
+                string sql = "UPDATE " + tabla + " SET " + string.Join(", ", valores.Select((v, i) => v.Item1 + " = @p" + i)) +
+                    " WHERE ID = @p" + valores.Count;
+                ExecuteNonQuery(sql, parametros.Concat(new object[] { entidad.ID }).ToArray());
+            }
+        }
+
+        public void Delete(Entity entidad)
+        {
+            ExecuteNonQuery("DELETE FROM " + entidad.GetType().Name + " WHERE ID = @p0", entidad.ID);
+        }
+
+        Entity CargarPorID(Type tipo, long id, Dictionary<Tuple<Type, long>, Entity> cargadas)
+        {
+            Entity entidad;
+            if (cargadas.TryGetValue(Tuple.Create(tipo, id), out entidad))
+                return entidad;
+            return Cargar(tipo, "SELECT * FROM " + tipo.Name + " WHERE ID = @p0", new object[] { id }, cargadas).FirstOrDefault();
+        }
+
+        List<Entity> Cargar(Type tipo, string sql, object[] parametros, Dictionary<Tuple<Type, long>, Entity> cargadas)
+        {
+            var columnas = ColumnasMapeadas(tipo).ToDictionary(c => c.Item1, c => c.Item2, StringComparer.OrdinalIgnoreCase);
+            DataTable tabla = ExecuteSelect(sql, parametros);
+            var resultado = new List<Entity>();
+            var referencias = new List<Tuple<Entity, PropertyInfo, long>>();
+            foreach (DataRow fila in tabla.Rows)
+            {
+                long id = Convert.ToInt64(fila["ID"]);
+                Entity entidad;
+                if (!cargadas.TryGetValue(Tuple.Create(tipo, id), out entidad))
+                {
+                    entidad = (Entity)Activator.CreateInstance(tipo);
+                    entidad.ID = id;
+                    cargadas[Tuple.Create(tipo, id)] = entidad;
+                    foreach (DataColumn columna in tabla.Columns)
+                    {
+                        PropertyInfo propiedad;
+                        object valor = fila[columna];
+                        if (!columnas.TryGetValue(columna.ColumnName, out propiedad) || valor == null || valor == DBNull.Value)
+                            continue;
+                        if (typeof(Entity).IsAssignableFrom(propiedad.PropertyType))
+                            referencias.Add(Tuple.Create(entidad, propiedad, Convert.ToInt64(valor)));
+                        else
+                            propiedad.SetValue(entidad, DeValorDB(valor, propiedad.PropertyType), null);
+                    }
+                }
+                resultado.Add(entidad);
+            }
+            foreach (var referencia in referencias)
+                referencia.Item2.SetValue(referencia.Item1, CargarPorID(referencia.Item2.PropertyType, referencia.Item3, cargadas), null);
+            return resultado;
+        }
+
+        /// <summary>
+        /// (columna, propiedad) de cada propiedad de la entidad que tiene columna en su tabla.
+        /// </summary>
+        IEnumerable<Tuple<string, PropertyInfo>> ColumnasMapeadas(Type tipo)
+        {
+            HashSet<string> columnas = Columnas(tipo.Name);
+            foreach (PropertyInfo propiedad in tipo.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (propiedad.Name == "ID" || !propiedad.CanWrite || propiedad.GetIndexParameters().Length > 0)
+                    continue;
+                string columna = typeof(Entity).IsAssignableFrom(propiedad.PropertyType) ? propiedad.Name + "ID" : propiedad.Name;
+                if (columnas.Contains(columna))
+                    yield return Tuple.Create(columna, propiedad);
+            }
+        }
+
+        HashSet<string> Columnas(string tabla)
+        {
+            string clave = ConnectionString + "|" + tabla;
+            lock (columnasPorTabla)
+            {
+                HashSet<string> columnas;
+                if (!columnasPorTabla.TryGetValue(clave, out columnas))
+                {
+                    columnas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    foreach (DataRow fila in ExecuteSelect("PRAGMA table_info(" + tabla + ")").Rows)
+                        columnas.Add((string)fila["name"]);
+                    columnasPorTabla[clave] = columnas;
+                }
+                return columnas;
+            }
+        }
+
+        static object AValorDB(object valor)
+        {
+            if (valor == null)
+                return DBNull.Value;
+            if (valor is DateTime)
+                return ((DateTime)valor).ToString(FormatoFecha, CultureInfo.InvariantCulture);
+            if (valor is bool)
+                return (bool)valor ? 1 : 0;
+            if (valor is Enum)
+                return Convert.ToInt64(valor);
+            if (valor is decimal)
+                return (double)(decimal)valor;
+            if (valor is Entity)
+                return ((Entity)valor).ID;
+            return valor;
+        }
+
+        public static object DeValorDB(object valor, Type tipo)
+        {
+            Type subyacente = Nullable.GetUnderlyingType(tipo) ?? tipo;
+            if (valor == null || valor == DBNull.Value)
+                return null;
+            if (subyacente == typeof(DateTime))
+                return DateTime.Parse(Convert.ToString(valor, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            if (subyacente == typeof(bool))
+                return Convert.ToInt64(valor) != 0;
+            if (subyacente.IsEnum)
+                return Enum.ToObject(subyacente, Convert.ToInt64(valor));
+            return Convert.ChangeType(valor, subyacente, CultureInfo.InvariantCulture);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,108 @@
+using IPoint.Entities;
+using MileLio.Commons.Data;
+using MileLio.Commons.Exceptions;
+using MileLio.Commons.Properties;
+using MileLio.Commons.Utils;
+using System;
+using System.Collections.Generic;
+
+namespace IPoint.Common.BL
+{
+    /// <summary>
+    /// Fachada común de la lógica: la sesión del usuario (usuario, sucursal, POS) sobre una base de datos.
+    /// </summary>
+    public partial class CommonFacade
+    {
+        #region Class members
+        DateTime? fechaActual;
+        #endregion
+
+        #region Constructors
+        protected CommonFacade(string connectionString)
+        {
+            Datos = new AccesoDatos(connectionString);
+        }
+
+        protected CommonFacade(string connectionString, string usuario, string password, EntityID<Sucursal> sucursalID, EntityID<POS> posID)
+            : this(connectionString)
+        {
+            Usuario usr = BuscarUsuario(Datos, usuario, password);
+            if (usr == null)
+                throw new BusinessException(Messages.Facade_UsuarioInvalido, ExceptionType.Warning);
+            IniciarSesion(usr, sucursalID, posID);
+        }
+
+        protected CommonFacade(string connectionString, EntityID<Usuario> usuarioID, EntityID<Sucursal> sucursalID, EntityID<POS> posID)
+            : this(connectionString)
+        {
+            Usuario usr = Datos.GetObjectByID<Usuario>(usuarioID.ID);
+            if (usr == null || usr.Borrado)
+                throw new BusinessException(Messages.Facade_UsuarioInvalido, ExceptionType.Warning);
+            IniciarSesion(usr, sucursalID, posID);
+        }
+        #endregion
+
+        #region Properties
+        protected AccesoDatos Datos { get; private set; }
+
+        public Usuario CallerUser { get; private set; }
+
+        public Sucursal Sucursal { get; private set; }
+
+        public POS Pos { get; private set; }
+        #endregion
+
+        #region Session
+        void IniciarSesion(Usuario usuario, EntityID<Sucursal> sucursalID, EntityID<POS> posID)
+        {
+            CallerUser = usuario;
+            Sucursal = Datos.GetObjectByID<Sucursal>(sucursalID.ID);
+            Pos = Datos.GetObjectByID<POS>(posID.ID);
+            if (Sucursal == null || Pos == null || Pos.Sucursal == null || Pos.Sucursal.ID != Sucursal.ID)
+                throw new BusinessException("La sucursal o el POS configurados no existen en la base de datos.", ExceptionType.Error);
+        }
+
+        protected static Usuario BuscarUsuario(AccesoDatos datos, string usuario, string password)
+        {
+            return datos.GetFirst<Usuario>("NombreUsuario = @p0 COLLATE NOCASE AND Password = @p1 AND Borrado = 0", usuario, password);
+        }
+
+        /// <summary>
+        /// Comprueba el usuario y la contraseña en la base local: si no son válidos, lanza la advertencia Facade_UsuarioInvalido.
+        /// </summary>
+        public static void CheckUser(string usuario, string password)
+        {
+            if (BuscarUsuario(new AccesoDatos(PropertiesManager.GetConnectionString()), usuario, password) == null)
+                throw new BusinessException(Messages.Facade_UsuarioInvalido, ExceptionType.Warning);
+        }
+
+        /// <summary>
+        /// Consulta al servidor de licencias si la aplicación tiene licencia vigente.
+        /// </summary>
+        public static bool IsLicenceValid(string aplicacion)
+        {
+            return LicenceServer.ServidorLicencias.ValidarLicencia(aplicacion);
+        }
+
+        public List<PermisoFuncionUsuario> GetAllPermisosUsuario()
+        {
+            return Datos.GetAll<PermisoFuncionUsuario>("UsuarioID = @p0", CallerUser.ID);
+        }
+
+        /// <summary>
+        /// La fecha de trabajo de la sesión (se toma al primer uso y se mantiene hasta ResetFechaActual).
+        /// </summary>
+        public DateTime GetFechaActual()
+        {
+            if (!fechaActual.HasValue)
+                fechaActual = DateTime.Today;
+            return fechaActual.Value;
+        }
+
+        public void ResetFechaActual()
+        {
+            fechaActual = null;
+        }
+        #endregion
+    }
+}

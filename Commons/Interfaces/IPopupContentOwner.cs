@@ -1,0 +1,10 @@
+namespace MileLio.Commons.Interfaces
+{
+    /// <summary>
+    /// Un popup que expone su contenido.
+    /// </summary>
+    public interface IPopupContentOwner
+    {
+        object Child { get; }
+    }
+}

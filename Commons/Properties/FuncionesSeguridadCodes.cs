@@ -1,0 +1,41 @@
+namespace MileLio.Commons.Properties
+{
+    /// <summary>
+    /// Códigos de las funciones de seguridad que requieren permiso o autorización.
+    /// </summary>
+    public static class FuncionesSeguridadCodes
+    {
+        public const string ACEPTAR_DEVOLUCION_SIN_BOLETA = "ACEPTAR_DEVOLUCION_SIN_BOLETA";
+        public const string ACEPTAR_VALE_VENCIDO = "ACEPTAR_VALE_VENCIDO";
+        public const string ANULAR_DOCUMENTO = "ANULAR_DOCUMENTO";
+        public const string APLICAR_RECARGO_CON_DESCUENTO_NEGATIVO = "APLICAR_RECARGO_CON_DESCUENTO_NEGATIVO";
+        public const string BORRAR_DOCUMENTO_MANUAL_O_NO_IMPRESO = "BORRAR_DOCUMENTO_MANUAL_O_NO_IMPRESO";
+        public const string CAMBIAR_PRECIOS_FACTURA = "CAMBIAR_PRECIOS_FACTURA";
+        public const string CAMBIO_PUESTO_CTRL_HORARIO = "CAMBIO_PUESTO_CTRL_HORARIO";
+        public const string COMPENSAR_MEDIOS_PAGO = "COMPENSAR_MEDIOS_PAGO";
+        public const string CONSULTAR_FACTURAS_VENTA = "CONSULTAR_FACTURAS_VENTA";
+        public const string DTO_LIBRE_CON_AUTOMATICOS = "DTO_LIBRE_CON_AUTOMATICOS";
+        public const string ELIMINAR_FACTURA_CAJA_CERRADA = "ELIMINAR_FACTURA_CAJA_CERRADA";
+        public const string ELIMINAR_FIRMA_CFE_ERROR = "ELIMINAR_FIRMA_CFE_ERROR";
+        public const string EXPORNAR_MOV_DIF_CAJA = "EXPORNAR_MOV_DIF_CAJA";
+        public const string FACTURAR_CON_STOCK_INSUFICIENTE = "FACTURAR_CON_STOCK_INSUFICIENTE";
+        public const string FACTURAR_ESTADO_AVISOS_DEUDOR = "FACTURAR_ESTADO_AVISOS_DEUDOR";
+        public const string GEN_CONTRA_DOC_CAJA_CERRADA = "GEN_CONTRA_DOC_CAJA_CERRADA";
+        public const string IMPRIMIR_ETIQUETA_CON_DTO = "IMPRIMIR_ETIQUETA_CON_DTO";
+        public const string INGRESO_FACTURAS_PROVEEDOR = "INGRESO_FACTURAS_PROVEEDOR";
+        public const string INGRESO_RECIBOS_PROVEEDOR = "INGRESO_RECIBOS_PROVEEDOR";
+        public const string ING_SIST_FECHA_DISTINTA_SERVIDOR = "ING_SIST_FECHA_DISTINTA_SERVIDOR";
+        public const string MARCAR_FACTURA_NO_IMPRESA = "MARCAR_FACTURA_NO_IMPRESA";
+        public const string MODIFICAR_COBRANZA = "MODIFICAR_COBRANZA";
+        public const string MODIFICAR_COTIZACION_FACTURACION = "MODIFICAR_COTIZACION_FACTURACION";
+        public const string MODIFICAR_FACTURA_EN_MODO_SUPERMERCADO = "MODIFICAR_FACTURA_EN_MODO_SUPERMERCADO";
+        public const string MODIFICAR_VENDEDOR_FACT_FINALIZADAS = "MODIFICAR_VENDEDOR_FACT_FINALIZADAS";
+        public const string OMS_HABILITADO = "OMS_HABILITADO";
+        public const string PAGAR_VALE_POR_CI = "PAGAR_VALE_POR_CI";
+        public const string PERMITIR_FACTURAR_CLIENTE_CON_MORA = "PERMITIR_FACTURAR_CLIENTE_CON_MORA";
+        public const string PERMITIR_FACTURAR_CLIENTE_SIN_CREDITO = "PERMITIR_FACTURAR_CLIENTE_SIN_CREDITO";
+        public const string REIMPRIMIR_CFE = "REIMPRIMIR_CFE";
+        public const string VER_ESTADO_CUENTA_PROVEEDOR = "VER_ESTADO_CUENTA_PROVEEDOR";
+        public const string VER_FACTURAS_PROVEEDOR = "VER_FACTURAS_PROVEEDOR";
+    }
+}
