@@ -10,19 +10,17 @@ namespace IPoint.Entities
         public string Nombre { get; set; }
         public string NroRegImpositivo { get; set; }
         public GrupoComercial GrupoComercial { get; set; }
-    }
+        public string RazonSocial { get; set; }
+        /// <summary>Moneda local de la empresa.</summary>
+        public Moneda Moneda { get; set; }
+        public long? IDPais { get; set; }
+        public TipoRegistroImpositivo TipoDocumentoRegImpositivoDefault { get; set; }
+        public long? IDTipoDocumentoIdentidadDefault { get; set; }
+        public long? IDTerminoPagoDefault { get; set; }
 
-    public class Sucursal : Entity
-    {
-        public int IDSucursal { get; set; }
-        public string Nombre { get; set; }
-        public Empresa Empresa { get; set; }
-    }
-
-    public class POS : Entity
-    {
-        public int Numero { get; set; }
-        public string Descripcion { get; set; }
-        public Sucursal Sucursal { get; set; }
+        public long IDMonedaLocal
+        {
+            get { return Moneda == null ? 0 : Moneda.ID; }
+        }
     }
 }

@@ -45,11 +45,6 @@ namespace IPoint.Branch.BL
                 return configurada;
             return "Data Source=" + Path.Combine(PropertiesManager.Carpeta, "RalbeFenServidor.db");
         }
-
-        public Usuario GetUsuario(string usuario, string password)
-        {
-            return BuscarUsuario(Datos, usuario, password);
-        }
         #endregion
     }
 

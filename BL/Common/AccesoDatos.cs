@@ -13,7 +13,8 @@ namespace IPoint.Common.BL
     /// <summary>
     /// Acceso a la base de datos (SQLite). Crea la base desde Database/schema.sql y seed.sql cuando su archivo no existe,
     /// y lee y escribe las entidades por una sola convención: la tabla lleva el nombre de la clase, con una columna
-    /// por propiedad simple y una columna &lt;Propiedad&gt;ID por cada propiedad que es otra entidad.
+    /// por propiedad simple y una columna &lt;Propiedad&gt;ID por cada propiedad que es otra entidad. Una jerarquía de
+    /// clases concretas (Cliente, ClienteRetail ...) comparte la tabla de su raíz, cuya columna Clase nombra la clase de la fila.
     /// </summary>
     public class AccesoDatos
     {
@@ -164,9 +165,9 @@ namespace IPoint.Common.BL
         #endregion
 
         #region Entities
-        public T GetObjectByID<T>(long id) where T : Entity, new()
+        public T GetObjectByID<T>(long id, Dictionary<Tuple<Type, long>, Entity> cargadas = null) where T : Entity, new()
         {
-            return (T)CargarPorID(typeof(T), id, new Dictionary<Tuple<Type, long>, Entity>());
+            return (T)CargarPorID(typeof(T), id, cargadas ?? new Dictionary<Tuple<Type, long>, Entity>());
         }
 
         /// <summary>
@@ -174,8 +175,40 @@ namespace IPoint.Common.BL
         /// </summary>
         public List<T> GetAll<T>(string condicion = null, params object[] parametros) where T : Entity, new()
         {
-            string sql = "SELECT * FROM " + typeof(T).Name + (condicion == null ? string.Empty : " WHERE " + condicion) + " ORDER BY ID";
-            return Cargar(typeof(T), sql, parametros, new Dictionary<Tuple<Type, long>, Entity>()).Cast<T>().ToList();
+            return GetAll<T>(null, condicion, parametros);
+        }
+
+        /// <summary>
+        /// Como GetAll, compartiendo las instancias ya leídas en cargadas (el contexto de un QueryHelper).
+        /// </summary>
+        public List<T> GetAll<T>(Dictionary<Tuple<Type, long>, Entity> cargadas, string condicion, params object[] parametros) where T : Entity, new()
+        {
+            string filtroClase = FiltroClase(typeof(T));
+            if (filtroClase != null)
+                condicion = condicion == null ? filtroClase : "(" + condicion + ") AND " + filtroClase;
+            string sql = "SELECT * FROM " + Tabla(typeof(T)) + (condicion == null ? string.Empty : " WHERE " + condicion) + " ORDER BY ID";
+            return Cargar(typeof(T), sql, parametros, cargadas ?? new Dictionary<Tuple<Type, long>, Entity>()).Cast<T>().ToList();
+        }
+
+        /// <summary>
+        /// Carga la colección (List&lt;X&gt;) de la entidad: las filas de X cuya referencia a la entidad es ella
+        /// (la columna &lt;Propiedad&gt;ID de la propiedad de X cuyo tipo es el de la entidad o uno de sus padres).
+        /// </summary>
+        public System.Collections.IList CargarColeccion(Entity entidad, PropertyInfo coleccion, Dictionary<Tuple<Type, long>, Entity> cargadas)
+        {
+            Type tipoElemento = coleccion.PropertyType.GetGenericArguments()[0];
+            PropertyInfo referencia = tipoElemento.GetProperties().FirstOrDefault(p => p.PropertyType.IsAssignableFrom(entidad.GetType()) && typeof(Entity).IsAssignableFrom(p.PropertyType));
+            var lista = (System.Collections.IList)Activator.CreateInstance(coleccion.PropertyType);
+            if (referencia != null)
+            {
+                string filtroClase = FiltroClase(tipoElemento);
+                string sql = "SELECT * FROM " + Tabla(tipoElemento) + " WHERE \"" + referencia.Name + "ID\" = @p0" +
+                    (filtroClase == null ? string.Empty : " AND " + filtroClase) + " ORDER BY ID";
+                foreach (Entity elemento in Cargar(tipoElemento, sql, new object[] { entidad.ID }, cargadas ?? new Dictionary<Tuple<Type, long>, Entity>()))
+                    lista.Add(elemento);
+            }
+            coleccion.SetValue(entidad, lista, null);
+            return lista;
         }
 
         public T GetFirst<T>(string condicion, params object[] parametros) where T : Entity, new()
@@ -188,8 +221,10 @@ namespace IPoint.Common.BL
         /// </summary>
         public void Save(Entity entidad)
         {
-            string tabla = entidad.GetType().Name;
+            string tabla = Tabla(entidad.GetType());
             var valores = new List<Tuple<string, object>>();
+            if (Columnas(tabla).Contains("Clase"))
+                valores.Add(Tuple.Create("Clase", (object)entidad.GetType().Name));
             foreach (var columna in ColumnasMapeadas(entidad.GetType()))
             {
                 object valor = columna.Item2.GetValue(entidad, null);
@@ -200,13 +235,13 @@ namespace IPoint.Common.BL
             object[] parametros = valores.Select(v => v.Item2).ToArray();
             if (entidad.ID == 0)
             {
-                string sql = "INSERT INTO " + tabla + " (" + string.Join(", ", valores.Select(v => v.Item1)) + ") VALUES (" +
+                string sql = "INSERT INTO " + tabla + " (" + string.Join(", ", valores.Select(v => "\"" + v.Item1 + "\"")) + ") VALUES (" +
                     string.Join(", ", valores.Select((v, i) => "@p" + i)) + "); SELECT last_insert_rowid();";
                 entidad.ID = Convert.ToInt64(ExecuteScalar(sql, parametros));
             }
             else
             {
-                string sql = "UPDATE " + tabla + " SET " + string.Join(", ", valores.Select((v, i) => v.Item1 + " = @p" + i)) +
+                string sql = "UPDATE " + tabla + " SET " + string.Join(", ", valores.Select((v, i) => "\"" + v.Item1 + "\" = @p" + i)) +
                     " WHERE ID = @p" + valores.Count;
                 ExecuteNonQuery(sql, parametros.Concat(new object[] { entidad.ID }).ToArray());
             }
@@ -214,32 +249,33 @@ namespace IPoint.Common.BL
 
         public void Delete(Entity entidad)
         {
-            ExecuteNonQuery("DELETE FROM " + entidad.GetType().Name + " WHERE ID = @p0", entidad.ID);
+            ExecuteNonQuery("DELETE FROM " + Tabla(entidad.GetType()) + " WHERE ID = @p0", entidad.ID);
         }
 
         Entity CargarPorID(Type tipo, long id, Dictionary<Tuple<Type, long>, Entity> cargadas)
         {
             Entity entidad;
-            if (cargadas.TryGetValue(Tuple.Create(tipo, id), out entidad))
+            if (cargadas.TryGetValue(Tuple.Create(Raiz(tipo), id), out entidad))
                 return entidad;
-            return Cargar(tipo, "SELECT * FROM " + tipo.Name + " WHERE ID = @p0", new object[] { id }, cargadas).FirstOrDefault();
+            return Cargar(tipo, "SELECT * FROM " + Tabla(tipo) + " WHERE ID = @p0", new object[] { id }, cargadas).FirstOrDefault();
         }
 
-        List<Entity> Cargar(Type tipo, string sql, object[] parametros, Dictionary<Tuple<Type, long>, Entity> cargadas)
+        List<Entity> Cargar(Type tipoPedido, string sql, object[] parametros, Dictionary<Tuple<Type, long>, Entity> cargadas)
         {
-            var columnas = ColumnasMapeadas(tipo).ToDictionary(c => c.Item1, c => c.Item2, StringComparer.OrdinalIgnoreCase);
             DataTable tabla = ExecuteSelect(sql, parametros);
             var resultado = new List<Entity>();
             var referencias = new List<Tuple<Entity, PropertyInfo, long>>();
             foreach (DataRow fila in tabla.Rows)
             {
                 long id = Convert.ToInt64(fila["ID"]);
+                Type tipo = tabla.Columns.Contains("Clase") ? tipoPedido.Assembly.GetType(tipoPedido.Namespace + "." + fila["Clase"]) ?? tipoPedido : tipoPedido;
+                var columnas = ColumnasMapeadas(tipo).ToDictionary(c => c.Item1, c => c.Item2, StringComparer.OrdinalIgnoreCase);
                 Entity entidad;
-                if (!cargadas.TryGetValue(Tuple.Create(tipo, id), out entidad))
+                if (!cargadas.TryGetValue(Tuple.Create(Raiz(tipo), id), out entidad))
                 {
                     entidad = (Entity)Activator.CreateInstance(tipo);
                     entidad.ID = id;
-                    cargadas[Tuple.Create(tipo, id)] = entidad;
+                    cargadas[Tuple.Create(Raiz(tipo), id)] = entidad;
                     foreach (DataColumn columna in tabla.Columns)
                     {
                         PropertyInfo propiedad;
@@ -260,11 +296,37 @@ namespace IPoint.Common.BL
         }
 
         /// <summary>
+        /// La tabla de la entidad: la de su clase, o la de la raíz concreta de su jerarquía.
+        /// </summary>
+        public static string Tabla(Type tipo)
+        {
+            return Raiz(tipo).Name;
+        }
+
+        static Type Raiz(Type tipo)
+        {
+            while (tipo.BaseType != null && !tipo.BaseType.IsAbstract && typeof(Entity).IsAssignableFrom(tipo.BaseType))
+                tipo = tipo.BaseType;
+            return tipo;
+        }
+
+        /// <summary>
+        /// La condición sobre Clase que deja las filas de la clase y sus subclases, si la clase no es la raíz de su tabla.
+        /// </summary>
+        static string FiltroClase(Type tipo)
+        {
+            if (Tabla(tipo) == tipo.Name)
+                return null;
+            var clases = tipo.Assembly.GetTypes().Where(t => tipo.IsAssignableFrom(t) && !t.IsAbstract).Select(t => "'" + t.Name + "'");
+            return "Clase IN (" + string.Join(", ", clases) + ")";
+        }
+
+        /// <summary>
         /// (columna, propiedad) de cada propiedad de la entidad que tiene columna en su tabla.
         /// </summary>
         IEnumerable<Tuple<string, PropertyInfo>> ColumnasMapeadas(Type tipo)
         {
-            HashSet<string> columnas = Columnas(tipo.Name);
+            HashSet<string> columnas = Columnas(Tabla(tipo));
             foreach (PropertyInfo propiedad in tipo.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (propiedad.Name == "ID" || !propiedad.CanWrite || propiedad.GetIndexParameters().Length > 0)

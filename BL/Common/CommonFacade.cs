@@ -1,3 +1,4 @@
+using IPoint.Common.BL.Utils;
 using IPoint.Entities;
 using MileLio.Commons.Data;
 using MileLio.Commons.Exceptions;
@@ -5,6 +6,7 @@ using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace IPoint.Common.BL
 {
@@ -86,7 +88,59 @@ namespace IPoint.Common.BL
 
         public List<PermisoFuncionUsuario> GetAllPermisosUsuario()
         {
-            return Datos.GetAll<PermisoFuncionUsuario>("UsuarioID = @p0", CallerUser.ID);
+            return GetPermisosUsuario(CallerUser.GetEntityID());
+        }
+
+        public List<PermisoFuncionUsuario> GetPermisosUsuario(EntityID<Usuario> usuarioID)
+        {
+            return Datos.GetAll<PermisoFuncionUsuario>("UsuarioID = @p0", usuarioID.ID);
+        }
+
+        public Usuario GetUsuario(string usuario, string password)
+        {
+            return BuscarUsuario(Datos, usuario, password);
+        }
+
+        /// <summary>
+        /// Los dedos (0 a 9) que el usuario tiene registrados.
+        /// </summary>
+        public List<int> GetDedosRegistrados(EntityID<Usuario> usuarioID)
+        {
+            return Datos.GetAll<HuellaUsuario>("UsuarioID = @p0", usuarioID.ID).Select(h => h.Dedo).ToList();
+        }
+
+        /// <summary>
+        /// El usuario cuya huella registrada es la leída, o null.
+        /// </summary>
+        public static Usuario GetUsuarioByMinuteae(byte[] minucias)
+        {
+            HuellaUsuario huella = new AccesoDatos(PropertiesManager.GetConnectionString()).GetAll<HuellaUsuario>()
+                .FirstOrDefault(h => h.Minucias != null && minucias != null && h.Minucias.SequenceEqual(minucias));
+            return huella == null || huella.Usuario.Borrado ? null : huella.Usuario;
+        }
+
+        /// <summary>
+        /// El cliente cuyo número de registro impositivo o documento de identidad es el dado.
+        /// </summary>
+        public Cliente GetClienteByCodigo(string codigo, QueryHelper queryHelper)
+        {
+            return Datos.GetAll<Cliente>(queryHelper == null ? null : queryHelper.Cargadas, "NumeroRegistroImpositivo = @p0 OR DocumentoIdentidad = @p0", codigo).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Si entre los permisos está la función, para todas las sucursales o para la dada.
+        /// </summary>
+        public bool UsuarioTienePermiso(string codigoFuncion, Sucursal sucursal, List<PermisoFuncionUsuario> permisos)
+        {
+            return permisos != null && permisos.Any(p => p.CodigoFuncion == codigoFuncion && (p.Sucursal == null || (sucursal != null && p.Sucursal.ID == sucursal.ID)));
+        }
+
+        /// <summary>
+        /// Para cada función, si el usuario la tiene permitida (UsuarioTienePermiso).
+        /// </summary>
+        public List<KeyValuePair<string, bool>> UsuarioTienePermisos(IEnumerable<string> codigosFuncion, Sucursal sucursal, List<PermisoFuncionUsuario> permisos)
+        {
+            return codigosFuncion.Select(c => new KeyValuePair<string, bool>(c, UsuarioTienePermiso(c, sucursal, permisos))).ToList();
         }
 
         /// <summary>

@@ -10,21 +10,41 @@ CREATE TABLE Empresa (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT NOT NULL,
     NroRegImpositivo TEXT,
-    GrupoComercialID INTEGER REFERENCES GrupoComercial(ID)
+    GrupoComercialID INTEGER REFERENCES GrupoComercial(ID),
+    RazonSocial TEXT,
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    IDPais INTEGER,
+    TipoDocumentoRegImpositivoDefault INTEGER,
+    IDTipoDocumentoIdentidadDefault INTEGER,
+    IDTerminoPagoDefault INTEGER
 );
 
 CREATE TABLE Sucursal (
     ID INTEGER PRIMARY KEY,
     IDSucursal INTEGER NOT NULL,
     Nombre TEXT NOT NULL,
-    EmpresaID INTEGER NOT NULL REFERENCES Empresa(ID)
+    EmpresaID INTEGER NOT NULL REFERENCES Empresa(ID),
+    TipoSucursal INTEGER NOT NULL DEFAULT 0,
+    DireccionID INTEGER REFERENCES Direccion(ID),
+    DepositoVentasID INTEGER REFERENCES Deposito(ID),
+    CodigoValidacionTC TEXT,
+    MensajeImpresion TEXT,
+    MensajePantalla TEXT
 );
 
 CREATE TABLE POS (
     ID INTEGER PRIMARY KEY,
     Numero INTEGER NOT NULL,
     Descripcion TEXT NOT NULL,
-    SucursalID INTEGER NOT NULL REFERENCES Sucursal(ID)
+    SucursalID INTEGER NOT NULL REFERENCES Sucursal(ID),
+    CajaAcumulaID INTEGER REFERENCES Caja(ID),
+    NumeroFiscal INTEGER,
+    CodigoValidacionTC TEXT,
+    AdmiteFacturarEmpleados INTEGER NOT NULL DEFAULT 0,
+    PuedeCerrarVta INTEGER NOT NULL DEFAULT 0,
+    EsPosConSyncrinonizacion INTEGER NOT NULL DEFAULT 0,
+    IntervaloSync INTEGER,
+    ImagenFondoID INTEGER REFERENCES Imagen(ID)
 );
 
 CREATE TABLE Usuario (
@@ -32,11 +52,1057 @@ CREATE TABLE Usuario (
     IDUsuario INTEGER NOT NULL,
     NombreUsuario TEXT NOT NULL UNIQUE COLLATE NOCASE,
     Password TEXT NOT NULL,
-    Borrado INTEGER NOT NULL DEFAULT 0
+    Borrado INTEGER NOT NULL DEFAULT 0,
+    EmpleadoID INTEGER REFERENCES Cliente(ID),
+    FotoID INTEGER REFERENCES Imagen(ID),
+    TopeDescuentoLineaFactura REAL
 );
 
 CREATE TABLE PermisoFuncionUsuario (
     ID INTEGER PRIMARY KEY,
     UsuarioID INTEGER NOT NULL REFERENCES Usuario(ID),
-    CodigoFuncion TEXT NOT NULL
+    CodigoFuncion TEXT NOT NULL,
+    SucursalID INTEGER REFERENCES Sucursal(ID)
+);
+
+-- Una tabla por entidad; una jerarquía de clases concretas (Cliente, ClienteRetail, ClienteFinalRetail, ClienteMayorista,
+-- Empleado) comparte la tabla de su raíz, con la columna Clase que nombra la clase de cada fila.
+
+CREATE TABLE ArqueoCaja (
+    ID INTEGER PRIMARY KEY,
+    CajaID INTEGER REFERENCES Caja(ID),
+    TipoArqueo INTEGER,
+    Fecha TEXT,
+    Comentarios TEXT,
+    TotalVentasML REAL
+);
+
+CREATE TABLE Autorizacion (
+    ID INTEGER PRIMARY KEY,
+    Fecha TEXT,
+    Entidad TEXT,
+    IDEntidad INTEGER,
+    IDPos INTEGER,
+    IDUsuarioAutorizaSistema INTEGER,
+    IDUsuarioAutorizaAccion INTEGER,
+    TextoAutorizacion TEXT,
+    TextoAutorizacionUsuario TEXT
+);
+
+CREATE TABLE Banco (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    Codigo TEXT,
+    IDPais INTEGER
+);
+
+CREATE TABLE Caja (
+    ID INTEGER PRIMARY KEY,
+    NombreCaja TEXT,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    CajaADondeRemesaID INTEGER REFERENCES Caja(ID),
+    GenerarAsientoResumido INTEGER
+);
+
+CREATE TABLE CajaFondoFijo (
+    ID INTEGER PRIMARY KEY,
+    CajaID INTEGER REFERENCES Caja(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL
+);
+
+CREATE TABLE Calidad (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    SolicitarPrecioAlFacturar INTEGER
+);
+
+CREATE TABLE CanalVenta (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE CategoriaCliente (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    CreditoMaximo REAL
+);
+
+CREATE TABLE CategoriaProducto (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE ChequeEmitido (
+    ID INTEGER PRIMARY KEY,
+    BancoID INTEGER REFERENCES Banco(ID),
+    Serie TEXT,
+    Numero TEXT,
+    Titular TEXT,
+    Importe REAL,
+    FechaEmision TEXT,
+    Vencimiento TEXT,
+    Estado INTEGER
+);
+
+CREATE TABLE Cliente (
+    ID INTEGER PRIMARY KEY,
+    Clase TEXT NOT NULL,
+    Nombre TEXT,
+    Email TEXT,
+    NumeroRegistroImpositivo TEXT,
+    CondicionIVA INTEGER,
+    EstadoAvisos INTEGER,
+    EmpresaCliente TEXT,
+    DireccionID INTEGER REFERENCES Direccion(ID),
+    Apellido TEXT,
+    TipoDocIdentidadID INTEGER REFERENCES TipoDocumentoIdentidad(ID),
+    DocumentoIdentidad TEXT,
+    CategoriaClienteID INTEGER REFERENCES CategoriaCliente(ID),
+    FechaNacimiento TEXT,
+    PropiedadesExternas TEXT,
+    ListaPreciosID INTEGER REFERENCES ListaPrecio(ID),
+    DatosEmpresaID INTEGER REFERENCES DatosEmpresa(ID),
+    CreditoValor REAL,
+    IDMonedaFacturacionDefault INTEGER,
+    IDTipoDocDefault INTEGER,
+    IDTerminoPagoDefault INTEGER,
+    TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID),
+    EmpleadoHabilitado INTEGER
+);
+
+CREATE TABLE ConfiguracionMenuPOS (
+    ID INTEGER PRIMARY KEY,
+    POSID INTEGER REFERENCES POS(ID),
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID)
+);
+
+CREATE TABLE Costo (
+    ID INTEGER PRIMARY KEY,
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    CostoValor REAL,
+    Fecha TEXT
+);
+
+CREATE TABLE DataImportFormat (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    DataImportType INTEGER
+);
+
+CREATE TABLE DatosEmpresa (
+    ID INTEGER PRIMARY KEY,
+    RazonSocial TEXT
+);
+
+CREATE TABLE DatosEmpresaDireccion (
+    ID INTEGER PRIMARY KEY,
+    DatosEmpresaID INTEGER REFERENCES DatosEmpresa(ID),
+    DireccionID INTEGER REFERENCES Direccion(ID),
+    TipoDireccion INTEGER
+);
+
+CREATE TABLE Deposito (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    SucursalID INTEGER REFERENCES Sucursal(ID)
+);
+
+CREATE TABLE DepositoUbicacion (
+    ID INTEGER PRIMARY KEY,
+    DepositoID INTEGER REFERENCES Deposito(ID),
+    Pasillo TEXT,
+    Estanteria TEXT,
+    Estante TEXT
+);
+
+CREATE TABLE Direccion (
+    ID INTEGER PRIMARY KEY,
+    Calle TEXT,
+    Numero TEXT,
+    Apartamento TEXT,
+    Localidad TEXT,
+    Ciudad TEXT,
+    Estado TEXT,
+    Pais TEXT
+);
+
+CREATE TABLE DocumentoDatosSecundarios (
+    ID INTEGER PRIMARY KEY
+);
+
+CREATE TABLE DocumentoFormulario (
+    ID INTEGER PRIMARY KEY,
+    DocumentoID INTEGER REFERENCES Factura(ID),
+    FormularioNumeradorID INTEGER REFERENCES FormularioNumerador(ID),
+    SeriePreImpresa TEXT,
+    NumeroPreImpreso INTEGER
+);
+
+CREATE TABLE EntradaSalida (
+    ID INTEGER PRIMARY KEY,
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    FechaHora TEXT,
+    Entrada TEXT,
+    Salida TEXT,
+    EsRegistroFalta INTEGER
+);
+
+CREATE TABLE EnvioVenta (
+    ID INTEGER PRIMARY KEY,
+    EstimadoEntrega TEXT,
+    EstadoEnvioVenta INTEGER,
+    Notas TEXT
+);
+
+CREATE TABLE EstructuraUnidadGestion (
+    ID INTEGER PRIMARY KEY,
+    UnidadGestionID INTEGER REFERENCES UnidadGestion(ID),
+    CategoriaID INTEGER REFERENCES CategoriaProducto(ID),
+    DefineSKU INTEGER,
+    OrdenDespliegue INTEGER
+);
+
+CREATE TABLE Factura (
+    ID INTEGER PRIMARY KEY,
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    SerieInterna TEXT,
+    NumeroInterno INTEGER,
+    FechaDocumento TEXT,
+    EmpresaID INTEGER REFERENCES Empresa(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    POSID INTEGER REFERENCES POS(ID),
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    VendedorID INTEGER REFERENCES Usuario(ID),
+    TipoEmpleadoVendedorID INTEGER REFERENCES TipoEmpleado(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    ListaPrecioID INTEGER REFERENCES ListaPrecio(ID),
+    FidelizacionClienteID INTEGER REFERENCES FidelizacionCliente(ID),
+    EnvioVentaID INTEGER REFERENCES EnvioVenta(ID),
+    DatosSecundariosID INTEGER REFERENCES DocumentoDatosSecundarios(ID),
+    FacturaAnulacionID INTEGER REFERENCES Factura(ID),
+    SerieYNumeroFacturaAnulacion TEXT,
+    ValeVendidoID INTEGER REFERENCES Vale(ID),
+    ValeAutoGeneradoID INTEGER REFERENCES Vale(ID),
+    FechaVencimiento TEXT,
+    ValorCotizacion REAL,
+    NumRegImpositivo TEXT,
+    EmpresaCliente TEXT,
+    Direccion TEXT,
+    Observaciones TEXT,
+    Mensaje TEXT,
+    OrdenCompraCliente TEXT,
+    Dato5 TEXT,
+    Descuento REAL,
+    DescuentoPromoReglas REAL,
+    Redondeo REAL,
+    TotalFinalIVAIncl REAL,
+    TotalFinalSinIVA REAL,
+    Monto REAL,
+    MontoGravado REAL,
+    ImportePendiente REAL,
+    ComisionVendedor REAL,
+    ComisionVendedorColor TEXT,
+    Suspendida INTEGER,
+    IngresoManual INTEGER,
+    TeimpoOperativo INTEGER,
+    ExpoModoVenta INTEGER,
+    ExpoViaTransporte INTEGER,
+    ExpoClausulaVenta TEXT,
+    IDSucursalFactura INTEGER
+);
+
+CREATE TABLE FacturaCompra (
+    ID INTEGER PRIMARY KEY,
+    ProveedorID INTEGER REFERENCES Proveedor(ID),
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    SerieInterna TEXT,
+    NumeroInterno INTEGER,
+    FechaDocumento TEXT,
+    FechaVencimiento TEXT,
+    ValorCotizacion REAL,
+    Monto REAL,
+    Descuento REAL,
+    DescuentoPromoReglas REAL,
+    Observaciones TEXT,
+    OrdenCompraCliente TEXT
+);
+
+CREATE TABLE FacturaCompraLinea (
+    ID INTEGER PRIMARY KEY,
+    FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    TextoLinea TEXT,
+    TextoLote TEXT,
+    Cantidad REAL,
+    PrecioUnitario REAL,
+    PrecioUnitarioLista REAL,
+    Descuento1 REAL,
+    Descuento2 REAL,
+    Impuesto REAL
+);
+
+CREATE TABLE FacturaCompraMedioPago (
+    ID INTEGER PRIMARY KEY,
+    FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL,
+    ValorCotizacion REAL,
+    Descripcion TEXT,
+    ChequeSerie TEXT,
+    ChequeNumero TEXT,
+    ChequeFecha TEXT,
+    ChequeTitular TEXT,
+    IDTarjetaCredito INTEGER,
+    TarjetaCreditoNumero INTEGER,
+    TarjetaCreditoTitular TEXT,
+    Dato1 TEXT,
+    Dato2 TEXT,
+    Dato3 REAL,
+    Dato4 TEXT,
+    Dato5 TEXT,
+    Dato6 TEXT,
+    FechaCreacion TEXT,
+    FechaModificacion TEXT,
+    UsrCreacion TEXT,
+    UsrModificacion TEXT
+);
+
+CREATE TABLE FacturaLinea (
+    ID INTEGER PRIMARY KEY,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    "Index" INTEGER,
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    CodigoSKU TEXT,
+    CodigoEscaneado TEXT,
+    TextoLinea TEXT,
+    TextoLote TEXT,
+    Comentario TEXT,
+    Cantidad REAL,
+    IDUnidadVenta INTEGER,
+    UnidadVenta TEXT,
+    PrecioUnitario REAL,
+    PrecioUnitarioImpuestoInc REAL,
+    PrecioUnitarioLista REAL,
+    PrecioUnitarioListaImpuestoInc REAL,
+    PrecioManual INTEGER,
+    Descuento REAL,
+    DescuentoAutorizado REAL,
+    DescuentoPromoReglas REAL,
+    Impuesto REAL,
+    PrecioLinea REAL,
+    PrecioLineaImpuestoInc REAL,
+    FactorPuntos REAL,
+    EsSaldo INTEGER,
+    ManuallySplitted INTEGER,
+    IDFacturaOrigenVenta INTEGER,
+    MonedaSimbolo TEXT,
+    ProductoPropiedades TEXT
+);
+
+CREATE TABLE FacturaMedioPago (
+    ID INTEGER PRIMARY KEY,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL,
+    ValorCotizacion REAL,
+    IDCotizacion INTEGER,
+    Descripcion TEXT,
+    Detalle TEXT,
+    FechaCreacion TEXT,
+    FechaModificacion TEXT,
+    UsrCreacion TEXT,
+    UsrModificacion TEXT,
+    Dato1 TEXT,
+    Dato2 TEXT,
+    Dato3 REAL,
+    Dato4 TEXT,
+    Dato5 TEXT,
+    Dato6 TEXT,
+    EfectivoComentarios TEXT,
+    ExternoComentarios TEXT,
+    ExternoNumero TEXT,
+    ExternoVencimiento TEXT,
+    ChequeBancoID INTEGER REFERENCES Banco(ID),
+    ChequeSerie TEXT,
+    ChequeNumero TEXT,
+    ChequeFecha TEXT,
+    ChequeTitular TEXT,
+    ChequeCodigoAutorizacion TEXT,
+    TarjetaCreditoBancoID INTEGER REFERENCES Banco(ID),
+    TarjetaCreditoPlanPagosID INTEGER REFERENCES PlanPagos(ID),
+    TarjetaCreditoPromocionFinancieraID INTEGER REFERENCES PromocionFinanciera(ID),
+    TarjetaCreditoCodigo TEXT,
+    TarjetaCreditoNumero INTEGER,
+    TarjetaCreditoTitular TEXT,
+    TarjetaCreditoVencimiento TEXT,
+    TarjetaCreditoBIN TEXT,
+    TarjetaCreditoTipoTarjeta INTEGER,
+    TarjetaCreditoTipoCuenta TEXT,
+    TarjetaCreditoEsDebito INTEGER,
+    TarjetaCreditoEsDevolucion INTEGER,
+    TarjetaCreditoLecturaManual INTEGER,
+    TarjetaCreditoAutorizacion TEXT,
+    TarjetaCreditoAutorizacionExterna INTEGER,
+    TarjetaCreditoAutorizacionManual INTEGER,
+    TarjetaCreditoCodComercio TEXT,
+    TarjetaCreditoIDTerminal TEXT,
+    TarjetaCreditoLote INTEGER,
+    TarjetaCreditoNroTicket TEXT,
+    TarjetaCreditoNroDGI TEXT,
+    TarjetaCreditoDocIdentidad TEXT,
+    TarjetaCreditoDocTransact TEXT,
+    TarjetaCreditoDevIVATexto TEXT,
+    TarjetaCreditoFechaCobro TEXT,
+    TarjetaCreditoMontoArancel REAL,
+    TarjetaCreditoMontoInteres REAL,
+    TarjetaCreditoMontoAbsInteresBanco REAL,
+    TarjetaCreditoMontoAbsInteresEmpresa REAL,
+    TarjetaCreditoMontoDtoEstadoCta REAL,
+    TarjetaCreditoMontoDtoFactura REAL,
+    TarjetaCreditoMontoReintegroImp REAL,
+    TarjetaCreditoTextoReintegroImp TEXT,
+    ValeID INTEGER REFERENCES Vale(ID),
+    TarjetaFidFidelizacionClienteID INTEGER REFERENCES FidelizacionCliente(ID)
+);
+
+CREATE TABLE FacturaTerminoPago (
+    ID INTEGER PRIMARY KEY,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    TerminoPagoID INTEGER REFERENCES TerminoPago(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL,
+    Descripcion TEXT
+);
+
+CREATE TABLE FacturaVencimiento (
+    ID INTEGER PRIMARY KEY,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    Cuota INTEGER,
+    FechaVencimiento TEXT,
+    Monto REAL,
+    FechaSaldado TEXT
+);
+
+CREATE TABLE FallaMercaderia (
+    ID INTEGER PRIMARY KEY,
+    IDFallaSKU INTEGER
+);
+
+CREATE TABLE FidelizacionCliente (
+    ID INTEGER PRIMARY KEY,
+    ClienteRetailID INTEGER REFERENCES Cliente(ID),
+    TarjetaFidelizacionID INTEGER REFERENCES TarjetaFidelizacion(ID),
+    Numero INTEGER,
+    Puntos REAL,
+    Vencimiento TEXT
+);
+
+CREATE TABLE FormularioNumerador (
+    ID INTEGER PRIMARY KEY,
+    IDImpresora INTEGER,
+    UltimaSerieImpresa TEXT,
+    UltimoNumeroImpreso INTEGER
+);
+
+CREATE TABLE GadgetUsuario (
+    ID INTEGER PRIMARY KEY,
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    ImplGadget TEXT,
+    Pagina INTEGER,
+    PosicionX REAL,
+    PosicionY REAL,
+    Width REAL,
+    Height REAL,
+    Settings TEXT
+);
+
+CREATE TABLE Imagen (
+    ID INTEGER PRIMARY KEY,
+    Img BLOB,
+    Thumbnail BLOB
+);
+
+CREATE TABLE Impuesto (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    Tasa REAL
+);
+
+CREATE TABLE ListaPrecio (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE ListaPrecioSucursal (
+    ID INTEGER PRIMARY KEY,
+    ListaPrecioID INTEGER REFERENCES ListaPrecio(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    Ordenbusqueda INTEGER
+);
+
+CREATE TABLE Moneda (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    Simbolo TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE MonedaCotizacion (
+    ID INTEGER PRIMARY KEY,
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Fecha TEXT NOT NULL,
+    Compra REAL NOT NULL DEFAULT 0,
+    Venta REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MotivoReimpresionDocumento (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE MovimientoCaja (
+    ID INTEGER PRIMARY KEY,
+    CajaID INTEGER REFERENCES Caja(ID),
+    TipoMovimientoCajaID INTEGER REFERENCES TipoMovimientoCaja(ID),
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    PlanPagosID INTEGER REFERENCES PlanPagos(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL NOT NULL DEFAULT 0,
+    Cotizacion REAL NOT NULL DEFAULT 0,
+    FechaHora TEXT NOT NULL,
+    Descripcion TEXT,
+    NroComprobante TEXT,
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    BatchID TEXT,
+    Manual INTEGER NOT NULL DEFAULT 0,
+    Extornado INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Orden (
+    ID INTEGER PRIMARY KEY,
+    ProveedorID INTEGER REFERENCES Proveedor(ID),
+    NroOrdenProveedor TEXT,
+    Fecha TEXT NOT NULL
+);
+
+CREATE TABLE OrdenEntregaParcial (
+    ID INTEGER PRIMARY KEY,
+    OrdenID INTEGER REFERENCES Orden(ID),
+    NroDocProveedor TEXT,
+    Fecha TEXT NOT NULL
+);
+
+CREATE TABLE OrdenWeb (
+    ID INTEGER PRIMARY KEY,
+    NumeroTracking TEXT,
+    Estado INTEGER NOT NULL DEFAULT 0,
+    TipoPickup INTEGER NOT NULL DEFAULT 0,
+    IDSucursalRetiro INTEGER,
+    SucursalRetiroNombre TEXT,
+    PersonaPickup TEXT,
+    MailCliente TEXT,
+    Observaciones TEXT,
+    IDFactura INTEGER
+);
+
+CREATE TABLE OrdenWebLinea (
+    ID INTEGER PRIMARY KEY,
+    OrdenWebID INTEGER REFERENCES OrdenWeb(ID),
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    IDSucursalOrigen INTEGER,
+    Cantidad REAL NOT NULL DEFAULT 0,
+    Reservado INTEGER DEFAULT 0,
+    Alertado INTEGER NOT NULL DEFAULT 0,
+    IDRemito INTEGER
+);
+
+CREATE TABLE Parametro (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE ParametroInst (
+    ID INTEGER PRIMARY KEY,
+    ParametroID INTEGER REFERENCES Parametro(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    POSID INTEGER REFERENCES POS(ID),
+    ValorPrimitivo TEXT,
+    ValorID INTEGER REFERENCES ParametroValor(ID)
+);
+
+CREATE TABLE ParametroValor (
+    ID INTEGER PRIMARY KEY,
+    ParametroID INTEGER REFERENCES Parametro(ID),
+    Codigo TEXT,
+    Valor TEXT
+);
+
+CREATE TABLE Pedido (
+    ID INTEGER PRIMARY KEY,
+    SucursalOrigenID INTEGER REFERENCES Sucursal(ID),
+    SucursalDestinoID INTEGER REFERENCES Sucursal(ID),
+    Fecha TEXT NOT NULL,
+    EstadoPedido INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE PlanPagos (
+    ID INTEGER PRIMARY KEY,
+    TarjetaCreditoID INTEGER REFERENCES TarjetaCredito(ID),
+    Cuotas INTEGER NOT NULL DEFAULT 0,
+    Arancel REAL NOT NULL DEFAULT 0,
+    Interes REAL NOT NULL DEFAULT 0,
+    InteresPagaCliente REAL NOT NULL DEFAULT 0,
+    PorcentajeInteresAbsorcionCliente REAL NOT NULL DEFAULT 0,
+    PorcentajeInteresAbsorcionEmpresa REAL NOT NULL DEFAULT 0,
+    ImporteDesde REAL,
+    ImporteHasta REAL,
+    MostrarComoPromo INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE Producto (
+    ID INTEGER PRIMARY KEY,
+    CodigoInterno TEXT,
+    Descripcion TEXT,
+    DescripcionCompleta TEXT,
+    TipoProductoID INTEGER REFERENCES TipoProducto(ID),
+    TemporadaID INTEGER REFERENCES Temporada(ID),
+    UsaLote INTEGER NOT NULL DEFAULT 0,
+    ContabilizaStockDefecto INTEGER NOT NULL DEFAULT 0,
+    ImagenPrincipalID INTEGER REFERENCES Imagen(ID),
+    ProductoSustitutoID INTEGER REFERENCES Producto(ID),
+    Nombre TEXT
+);
+
+CREATE TABLE ProductoEmpresa (
+    ID INTEGER PRIMARY KEY,
+    ProductoID INTEGER REFERENCES Producto(ID),
+    EmpresaID INTEGER REFERENCES Empresa(ID),
+    ImpuestoID INTEGER REFERENCES Impuesto(ID),
+    CostoID INTEGER REFERENCES Costo(ID),
+    CostoNivelProducto INTEGER NOT NULL DEFAULT 0,
+    HabilitadoVenta INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ProductoRelacionado (
+    ID INTEGER PRIMARY KEY,
+    ProductoOrigenID INTEGER REFERENCES Producto(ID),
+    ProductoDestinoID INTEGER REFERENCES Producto(ID)
+);
+
+CREATE TABLE Promocion (
+    ID INTEGER PRIMARY KEY,
+    TipoPromocionComision INTEGER NOT NULL DEFAULT 0,
+    Color TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE PromocionAplicada (
+    ID INTEGER PRIMARY KEY,
+    PromocionID INTEGER REFERENCES Promocion(ID),
+    PromocionesGrupoID INTEGER REFERENCES PromocionesGrupo(ID),
+    Descuento REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE PromocionEnGrupo (
+    ID INTEGER PRIMARY KEY,
+    PromocionID INTEGER REFERENCES Promocion(ID),
+    PromocionesGrupoID INTEGER REFERENCES PromocionesGrupo(ID),
+    Habilitada INTEGER NOT NULL DEFAULT 0,
+    DeshabilitarPlanPagosConDtoFactura INTEGER NOT NULL DEFAULT 0,
+    DeshabilitarPlanPagosCuotasMayor INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE PromocionesGrupo (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE PromocionFinanciera (
+    ID INTEGER PRIMARY KEY,
+    PlanPagosID INTEGER REFERENCES PlanPagos(ID),
+    BancoID INTEGER REFERENCES Banco(ID),
+    InteresPagaCliente REAL NOT NULL DEFAULT 0,
+    DescuentoEnFactura REAL,
+    DescuentoEstadoCuenta REAL,
+    TopeReintegro REAL,
+    ImporteDesde REAL,
+    ImporteHasta REAL,
+    PorcentajeInteresAbsorcionBanco REAL,
+    PorcentajeInteresAbsorcionCliente REAL NOT NULL DEFAULT 0,
+    PorcentajeInteresAbsorcionEmpresa REAL NOT NULL DEFAULT 0,
+    Lunes INTEGER NOT NULL DEFAULT 0,
+    Martes INTEGER NOT NULL DEFAULT 0,
+    Miercoles INTEGER NOT NULL DEFAULT 0,
+    Jueves INTEGER NOT NULL DEFAULT 0,
+    Viernes INTEGER NOT NULL DEFAULT 0,
+    Sabado INTEGER NOT NULL DEFAULT 0,
+    Domingo INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE PropiedadExternaFactura (
+    ID INTEGER PRIMARY KEY,
+    IDSistema TEXT,
+    ImagenSistema TEXT,
+    IDPropiedad TEXT,
+    Propiedad TEXT,
+    Resultado TEXT,
+    Autorizado INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Proveedor (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    NumRegImpositivo TEXT,
+    Notas TEXT,
+    Email TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE Recibo (
+    ID INTEGER PRIMARY KEY,
+    EmpresaID INTEGER REFERENCES Empresa(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    ProveedorID INTEGER REFERENCES Proveedor(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    UsuarioCobradorID INTEGER REFERENCES Usuario(ID),
+    MontoTotal REAL NOT NULL DEFAULT 0,
+    MontoPendienteAsignar REAL NOT NULL DEFAULT 0,
+    Dato5 TEXT,
+    Dato6 TEXT,
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    SerieInterna TEXT,
+    NumeroInterno INTEGER,
+    FechaDocumento TEXT NOT NULL
+);
+
+CREATE TABLE ReciboDocumentoPago (
+    ID INTEGER PRIMARY KEY,
+    ReciboID INTEGER REFERENCES Recibo(ID),
+    IDDocumentoPago INTEGER NOT NULL DEFAULT 0,
+    MontoPago REAL NOT NULL DEFAULT 0,
+    ValorCotizacion REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ReciboMedioPago (
+    ID INTEGER PRIMARY KEY,
+    ReciboID INTEGER REFERENCES Recibo(ID),
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Monto REAL NOT NULL DEFAULT 0,
+    ValorCotizacion REAL NOT NULL DEFAULT 0,
+    IDCotizacion INTEGER,
+    Descripcion TEXT,
+    FechaCreacion TEXT NOT NULL,
+    ChequeBancoID INTEGER REFERENCES Banco(ID),
+    ChequeSerie TEXT,
+    ChequeNumero TEXT,
+    ChequeFecha TEXT,
+    ChequeTitular TEXT,
+    ExternoNumero TEXT,
+    TarjetaCreditoBancoID INTEGER REFERENCES Banco(ID),
+    TarjetaCreditoPlanPagosID INTEGER REFERENCES PlanPagos(ID),
+    TarjetaCreditoPromocionFinancieraID INTEGER REFERENCES PromocionFinanciera(ID),
+    TarjetaCreditoCodigo TEXT,
+    TarjetaCreditoNumero INTEGER,
+    TarjetaCreditoTitular TEXT,
+    TarjetaCreditoVencimiento TEXT,
+    TarjetaCreditoBIN TEXT,
+    TarjetaCreditoTipoTarjeta INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoTipoCuenta TEXT,
+    TarjetaCreditoEsDebito INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoEsDevolucion INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoLecturaManual INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoAutorizacion TEXT,
+    TarjetaCreditoAutorizacionExterna INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoAutorizacionManual INTEGER NOT NULL DEFAULT 0,
+    TarjetaCreditoCodComercio TEXT,
+    TarjetaCreditoIDTerminal TEXT,
+    TarjetaCreditoLote INTEGER,
+    TarjetaCreditoNroTicket TEXT,
+    TarjetaCreditoDocIdentidad TEXT,
+    TarjetaCreditoDocTransact TEXT,
+    TarjetaCreditoDevIVATexto TEXT,
+    TarjetaCreditoMontoReintegroImp REAL,
+    TarjetaCreditoTextoReintegroImp TEXT,
+    ValeID INTEGER REFERENCES Vale(ID),
+    TarjetaFidFidelizacionClienteID INTEGER REFERENCES FidelizacionCliente(ID)
+);
+
+CREATE TABLE ReciboVencimientoPago (
+    ID INTEGER PRIMARY KEY,
+    ReciboID INTEGER REFERENCES Recibo(ID),
+    IDVencimiento INTEGER,
+    IDVencimientoCompra INTEGER,
+    IDFacturaTEMP INTEGER,
+    MontoPago REAL NOT NULL DEFAULT 0,
+    ImporteDescuento REAL NOT NULL DEFAULT 0,
+    ValorCotizacion REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Remito (
+    ID INTEGER PRIMARY KEY,
+    EstadoRemito INTEGER NOT NULL DEFAULT 0,
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    SucursalOrigenID INTEGER REFERENCES Sucursal(ID),
+    SucursalDestinoID INTEGER REFERENCES Sucursal(ID),
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    SerieInterna TEXT,
+    NumeroInterno INTEGER,
+    FechaDocumento TEXT NOT NULL
+);
+
+CREATE TABLE ReporteLayout (
+    ID INTEGER PRIMARY KEY,
+    TipoReporte INTEGER NOT NULL DEFAULT 0,
+    Archivo TEXT,
+    PorDefecto INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE Rol (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE SKU (
+    ID INTEGER PRIMARY KEY,
+    ProductoID INTEGER REFERENCES Producto(ID),
+    TalleID INTEGER REFERENCES Talle(ID),
+    VarianteID INTEGER REFERENCES Variante(ID),
+    EsSaldo INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE SKUCodigoBarras (
+    ID INTEGER PRIMARY KEY,
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    CodigoBarras TEXT,
+    EsInterno INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE SKUComponente (
+    ID INTEGER PRIMARY KEY,
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    ComponenteID INTEGER REFERENCES SKUEmpresa(ID),
+    Cantidad REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE SKUEmpresa (
+    ID INTEGER PRIMARY KEY,
+    SKUID INTEGER REFERENCES SKU(ID),
+    ProductoEmpresaID INTEGER REFERENCES ProductoEmpresa(ID),
+    CalidadID INTEGER REFERENCES Calidad(ID),
+    Nombre TEXT,
+    CodigoInternoID INTEGER REFERENCES SKUCodigoBarras(ID),
+    CostoID INTEGER REFERENCES Costo(ID),
+    EstadoSKU INTEGER NOT NULL DEFAULT 0,
+    EsSaldo INTEGER NOT NULL DEFAULT 0,
+    IDUnidadVentas INTEGER,
+    PacksMayorista INTEGER
+);
+
+CREATE TABLE SucursalEmpleadosFijos (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    EmpleadoID INTEGER REFERENCES Cliente(ID),
+    TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID)
+);
+
+CREATE TABLE SucursalEmpleadosVar (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    EmpleadoID INTEGER REFERENCES Cliente(ID),
+    TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID),
+    VigenciaDesde TEXT NOT NULL,
+    VigenciaHasta TEXT,
+    Comentarios TEXT
+);
+
+CREATE TABLE Talle (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    Orden INTEGER NOT NULL DEFAULT 0,
+    Valor1 TEXT,
+    Valor2 TEXT
+);
+
+CREATE TABLE TarjetaCredito (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    TipoTarjeta INTEGER NOT NULL DEFAULT 0,
+    ImagenID INTEGER REFERENCES Imagen(ID),
+    Nombre TEXT
+);
+
+CREATE TABLE TarjetaFidelizacion (
+    ID INTEGER PRIMARY KEY,
+    TasaConversionPuntosML REAL NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE Temporada (
+    ID INTEGER PRIMARY KEY,
+    Activo INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE TerminoPago (
+    ID INTEGER PRIMARY KEY,
+    PtajePagoContado REAL NOT NULL DEFAULT 0,
+    DiasVencimientoFactura INTEGER NOT NULL DEFAULT 0,
+    Dato4 TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE TerminoPagoEmpresa (
+    ID INTEGER PRIMARY KEY,
+    TerminoPagoID INTEGER REFERENCES TerminoPago(ID),
+    EmpresaID INTEGER REFERENCES Empresa(ID)
+);
+
+CREATE TABLE TipoDocumento (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    Modo INTEGER NOT NULL DEFAULT 0,
+    ModoImpresion INTEGER NOT NULL DEFAULT 0,
+    CondicionIVA INTEGER NOT NULL DEFAULT 0,
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    EsContado INTEGER NOT NULL DEFAULT 0,
+    EsCredito INTEGER NOT NULL DEFAULT 0,
+    EsDevolucion INTEGER NOT NULL DEFAULT 0,
+    EsCFE INTEGER NOT NULL DEFAULT 0,
+    EsExpo INTEGER NOT NULL DEFAULT 0,
+    Fiscal INTEGER NOT NULL DEFAULT 0,
+    Manual INTEGER NOT NULL DEFAULT 0,
+    CalculaImpuestos INTEGER NOT NULL DEFAULT 0,
+    MueveStock INTEGER NOT NULL DEFAULT 0,
+    RequiereFactura INTEGER NOT NULL DEFAULT 0,
+    ImpresionEnRollo INTEGER NOT NULL DEFAULT 0,
+    CantLineasFormulario INTEGER NOT NULL DEFAULT 0,
+    ImagenMenuID INTEGER REFERENCES Imagen(ID),
+    TipoDocGeneracionValeID INTEGER REFERENCES TipoDocumento(ID),
+    Nombre TEXT
+);
+
+CREATE TABLE TipoDocumentoIdentidad (
+    ID INTEGER PRIMARY KEY,
+    Mascara TEXT,
+    Nombre TEXT
+);
+
+CREATE TABLE TipoEmpleado (
+    ID INTEGER PRIMARY KEY,
+    PuedeSerVendedorFactura INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE TipoMedioPago (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    TipoMPago INTEGER NOT NULL DEFAULT 0,
+    EsDepositable INTEGER NOT NULL DEFAULT 0,
+    HabilitadoCobranza INTEGER NOT NULL DEFAULT 0,
+    Nombre TEXT
+);
+
+CREATE TABLE TipoMedioPagoEmpresa (
+    ID INTEGER PRIMARY KEY,
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    EmpresaID INTEGER REFERENCES Empresa(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID)
+);
+
+CREATE TABLE TipoMovimientoCaja (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    Signo INTEGER NOT NULL DEFAULT 0,
+    RequiereDescripcion INTEGER NOT NULL DEFAULT 0,
+    RolAutorizaID INTEGER REFERENCES Rol(ID),
+    Nombre TEXT
+);
+
+CREATE TABLE TipoProducto (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE UnidadGestion (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE Vale (
+    ID INTEGER PRIMARY KEY,
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    MontoIVAInc REAL NOT NULL DEFAULT 0,
+    MontoSinIVA REAL NOT NULL DEFAULT 0,
+    Vencimiento TEXT,
+    FechaUso TEXT,
+    FechaCancelacion TEXT,
+    CodigoGiftCard TEXT,
+    Comentarios TEXT,
+    VersionApp TEXT,
+    UsoValeVencidoAutorizadoPor INTEGER,
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    SerieInterna TEXT,
+    NumeroInterno INTEGER,
+    FechaDocumento TEXT NOT NULL
+);
+
+CREATE TABLE ValorCategoria (
+    ID INTEGER PRIMARY KEY,
+    ProductoID INTEGER REFERENCES Producto(ID),
+    CategoriaID INTEGER REFERENCES CategoriaProducto(ID),
+    Valor TEXT
+);
+
+CREATE TABLE VariableNegocio (
+    ID INTEGER PRIMARY KEY,
+    Codigo TEXT,
+    Nombre TEXT,
+    Valor TEXT
+);
+
+CREATE TABLE Variante (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT
+);
+
+CREATE TABLE TipoDocumentoRol (
+    ID INTEGER PRIMARY KEY,
+    TipoDocumentoID INTEGER NOT NULL REFERENCES TipoDocumento(ID),
+    RolID INTEGER NOT NULL REFERENCES Rol(ID)
+);
+
+CREATE TABLE PromocionEnGrupoPlanPagos (
+    ID INTEGER PRIMARY KEY,
+    PromocionEnGrupoID INTEGER NOT NULL REFERENCES PromocionEnGrupo(ID),
+    PlanPagosID INTEGER NOT NULL REFERENCES PlanPagos(ID)
+);
+
+CREATE TABLE PromocionEnGrupoPromocionFinanciera (
+    ID INTEGER PRIMARY KEY,
+    PromocionEnGrupoID INTEGER NOT NULL REFERENCES PromocionEnGrupo(ID),
+    PromocionFinancieraID INTEGER NOT NULL REFERENCES PromocionFinanciera(ID)
+);
+
+CREATE TABLE HuellaUsuario (
+    ID INTEGER PRIMARY KEY,
+    UsuarioID INTEGER NOT NULL REFERENCES Usuario(ID),
+    Dedo INTEGER NOT NULL,
+    Minucias BLOB
 );

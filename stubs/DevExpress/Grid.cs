@@ -1054,6 +1054,7 @@ namespace DevExpress.Xpf.Grid
                 var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
                 presenter.SetBinding(ContentPresenter.ContentProperty, new Binding(".") { Converter = new CellDataConverter(this, c) });
                 presenter.SetValue(ContentPresenter.ContentTemplateProperty, c.CellTemplate);
+                if (editable) presenter.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler(new CellEditorHook(this, c).OnLoaded));
                 dc = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = presenter } };
                 editable = false;
             }
@@ -1205,6 +1206,42 @@ namespace DevExpress.Xpf.Grid
         }
 
         // ----- editing -----
+
+        /// <summary>An editor named PART_Editor in a cell template edits the cell: its EditValue is bound to the field and
+        /// its changes raise the view's CellValueChanging/CellValueChanged.</summary>
+        private sealed class CellEditorHook
+        {
+            private readonly GridControl owner;
+            private readonly GridColumn column;
+
+            public CellEditorHook(GridControl owner, GridColumn column) { this.owner = owner; this.column = column; }
+
+            public void OnLoaded(object sender, RoutedEventArgs e)
+            {
+                var presenter = (ContentPresenter)sender;
+                object row = (presenter.Content as GridDataBase)?.RowData?.Row;
+                if (row == null || string.IsNullOrEmpty(column.FieldName)) return;
+                var editor = Descendants<FrameworkElement>(presenter).FirstOrDefault(f => f.Name == "PART_Editor");
+                DependencyProperty property = editor is TextEdit ? TextEdit.EditValueProperty
+                    : editor is LookUpEditBase ? LookUpEditBase.EditValueProperty
+                    : editor is CheckEdit ? CheckEdit.EditValueProperty
+                    : editor is DateEdit ? DateEdit.EditValueProperty : null;
+                if (property == null || BindingOperations.GetBindingBase(editor, property) != null) return;
+                editor.SetBinding(property, new Binding(column.FieldName) { Source = row, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+                EditValueChangedEventHandler changed = (s, args) =>
+                {
+                    var tv = owner.View as TableView;
+                    int handle = owner.GetRowHandle(row);
+                    tv?.RaiseCellValueChanging(new CellValueChangedEventArgs(column, handle, row, args.NewValue));
+                    tv?.RaiseCellValueChanged(new CellValueChangedEventArgs(column, handle, row, args.NewValue));
+                    owner.UpdateTotalSummary();
+                };
+                if (editor is TextEdit te) te.EditValueChanged += changed;
+                else if (editor is LookUpEditBase lu) lu.EditValueChanged += changed;
+                else if (editor is CheckEdit ce) ce.EditValueChanged += changed;
+                else if (editor is DateEdit de) de.EditValueChanged += changed;
+            }
+        }
 
         private void OnCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {

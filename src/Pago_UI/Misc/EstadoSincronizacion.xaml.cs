@@ -1,4 +1,3 @@
-using FirefoxExtension.Misc;
 using IPoint.Entities;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,0 +1,117 @@
+using IPoint.Common.BL.Utils;
+using IPoint.Entities;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+
+namespace IPoint.Common.BL
+{
+    /// <summary>
+    /// Lectura genérica de entidades por la convención de AccesoDatos, con las colecciones que se pidan (includeProperties).
+    /// </summary>
+    public partial class CommonFacade
+    {
+        #region Generic reads
+        public T GetObjectByID<T>(long id, QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
+        {
+            T entidad = Datos.GetObjectByID<T>(id, Contexto(queryHelper, sinSeguimiento));
+            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            return entidad;
+        }
+
+        public T GetEmptyObjectByID<T>(long id, QueryHelper queryHelper = null) where T : Entity, new()
+        {
+            return Datos.GetObjectByID<T>(id, Contexto(queryHelper, false));
+        }
+
+        public List<T> GetAllObject<T>(QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
+        {
+            List<T> entidades = Datos.GetAll<T>(Contexto(queryHelper, sinSeguimiento), null);
+            foreach (T entidad in entidades)
+                LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            return entidades;
+        }
+
+        public List<T> GetAllEmptyObject<T>(QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
+        {
+            return GetAllObject(queryHelper, sinSeguimiento, includeProperties);
+        }
+
+        public T GetObjectByCode<T>(string codigo, QueryHelper queryHelper = null) where T : Entity, new()
+        {
+            return Datos.GetAll<T>(Contexto(queryHelper, false), "Codigo = @p0", codigo).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Guarda la entidad (la inserta si es nueva), como lo hacen los formularios de edición del framework.
+        /// </summary>
+        public void SaveObject(Entity entidad)
+        {
+            Datos.Save(entidad);
+        }
+
+        /// <summary>
+        /// Carga, a lo largo de cada camino (x => x.POSs[0].CajaAcumula), las colecciones que aún no están cargadas.
+        /// </summary>
+        public void LoadPropertiesIfNull<T>(T entidad, QueryHelper queryHelper, params Expression<Func<T, object>>[] includeProperties)
+        {
+            if (entidad == null || includeProperties == null)
+                return;
+            foreach (var camino in includeProperties)
+                CargarCamino(entidad, NombresDelCamino(camino.Body), 0, Contexto(queryHelper, false));
+        }
+
+        public void LoadCollectionPropertiesIfNull<T>(T entidad, QueryHelper queryHelper, params Expression<Func<T, object>>[] includeProperties)
+        {
+            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+        }
+
+        static Dictionary<Tuple<Type, long>, Entity> Contexto(QueryHelper queryHelper, bool sinSeguimiento)
+        {
+            return queryHelper == null || sinSeguimiento ? null : queryHelper.Cargadas;
+        }
+
+        void CargarCamino(object objeto, List<string> nombres, int indice, Dictionary<Tuple<Type, long>, Entity> cargadas)
+        {
+            if (objeto == null || indice >= nombres.Count)
+                return;
+            PropertyInfo propiedad = objeto.GetType().GetProperty(nombres[indice]);
+            if (propiedad == null)
+                return;
+            object valor = propiedad.GetValue(objeto, null);
+            if (valor == null && objeto is Entity && propiedad.PropertyType.IsGenericType && propiedad.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
+                valor = Datos.CargarColeccion((Entity)objeto, propiedad, cargadas);
+            if (valor is IList)
+                foreach (object elemento in (IList)valor)
+                    CargarCamino(elemento, nombres, indice + 1, cargadas);
+            else
+                CargarCamino(valor, nombres, indice + 1, cargadas);
+        }
+
+        static List<string> NombresDelCamino(Expression expresion)
+        {
+            var nombres = new List<string>();
+            while (expresion != null)
+            {
+                if (expresion is UnaryExpression)
+                    expresion = ((UnaryExpression)expresion).Operand;
+                else if (expresion is MemberExpression)
+                {
+                    nombres.Insert(0, ((MemberExpression)expresion).Member.Name);
+                    expresion = ((MemberExpression)expresion).Expression;
+                }
+                else if (expresion is MethodCallExpression)
+                    expresion = ((MethodCallExpression)expresion).Object ?? ((MethodCallExpression)expresion).Arguments.FirstOrDefault();
+                else if (expresion is BinaryExpression && expresion.NodeType == ExpressionType.ArrayIndex)
+                    expresion = ((BinaryExpression)expresion).Left;
+                else
+                    break;
+            }
+            return nombres;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,436 @@
+using IPoint.Common.BL;
+using IPoint.Common.BL.Utils;
+using IPoint.Entities;
+using MileLio.Commons.Properties;
+using MileLio.Commons.UI.Interfaces;
+using MileLio.Commons.Utils;
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace MileLio.Commons.UI.BaseWindows
+{
+    /// <summary>
+    /// Base de cada caso de uso: una ventana que se abre como popup (ShowPopup) o dentro de la ventana principal
+    /// (App.Attach), con su sesión, su fachada, su contexto de consultas y el control de cambios sin guardar.
+    /// </summary>
+    public class CasoUso : Window, INotifyPropertyChanged
+    {
+        #region Class members
+        protected QueryHelper _QueryHelper;
+        Window contenedor;
+        Action<CasoUso> quitarDelContenedor;
+        string titulo;
+        bool cerrando;
+        #endregion
+
+        #region Events
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler Opened;
+        public event EventHandler AfterLoaded;
+        #endregion
+
+        #region Constructors
+        public CasoUso()
+            : this(null)
+        {
+        }
+
+        public CasoUso(IIPointApp app)
+        {
+            App = app;
+            _QueryHelper = new QueryHelper();
+            DisposeContextOnClosed = true;
+            ConfirmOnCancel = true;
+            IsModificationControlEnabled = true;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            Loaded += (s, e) => AlCargar();
+            ContentRendered += (s, e) => RaiseOpened();
+            PreviewKeyDown += (s, e) =>
+            {
+                if (e.Key != Key.Escape)
+                    return;
+                e.Handled = true;
+                using (WaitCursorHelper wait = WaitCursor())
+                    OnEscape(wait);
+            };
+        }
+        #endregion
+
+        #region Properties
+        public IIPointApp App { get; protected set; }
+
+        public CommonFacade Facade
+        {
+            get { return App == null ? null : App.Facade ?? App.SessionManager.Facade; }
+        }
+
+        public ISessionManager ISessionManager
+        {
+            get { return App == null ? null : App.SessionManager; }
+        }
+
+        /// <summary>
+        /// La ventana que contiene al caso de uso: él mismo como popup, la ventana principal si está adjunto a ella.
+        /// </summary>
+        public Window ContainerWindow
+        {
+            get { return contenedor ?? this; }
+        }
+
+        public string Titulo
+        {
+            get { return titulo; }
+            set
+            {
+                titulo = value;
+                Title = value;
+                RaisePropertyChanged("Titulo");
+            }
+        }
+
+        public bool CasoResult { get; set; }
+        public bool IsPopup { get; set; }
+        public bool IsPopupMaximized { get; set; }
+        public bool IsReadOnly { get; set; }
+        public bool IsModified { get; set; }
+        public bool IsClosed { get; private set; }
+        public bool IsModificationControlEnabled { get; set; }
+        public bool ConfirmOnCancel { get; set; }
+        public bool DisposeContextOnClosed { get; set; }
+
+        /// <summary>
+        /// El elemento que muestra el título del caso de uso dentro de su contenido.
+        /// </summary>
+        public virtual FrameworkElement ContentTitleElement
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// Dónde se vigilan los cambios del usuario para marcar el caso de uso como modificado (null: no se vigila).
+        /// </summary>
+        protected virtual Visual ModificationControlContainer
+        {
+            get { return Content as Visual; }
+        }
+
+        public virtual bool AllowClose
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// El tipo de reporte que imprime el caso de uso, si imprime alguno.
+        /// </summary>
+        public virtual TipoReporte? ReportType
+        {
+            get { return null; }
+        }
+        #endregion
+
+        #region Show & Close
+        /// <summary>
+        /// Abre el caso de uso como diálogo sobre owner; devuelve CasoResult al cerrarse.
+        /// </summary>
+        public bool ShowPopup(Window owner, WaitCursorHelper wait = null)
+        {
+            if (!PuedeAbrir(owner, wait))
+                return false;
+            PrepararPopup(owner);
+            this.ShowWindowDialog(wait);
+            return CasoResult;
+        }
+
+        public void ShowNonModalPopup(Window owner, WaitCursorHelper wait = null)
+        {
+            if (!PuedeAbrir(owner, wait))
+                return;
+            PrepararPopup(owner);
+            Show();
+        }
+
+        void PrepararPopup(Window owner)
+        {
+            IsPopup = true;
+            if (owner != null && owner != this && owner.IsLoaded)
+                Owner = owner;
+            if (IsPopupMaximized)
+                WindowState = WindowState.Maximized;
+            else if (double.IsNaN(Width) && double.IsNaN(Height))
+                SizeToContent = SizeToContent.WidthAndHeight;
+        }
+
+        /// <summary>
+        /// Ejecuta OnLoading: si el caso de uso no puede abrirse, muestra el motivo y devuelve false.
+        /// </summary>
+        public bool PuedeAbrir(DependencyObject owner, WaitCursorHelper wait)
+        {
+            CancelLoadingEventArgs e = new CancelLoadingEventArgs();
+            OnLoading(e);
+            if (e.Cancel && !string.IsNullOrEmpty(e.CancelMotive))
+                MessageHandler.ShowInformationMessage(owner, e.CancelMotive, wait);
+            return !e.Cancel;
+        }
+
+        /// <summary>
+        /// Cierra el caso de uso (popup o documento de la ventana principal), liberando antes el cursor de espera.
+        /// </summary>
+        public void Close(WaitCursorHelper wait)
+        {
+            if (wait != null)
+                wait.Dispose();
+            if (quitarDelContenedor == null)
+                Close();
+            else if (PuedeCerrarDocumento())
+                quitarDelContenedor(this);
+        }
+
+        /// <summary>
+        /// Lo llama la ventana principal al adjuntar el caso de uso: su contenido pasa al documento.
+        /// quitar saca el documento de la ventana principal (y luego llama a DocumentoCerrado).
+        /// </summary>
+        public object AdjuntarA(Window principal, Action<CasoUso> quitar)
+        {
+            contenedor = principal;
+            quitarDelContenedor = quitar;
+            IsPopup = false;
+            object contenido = Content;
+            Content = null;
+            AlCargar();
+            return contenido;
+        }
+
+        /// <summary>
+        /// Las confirmaciones de cierre de un documento adjunto (cambios sin guardar, OnClosing).
+        /// </summary>
+        public bool PuedeCerrarDocumento()
+        {
+            CancelEventArgs e = new CancelEventArgs();
+            ConfirmarCierre(e);
+            return !e.Cancel;
+        }
+
+        /// <summary>
+        /// El documento adjunto ya se quitó de la ventana principal: el caso de uso queda cerrado.
+        /// </summary>
+        public void DocumentoCerrado()
+        {
+            quitarDelContenedor = null;
+            OnClosed(EventArgs.Empty);
+        }
+
+        internal void RaiseOpened()
+        {
+            if (Opened != null)
+                Opened(this, EventArgs.Empty);
+        }
+
+        void AlCargar()
+        {
+            TextBlock tituloContenido = ContentTitleElement as TextBlock;
+            if (tituloContenido != null && string.IsNullOrEmpty(tituloContenido.Text))
+                tituloContenido.Text = Titulo ?? Title;
+            UIElement vigilado = ModificationControlContainer as UIElement;
+            if (vigilado != null && IsModificationControlEnabled)
+            {
+                vigilado.AddHandler(TextBoxBase.TextChangedEvent, new RoutedEventHandler(ControlModificado));
+                vigilado.AddHandler(Selector.SelectionChangedEvent, new RoutedEventHandler(ControlModificado));
+                vigilado.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(ControlModificado));
+                vigilado.AddHandler(ToggleButton.UncheckedEvent, new RoutedEventHandler(ControlModificado));
+            }
+            if (AfterLoaded != null)
+                AfterLoaded(this, EventArgs.Empty);
+        }
+
+        void ControlModificado(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement origen = e.OriginalSource as FrameworkElement;
+            if (IsModificationControlEnabled && !IsReadOnly && origen != null && (origen.IsKeyboardFocusWithin || origen.IsMouseOver))
+                SetModified(origen);
+        }
+
+        public WaitCursorHelper WaitCursor()
+        {
+            return new WaitCursorHelper(this);
+        }
+        #endregion
+
+        #region Modification control
+        public virtual void SetModified(FrameworkElement sender)
+        {
+            if (IsModificationControlEnabled && !IsReadOnly)
+                IsModified = true;
+        }
+
+        public bool Save(bool closing, WaitCursorHelper wait)
+        {
+            if (!Validate(wait) || !DoSave(closing, wait))
+                return false;
+            IsModified = false;
+            return true;
+        }
+
+        protected virtual bool DoSave(bool closing, WaitCursorHelper wait)
+        {
+            return Validate(wait);
+        }
+
+        protected virtual bool DoCancel(WaitCursorHelper wait)
+        {
+            IsModified = false;
+            return true;
+        }
+
+        /// <summary>
+        /// Comprueba que el contenido no tenga errores de validación.
+        /// </summary>
+        protected virtual bool Validate(WaitCursorHelper wait)
+        {
+            DependencyObject raiz = ModificationControlContainer as DependencyObject ?? Content as DependencyObject;
+            return raiz == null || !TieneErrores(raiz);
+        }
+
+        static bool TieneErrores(DependencyObject elemento)
+        {
+            if (Validation.GetHasError(elemento))
+                return true;
+            foreach (object hijo in LogicalTreeHelper.GetChildren(elemento))
+            {
+                DependencyObject d = hijo as DependencyObject;
+                if (d != null && TieneErrores(d))
+                    return true;
+            }
+            return false;
+        }
+
+        protected virtual PromptSaveResult PromptSave(WaitCursorHelper wait)
+        {
+            switch (MessageHandler.ShowConfirmationMessageCancel(ContainerWindow, "¿Desea guardar los cambios?", wait, "Guardar", "No guardar", "Cancelar"))
+            {
+                case MessageConfirmationResult.Yes:
+                    return PromptSaveResult.SAVE;
+                case MessageConfirmationResult.No:
+                    return PromptSaveResult.DONT_SAVE;
+                default:
+                    return PromptSaveResult.Cancel;
+            }
+        }
+
+        /// <summary>
+        /// Escape cancela el caso de uso y lo cierra.
+        /// </summary>
+        protected virtual void OnEscape(WaitCursorHelper wait)
+        {
+            Close(wait);
+        }
+        #endregion
+
+        #region Loading & Closing
+        /// <summary>
+        /// Antes de abrirse: un caso de uso que no puede abrirse lo dice con e.SetCancelMotive.
+        /// </summary>
+        public virtual void OnLoading(CancelLoadingEventArgs e)
+        {
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (!e.Cancel && !cerrando)
+                ConfirmarCierre(e);
+        }
+
+        void ConfirmarCierre(CancelEventArgs e)
+        {
+            if (!AllowClose)
+            {
+                e.Cancel = true;
+                return;
+            }
+            cerrando = true;
+            try
+            {
+                using (WaitCursorHelper wait = WaitCursor())
+                {
+                    if (IsModified && ConfirmOnCancel && !IsReadOnly)
+                    {
+                        switch (PromptSave(wait))
+                        {
+                            case PromptSaveResult.SAVE:
+                                e.Cancel = !Save(true, wait);
+                                break;
+                            case PromptSaveResult.DONT_SAVE:
+                                e.Cancel = !DoCancel(wait);
+                                break;
+                            case PromptSaveResult.Cancel:
+                                e.Cancel = true;
+                                break;
+                        }
+                    }
+                    if (!e.Cancel)
+                        OnClosing(this, e, wait);
+                }
+            }
+            finally
+            {
+                cerrando = false;
+            }
+        }
+
+        protected virtual void OnClosing(object sender, CancelEventArgs e, WaitCursorHelper wait)
+        {
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            if (IsClosed)
+                return;
+            IsClosed = true;
+            using (WaitCursorHelper wait = WaitCursor())
+                OnClosed(this, e, wait);
+            if (DisposeContextOnClosed && _QueryHelper != null)
+                _QueryHelper.Dispose();
+        }
+
+        protected virtual void OnClosed(object sender, EventArgs e, WaitCursorHelper wait)
+        {
+        }
+        #endregion
+
+        #region Helpers
+        /// <summary>
+        /// Abre la ventana de selección de la entidad T y devuelve lo elegido (null si no se eligió nada).
+        /// </summary>
+        public EntitySelectionData SelectEntity<T>(WaitCursorHelper wait)
+        {
+            return App.SelectEntity<T>(ContainerWindow, wait);
+        }
+
+        public void RaisePropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public void RaisePropertyChanged<T>(T sender, System.Linq.Expressions.Expression<Func<T, object>> property)
+        {
+            RaisePropertyChanged(NombrePropiedad(property.Body));
+        }
+
+        static string NombrePropiedad(System.Linq.Expressions.Expression cuerpo)
+        {
+            System.Linq.Expressions.UnaryExpression conversion = cuerpo as System.Linq.Expressions.UnaryExpression;
+            if (conversion != null)
+                cuerpo = conversion.Operand;
+            System.Linq.Expressions.MemberExpression miembro = cuerpo as System.Linq.Expressions.MemberExpression;
+            return miembro == null ? null : miembro.Member.Name;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,154 @@
+using MileLio.Commons.UI.Interfaces;
+using MileLio.Commons.Utils;
+using System;
+
+namespace MileLio.Commons.UI.BaseWindows
+{
+    /// <summary>
+    /// Caso de uso que edita una entidad: Select&lt;T&gt;(id) la carga (id null: una nueva).
+    /// La ventana principal no abre dos ediciones de la misma entidad (SelectOpenedEntityEdit).
+    /// </summary>
+    public abstract class EntityEditForm : CasoUso
+    {
+        #region Constructors
+        protected EntityEditForm()
+        {
+        }
+
+        protected EntityEditForm(IIPointApp app)
+            : base(app)
+        {
+        }
+        #endregion
+
+        #region Properties
+        public Type EntityType { get; private set; }
+        public long? EntityID { get; private set; }
+        #endregion
+
+        #region Methods
+        public void Select<T>(long? id, WaitCursorHelper wait)
+        {
+            EntityType = typeof(T);
+            EntityID = id;
+            LoadEntity(id, wait);
+            IsModified = false;
+        }
+
+        /// <summary>
+        /// Carga la entidad id (o crea una nueva si id es null) y la muestra.
+        /// </summary>
+        protected abstract void LoadEntity(long? id, WaitCursorHelper wait);
+
+        /// <summary>
+        /// True si edita la misma entidad que otro formulario (ambas ya guardadas).
+        /// </summary>
+        public bool EditsSameEntity(EntityEditForm otro)
+        {
+            return otro != null && EntityID.HasValue && otro.EntityType == EntityType && otro.EntityID == EntityID;
+        }
+        #endregion
+    }
+}
+
+namespace MileLio.Commons.UI.BaseWindows
+{
+    using IPoint.Entities;
+    using System.Linq;
+    using System.Reflection;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Data;
+
+    /// <summary>
+    /// Formulario de edición de una entidad T en su forma más simple: una etiqueta y un editor por cada propiedad simple
+    /// de la entidad (texto, número, fecha, sí/no, enumerado), que se guarda con la fachada.
+    /// </summary>
+    public abstract class EntityEditForm<T> : EntityEditForm where T : Entity, new()
+    {
+        #region Constructors
+        protected EntityEditForm(IIPointApp app)
+            : base(app)
+        {
+        }
+        #endregion
+
+        #region Properties
+        public T Entidad { get; protected set; }
+        #endregion
+
+        #region Overrides
+        protected override void LoadEntity(long? id, WaitCursorHelper wait)
+        {
+            Entidad = id.HasValue ? Facade.GetObjectByID<T>(id.Value, _QueryHelper) : new T();
+            Content = CrearFormulario();
+        }
+
+        protected override bool DoSave(bool closing, WaitCursorHelper wait)
+        {
+            if (IsReadOnly || Entidad == null)
+                return true;
+            Facade.SaveObject(Entidad);
+            return true;
+        }
+        #endregion
+
+        #region Methods
+        FrameworkElement CrearFormulario()
+        {
+            var grilla = new Grid { Margin = new Thickness(10) };
+            grilla.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grilla.ColumnDefinitions.Add(new ColumnDefinition());
+            foreach (PropertyInfo propiedad in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite && p.Name != "ID" && EsSimple(p.PropertyType)))
+            {
+                grilla.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                var etiqueta = new TextBlock { Text = propiedad.Name, Margin = new Thickness(0, 3, 8, 3) };
+                FrameworkElement editor = CrearEditor(propiedad);
+                Grid.SetRow(etiqueta, grilla.RowDefinitions.Count - 1);
+                Grid.SetRow(editor, grilla.RowDefinitions.Count - 1);
+                Grid.SetColumn(editor, 1);
+                grilla.Children.Add(etiqueta);
+                grilla.Children.Add(editor);
+            }
+            return new ScrollViewer { Content = grilla, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        FrameworkElement CrearEditor(PropertyInfo propiedad)
+        {
+            Type tipo = Nullable.GetUnderlyingType(propiedad.PropertyType) ?? propiedad.PropertyType;
+            var enlace = new Binding(propiedad.Name) { Source = Entidad, Mode = IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay, ValidatesOnExceptions = true };
+            FrameworkElement editor;
+            if (tipo == typeof(bool))
+            {
+                editor = new CheckBox { IsEnabled = !IsReadOnly };
+                editor.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, enlace);
+            }
+            else if (tipo == typeof(DateTime))
+            {
+                editor = new DatePicker { IsEnabled = !IsReadOnly };
+                editor.SetBinding(DatePicker.SelectedDateProperty, enlace);
+            }
+            else if (tipo.IsEnum)
+            {
+                editor = new ComboBox { ItemsSource = Enum.GetValues(tipo), IsEnabled = !IsReadOnly };
+                editor.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, enlace);
+            }
+            else
+            {
+                editor = new TextBox { IsReadOnly = IsReadOnly };
+                editor.SetBinding(TextBox.TextProperty, enlace);
+            }
+            editor.Margin = new Thickness(0, 3, 0, 3);
+            editor.SourceUpdated += (s, e) => SetModified(editor);
+            enlace.NotifyOnSourceUpdated = true;
+            return editor;
+        }
+
+        static bool EsSimple(Type tipo)
+        {
+            tipo = Nullable.GetUnderlyingType(tipo) ?? tipo;
+            return tipo.IsPrimitive || tipo.IsEnum || tipo == typeof(string) || tipo == typeof(decimal) || tipo == typeof(DateTime);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,209 @@
+using DevExpress.Xpf.Grid;
+using IPoint.Entities;
+using MileLio.Commons.Interfaces;
+using MileLio.Commons.UI.Interfaces;
+using MileLio.Commons.Utils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MileLio.Commons.UI.BaseWindows
+{
+    /// <summary>
+    /// Ventana que lista entidades T (GetFilteredItems, de la BL) y devuelve la elegida (SelectedItem) o las elegidas
+    /// (SelectedItemsList). Su contenido incluye un EntitySelection, que la ventana encuentra al cargarse.
+    /// </summary>
+    public abstract class EntitySelectionWindow<T> : CasoUso, IEntitySelectionWindow
+    {
+        #region Class members
+        EntitySelection control;
+        #endregion
+
+        #region Constructors
+        protected EntitySelectionWindow()
+            : this(null, SelectionType.Single)
+        {
+        }
+
+        protected EntitySelectionWindow(IIPointApp app, SelectionType selectionType)
+            : base(app)
+        {
+            SelectionType = selectionType;
+            AllowEdit = true;
+            DoViewOnSelect = true;
+            IsModificationControlEnabled = false;
+            Items = new List<EntitySelectionData>();
+            SelectedItemsList = new List<EntitySelectionData>();
+            Loaded += (s, e) => EnlazarControl();
+        }
+        #endregion
+
+        #region Properties
+        public SelectionType SelectionType { get; protected set; }
+        public bool AllowEdit { get; set; }
+        public bool DoViewOnSelect { get; set; }
+        public bool ShowRemoveButton { get; set; }
+        public List<EntitySelectionData> Items { get; private set; }
+        public EntitySelectionData SelectedItem { get; protected set; }
+        public List<EntitySelectionData> SelectedItemsList { get; protected set; }
+
+        public bool EsSeleccion
+        {
+            get { return SelectionType != SelectionType.VIEW; }
+        }
+
+        public bool EsMultiple
+        {
+            get { return SelectionType == SelectionType.Multi; }
+        }
+
+        /// <summary>
+        /// El EntitySelection del contenido de la ventana.
+        /// </summary>
+        public EntitySelection EntitySelectionControl
+        {
+            get { return control ?? (control = Buscar(Content as DependencyObject)); }
+        }
+        #endregion
+
+        #region Abstract & virtual members
+        /// <summary>
+        /// Los datos que cumplen los filtros de la ventana.
+        /// </summary>
+        public abstract List<EntitySelectionData> GetFilteredItems(WaitCursorHelper wait);
+
+        /// <summary>
+        /// Los datos de la grilla para una entidad: por defecto, la fila ya cargada con su ID.
+        /// </summary>
+        public virtual EntitySelectionData CreateDataFromEntity(ISTEntity entity)
+        {
+            return Items.FirstOrDefault(x => x.ID == entity.ID);
+        }
+
+        public virtual bool GetHasValidationErrors()
+        {
+            return !Validate(null);
+        }
+
+        public virtual string MakeTitle()
+        {
+            return Titulo ?? typeof(T).Name;
+        }
+
+        public virtual void FocusedRowHandleChanged(object sender, FocusedRowHandleChangedEventArgs e)
+        {
+        }
+
+        public virtual void AfterFilterdItemsSet()
+        {
+        }
+
+        public virtual void ClearFilter()
+        {
+            Items.Clear();
+            RefreshGridData();
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Busca con los filtros actuales y muestra el resultado en la grilla.
+        /// </summary>
+        public void ExecuteSearch(WaitCursorHelper wait = null, bool calledFromSearchButton = true)
+        {
+            if (GetHasValidationErrors())
+            {
+                if (calledFromSearchButton)
+                    MessageHandler.ShowErrorMessage(ContainerWindow, "Hay filtros con errores.", wait);
+                return;
+            }
+            Items = GetFilteredItems(wait) ?? new List<EntitySelectionData>();
+            if (EntitySelectionControl != null)
+                EntitySelectionControl.ItemsSource = Items;
+            AfterFilterdItemsSet();
+        }
+
+        public void RefreshGridData()
+        {
+            if (EntitySelectionControl != null)
+            {
+                EntitySelectionControl.ItemsSource = null;
+                EntitySelectionControl.ItemsSource = Items;
+            }
+        }
+
+        /// <summary>
+        /// Toma la fila (o filas) elegidas y cierra la ventana con resultado positivo.
+        /// </summary>
+        public void SelectFocused()
+        {
+            SelectedItemsList = EntitySelectionControl.SelectedItems;
+            SelectedItem = EntitySelectionControl.FocusedItem ?? SelectedItemsList.FirstOrDefault();
+            if (SelectedItem == null)
+                return;
+            CasoResult = true;
+            Close(null);
+        }
+
+        public void ForceClose(WaitCursorHelper wait = null)
+        {
+            IsModified = false;
+            Close(wait);
+        }
+
+        void EnlazarControl()
+        {
+            EntitySelection sel = EntitySelectionControl;
+            if (sel == null || sel.Tag == this)
+                return;
+            sel.Tag = this;
+            if (string.IsNullOrEmpty(Titulo))
+                Titulo = MakeTitle();
+            sel.ShowSelectButton = EsSeleccion;
+            sel.Grid.SelectionMode = EsMultiple ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
+            sel.SearchClick += (s, e) => Buscar(true);
+            sel.SelectClick += (s, e) => { if (EsSeleccion) SelectFocused(); };
+            sel.CloseClick += (s, e) => Close(null);
+            sel.FocusedRowChanged += (s, e) =>
+            {
+                SelectedItem = sel.FocusedItem;
+                SelectedItemsList = sel.SelectedItems;
+                FocusedRowHandleChanged(sel, new FocusedRowHandleChangedEventArgs());
+            };
+        }
+
+        void Buscar(bool desdeBoton)
+        {
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                try
+                {
+                    ExecuteSearch(wait, desdeBoton);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, this, wait);
+                }
+            }
+        }
+
+        static EntitySelection Buscar(DependencyObject raiz)
+        {
+            if (raiz == null)
+                return null;
+            EntitySelection sel = raiz as EntitySelection;
+            if (sel != null)
+                return sel;
+            foreach (object hijo in LogicalTreeHelper.GetChildren(raiz))
+            {
+                sel = Buscar(hijo as DependencyObject);
+                if (sel != null)
+                    return sel;
+            }
+            return null;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,270 @@
+using DevExpress.Xpf.Editors;
+using MileLio.Commons.Utils;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace MileLio.Commons.UI.Controls
+{
+    /// <summary>
+    /// Un campo de MessageInputPopup: su nombre, su control y su valor actual.
+    /// </summary>
+    public class MessageInputField
+    {
+        internal Func<object> Leer;
+        internal Action<object> Escribir;
+
+        public string Name { get; internal set; }
+        public bool Required { get; internal set; }
+        public FrameworkElement Control { get; internal set; }
+        internal MaskType? MaskType { get; set; }
+        internal string Mask { get; set; }
+
+        public object Value
+        {
+            get { return Leer(); }
+        }
+    }
+
+    /// <summary>
+    /// Diálogo que pide al usuario unos datos (texto, fecha, sí/no, una opción de una lista, ...), cada uno con su
+    /// nombre; Aceptar sólo cierra si los requeridos están completos y los textos cumplen su máscara.
+    /// </summary>
+    public class MessageInputPopup : Window
+    {
+        #region Class members
+        readonly Grid campos = new Grid { Margin = new Thickness(0, 8, 0, 8) };
+        readonly TextBlock info = new TextBlock { TextWrapping = TextWrapping.Wrap, Visibility = Visibility.Collapsed };
+        #endregion
+
+        #region Constructors
+        public MessageInputPopup(string titulo, string mensaje = null, bool showCancelIcon = true, bool aceptarConEnter = true, bool hideCancelButton = false)
+        {
+            Fields = new List<MessageInputField>();
+            Title = titulo;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            MinWidth = 360;
+            if (!showCancelIcon && hideCancelButton)
+                WindowStyle = WindowStyle.None;
+            campos.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            campos.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star), MinWidth = 200 });
+
+            Button aceptar = new Button { Content = "Aceptar", MinWidth = 80, Margin = new Thickness(6, 0, 0, 0), IsDefault = aceptarConEnter };
+            aceptar.Click += (s, e) => { if (Validar()) DialogResult = true; };
+            Button cancelar = new Button { Content = "Cancelar", MinWidth = 80, Margin = new Thickness(6, 0, 0, 0), IsCancel = true, Visibility = hideCancelButton ? Visibility.Collapsed : Visibility.Visible };
+            StackPanel botones = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            botones.Children.Add(aceptar);
+            botones.Children.Add(cancelar);
+
+            StackPanel panel = new StackPanel { Margin = new Thickness(12) };
+            if (!string.IsNullOrEmpty(mensaje))
+                panel.Children.Add(new TextBlock { Text = mensaje, TextWrapping = TextWrapping.Wrap, MaxWidth = 500 });
+            panel.Children.Add(info);
+            panel.Children.Add(campos);
+            panel.Children.Add(botones);
+            Content = panel;
+        }
+        #endregion
+
+        #region Properties
+        public List<MessageInputField> Fields { get; private set; }
+        #endregion
+
+        #region Fields
+        public void AddTextField(string name, string caption = null, bool required = false, MaskType? maskType = null, string mask = null, object value = null, bool upperCase = false)
+        {
+            TextBox texto = new TextBox { Text = FormatearValor(value, maskType, mask), CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal };
+            MessageInputField campo = Agregar(name, caption, required, texto, () => LeerTexto(texto.Text, maskType, mask), v => texto.Text = FormatearValor(v, maskType, mask));
+            campo.MaskType = maskType;
+            campo.Mask = mask;
+        }
+
+        public void AddDescripcionField(string name, string caption = null, bool required = false, string value = null, int? maxLength = null, double? height = null, bool readOnly = false, string mask = null, string toolTip = null, bool upperCase = false)
+        {
+            TextBox texto = new TextBox { Text = value ?? string.Empty, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = height ?? 80, IsReadOnly = readOnly, ToolTip = toolTip, MaxLength = maxLength ?? 0, CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal };
+            Agregar(name, caption, required, texto, () => string.IsNullOrWhiteSpace(texto.Text) ? null : texto.Text, v => texto.Text = v == null ? string.Empty : v.ToString());
+        }
+
+        public void AddDateField(string name, string caption = null, bool required = false, string format = null, DateTime? value = null)
+        {
+            DatePicker fecha = new DatePicker { SelectedDate = value };
+            Agregar(name, caption, required, fecha, () => fecha.SelectedDate, v => fecha.SelectedDate = v as DateTime?);
+        }
+
+        public void AddBoolField(string name, string caption = null, bool value = false, bool readOnly = false)
+        {
+            CheckBox check = new CheckBox { IsChecked = value, IsEnabled = !readOnly, VerticalAlignment = VerticalAlignment.Center };
+            Agregar(name, caption, false, check, () => check.IsChecked == true, v => check.IsChecked = v is bool && (bool)v);
+        }
+
+        public void AddComboField(string name, string caption, bool required, IEnumerable items, string displayMember = null, object selected = null, bool editable = false, string toolTip = null, EditValueChangedEventHandler valueChanged = null)
+        {
+            LookUpEditExtended combo = new LookUpEditExtended { ItemsSource = items, DisplayMember = displayMember, IsEditable = editable, ToolTip = toolTip, Required = required };
+            combo.EditValue = selected;
+            if (valueChanged != null)
+                combo.EditValueChanged += valueChanged;
+            Agregar(name, caption, required, combo, () => combo.EditValue, v => combo.EditValue = v);
+        }
+
+        public void AddCustomField(string name, string caption, bool required, FrameworkElement control)
+        {
+            Agregar(name, caption, required, control, () => LeerControl(control), v => { ContentControl c = control as ContentControl; if (c != null) c.Content = v; });
+        }
+
+        public void AddLabel(string name, string caption, object value)
+        {
+            TextBlock texto = new TextBlock { Text = value == null ? string.Empty : value.ToString(), TextWrapping = TextWrapping.Wrap, MaxWidth = 400, VerticalAlignment = VerticalAlignment.Center };
+            Agregar(name, caption, false, texto, () => texto.Text, v => texto.Text = v == null ? string.Empty : v.ToString());
+        }
+
+        MessageInputField Agregar(string name, string caption, bool required, FrameworkElement control, Func<object> leer, Action<object> escribir)
+        {
+            int fila = campos.RowDefinitions.Count;
+            campos.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            TextBlock etiqueta = new TextBlock { Text = (caption ?? name) + (required ? " *" : string.Empty), Margin = new Thickness(0, 4, 8, 4), VerticalAlignment = VerticalAlignment.Center };
+            control.Margin = new Thickness(0, 4, 0, 4);
+            Grid.SetRow(etiqueta, fila);
+            Grid.SetRow(control, fila);
+            Grid.SetColumn(control, 1);
+            campos.Children.Add(etiqueta);
+            campos.Children.Add(control);
+            MessageInputField campo = new MessageInputField { Name = name, Required = required, Control = control, Leer = leer, Escribir = escribir };
+            Fields.Add(campo);
+            return campo;
+        }
+        #endregion
+
+        #region Methods
+        public object GetFieldValue(string name)
+        {
+            MessageInputField campo = Campo(name);
+            return campo == null ? null : campo.Value;
+        }
+
+        public void SetValor(string name, object value)
+        {
+            MessageInputField campo = Campo(name);
+            if (campo != null)
+                campo.Escribir(value);
+        }
+
+        public void SetFieldReadOnly(string name, bool readOnly)
+        {
+            MessageInputField campo = Campo(name);
+            if (campo == null)
+                return;
+            TextBox texto = campo.Control as TextBox;
+            if (texto != null)
+                texto.IsReadOnly = readOnly;
+            else
+                campo.Control.IsEnabled = !readOnly;
+        }
+
+        public void SetInfo(string texto, double fontSize)
+        {
+            info.Text = texto;
+            info.FontSize = fontSize;
+            info.Visibility = string.IsNullOrEmpty(texto) ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        public bool? ShowWindowDialog(WaitCursorHelper wait = null)
+        {
+            return WindowExtensions.ShowWindowDialog(this, wait);
+        }
+
+        MessageInputField Campo(string name)
+        {
+            return Fields.FirstOrDefault(x => x.Name == name);
+        }
+
+        bool Validar()
+        {
+            foreach (MessageInputField campo in Fields)
+            {
+                TextBox texto = campo.Control as TextBox;
+                bool vacio = campo.Value == null || (campo.Value is string && string.IsNullOrWhiteSpace((string)campo.Value));
+                string error = null;
+                if (campo.Required && vacio)
+                    error = "Debe completar " + campo.Name + ".";
+                else if (texto != null && !vacio && campo.MaskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(campo.Mask) && !Regex.IsMatch(texto.Text, "^(" + campo.Mask + ")$"))
+                    error = "El valor de " + campo.Name + " no es válido.";
+                else if (texto != null && !vacio && EsNumerica(campo.MaskType) && LeerTexto(texto.Text, campo.MaskType, campo.Mask) is string)
+                    error = "El valor de " + campo.Name + " debe ser un número.";
+                if (error != null)
+                {
+                    MessageHandler.ShowErrorMessage(this, error);
+                    campo.Control.Focus();
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        static bool EsNumerica(MaskType? tipo)
+        {
+            return tipo == DevExpress.Xpf.Editors.MaskType.Numeric || tipo == DevExpress.Xpf.Editors.MaskType.LongInt;
+        }
+
+        /// <summary>
+        /// El valor de un texto según su máscara: número (decimal o long) si es numérica, el texto si no.
+        /// </summary>
+        static object LeerTexto(string texto, MaskType? tipo, string mask)
+        {
+            if (string.IsNullOrWhiteSpace(texto))
+                return null;
+            if (tipo == DevExpress.Xpf.Editors.MaskType.LongInt)
+            {
+                long entero;
+                return long.TryParse(texto.Trim(), NumberStyles.Integer, CultureInfo.CurrentCulture, out entero) ? (object)entero : texto;
+            }
+            if (tipo == DevExpress.Xpf.Editors.MaskType.Numeric)
+            {
+                decimal numero;
+                return decimal.TryParse(texto.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, CultureInfo.CurrentCulture, out numero) ? (object)numero : texto;
+            }
+            return texto;
+        }
+
+        static string FormatearValor(object valor, MaskType? tipo, string mask)
+        {
+            if (valor == null)
+                return string.Empty;
+            IFormattable f = valor as IFormattable;
+            if (f != null && EsNumerica(tipo) && !string.IsNullOrEmpty(mask))
+            {
+                try { return f.ToString(mask.TrimEnd(';'), CultureInfo.CurrentCulture); }
+                catch (FormatException) { }
+            }
+            return valor.ToString();
+        }
+
+        static object LeerControl(FrameworkElement control)
+        {
+            Selector selector = FindSelector(control);
+            return selector != null ? selector.SelectedItem : (control is ContentControl ? ((ContentControl)control).Content : null);
+        }
+
+        static Selector FindSelector(DependencyObject d)
+        {
+            if (d is Selector)
+                return (Selector)d;
+            foreach (object hijo in LogicalTreeHelper.GetChildren(d))
+            {
+                DependencyObject h = hijo as DependencyObject;
+                Selector s = h == null ? null : FindSelector(h);
+                if (s != null)
+                    return s;
+            }
+            return null;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using MileLio.Commons.Interfaces;
+
+namespace IPoint.Entities.PresentationModelDefinitions
+{
+    /// <summary>Lo que la grilla de facturación muestra y edita de una fila: una línea o un grupo de líneas iguales.</summary>
+    public interface IFacturaLineaUI
+    {
+        SKUEmpresa SKUEmpresa { get; }
+        Producto Producto { get; }
+        string TextoLinea { get; }
+        double Cantidad { get; set; }
+        decimal PrecioUnitario { get; set; }
+        decimal PrecioUnitarioImpuestoInc { get; set; }
+        decimal PrecioUnitarioListaImpuestoInc { get; }
+        decimal PrecioOriginalTemp { get; }
+        bool PrecioManual { get; set; }
+        bool CambiarPrecio { get; }
+        decimal Descuento { get; set; }
+        decimal DescuentoAutorizado { get; set; }
+        decimal DescuentoPromoReglas { get; set; }
+        Imagen ImagenPrincipal { get; }
+        List<Autorizacion> AutorizacionesPendientes { get; }
+    }
+
+    /// <summary>Lote de un artículo y la cantidad que se toma de él.</summary>
+    public class LoteCantidad
+    {
+        public string Lote { get; set; }
+        public double Cantidad { get; set; }
+    }
+
+    /// <summary>Línea de una factura.</summary>
+    public class FacturaLinea : Entity, IFacturaLineaUI, IFacturaLinea
+    {
+        public FacturaLinea()
+        {
+            PromocionesAplicadas = new List<PromocionAplicada>();
+            AutorizacionesPendientes = new List<Autorizacion>();
+        }
+
+        public Factura Factura { get; set; }
+        public int Index { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public string CodigoSKU { get; set; }
+        public string CodigoEscaneado { get; set; }
+        public string TextoLinea { get; set; }
+        public string TextoLote { get; set; }
+        public string Comentario { get; set; }
+        public double Cantidad { get; set; }
+        public long? IDUnidadVenta { get; set; }
+        public string UnidadVenta { get; set; }
+        public decimal PrecioUnitario { get; set; }
+        public decimal PrecioUnitarioImpuestoInc { get; set; }
+        public decimal PrecioUnitarioLista { get; set; }
+        public decimal PrecioUnitarioListaImpuestoInc { get; set; }
+        public bool PrecioManual { get; set; }
+        public decimal Descuento { get; set; }
+        public decimal DescuentoAutorizado { get; set; }
+        public decimal DescuentoPromoReglas { get; set; }
+        public decimal Impuesto { get; set; }
+        public decimal PrecioLinea { get; set; }
+        public decimal PrecioLineaImpuestoInc { get; set; }
+        public decimal FactorPuntos { get; set; }
+        public bool EsSaldo { get; set; }
+        /// <summary>True si el usuario separó la línea de las iguales.</summary>
+        public bool ManuallySplitted { get; set; }
+        /// <summary>Factura de venta de la que viene la línea (en las devoluciones).</summary>
+        public long? IDFacturaOrigenVenta { get; set; }
+        public string MonedaSimbolo { get; set; }
+        /// <summary>Propiedades del producto (talle, color ...), separadas por '-'.</summary>
+        public string ProductoPropiedades { get; set; }
+
+        #region No se guardan
+        public double StockActual { get; set; }
+        public decimal PrecioOriginalTemp { get; set; }
+        public Imagen ImagenPrincipal { get; set; }
+        public List<PromocionAplicada> PromocionesAplicadas { get; set; }
+        public List<Autorizacion> AutorizacionesPendientes { get; set; }
+        public bool IsTracking { get; set; }
+        #endregion
+
+        public long IDSKUEmpresa
+        {
+            get { return Referencias.IDDe(SKUEmpresa) ?? 0; }
+            set { SKUEmpresa = Referencias.PorID(SKUEmpresa, value == 0 ? (long?)null : value); }
+        }
+
+        public Producto Producto
+        {
+            get { return SKUEmpresa == null || SKUEmpresa.ProductoEmpresa == null ? null : SKUEmpresa.ProductoEmpresa.Producto; }
+        }
+
+        /// <summary>True si el precio unitario es distinto del de lista.</summary>
+        public bool CambiarPrecio
+        {
+            get { return PrecioUnitario != PrecioOriginalTemp; }
+        }
+
+        public int CantLineasInternas
+        {
+            get { return 1; }
+        }
+
+        public bool IsVale
+        {
+            get { return false; }
+        }
+
+        /// <summary>Los lotes del texto "lote:cantidad;lote:cantidad".</summary>
+        public static List<LoteCantidad> GetTextoLoteAsList(string textoLote)
+        {
+            var lista = new List<LoteCantidad>();
+            if (string.IsNullOrWhiteSpace(textoLote))
+                return lista;
+            foreach (string parte in textoLote.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int dosPuntos = parte.LastIndexOf(':');
+                double cantidad;
+                if (dosPuntos < 0 || !double.TryParse(parte.Substring(dosPuntos + 1), NumberStyles.Any, CultureInfo.InvariantCulture, out cantidad))
+                    lista.Add(new LoteCantidad { Lote = parte.Trim(), Cantidad = 1 });
+                else
+                    lista.Add(new LoteCantidad { Lote = parte.Substring(0, dosPuntos).Trim(), Cantidad = cantidad });
+            }
+            return lista;
+        }
+
+        public void SetTextoLoteFromList(List<LoteCantidad> lotes)
+        {
+            TextoLote = lotes == null ? null : string.Join(";", lotes.Where(x => x.Cantidad != 0).Select(x => x.Lote + ":" + x.Cantidad.ToString(CultureInfo.InvariantCulture)));
+        }
+    }
+
+    /// <summary>Grupo de líneas iguales de una factura, como una fila de la grilla.</summary>
+    public class FacturaLineaGroup : IFacturaLineaUI
+    {
+        public FacturaLineaGroup(List<FacturaLinea> lineas)
+        {
+            LineasInternas = lineas;
+        }
+
+        public List<FacturaLinea> LineasInternas { get; private set; }
+
+        FacturaLinea Primera
+        {
+            get { return LineasInternas.First(); }
+        }
+
+        public int CantLineasInternas
+        {
+            get { return LineasInternas.Count; }
+        }
+
+        public SKUEmpresa SKUEmpresa { get { return Primera.SKUEmpresa; } }
+        public Producto Producto { get { return Primera.Producto; } }
+        public string TextoLinea { get { return Primera.TextoLinea; } }
+        public Imagen ImagenPrincipal { get { return Primera.ImagenPrincipal; } }
+        public decimal PrecioUnitarioListaImpuestoInc { get { return Primera.PrecioUnitarioListaImpuestoInc; } }
+        public decimal PrecioOriginalTemp { get { return Primera.PrecioOriginalTemp; } }
+        public bool CambiarPrecio { get { return LineasInternas.Any(x => x.CambiarPrecio); } }
+        public List<Autorizacion> AutorizacionesPendientes { get { return Primera.AutorizacionesPendientes; } }
+
+        public double Cantidad
+        {
+            get { return LineasInternas.Sum(x => x.Cantidad); }
+            set { }
+        }
+
+        public decimal PrecioUnitario
+        {
+            get { return Primera.PrecioUnitario; }
+            set { LineasInternas.ForEach(x => x.PrecioUnitario = value); }
+        }
+
+        public decimal PrecioUnitarioImpuestoInc
+        {
+            get { return Primera.PrecioUnitarioImpuestoInc; }
+            set { LineasInternas.ForEach(x => x.PrecioUnitarioImpuestoInc = value); }
+        }
+
+        public bool PrecioManual
+        {
+            get { return Primera.PrecioManual; }
+            set { LineasInternas.ForEach(x => x.PrecioManual = value); }
+        }
+
+        public decimal Descuento
+        {
+            get { return Primera.Descuento; }
+            set { LineasInternas.ForEach(x => x.Descuento = value); }
+        }
+
+        public decimal DescuentoAutorizado
+        {
+            get { return Primera.DescuentoAutorizado; }
+            set { LineasInternas.ForEach(x => x.DescuentoAutorizado = value); }
+        }
+
+        public decimal DescuentoPromoReglas
+        {
+            get { return Primera.DescuentoPromoReglas; }
+            set { LineasInternas.ForEach(x => x.DescuentoPromoReglas = value); }
+        }
+
+        /// <summary>Agrupa las líneas del mismo SKU, precio, descuento y origen, en el orden de las líneas.</summary>
+        public static List<FacturaLineaGroup> AgruparLineas(List<FacturaLinea> lineas)
+        {
+            return (lineas ?? new List<FacturaLinea>())
+                .OrderBy(x => x.Index)
+                .GroupBy(x => new { x.IDSKUEmpresa, x.PrecioUnitario, x.Descuento, x.DescuentoPromoReglas, x.IDFacturaOrigenVenta, x.ManuallySplitted, Signo = Math.Sign(x.Cantidad), Separada = x.ManuallySplitted ? x.Index : -1 })
+                .Select(g => new FacturaLineaGroup(g.ToList()))
+                .ToList();
+        }
+    }
+}

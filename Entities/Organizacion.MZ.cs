@@ -1,0 +1,154 @@
+using System;
+using System.Globalization;
+using MileLio.Commons.Interfaces;
+
+namespace IPoint.Entities
+{
+    public class TipoEmpleado : DescriptionableEntity
+    {
+        public bool PuedeSerVendedorFactura { get; set; }
+    }
+
+    /// <summary>Empleado asignado a la sucursal con un tipo de empleado fijo.</summary>
+    public class SucursalEmpleadosFijos : Entity
+    {
+        public Sucursal Sucursal { get; set; }
+        public Empleado Empleado { get; set; }
+        public TipoEmpleado TipoEmpleado { get; set; }
+    }
+
+    /// <summary>Excepción: el empleado trabaja en la sucursal con otro tipo de empleado durante una vigencia.</summary>
+    public class SucursalEmpleadosVar : Entity
+    {
+        public Sucursal Sucursal { get; set; }
+        public Empleado Empleado { get; set; }
+        public TipoEmpleado TipoEmpleado { get; set; }
+        public DateTime VigenciaDesde { get; set; }
+        public DateTime? VigenciaHasta { get; set; }
+        public string Comentarios { get; set; }
+    }
+
+    /// <summary>Rol de seguridad (p. ej. los roles que pueden autorizar un tipo de documento).</summary>
+    public class Rol : DescriptionableEntity
+    {
+    }
+
+    /// <summary>Fila de la búsqueda de usuarios.</summary>
+    public class UsuarioSelectionData : EntitySelectionData
+    {
+        public int IDUsuario { get; set; }
+        public string NombreUsuario { get; set; }
+    }
+
+    /// <summary>Definición de un parámetro del sistema (código de ParametrosCodes).</summary>
+    public class Parametro : Entity
+    {
+        public string Codigo { get; set; }
+        public string Nombre { get; set; }
+    }
+
+    /// <summary>Valor de una lista de valores (LOV) de un parámetro.</summary>
+    public class ParametroValor : Entity
+    {
+        public Parametro Parametro { get; set; }
+        public string Codigo { get; set; }
+        public string Valor { get; set; }
+    }
+
+    /// <summary>
+    /// Valor de un parámetro en un ámbito: la empresa (Sucursal y POS null), una sucursal o un POS.
+    /// Los parámetros simples guardan su valor en ValorPrimitivo; los de lista, en Valor.
+    /// </summary>
+    public class ParametroInst : Entity
+    {
+        public Parametro Parametro { get; set; }
+        public Sucursal Sucursal { get; set; }
+        public POS POS { get; set; }
+        public string ValorPrimitivo { get; set; }
+        public ParametroValor Valor { get; set; }
+
+        public string GetString()
+        {
+            return ValorPrimitivo;
+        }
+
+        public int GetInt()
+        {
+            return string.IsNullOrWhiteSpace(ValorPrimitivo) ? 0 : int.Parse(ValorPrimitivo.Trim(), CultureInfo.InvariantCulture);
+        }
+
+        public bool GetBoolean()
+        {
+            if (string.IsNullOrWhiteSpace(ValorPrimitivo))
+                return false;
+            string valor = ValorPrimitivo.Trim().ToUpperInvariant();
+            return valor == "1" || valor == "TRUE" || valor == "S" || valor == "SI" || valor == "SÍ" || valor == "Y" || valor == "YES";
+        }
+
+        public ParametroValor GetLOV()
+        {
+            return Valor;
+        }
+
+        /// <summary>El ID de la entidad que el parámetro nombra (null si no tiene valor).</summary>
+        public long? GetIDEntidad()
+        {
+            return string.IsNullOrWhiteSpace(ValorPrimitivo) ? (long?)null : long.Parse(ValorPrimitivo.Trim(), CultureInfo.InvariantCulture);
+        }
+    }
+
+    /// <summary>Variable de negocio (p. ej. de las reglas de comisiones) con su valor.</summary>
+    public class VariableNegocio : Entity
+    {
+        public string Codigo { get; set; }
+        public string Nombre { get; set; }
+        public string Valor { get; set; }
+    }
+
+    /// <summary>Configuración del correo saliente (se arma con los parámetros MAIL_CONFIG_*).</summary>
+    public class MailConfig
+    {
+        public const string IPointNotificationsAddress = "notificaciones@ralbefen.example";
+        public const string IPointNotificationsServer = "smtp.ralbefen.example";
+
+        public string Address { get; set; }
+        public string FromDisplayName { get; set; }
+        public string Password { get; set; }
+        public string SMTPServer { get; set; }
+        public int SMTPPort { get; set; }
+        public bool SSL { get; set; }
+
+        /// <summary>Lanza una excepción si a la configuración le falta un dato para enviar correo.</summary>
+        public void ValidateConfig()
+        {
+            if (string.IsNullOrWhiteSpace(Address))
+                throw new InvalidOperationException("Falta la dirección de correo del remitente.");
+            if (string.IsNullOrWhiteSpace(SMTPServer))
+                throw new InvalidOperationException("Falta el servidor SMTP.");
+            if (SMTPPort <= 0 || SMTPPort > 65535)
+                throw new InvalidOperationException("El puerto SMTP no es válido.");
+        }
+
+        /// <summary>La configuración del servidor de notificaciones del producto, para cuando la propia falla.</summary>
+        public static MailConfig CreateIPointNotificationsConfig()
+        {
+            return new MailConfig
+            {
+                Address = IPointNotificationsAddress,
+                FromDisplayName = "I-POINT Notificaciones",
+                SMTPServer = IPointNotificationsServer,
+                SMTPPort = 587,
+                SSL = true
+            };
+        }
+    }
+
+    /// <summary>Fila de la bandeja de notificaciones.</summary>
+    public class NotificacionSelectionData : EntitySelectionData
+    {
+        public DateTime Fecha { get; set; }
+        public string Asunto { get; set; }
+        public string Mensaje { get; set; }
+        public bool Leida { get; set; }
+    }
+}
