@@ -11,3 +11,21 @@ INSERT INTO PermisoFuncionUsuario (UsuarioID, CodigoFuncion) VALUES
     (1, 'MODIFICAR_COBRANZA'),
     (1, 'ANULAR_DOCUMENTO'),
     (1, 'COMPENSAR_MEDIOS_PAGO');
+
+-- [Facturacion: productos, precios, monedas, tipos de documento, medios de pago, impuestos, stock]
+
+-- [Cobranza: planes, promociones, tarjetas]
+
+-- [Vales]
+
+-- [Busqueda de facturas y documentos]
+
+-- [Caja]
+
+-- [Recibos, clientes y compras]
+
+-- [Productos, stock y personal]
+
+-- [Pantallas del framework]
+
+-- [Ventana principal, parametros, menu, gadgets]
