@@ -17,6 +17,8 @@ namespace IPoint.Entities
         /// <summary>Caja a la que se remesan los valores de ésta; null si no remesa.</summary>
         public Caja CajaADondeRemesa { get; set; }
 
+        public long IDCaja { get { return ID; } set { ID = value; } }
+
         public long? IDCajaRemesa
         {
             get { return Referencias.IDDe(CajaADondeRemesa); }
@@ -61,6 +63,33 @@ namespace IPoint.Entities
         public string Comentarios { get; set; }
         /// <summary>Total de ventas en moneda local desde la apertura (en los cierres).</summary>
         public decimal? TotalVentasML { get; set; }
+        public Usuario Usuario { get; set; }
+        /// <summary>True cuando un supervisor revisó las diferencias del arqueo.</summary>
+        public bool Auditado { get; set; }
+        /// <summary>Entrega de la caja cerrada (en los cierres): fecha (null: sin entregar), comentarios y quién la entregó.</summary>
+        public DateTime? FechaEntrega { get; set; }
+        public string ComentariosEntrega { get; set; }
+        public Usuario UsuarioEntrega { get; set; }
+        /// <summary>Los valores contados (los carga el BL).</summary>
+        public List<ArqueoValorCaja> Valores { get; set; }
+    }
+
+    /// <summary>Un valor de un arqueo guardado: el monto teórico de la caja y el contado.</summary>
+    public class ArqueoValorCaja : Entity
+    {
+        public ArqueoCaja ArqueoCaja { get; set; }
+        public TipoValorArqueo TipoValorArqueo { get; set; }
+        public TipoMedioPago TipoMedioPago { get; set; }
+        public Moneda Moneda { get; set; }
+        public PlanPagos PlanPagos { get; set; }
+        public string Nombre { get; set; }
+        public decimal MontoTeorico { get; set; }
+        public decimal MontoReal { get; set; }
+
+        public decimal Diferencia
+        {
+            get { return MontoReal - MontoTeorico; }
+        }
     }
 
     /// <summary>Arqueo en curso: los valores teóricos de la caja y los contados.</summary>

@@ -11,6 +11,10 @@ namespace IPoint.Entities
         public bool RequiereDescripcion { get; set; }
         /// <summary>Rol que debe autorizar el movimiento (null: no requiere autorización).</summary>
         public Rol RolAutoriza { get; set; }
+        /// <summary>Movimiento de depósito (de valores depositables).</summary>
+        public bool EsDeposito { get; set; }
+        /// <summary>Se puede registrar a mano (ventana de movimientos de caja).</summary>
+        public bool HabilitadoMovimientoManual { get; set; }
     }
 
     /// <summary>Movimiento de dinero en una caja.</summary>
@@ -30,6 +34,12 @@ namespace IPoint.Entities
         public string BatchID { get; set; }
         public bool Manual { get; set; }
         public bool Extornado { get; set; }
+        /// <summary>El pago de una venta que registra el movimiento (los pagos entran en la caja sólo por sus movimientos).</summary>
+        public FacturaMedioPago FacturaMedioPago { get; set; }
+        /// <summary>ID del documento (factura, recibo, factura de compra) que originó el movimiento.</summary>
+        public long? IDDocumento { get; set; }
+        /// <summary>Arqueo cuya diferencia registra el movimiento (DIF_CAJA).</summary>
+        public ArqueoCaja ArqueoCaja { get; set; }
 
         public long? IDMoneda { get { return Referencias.IDDe(Moneda); } }
         public long? IDTipoMedioPago { get { return Referencias.IDDe(TipoMedioPago); } }
@@ -39,6 +49,13 @@ namespace IPoint.Entities
         {
             get { return TipoMovimientoCaja != null && TipoMovimientoCaja.Signo == Signo.Egreso ? -Monto : Monto; }
         }
+    }
+
+    /// <summary>Un cheque recibido (el pago de una venta) que sale de la caja con un movimiento (depósito o compensación).</summary>
+    public class MovimientoCajaCheque : Entity
+    {
+        public MovimientoCaja MovimientoCaja { get; set; }
+        public FacturaMedioPago FacturaMedioPago { get; set; }
     }
 
     /// <summary>Fila de la vista de movimientos de caja (VW_Movimientos_Caja).</summary>
@@ -62,6 +79,8 @@ namespace IPoint.Entities
         public bool Extornado { get; set; }
         /// <summary>En las filas de apertura y cierre que agrega la consulta: el tipo de arqueo.</summary>
         public TipoArqueo? TipoArqueo { get; set; }
+        /// <summary>Fondo alternado de los lotes de movimientos (BatchID) en la grilla.</summary>
+        public bool BatchIDBackgroundEven { get; set; }
     }
 
     /// <summary>Cantidad de billetes de una denominación (ayuda de arqueo).</summary>

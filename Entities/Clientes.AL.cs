@@ -15,15 +15,28 @@ namespace IPoint.Entities
         /// <summary>Nombre de la empresa del cliente, como se factura.</summary>
         public string EmpresaCliente { get; set; }
         public Direccion Direccion { get; set; }
+        /// <summary>Condiciones acordadas con el cliente que se muestran al facturarle.</summary>
+        public string CondicionesFacturacion { get; set; }
+
+        /// <summary>Su dirección de entrega: la del cliente, o la primera que tenga.</summary>
+        public virtual Direccion GetDireccion()
+        {
+            return Direccion;
+        }
 
         /// <summary>Categoría que da al cliente su descuento y su lista de precios (la de los clientes retail).</summary>
-        public virtual CategoriaCliente CategoriaClienteReal
+        public virtual CategoriaClienteRetail CategoriaClienteReal
         {
             get { return null; }
         }
 
+        public long? IDCategoriaCliente
+        {
+            get { return CategoriaClienteReal == null ? (long?)null : CategoriaClienteReal.ID; }
+        }
+
         /// <summary>Descuento de la categoría del cliente (lo calcula el BL al facturar; no se guarda).</summary>
-        public decimal? CategoriaClienteRetailDescuento { get; set; }
+        public double? CategoriaClienteRetailDescuento { get; set; }
         /// <summary>Lista de precios de la categoría del cliente (la asigna el BL al facturar; no se guarda).</summary>
         public ListaPrecio CategoriaClienteRetailListaPrecios { get; set; }
 
@@ -31,6 +44,15 @@ namespace IPoint.Entities
         {
             get { return ID; }
             set { ID = value; }
+        }
+
+        /// <summary>Propiedades del cliente en sistemas externos (las carga LoadClienteSistemasExternosProperties).</summary>
+        public List<ClientePropiedadExterna> PropiedadesExternas { get; set; }
+
+        /// <summary>Olvida las propiedades externas cargadas (se vuelven a leer con LoadClienteSistemasExternosProperties).</summary>
+        public void ClearPropiedadesExternas()
+        {
+            PropiedadesExternas = null;
         }
 
         public virtual string FullNombre
@@ -44,10 +66,23 @@ namespace IPoint.Entities
         }
     }
 
+    /// <summary>Los estados de avisos del cliente con nombre propio en la facturación.</summary>
+    public static class ClienteEstadoAvisos
+    {
+        /// <summary>Sin avisos (el cliente está al día).</summary>
+        public const EstadoAvisosClienteEmpresa None = EstadoAvisosClienteEmpresa.Ok;
+        /// <summary>No hay avisos que mostrar (el mismo estado, como lo nombran los recibos).</summary>
+        public const EstadoAvisosClienteEmpresa NoVisualizarAvisos = EstadoAvisosClienteEmpresa.Ok;
+    }
+
     /// <summary>Categoría de clientes retail: su crédito máximo.</summary>
-    public class CategoriaCliente : DescriptionableEntity
+    public class CategoriaClienteRetail : DescriptionableEntity
     {
         public decimal? CreditoMaximo { get; set; }
+        /// <summary>Descuento (%) que se hace en las facturas a los clientes de la categoría.</summary>
+        public double Descuento { get; set; }
+        /// <summary>Lista de precios de los clientes de la categoría (null: la de la sucursal).</summary>
+        public ListaPrecio ListaPrecios { get; set; }
     }
 
     public class ClienteRetail : Cliente
@@ -61,7 +96,7 @@ namespace IPoint.Entities
         public string Apellido { get; set; }
         public TipoDocumentoIdentidad TipoDocIdentidad { get; set; }
         public string DocumentoIdentidad { get; set; }
-        public CategoriaCliente CategoriaCliente { get; set; }
+        public CategoriaClienteRetail CategoriaCliente { get; set; }
 
         /// <summary>Direcciones de entrega del cliente (las carga el BL).</summary>
         public List<Direccion> Direcciones { get; set; }
@@ -71,14 +106,24 @@ namespace IPoint.Entities
             get { return ((Nombre ?? string.Empty) + " " + (Apellido ?? string.Empty)).Trim(); }
         }
 
+        public string NombreCompleto
+        {
+            get { return NombreApellido; }
+        }
+
         public override string FullNombre
         {
             get { return NombreApellido; }
         }
 
-        public override CategoriaCliente CategoriaClienteReal
+        public override CategoriaClienteRetail CategoriaClienteReal
         {
             get { return CategoriaCliente; }
+        }
+
+        public override Direccion GetDireccion()
+        {
+            return Direccion ?? (Direcciones == null ? null : Direcciones.FirstOrDefault());
         }
 
         /// <summary>Tarjetas de fidelización del cliente (las carga el BL).</summary>
@@ -89,11 +134,6 @@ namespace IPoint.Entities
     public class ClienteFinalRetail : ClienteRetail
     {
         public DateTime? FechaNacimiento { get; set; }
-
-        /// <summary>
-        /// Propiedades del cliente en sistemas externos, "SISTEMA.propiedad=valor" separadas por ';'.
-        /// </summary>
-        public string PropiedadesExternas { get; set; }
 
         /// <summary>Días hasta el próximo cumpleaños (negativo si fue en la última semana); null sin fecha de nacimiento.</summary>
         public int? DiasParaCumpleanos
@@ -112,32 +152,28 @@ namespace IPoint.Entities
             }
         }
 
-        /// <summary>True si el cliente tiene alguna propiedad del sistema externo dado.</summary>
+        /// <summary>True si el cliente autorizó alguna propiedad del sistema externo dado (las carga LoadClienteSistemasExternosProperties).</summary>
         public bool ConectadoSistema(string sistema)
         {
-            return PropiedadesDe(sistema).Any();
+            return (PropiedadesExternas ?? new List<ClientePropiedadExterna>()).Any(x => x.Autorizado && string.Equals(x.Sistema, sistema, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>El valor de la propiedad del cliente en el sistema externo; null si no la tiene.</summary>
-        public string ValorPropiedadExterna(string sistema, string propiedad)
+        /// <summary>La propiedad del cliente en el sistema externo; null si no la tiene.</summary>
+        public ClientePropiedadExterna ValorPropiedadExterna(string sistema, string propiedad)
         {
-            return PropiedadesDe(sistema).Where(x => string.Equals(x.Key, propiedad, StringComparison.OrdinalIgnoreCase)).Select(x => x.Value).FirstOrDefault();
+            return (PropiedadesExternas ?? new List<ClientePropiedadExterna>()).FirstOrDefault(x => string.Equals(x.Sistema, sistema, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(x.Propiedad, propiedad, StringComparison.OrdinalIgnoreCase));
         }
+    }
 
-        IEnumerable<KeyValuePair<string, string>> PropiedadesDe(string sistema)
-        {
-            if (string.IsNullOrEmpty(PropiedadesExternas) || sistema == null)
-                yield break;
-            foreach (string par in PropiedadesExternas.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                int igual = par.IndexOf('=');
-                string clave = igual < 0 ? par : par.Substring(0, igual);
-                int punto = clave.IndexOf('.');
-                if (punto < 0 || !string.Equals(clave.Substring(0, punto).Trim(), sistema.Trim(), StringComparison.OrdinalIgnoreCase))
-                    continue;
-                yield return new KeyValuePair<string, string>(clave.Substring(punto + 1).Trim(), igual < 0 ? null : par.Substring(igual + 1));
-            }
-        }
+    /// <summary>Propiedad de un cliente en un sistema externo (Facebook, Twitter ...): su valor y si el cliente la autorizó.</summary>
+    public class ClientePropiedadExterna : Entity
+    {
+        public Cliente Cliente { get; set; }
+        public string Sistema { get; set; }
+        public string Propiedad { get; set; }
+        public string Valor { get; set; }
+        public bool Autorizado { get; set; }
     }
 
     public class ClienteMayorista : Cliente
@@ -146,9 +182,35 @@ namespace IPoint.Entities
         public DatosEmpresa DatosEmpresa { get; set; }
         /// <summary>Crédito que se le da al cliente; null o 0 si no tiene.</summary>
         public decimal? CreditoValor { get; set; }
+        /// <summary>Moneda del crédito.</summary>
+        public Moneda CreditoMoneda { get; set; }
+        public long? CreditoIDMoneda { get { return CreditoMoneda == null ? (long?)null : CreditoMoneda.ID; } }
+        public string CreditoMonedaSimbolo { get { return CreditoMoneda == null ? null : CreditoMoneda.Simbolo; } }
+
+        /// <summary>La primera dirección de facturación de la empresa (o su primera dirección).</summary>
+        public Direccion FirstDireccionFacturacion
+        {
+            get
+            {
+                if (DatosEmpresa == null || DatosEmpresa.Direcciones == null)
+                    return Direccion;
+                DatosEmpresaDireccion d = DatosEmpresa.Direcciones.FirstOrDefault(x => x.TipoDireccion == TipoDireccion.ClienteFacturacion) ?? DatosEmpresa.Direcciones.FirstOrDefault();
+                return d == null ? Direccion : d.Direccion;
+            }
+        }
+
+        public override Direccion GetDireccion()
+        {
+            return Direccion ?? FirstDireccionFacturacion;
+        }
         public long? IDMonedaFacturacionDefault { get; set; }
         public long? IDTipoDocDefault { get; set; }
-        public long? IDTerminoPagoDefault { get; set; }
+        public TerminoPago TerminoPagoDefault { get; set; }
+        public long? IDTerminoPagoDefault
+        {
+            get { return Referencias.IDDe(TerminoPagoDefault); }
+            set { TerminoPagoDefault = Referencias.PorID(TerminoPagoDefault, value); }
+        }
     }
 
     /// <summary>Datos de una empresa (cliente mayorista o proveedor): sus direcciones.</summary>
@@ -179,6 +241,8 @@ namespace IPoint.Entities
 
     public class Direccion : Entity
     {
+        /// <summary>El cliente retail del que es dirección de entrega (null si es de otra cosa).</summary>
+        public Cliente Cliente { get; set; }
         public string Calle { get; set; }
         public string Numero { get; set; }
         public string Apartamento { get; set; }
@@ -223,6 +287,25 @@ namespace IPoint.Entities
     public class EstadisticaCliente
     {
         public Cliente Cliente { get; set; }
+        public int CantidadCompras { get; set; }
+        public double UnidadesCompradas { get; set; }
+        public decimal TotalComprado { get; set; }
+        public string MonedaSimbolo { get; set; }
+        public DateTime? PrimeraCompra { get; set; }
+        public DateTime? UltimaCompra { get; set; }
+        /// <summary>Lo pendiente de pago en sus facturas a crédito.</summary>
+        public decimal SaldoPendiente { get; set; }
+
+        public decimal TicketPromedio
+        {
+            get { return CantidadCompras == 0 ? 0 : Math.Round(TotalComprado / CantidadCompras, 2); }
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Compras: {0}\nUnidades: {1}\nTotal: {2} {3:N2}\nTicket promedio: {2} {4:N2}\nÚltima compra: {5:d}\nSaldo pendiente: {2} {6:N2}",
+                CantidadCompras, UnidadesCompradas, MonedaSimbolo, TotalComprado, TicketPromedio, UltimaCompra, SaldoPendiente);
+        }
     }
 
     public class Banco : DescriptionableEntity

@@ -26,6 +26,7 @@ namespace IPoint.Entities
         public decimal MontoPendienteAsignar { get; set; }
         public string Dato5 { get; set; }
         public string Dato6 { get; set; }
+        public DateTime? FechaImpresion { get; set; }
 
         public long? IDCliente
         {
@@ -82,6 +83,8 @@ namespace IPoint.Entities
         public decimal MontoPago { get; set; }
         /// <summary>Cotización de la moneda del documento en la del recibo.</summary>
         public decimal ValorCotizacion { get; set; }
+        /// <summary>El documento pagado es un recibo con importe a cuenta (lo decide el BL al guardar).</summary>
+        public bool PagaReciboACuenta { get; set; }
     }
 
     /// <summary>Pago de un vencimiento de una factura (de venta o de compra) por un recibo.</summary>
@@ -201,6 +204,17 @@ namespace IPoint.Entities
         }
     }
 
+    /// <summary>Una línea del estado de cuenta de un cliente o proveedor: un documento, lo que debe o paga, y el saldo.</summary>
+    public class EstadoCuentaLinea
+    {
+        public DateTime Fecha { get; set; }
+        public string Documento { get; set; }
+        public string Moneda { get; set; }
+        public decimal Debe { get; set; }
+        public decimal Haber { get; set; }
+        public decimal Saldo { get; set; }
+    }
+
     /// <summary>Fila de la búsqueda de recibos: los datos del documento (como una factura) y sus medios de pago.</summary>
     public class ReciboSelectionData : FacturaSelectionData
     {
@@ -211,6 +225,8 @@ namespace IPoint.Entities
 
         public long? ClienteID { get; set; }
         public List<ReciboMedioPagoSelectionData> MediosPago { get; set; }
+        /// <summary>Lo que le queda pendiente al cliente, para imprimirlo con el recibo.</summary>
+        public List<PagoFacturaSelectionData> Pendientes { get; set; }
     }
 
     /// <summary>Fila de un medio de pago de un recibo.</summary>

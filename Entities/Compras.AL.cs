@@ -8,6 +8,10 @@ namespace IPoint.Entities
     public class DataImportFormat : DescriptionableEntity
     {
         public DataImportType DataImportType { get; set; }
+        /// <summary>Separador de los campos de cada línea (";" si no se da).</summary>
+        public string Separador { get; set; }
+        /// <summary>Los campos de cada línea en orden, separados por ';' (p. ej. "CodigoSKU;Cantidad;PrecioUnitario").</summary>
+        public string Columnas { get; set; }
     }
 
     /// <summary>Factura de compra a un proveedor.</summary>
@@ -17,6 +21,7 @@ namespace IPoint.Entities
         {
             Lineas = new List<FacturaCompraLinea>();
             MediosPago = new List<FacturaCompraMedioPago>();
+            Vencimientos = new List<FacturaCompraVencimiento>();
         }
 
         public Proveedor Proveedor { get; set; }
@@ -32,9 +37,33 @@ namespace IPoint.Entities
         public double DescuentoPromoReglas { get; set; }
         public string Observaciones { get; set; }
         public string OrdenCompraCliente { get; set; }
+        public Sucursal Sucursal { get; set; }
+        /// <summary>Depósito al que entró la mercadería (si el tipo de documento mueve stock).</summary>
+        public Deposito Deposito { get; set; }
+        public TerminoPago TerminoPago { get; set; }
+        public decimal TotalFinalIVAIncl { get; set; }
+        public decimal Redondeo { get; set; }
+        /// <summary>Lo que falta pagar al proveedor (en las facturas a crédito).</summary>
+        public decimal? ImportePendiente { get; set; }
+        /// <summary>Datos del proveedor ingresado a mano (sin proveedor registrado).</summary>
+        public string NombreProveedor { get; set; }
+        public string NumRegImpositivo { get; set; }
+        public string Direccion { get; set; }
+        public decimal? RatioCostoPlaza { get; set; }
 
         public List<FacturaCompraLinea> Lineas { get; set; }
         public List<FacturaCompraMedioPago> MediosPago { get; set; }
+        public List<FacturaCompraVencimiento> Vencimientos { get; set; }
+    }
+
+    /// <summary>Cuota de vencimiento de una factura de compra a crédito.</summary>
+    public class FacturaCompraVencimiento : Entity
+    {
+        public FacturaCompra FacturaCompra { get; set; }
+        public int Cuota { get; set; }
+        public DateTime FechaVencimiento { get; set; }
+        public decimal Monto { get; set; }
+        public DateTime? FechaSaldado { get; set; }
     }
 
     public class FacturaCompraLinea : Entity

@@ -29,6 +29,12 @@ namespace IPoint.Entities
             return new EntityID<T>(ID);
         }
 
+        /// <summary>El ID de la fila, sin el tipo de su entidad.</summary>
+        public EntityID<ISTEntity> GetSelectionEntityID()
+        {
+            return new EntityID<ISTEntity>(ID);
+        }
+
         /// <summary>
         /// Llena la fila con los datos de la entidad (por defecto, su ID) y la devuelve.
         /// </summary>
@@ -57,7 +63,7 @@ namespace IPoint.Entities
         }
 
         /// <summary>El ID de la entidad referida por la propiedad; null si la entidad o su referencia son null.</summary>
-        public static long? ReferenceNulleableID<T, R>(T entity, Func<T, R> referencia) where R : class, ISTEntity
+        public static long? ReferenceNulleableID<T, R>(this T entity, Func<T, R> referencia) where R : class, ISTEntity
         {
             if (entity == null)
                 return null;

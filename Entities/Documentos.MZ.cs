@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MileLio.Commons.Interfaces;
+using MileLio.Commons.Utils;
 
 namespace IPoint.Entities
 {
@@ -40,6 +41,8 @@ namespace IPoint.Entities
         public long? IDImagenMenu { get { return Referencias.IDDe(ImagenMenu); } }
         /// <summary>Tipo de documento de los vales que genera este documento.</summary>
         public TipoDocumento TipoDocGeneracionVale { get; set; }
+        /// <summary>El tipo de documento que anula a éste (la nota de crédito de una factura).</summary>
+        public TipoDocumento TipoDocumentoContraDocumento { get; set; }
         /// <summary>Roles que pueden autorizar la emisión (vacío: no requiere autorización).</summary>
         public List<Rol> RolesAutorizados { get; set; }
 
@@ -53,6 +56,7 @@ namespace IPoint.Entities
     /// <summary>Tipo de documento de identidad (cédula, pasaporte ...), con la máscara de su número.</summary>
     public class TipoDocumentoIdentidad : DescriptionableEntity
     {
+        public long IDTipoDocumentoIdentidad { get { return ID; } set { ID = value; } }
         public string Mascara { get; set; }
     }
 
@@ -60,17 +64,17 @@ namespace IPoint.Entities
     {
     }
 
-    /// <summary>Serie y número de un formulario (y, en los formularios de varias vías, cuál).</summary>
-    public class SerieNumero
+    /// <summary>La serie y el último número interno usados de un tipo de documento (o de un código propio).</summary>
+    public class NumeradorDocumento : Entity
     {
+        public TipoDocumento TipoDocumento { get; set; }
+        public string Codigo { get; set; }
         public string Serie { get; set; }
-        public long Numero { get; set; }
-        public int NumeroFormulario { get; set; }
-        public int NumeroVia { get; set; }
+        public long UltimoNumero { get; set; }
     }
 
     /// <summary>Diseño de un reporte impreso.</summary>
-    public class ReporteLayout : DescriptionableEntity
+    public class ReporteLayout : DescriptionableEntity, IReporteLayout
     {
         public TipoReporte TipoReporte { get; set; }
         public string Archivo { get; set; }
@@ -84,12 +88,29 @@ namespace IPoint.Entities
         public Cliente Cliente { get; set; }
         public Sucursal SucursalOrigen { get; set; }
         public Sucursal SucursalDestino { get; set; }
+        /// <summary>Cuándo se imprimió (null: aún no se imprimió).</summary>
+        public DateTime? FechaImpresion { get; set; }
+        public Deposito DepositoOrigen { get; set; }
+        /// <summary>Cuándo se envió la mercadería.</summary>
+        public DateTime? FechaEnvio { get; set; }
+        /// <summary>La factura del remito (null: no facturado).</summary>
+        public Factura Factura { get; set; }
+        /// <summary>Los artículos del remito (los carga el BL).</summary>
+        public List<RemitoLinea> Lineas { get; set; }
 
         public long? IDTipoDocumento
         {
             get { return Referencias.IDDe(TipoDocumento); }
             set { TipoDocumento = Referencias.PorID(TipoDocumento, value); }
         }
+    }
+
+    /// <summary>Un artículo de un remito y su cantidad.</summary>
+    public class RemitoLinea : Entity
+    {
+        public Remito Remito { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public double Cantidad { get; set; }
     }
 
     /// <summary>Fila de la búsqueda de remitos.</summary>
@@ -101,6 +122,15 @@ namespace IPoint.Entities
         public string SerieYNroInterno { get; set; }
         public DateTime FechaDocumento { get; set; }
         public EstadoRemito EstadoRemito { get; set; }
+        public DateTime? FechaImpresion { get; set; }
+        public bool TipoDocumentoEsManual { get; set; }
+        public string SucursalOrigen { get; set; }
+        public string SucursalDestino { get; set; }
+
+        public new EntityID<Remito> GetSelectionEntityID()
+        {
+            return GetSelectionEntityID<Remito>();
+        }
 
         public override EntitySelectionData CreateSelectionDataFromEntity(ISTEntity entity)
         {
@@ -113,6 +143,10 @@ namespace IPoint.Entities
                 SerieYNroInterno = remito.SerieYNroInterno;
                 FechaDocumento = remito.FechaDocumento;
                 EstadoRemito = remito.EstadoRemito;
+                FechaImpresion = remito.FechaImpresion;
+                TipoDocumentoEsManual = remito.TipoDocumento != null && remito.TipoDocumento.Manual;
+                SucursalOrigen = remito.SucursalOrigen == null ? null : remito.SucursalOrigen.Nombre;
+                SucursalDestino = remito.SucursalDestino == null ? null : remito.SucursalDestino.Nombre;
             }
             return this;
         }
@@ -136,6 +170,15 @@ namespace IPoint.Entities
         public EstadoPedido EstadoPedido { get; set; }
     }
 
+    /// <summary>Un artículo pedido, su cantidad y lo que ya se sirvió.</summary>
+    public class PedidoLinea : Entity
+    {
+        public Pedido Pedido { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public double Cantidad { get; set; }
+        public double CantidadServida { get; set; }
+    }
+
     /// <summary>Orden de compra a un proveedor.</summary>
     public class Orden : Entity
     {
@@ -143,6 +186,19 @@ namespace IPoint.Entities
         public long? IDProveedor { get { return Referencias.IDDe(Proveedor); } }
         public string NroOrdenProveedor { get; set; }
         public DateTime Fecha { get; set; }
+        /// <summary>La orden ya se recibió completa (no admite más entregas).</summary>
+        public bool Finalizado { get; set; }
+        /// <summary>Los artículos pedidos, con su precio (los carga el BL).</summary>
+        public List<OrdenLinea> Lineas { get; set; }
+    }
+
+    /// <summary>Un artículo de una orden de compra: cuánto se pide y a qué precio.</summary>
+    public class OrdenLinea : Entity
+    {
+        public Orden Orden { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public double Cantidad { get; set; }
+        public decimal PrecioUnitario { get; set; }
     }
 
     /// <summary>Entrega parcial de una orden de compra.</summary>
@@ -151,6 +207,8 @@ namespace IPoint.Entities
         public Orden Orden { get; set; }
         public string NroDocProveedor { get; set; }
         public DateTime Fecha { get; set; }
+        /// <summary>La factura de compra del proveedor que factura la entrega (null: sin facturar).</summary>
+        public long? IDFacturaCompra { get; set; }
     }
 
     /// <summary>Fila de la búsqueda de entregas parciales de órdenes de compra, con los artículos que entrega.</summary>
@@ -290,16 +348,16 @@ namespace IPoint.Entities
         /// <summary>Facturas (devoluciones) que generaron el vale.</summary>
         public List<Factura> FacturasAutoGenerado { get; set; }
 
-        public long? IDCliente
+        public long IDCliente
         {
-            get { return Referencias.IDDe(Cliente); }
-            set { Cliente = Referencias.PorID(Cliente, value); }
+            get { return Referencias.IDDe(Cliente) ?? 0; }
+            set { Cliente = Referencias.PorID(Cliente, value == 0 ? (long?)null : value); }
         }
 
-        public long? IDSucursal
+        public long IDSucursal
         {
-            get { return Referencias.IDDe(Sucursal); }
-            set { Sucursal = Referencias.PorID(Sucursal, value); }
+            get { return Referencias.IDDe(Sucursal) ?? 0; }
+            set { Sucursal = Referencias.PorID(Sucursal, value == 0 ? (long?)null : value); }
         }
     }
 
@@ -319,5 +377,40 @@ namespace IPoint.Entities
         public string CodigoGiftCard { get; set; }
         public string DocEmisionSerie { get; set; }
         public long? DocEmisionNumero { get; set; }
+        /// <summary>La serie y el número del vale mismo.</summary>
+        public string SerieInternaVale { get; set; }
+        public long NumeroInternoVale { get; set; }
+
+        public override EntitySelectionData CreateSelectionDataFromEntity(ISTEntity entity)
+        {
+            base.CreateSelectionDataFromEntity(entity);
+            Vale v = entity as Vale;
+            if (v == null)
+                return this;
+            VersionApp = v.VersionApp;
+            ClienteNombre = v.Cliente == null ? null : v.Cliente.Nombre;
+            ClienteApellido = v.Cliente is ClienteRetail ? ((ClienteRetail)v.Cliente).Apellido : null;
+            MontoIVAInc = v.MontoIVAInc;
+            MontoSinIVA = v.MontoSinIVA;
+            Vencimiento = v.Vencimiento;
+            FechaUso = v.FechaUso;
+            FechaCancelacion = v.FechaCancelacion;
+            Utilizado = v.FechaUso.HasValue;
+            Cancelado = v.FechaCancelacion.HasValue;
+            CodigoGiftCard = v.CodigoGiftCard;
+            SerieInternaVale = v.SerieInterna;
+            NumeroInternoVale = v.NumeroInterno;
+            return this;
+        }
+    }
+}
+
+namespace MileLio.Commons.Interfaces
+{
+    /// <summary>Un diseño de reporte que se puede elegir para imprimir o enviar un documento.</summary>
+    public interface IReporteLayout
+    {
+        string Nombre { get; }
+        IPoint.Entities.TipoReporte TipoReporte { get; }
     }
 }

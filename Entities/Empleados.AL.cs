@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IPoint.Entities
 {
@@ -7,6 +8,33 @@ namespace IPoint.Entities
     {
         public TipoEmpleado TipoEmpleado { get; set; }
         public bool EmpleadoHabilitado { get; set; }
+        /// <summary>Lo que el empleado puede comprar por mes, en moneda local (null: sin límite).</summary>
+        public decimal? LimiteMesMonto { get; set; }
+        /// <summary>Las unidades que puede comprar por mes (null: sin límite).</summary>
+        public double? LimiteMesUnidades { get; set; }
+
+        #region Calculados por el BL (GetEmpleadoByID)
+        /// <summary>Lo que aún puede comprar este mes, en moneda local.</summary>
+        public decimal MontoRestanteMes { get; set; }
+        public double UnidadesRestantesMes { get; set; }
+        /// <summary>Sus límites de compra por unidad de gestión, con lo que le queda este mes.</summary>
+        public List<EmpleadoLimiteUG> EMPLEADO_LIMITES_UG { get; set; }
+        #endregion
+    }
+
+    /// <summary>Límite mensual de unidades que un empleado puede comprar de una unidad de gestión.</summary>
+    public class EmpleadoLimiteUG : Entity
+    {
+        public Empleado Empleado { get; set; }
+        public UnidadGestion UnidadGestion { get; set; }
+        public double LimiteMesUnidades { get; set; }
+        /// <summary>Lo que le queda este mes (lo calcula el BL).</summary>
+        public double UnidadesRestantesMes { get; set; }
+
+        public long IDUnidadGestion
+        {
+            get { return UnidadGestion == null ? 0 : UnidadGestion.ID; }
+        }
     }
 
     public class EmpleadoSelectionData : EntitySelectionData
@@ -26,6 +54,7 @@ namespace IPoint.Entities
         public DateTime? Salida { get; set; }
         /// <summary>True si el registro se hizo por una falta (sin entrada real).</summary>
         public bool EsRegistroFalta { get; set; }
+        public string Comentarios { get; set; }
 
         /// <summary>True si ya tiene su salida.</summary>
         public bool Cerrada

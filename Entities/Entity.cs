@@ -26,9 +26,16 @@ namespace IPoint.Entities
 
     public static class EntityExtensions
     {
+        /// <summary>El ID tipado de la entidad; null si la entidad es null (un filtro o una referencia vacíos).</summary>
         public static EntityID<T> GetEntityID<T>(this T entity) where T : Entity
         {
-            return new EntityID<T>(entity.ID);
+            return entity == null ? null : new EntityID<T>(entity.ID);
+        }
+
+        /// <summary>El ID de la entidad; null si la entidad es null.</summary>
+        public static long? IdOrNull(this Entity entity)
+        {
+            return entity == null ? (long?)null : entity.ID;
         }
     }
 }

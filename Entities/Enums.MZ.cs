@@ -213,7 +213,9 @@ namespace IPoint.Entities
         Factura = FACTURAS,
         Recibo = 2,
         OrderWeb = 3,
-        etiquetaCodBarras = 4
+        etiquetaCodBarras = 4,
+        /// <summary>Reporte personalizado: su Archivo es la consulta SQL de sus datos.</summary>
+        Personalizado = 5
     }
 
     public enum TipoSucursal

@@ -53,8 +53,23 @@ namespace IPoint.Entities.PresentationModelDefinitions
         public double Cantidad { get; set; }
         public long? IDUnidadVenta { get; set; }
         public string UnidadVenta { get; set; }
-        public decimal PrecioUnitario { get; set; }
-        public decimal PrecioUnitarioImpuestoInc { get; set; }
+        decimal precioUnitario;
+        decimal precioUnitarioImpuestoInc;
+
+        /// <summary>Precio unitario sin impuestos; el BL calcula desde él el precio con impuestos (CalculateFacturaTotals).</summary>
+        public decimal PrecioUnitario
+        {
+            get { return precioUnitario; }
+            set { precioUnitario = value; PrecioIngresadoConImpuesto = false; }
+        }
+
+        /// <summary>Precio unitario con impuestos; si se lo ingresa, el BL calcula desde él el precio sin impuestos.</summary>
+        public decimal PrecioUnitarioImpuestoInc
+        {
+            get { return precioUnitarioImpuestoInc; }
+            set { precioUnitarioImpuestoInc = value; PrecioIngresadoConImpuesto = true; }
+        }
+
         public decimal PrecioUnitarioLista { get; set; }
         public decimal PrecioUnitarioListaImpuestoInc { get; set; }
         public bool PrecioManual { get; set; }
@@ -65,6 +80,8 @@ namespace IPoint.Entities.PresentationModelDefinitions
         public decimal PrecioLinea { get; set; }
         public decimal PrecioLineaImpuestoInc { get; set; }
         public decimal FactorPuntos { get; set; }
+        /// <summary>Costo unitario del SKU en la moneda de la factura.</summary>
+        public decimal CostoSKU { get; set; }
         public bool EsSaldo { get; set; }
         /// <summary>True si el usuario separó la línea de las iguales.</summary>
         public bool ManuallySplitted { get; set; }
@@ -81,7 +98,49 @@ namespace IPoint.Entities.PresentationModelDefinitions
         public List<PromocionAplicada> PromocionesAplicadas { get; set; }
         public List<Autorizacion> AutorizacionesPendientes { get; set; }
         public bool IsTracking { get; set; }
+        /// <summary>El último precio dado a la línea fue el con impuestos.</summary>
+        public bool PrecioIngresadoConImpuesto { get; private set; }
+        /// <summary>Identifica la línea mientras se ejecutan las promociones.</summary>
+        public string InvoiceArticleID { get; set; }
+        /// <summary>Factor de puntos de fidelización que dan las promociones a la línea.</summary>
+        public decimal FactorPuntosGeneradosPromociones { get; set; }
         #endregion
+
+        /// <summary>El total de la línea, impuestos incluidos.</summary>
+        public decimal TotalLinea
+        {
+            get { return PrecioLineaImpuestoInc; }
+            set { PrecioLineaImpuestoInc = value; }
+        }
+
+        /// <summary>Al facturar el producto se ingresa su descripción.</summary>
+        public bool CambiarDescripcion
+        {
+            get { return Producto != null && Producto.CambiarDescripcion; }
+        }
+
+        public string NombreProducto
+        {
+            get { return Producto == null ? TextoLinea : Producto.Nombre; }
+        }
+
+        /// <summary>La línea tiene promociones aplicadas.</summary>
+        public bool IsPromocion
+        {
+            get { return DescuentoPromoReglas != 0 || (PromocionesAplicadas != null && PromocionesAplicadas.Any()); }
+        }
+
+        /// <summary>
+        /// Pone el precio unitario (sin impuestos) que da la lista de precios; esPrecioLista: es también el precio de lista de la línea.
+        /// </summary>
+        public void SetPrecioUnitario(decimal precio, bool esPrecioLista = true)
+        {
+            PrecioUnitario = precio;
+            PrecioOriginalTemp = precio;
+            PrecioManual = false;
+            if (esPrecioLista)
+                PrecioUnitarioLista = precio;
+        }
 
         public long IDSKUEmpresa
         {

@@ -21,6 +21,7 @@ namespace IPoint.Entities
         public long IDTipoDocumento { get; set; }
         public string TipoDocumentoNombre { get; set; }
         public bool TipoDocumentoEsDevolucion { get; set; }
+        public ModoTipoDocumento TipoDocumentoModo { get; set; }
         public bool EsContado { get; set; }
         public bool Manual { get; set; }
         public string SerieInterna { get; set; }
@@ -55,6 +56,9 @@ namespace IPoint.Entities
         public string Mensaje { get; set; }
         public bool Suspendida { get; set; }
         public bool HasValeVendido { get; set; }
+        /// <summary>El vale que se vendió con la factura y el que generó (el vuelto en vale); null si no hay.</summary>
+        public ValeSelectionData ValeVendido { get; set; }
+        public ValeSelectionData ValeAutoGenerado { get; set; }
         public string CanalVenta { get; set; }
         public EnvioVenta EnvioVenta { get; set; }
         public CFEData CFEData { get; set; }
@@ -73,6 +77,8 @@ namespace IPoint.Entities
         public string SucursalDireccionEstado { get; set; }
         public long? IDArqueoApertura { get; set; }
         public long? IDCajaAcumula { get; set; }
+        public string CajaAcumulaNombre { get; set; }
+        public int POSNumero { get; set; }
         public string VersionApp { get; set; }
 
         public List<FacturaLineaSelectionData> Lineas { get; set; }
@@ -96,6 +102,38 @@ namespace IPoint.Entities
         public bool HasMedioPagoVale
         {
             get { return AllMediosPago.Any(x => x.EsVale); }
+        }
+
+        /// <summary>Lo ya pagado, negativo en las devoluciones.</summary>
+        public decimal? ImportePagoConSigno
+        {
+            get { return ImportePendienteConSigno.HasValue ? TotalFinalIVAIncConSigno - ImportePendienteConSigno.Value : (decimal?)null; }
+        }
+
+        /// <summary>Las líneas con artículos (las de cantidad distinta de cero).</summary>
+        public List<FacturaLineaSelectionData> LineasReales
+        {
+            get { return Lineas.Where(x => x.Cantidad != 0).ToList(); }
+        }
+
+        /// <summary>Las líneas con artículos, una por artículo y precio, con la cantidad sumada.</summary>
+        public List<FacturaLineaSelectionData> LineasRealesAgrupadasPorProducto
+        {
+            get
+            {
+                return LineasReales.GroupBy(x => new { x.CodigoSKU, x.PrecioUnitario })
+                    .Select(g => new FacturaLineaSelectionData
+                    {
+                        ID = g.First().ID,
+                        Factura = this,
+                        CodigoSKU = g.Key.CodigoSKU,
+                        TextoLinea = g.First().TextoLinea,
+                        TextoLote = string.Join(";", g.Select(x => x.TextoLote).Where(x => !string.IsNullOrWhiteSpace(x))),
+                        Cantidad = g.Sum(x => x.Cantidad),
+                        PrecioUnitario = g.Key.PrecioUnitario,
+                        PrecioUnitarioImpuestoInc = g.First().PrecioUnitarioImpuestoInc
+                    }).ToList();
+            }
         }
 
         long IFactura.Referencia
@@ -137,6 +175,8 @@ namespace IPoint.Entities
             Observaciones = f.Observaciones;
             Mensaje = f.Mensaje;
             Suspendida = f.Suspendida;
+            ValeVendido = f.ValeVendido == null ? null : (ValeSelectionData)new ValeSelectionData().CreateSelectionDataFromEntity(f.ValeVendido);
+            ValeAutoGenerado = f.ValeAutoGenerado == null ? null : (ValeSelectionData)new ValeSelectionData().CreateSelectionDataFromEntity(f.ValeAutoGenerado);
             EnvioVenta = f.EnvioVenta;
             IDVendedor = f.IDVendedor;
             IDSucursal = f.IDSucursal;
@@ -149,6 +189,8 @@ namespace IPoint.Entities
             /// <summary>La factura de la línea.</summary>
             public FacturaSelectionData Factura { get; set; }
             public string CodigoSKU { get; set; }
+            /// <summary>Nombre del producto de la línea.</summary>
+            public string Producto { get; set; }
             public string TextoLinea { get; set; }
             public string TextoLote { get; set; }
             public double Cantidad { get; set; }

@@ -35,6 +35,8 @@ namespace IPoint.Entities
     /// <summary>Datos secundarios de un documento (los que no se imprimen en su cabezal).</summary>
     public class DocumentoDatosSecundarios : Entity
     {
+        /// <summary>Dónde se entrega la mercadería.</summary>
+        public string LugarEntrega { get; set; }
     }
 
     /// <summary>Formulario preimpreso en el que se imprimió un documento.</summary>
@@ -54,9 +56,32 @@ namespace IPoint.Entities
     /// <summary>Numerador de formularios preimpresos de una impresora.</summary>
     public class FormularioNumerador : Entity
     {
+        public string Nombre { get; set; }
         public long? IDImpresora { get; set; }
         public string UltimaSerieImpresa { get; set; }
         public long? UltimoNumeroImpreso { get; set; }
+
+        public override string ToString()
+        {
+            return Nombre;
+        }
+    }
+
+    /// <summary>Un formulario preimpreso que se anuló (se rompió, se perdió o se reimprimió el documento), y por qué.</summary>
+    public class AnulacionFormulario : Entity
+    {
+        public DateTime Fecha { get; set; }
+        public FormularioNumerador FormularioNumerador { get; set; }
+        public string SeriePreImpresa { get; set; }
+        public long NumeroPreImpreso { get; set; }
+        public MotivoReimpresionDocumento MotivoReimpresionDocumento { get; set; }
+        public POS POS { get; set; }
+        public Usuario Usuario { get; set; }
+        public string Comentarios { get; set; }
+        /// <summary>El documento que estaba impreso en el formulario, si había.</summary>
+        public Factura Documento { get; set; }
+        /// <summary>Se anuló al reimprimir el documento.</summary>
+        public bool PorReimpresion { get; set; }
     }
 
     /// <summary>Factura (venta, nota de crédito, devolución ... según su tipo de documento).</summary>
@@ -91,7 +116,7 @@ namespace IPoint.Entities
         public Vale ValeVendido { get; set; }
         public Vale ValeAutoGenerado { get; set; }
 
-        public DateTime? FechaVencimiento { get; set; }
+        public DateTime FechaVencimiento { get; set; }
         public decimal ValorCotizacion { get; set; }
         public string NumRegImpositivo { get; set; }
         public string EmpresaCliente { get; set; }
@@ -108,7 +133,7 @@ namespace IPoint.Entities
         public decimal Monto { get; set; }
         public decimal MontoGravado { get; set; }
         public decimal? ImportePendiente { get; set; }
-        public decimal ComisionVendedor { get; set; }
+        public double ComisionVendedor { get; set; }
         /// <summary>Color de la comisión del vendedor, "A;R;G;B".</summary>
         public string ComisionVendedorColor { get; set; }
         public bool Suspendida { get; set; }
@@ -121,6 +146,13 @@ namespace IPoint.Entities
         public long? IDDocumento { get; set; }
         /// <summary>Sucursal en la que se emitió la factura.</summary>
         public long? IDSucursalFactura { get; set; }
+        /// <summary>Cuándo se imprimió (null: factura temporal, aún sin imprimir).</summary>
+        public DateTime? FechaImpresion { get; set; }
+        /// <summary>Período (mes) al que corresponde lo facturado.</summary>
+        public DateTime? PeriodoFacturacion { get; set; }
+        public CanalVenta CanalVenta { get; set; }
+        /// <summary>Estado del comprobante electrónico (firmado al imprimirse) ante la autoridad fiscal; null: aceptado.</summary>
+        public EstadoCFE? CFEEstado { get; set; }
         #endregion
 
         #region Colecciones (las carga el BL)
@@ -291,6 +323,128 @@ namespace IPoint.Entities
         /// <summary>True una vez llamado StartTracking.</summary>
         public bool IsTracking { get; private set; }
         #endregion
+
+        #region Venta de mostrador
+        /// <summary>Cuándo empezó a cargarse la factura (para su tiempo operativo).</summary>
+        public DateTime? ComienzoFactura { get; set; }
+        /// <summary>Por qué la factura no lleva cliente (cuando se pide y no se da).</summary>
+        public MotivoNoRegistroCliente? MotivoNoRegistroCliente { get; set; }
+        /// <summary>Condiciones especiales (cupones, convenios) leídas de sistemas externos (se guardan con la factura).</summary>
+        public List<PropiedadExternaFactura> PropiedadesFactura { get; set; }
+        /// <summary>Remitos que factura esta factura (los carga el BL).</summary>
+        public List<Remito> Remitos { get; set; }
+
+        string serieFacturaAnulacion;
+        long? numeroFacturaAnulacion;
+
+        /// <summary>Serie de la factura que anula (cuando no se la encuentra por ID); arma SerieYNumeroFacturaAnulacion.</summary>
+        public string SerieFacturaAnulacion
+        {
+            get { return serieFacturaAnulacion; }
+            set { serieFacturaAnulacion = value; ArmarSerieYNumeroFacturaAnulacion(); }
+        }
+
+        public long? NumeroFacturaAnulacion
+        {
+            get { return numeroFacturaAnulacion; }
+            set { numeroFacturaAnulacion = value; ArmarSerieYNumeroFacturaAnulacion(); }
+        }
+
+        void ArmarSerieYNumeroFacturaAnulacion()
+        {
+            SerieYNumeroFacturaAnulacion = serieFacturaAnulacion == null && numeroFacturaAnulacion == null ? null : GetSerieYNumero(serieFacturaAnulacion, numeroFacturaAnulacion);
+        }
+
+        public long? IDCanalVenta
+        {
+            get { return Referencias.IDDe(CanalVenta); }
+            set { CanalVenta = Referencias.PorID(CanalVenta, value); }
+        }
+
+        public bool TipoDocumentoEsManual
+        {
+            get { return TipoDocumento != null && TipoDocumento.Manual; }
+        }
+
+        /// <summary>Las líneas como las muestra la factura ya grabada.</summary>
+        public List<IFacturaLinea> LineasReales
+        {
+            get { return (Lineas ?? new List<FacturaLinea>()).OrderBy(x => x.Index).Cast<IFacturaLinea>().ToList(); }
+        }
+
+        public int CantLineas
+        {
+            get { return Lineas == null ? 0 : Lineas.Count; }
+        }
+
+        /// <summary>Unidades vendidas (las devueltas no cuentan).</summary>
+        public double TotalArticulos
+        {
+            get { return Lineas == null ? 0 : Lineas.Where(x => x.Cantidad > 0).Sum(x => x.Cantidad); }
+        }
+
+        /// <summary>Total de la factura sin descuentos (impuestos incluidos).</summary>
+        public decimal SubTotal
+        {
+            get { return Lineas == null ? 0 : Lineas.Sum(x => x.PrecioUnitarioImpuestoInc * (decimal)x.Cantidad); }
+        }
+
+        /// <summary>Lo que se descontó (de línea, de promociones y de la factura), impuestos incluidos.</summary>
+        public decimal TotalDescuentos
+        {
+            get { return SubTotal - TotalFinalIVAIncl - Redondeo; }
+        }
+
+        public decimal TotalImpuestos
+        {
+            get { return TotalFinalIVAIncl - TotalFinalSinIVA; }
+        }
+
+        /// <summary>Descuento de las promociones financieras (pagos con tarjeta) aplicado a la factura, impuestos incluidos.</summary>
+        public decimal DescuentoTotalPromoFinancierasIVAInc
+        {
+            get { return (MediosPago ?? new List<FacturaMedioPago>()).Sum(x => x.TarjetaCreditoMontoDtoFactura ?? 0); }
+        }
+
+        /// <summary>Descuento de las reglas de promoción de las líneas, sin impuestos.</summary>
+        public decimal DescuentoTotalPromoReglasSinIVA
+        {
+            get { return Lineas == null ? 0 : Lineas.Sum(x => x.PrecioUnitario * (decimal)x.Cantidad * x.DescuentoPromoReglas / 100m); }
+        }
+
+        /// <summary>El cliente como se muestra (nombre, o la razón social y el RUT si se factura sin cliente registrado).</summary>
+        public string ClienteString
+        {
+            get
+            {
+                if (Cliente != null)
+                    return Cliente.FullNombre;
+                return string.IsNullOrWhiteSpace(NumRegImpositivo) ? EmpresaCliente : (EmpresaCliente + " (" + NumRegImpositivo + ")").Trim();
+            }
+        }
+
+        public bool IsNewEntity()
+        {
+            return ID == 0;
+        }
+
+        /// <summary>Agrega la condición especial (la reemplaza si ya hay una del mismo sistema y propiedad).</summary>
+        public void AddPropiedadExterna(PropiedadExternaFactura propiedad)
+        {
+            if (PropiedadesFactura == null)
+                PropiedadesFactura = new List<PropiedadExternaFactura>();
+            PropiedadesFactura.RemoveAll(x => x.IDSistema == propiedad.IDSistema && x.Propiedad == propiedad.Propiedad);
+            propiedad.Factura = this;
+            PropiedadesFactura.Add(propiedad);
+        }
+
+        /// <summary>Quita las condiciones especiales del sistema dado.</summary>
+        public void RemovePropiedadExterna(string idSistema)
+        {
+            if (PropiedadesFactura != null)
+                PropiedadesFactura.RemoveAll(x => x.IDSistema == idSistema);
+        }
+        #endregion
     }
 
     /// <summary>Cuota de vencimiento de una factura a crédito.</summary>
@@ -301,6 +455,8 @@ namespace IPoint.Entities
         public DateTime FechaVencimiento { get; set; }
         public decimal Monto { get; set; }
         public DateTime? FechaSaldado { get; set; }
+        /// <summary>Hasta qué día se facturó la mora del vencimiento (null: nunca).</summary>
+        public DateTime? FechaMoraFacturada { get; set; }
     }
 
     /// <summary>Término de pago de una factura, con su monto.</summary>
@@ -433,10 +589,10 @@ namespace IPoint.Entities
             set { TipoMedioPago = Referencias.PorID(TipoMedioPago, value == 0 ? (long?)null : value); }
         }
 
-        public long IDMoneda
+        public long? IDMoneda
         {
-            get { return Referencias.IDDe(Moneda) ?? 0; }
-            set { Moneda = Referencias.PorID(Moneda, value == 0 ? (long?)null : value); }
+            get { return Referencias.IDDe(Moneda); }
+            set { Moneda = Referencias.PorID(Moneda, value); }
         }
 
         public long IDFactura
@@ -448,6 +604,11 @@ namespace IPoint.Entities
         public bool EsTarjetaFidelizacion
         {
             get { return TarjetaFidFidelizacionCliente != null; }
+        }
+
+        public string MonedaSimbolo
+        {
+            get { return Moneda == null ? null : Moneda.Simbolo; }
         }
         #endregion
     }
@@ -474,6 +635,8 @@ namespace IPoint.Entities
     public class EnvioVenta : Entity
     {
         public DateTime? EstimadoEntrega { get; set; }
+        public Direccion DireccionEnvio { get; set; }
+        public Direccion DireccionFacturacion { get; set; }
         public EstadoEnvioVenta EstadoEnvioVenta { get; set; }
         public string Notas { get; set; }
     }
@@ -484,6 +647,8 @@ namespace IPoint.Entities
         public POS POS { get; set; }
         public TipoDocumento TipoDocumento { get; set; }
         public Moneda Moneda { get; set; }
+        /// <summary>El documento que se abre al iniciar (Home) y al facturar sin elegir.</summary>
+        public bool PorDefecto { get; set; }
 
         public long IDMoneda
         {
@@ -512,7 +677,7 @@ namespace IPoint.Entities
 
     public class ChequeEmitidoSelectionData : EntitySelectionData
     {
-        public long IDBanco { get; set; }
+        public long? IDBanco { get; set; }
         public string BancoNombre { get; set; }
         public string Serie { get; set; }
         public string Numero { get; set; }
@@ -525,6 +690,9 @@ namespace IPoint.Entities
     /// <summary>Anulación de un formulario preimpreso (fila de la selección de formularios).</summary>
     public class AnulacionFormularioSelectionData : EntitySelectionData
     {
+        public DateTime Fecha { get; set; }
+        public string SeriePreImpresa { get; set; }
+        public long NumeroPreImpreso { get; set; }
     }
 
     /// <summary>Detalle del IVA de un documento por tasa.</summary>

@@ -51,6 +51,12 @@ namespace IPoint.Entities
         public bool EsDepositable { get; set; }
         /// <summary>Se puede usar para cobrar.</summary>
         public bool HabilitadoCobranza { get; set; }
+        /// <summary>En los arqueos se cuenta (si no, el monto contado es el teórico).</summary>
+        public bool SolicitarEnArqueo { get; set; }
+        /// <summary>Admite saldo negativo al cerrar la caja.</summary>
+        public bool CierreCajaNegativo { get; set; }
+        /// <summary>Los pagos con este medio se pueden modificar en facturas de una caja ya cerrada.</summary>
+        public bool ModificarCobranzaCajaCerrada { get; set; }
         /// <summary>Las monedas en que cada empresa acepta el medio de pago.</summary>
         public List<TipoMedioPagoEmpresa> TiposMediosPagoEmpresa { get; set; }
     }
@@ -63,6 +69,8 @@ namespace IPoint.Entities
         public long IDEmpresa { get { return Empresa == null ? 0 : Empresa.ID; } }
         public Moneda Moneda { get; set; }
         public long IDMoneda { get { return Moneda == null ? 0 : Moneda.ID; } }
+        /// <summary>Mensaje que ve el cajero al cobrar con el medio de pago en la moneda.</summary>
+        public string MensajeCobranza { get; set; }
     }
 
     public class TarjetaCredito : DescriptionableEntity
@@ -81,7 +89,7 @@ namespace IPoint.Entities
     }
 
     /// <summary>Plan de cuotas de una tarjeta, con su interés y su rango de importes (en moneda local).</summary>
-    public class PlanPagos : DescriptionableEntity
+    public class PlanPagos : DescriptionableEntity, IComparable<PlanPagos>
     {
         public long IDPlanPagos { get { return ID; } set { ID = value; } }
         public TarjetaCredito TarjetaCredito { get; set; }
@@ -103,6 +111,17 @@ namespace IPoint.Entities
         {
             return importe >= ImporteDesde.GetValueOrDefault() && (!ImporteHasta.HasValue || importe <= ImporteHasta.Value);
         }
+
+        /// <summary>Orden de los planes: por tarjeta, cuotas y nombre.</summary>
+        public int CompareTo(PlanPagos otro)
+        {
+            if (otro == null)
+                return 1;
+            int comp = string.Compare(TarjetaCredito == null ? null : TarjetaCredito.Nombre, otro.TarjetaCredito == null ? null : otro.TarjetaCredito.Nombre, StringComparison.CurrentCulture);
+            if (comp == 0)
+                comp = Cuotas.CompareTo(otro.Cuotas);
+            return comp != 0 ? comp : string.Compare(Nombre, otro.Nombre, StringComparison.CurrentCulture);
+        }
     }
 
     /// <summary>Promoción de un banco sobre un plan de pagos, los días de la semana en que rige.</summary>
@@ -110,6 +129,16 @@ namespace IPoint.Entities
     {
         public PlanPagos PlanPagos { get; set; }
         public Banco Banco { get; set; }
+        /// <summary>Sucursal en la que rige (null: en todas).</summary>
+        public Sucursal Sucursal { get; set; }
+        public DateTime? FechaDesde { get; set; }
+        public DateTime? FechaHasta { get; set; }
+
+        /// <summary>Rige hoy (entre sus fechas, si las tiene).</summary>
+        public bool IsVigente
+        {
+            get { return (!FechaDesde.HasValue || FechaDesde.Value.Date <= DateTime.Today) && (!FechaHasta.HasValue || FechaHasta.Value.Date >= DateTime.Today); }
+        }
         public double InteresPagaCliente { get; set; }
         /// <summary>Descuento (%) en la factura.</summary>
         public double? DescuentoEnFactura { get; set; }
@@ -121,7 +150,7 @@ namespace IPoint.Entities
         public decimal? ImporteHasta { get; set; }
         public double? PorcentajeInteresAbsorcionBanco { get; set; }
         public double PorcentajeInteresAbsorcionCliente { get; set; }
-        public double PorcentajeInteresAbsorcionEmpresa { get; set; }
+        public double? PorcentajeInteresAbsorcionEmpresa { get; set; }
         public bool Lunes { get; set; }
         public bool Martes { get; set; }
         public bool Miercoles { get; set; }
@@ -163,6 +192,26 @@ namespace IPoint.Entities
         public TipoPromocionComision TipoPromocionComision { get; set; }
         /// <summary>Color con que se marca la comisión del vendedor (p. ej. "#FF0000").</summary>
         public string Color { get; set; }
+        /// <summary>Descuento (%) que la promoción da a las líneas a que se aplica.</summary>
+        public double Descuento { get; set; }
+        /// <summary>Unidades que deben llevarse (de su producto, o en total) para que se aplique.</summary>
+        public int CantidadMinima { get; set; }
+        /// <summary>El producto a que se aplica (null: a todos).</summary>
+        public ProductoEmpresa ProductoEmpresa { get; set; }
+        /// <summary>Mensaje que se muestra al cajero cuando se aplica (null: el nombre y el descuento).</summary>
+        public string Accion { get; set; }
+    }
+
+    /// <summary>Cupón de descuento enviado a un cliente (p. ej. al registrar su correo).</summary>
+    public class CuponDescuento : Entity
+    {
+        public Cliente Cliente { get; set; }
+        public string Email { get; set; }
+        public string Codigo { get; set; }
+        public double Descuento { get; set; }
+        public DateTime FechaEmision { get; set; }
+        public DateTime Vencimiento { get; set; }
+        public bool Usado { get; set; }
     }
 
     /// <summary>Grupo de promociones (p. ej. las vigentes en la sucursal, o las reglas de comisiones).</summary>
@@ -174,6 +223,8 @@ namespace IPoint.Entities
         }
 
         public List<PromocionEnGrupo> PromocionesEnGrupo { get; set; }
+        /// <summary>La sucursal cuyas promociones son las del grupo (null: un grupo de otro uso, p. ej. de comisiones).</summary>
+        public Sucursal Sucursal { get; set; }
 
         public List<PromocionEnGrupo> PromocionesEnGrupoHabilitadas
         {
@@ -199,6 +250,12 @@ namespace IPoint.Entities
         public bool DeshabilitarPlanPagosConDtoFactura { get; set; }
         /// <summary>Con esta promoción no se pueden usar planes de más cuotas que estas (0: sin límite).</summary>
         public int DeshabilitarPlanPagosCuotasMayor { get; set; }
+        /// <summary>En las reglas de comisiones: el porcentaje del total sin IVA que cobra el vendedor.</summary>
+        public double PorcentajeComision { get; set; }
+        /// <summary>En las reglas de comisiones: el total sin IVA desde el que rige (null: siempre).</summary>
+        public decimal? ImporteMinimo { get; set; }
+        /// <summary>En las reglas de comisiones: el puesto del vendedor al que se aplica (null: a todos).</summary>
+        public TipoEmpleado TipoEmpleado { get; set; }
         public List<PlanPagos> PlanesPagosDeshabilita { get; set; }
         public List<PromocionFinanciera> PromocionesFinancieraDeshabilita { get; set; }
 
@@ -256,6 +313,7 @@ namespace IPoint.Entities
     /// <summary>Resultado de una consulta externa sobre la factura (convenios, cupones ...).</summary>
     public class PropiedadExternaFactura : Entity
     {
+        public Factura Factura { get; set; }
         public string IDSistema { get; set; }
         public string ImagenSistema { get; set; }
         public string IDPropiedad { get; set; }

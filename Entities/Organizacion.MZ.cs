@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using MileLio.Commons.Interfaces;
 
@@ -7,6 +8,8 @@ namespace IPoint.Entities
     public class TipoEmpleado : DescriptionableEntity
     {
         public bool PuedeSerVendedorFactura { get; set; }
+        /// <summary>Los empleados de este tipo marcan entrada y salida (control horario).</summary>
+        public bool HabilitadoControlHorario { get; set; }
     }
 
     /// <summary>Empleado asignado a la sucursal con un tipo de empleado fijo.</summary>
@@ -33,6 +36,14 @@ namespace IPoint.Entities
     {
     }
 
+    /// <summary>Un rol que tiene un usuario, en una sucursal o en todas (Sucursal null).</summary>
+    public class UsuarioRol : Entity
+    {
+        public Usuario Usuario { get; set; }
+        public Rol Rol { get; set; }
+        public Sucursal Sucursal { get; set; }
+    }
+
     /// <summary>Fila de la búsqueda de usuarios.</summary>
     public class UsuarioSelectionData : EntitySelectionData
     {
@@ -45,6 +56,8 @@ namespace IPoint.Entities
     {
         public string Codigo { get; set; }
         public string Nombre { get; set; }
+        /// <summary>Los valores del parámetro en cada ámbito (los carga el BL).</summary>
+        public List<ParametroInst> Instancias { get; set; }
     }
 
     /// <summary>Valor de una lista de valores (LOV) de un parámetro.</summary>
@@ -77,6 +90,11 @@ namespace IPoint.Entities
             return string.IsNullOrWhiteSpace(ValorPrimitivo) ? 0 : int.Parse(ValorPrimitivo.Trim(), CultureInfo.InvariantCulture);
         }
 
+        public decimal GetDecimal()
+        {
+            return string.IsNullOrWhiteSpace(ValorPrimitivo) ? 0m : decimal.Parse(ValorPrimitivo.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture);
+        }
+
         public bool GetBoolean()
         {
             if (string.IsNullOrWhiteSpace(ValorPrimitivo))
@@ -88,6 +106,14 @@ namespace IPoint.Entities
         public ParametroValor GetLOV()
         {
             return Valor;
+        }
+
+        /// <summary>La fecha del valor (yyyy-MM-dd o dd/MM/yyyy); null si no tiene.</summary>
+        public DateTime? GetDate()
+        {
+            DateTime fecha;
+            return !string.IsNullOrWhiteSpace(ValorPrimitivo) && DateTime.TryParseExact(ValorPrimitivo.Trim(), new[] { "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "dd/MM/yyyy" },
+                CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha) ? fecha : (DateTime?)null;
         }
 
         /// <summary>El ID de la entidad que el parámetro nombra (null si no tiene valor).</summary>
@@ -103,6 +129,8 @@ namespace IPoint.Entities
         public string Codigo { get; set; }
         public string Nombre { get; set; }
         public string Valor { get; set; }
+        public DateTime? VigenciaDesde { get; set; }
+        public DateTime? VigenciaHasta { get; set; }
     }
 
     /// <summary>Configuración del correo saliente (se arma con los parámetros MAIL_CONFIG_*).</summary>

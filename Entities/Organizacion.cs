@@ -16,7 +16,13 @@ namespace IPoint.Entities
         public long? IDPais { get; set; }
         public TipoRegistroImpositivo TipoDocumentoRegImpositivoDefault { get; set; }
         public long? IDTipoDocumentoIdentidadDefault { get; set; }
-        public long? IDTerminoPagoDefault { get; set; }
+        /// <summary>Término de pago con que se factura a crédito si el cliente no tiene el suyo.</summary>
+        public TerminoPago TerminoPagoDefault { get; set; }
+        public long? IDTerminoPagoDefault
+        {
+            get { return Referencias.IDDe(TerminoPagoDefault); }
+            set { TerminoPagoDefault = Referencias.PorID(TerminoPagoDefault, value); }
+        }
 
         public long IDMonedaLocal
         {

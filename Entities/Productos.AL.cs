@@ -17,6 +17,8 @@ namespace IPoint.Entities
     {
         /// <summary>True si al facturar un SKU de esta calidad se pide su precio.</summary>
         public bool SolicitarPrecioAlFacturar { get; set; }
+        /// <summary>La calidad se usa en las búsquedas de productos.</summary>
+        public bool Habilitada { get; set; }
     }
 
     /// <summary>Categoría de producto (color, talle, marca ...), con la que se definen los SKU.</summary>
@@ -84,7 +86,22 @@ namespace IPoint.Entities
         public SKUEmpresaSelectionData SKUEmpresaData { get; set; }
         public double CantDeposito { get; set; }
         public double CantReservada { get; set; }
+        /// <summary>Pedida a otras sucursales, a remitir a ellas, y en tránsito desde y hacia ellas.</summary>
+        public double CantPedida { get; set; }
+        public double CantARemitir { get; set; }
+        public double CantEnTransitoRecibir { get; set; }
+        public double CantEnTransitoEnviar { get; set; }
+        /// <summary>Lo que habrá: depósito + pedido + a recibir - reservado - a remitir.</summary>
         public double CantDisponibleTeorica { get; set; }
+
+        // Los nombres con que la ficha de producto muestra las cantidades.
+        public double CantidadDeposito { get { return CantDeposito; } }
+        public double CantidadTeorica { get { return CantDisponibleTeorica; } }
+        public double CantidadPedida { get { return CantPedida; } }
+        public double CantidadReservada { get { return CantReservada; } }
+        public double CantidadARemitir { get { return CantARemitir; } }
+        public double CantidadTransitoRecibir { get { return CantEnTransitoRecibir; } }
+        public double CantidadTransitoEnviar { get { return CantEnTransitoEnviar; } }
     }
 
     /// <summary>Costo de un SKU en una moneda.</summary>
@@ -112,6 +129,60 @@ namespace IPoint.Entities
         public Sucursal Sucursal { get; set; }
         /// <summary>Ubicaciones del depósito (las carga el BL).</summary>
         public List<DepositoUbicacion> Ubicaciones { get; set; }
+    }
+
+    /// <summary>
+    /// Movimiento de stock de un SKU en un depósito (Cantidad con signo: entra &gt; 0, sale &lt; 0).
+    /// El stock de un SKU en un depósito es la suma de sus movimientos.
+    /// </summary>
+    public class MovimientoStock : Entity
+    {
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public Deposito Deposito { get; set; }
+        public DateTime Fecha { get; set; }
+        public double Cantidad { get; set; }
+        /// <summary>Qué lo originó: "Venta 1-25", "Transferencia", "Ajuste", "Inventario" ...</summary>
+        public string Concepto { get; set; }
+        public Usuario Usuario { get; set; }
+    }
+
+    /// <summary>
+    /// Toma de inventario de un depósito (parcial: sólo los artículos contados o del filtro); al finalizarse, el stock
+    /// de cada artículo se ajusta a lo contado.
+    /// </summary>
+    public class Inventario : Entity
+    {
+        public string Nombre { get; set; }
+        public DateTime Fecha { get; set; }
+        public Deposito Deposito { get; set; }
+        public bool EsParcial { get; set; }
+        /// <summary>Texto de código o nombre que deben contener los artículos a contar (vacío: todos).</summary>
+        public string Filtro { get; set; }
+        public bool Finalizado { get; set; }
+        public Usuario Usuario { get; set; }
+        /// <summary>Lo contado (lo carga el BL).</summary>
+        public List<InventarioLinea> Lineas { get; set; }
+    }
+
+    /// <summary>Lo contado de un SKU en una toma de inventario, y el stock que tenía el sistema al finalizarla.</summary>
+    public class InventarioLinea : Entity
+    {
+        public Inventario Inventario { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public double CantidadContada { get; set; }
+        public double CantidadSistema { get; set; }
+    }
+
+    /// <summary>Stock de un SKU en un depósito (fila de las consultas de stock).</summary>
+    public class StockDepositoData
+    {
+        public string Sucursal { get; set; }
+        public string Deposito { get; set; }
+        public long IDDeposito { get; set; }
+        public long IDSKUEmpresa { get; set; }
+        public string Codigo { get; set; }
+        public string Articulo { get; set; }
+        public double Cantidad { get; set; }
     }
 
     /// <summary>Ubicación dentro de un depósito: pasillo, estantería y estante.</summary>
@@ -156,11 +227,15 @@ namespace IPoint.Entities
     public class FallaMercaderia : Entity
     {
         public long IDFallaSKU { get; set; }
+        /// <summary>Descripción de la falla.</summary>
+        public string Nombre { get; set; }
     }
 
     /// <summary>Imagen (de un producto, un usuario ...): su contenido, su miniatura y su URL.</summary>
     public class Imagen : Entity
     {
+        /// <summary>El producto del que es imagen (null si es de otra cosa).</summary>
+        public Producto Producto { get; set; }
         public byte[] Img { get; set; }
         public byte[] Thumbnail { get; set; }
         /// <summary>URL de la imagen (la da el BL; no se guarda).</summary>
@@ -188,6 +263,19 @@ namespace IPoint.Entities
             get { return Referencias.IDDe(ListaPrecio) ?? 0; }
             set { ListaPrecio = Referencias.PorID(ListaPrecio, value == 0 ? (long?)null : value); }
         }
+    }
+
+    /// <summary>
+    /// Precio de venta (sin impuestos) de un SKU, o de todos los SKU de un producto, en una lista de precios y una moneda.
+    /// </summary>
+    public class PrecioSKU : Entity
+    {
+        public ListaPrecio ListaPrecio { get; set; }
+        /// <summary>El SKU (null: el precio vale para todos los SKU de ProductoEmpresa).</summary>
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public ProductoEmpresa ProductoEmpresa { get; set; }
+        public Moneda Moneda { get; set; }
+        public decimal Precio { get; set; }
     }
 
     public class ListaPrecioSelectionData : EntitySelectionData

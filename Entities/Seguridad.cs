@@ -10,7 +10,8 @@ namespace IPoint.Entities
         public Empleado Empleado { get; set; }
         public Imagen Foto { get; set; }
         /// <summary>Descuento máximo (%) que el usuario puede dar en una línea de factura (null: sin tope).</summary>
-        public double? TopeDescuentoLineaFactura { get; set; }
+        /// <summary>Descuento (%) que el usuario puede hacer sin autorización (0: ninguno).</summary>
+        public double TopeDescuentoLineaFactura { get; set; }
 
         public override string ToString()
         {
@@ -26,5 +27,7 @@ namespace IPoint.Entities
         public Usuario Usuario { get; set; }
         public string CodigoFuncion { get; set; }
         public Sucursal Sucursal { get; set; }
+        /// <summary>El nombre de la función (su código).</summary>
+        public string NombreFuncion { get { return CodigoFuncion; } }
     }
 }

@@ -12,6 +12,10 @@ namespace IPoint.Entities
         public Producto()
         {
             ValoresCategorias = new List<ValorCategoria>();
+            Imagenes = new List<Imagen>();
+            ProductosRelacionadosOrigen = new List<ProductoRelacionado>();
+            ProductosRelacionadosDestino = new List<ProductoRelacionado>();
+            ProductosEmpresa = new List<ProductoEmpresa>();
         }
 
         public string CodigoInterno { get; set; }
@@ -26,6 +30,21 @@ namespace IPoint.Entities
         public Producto ProductoSustituto { get; set; }
         /// <summary>Valores de las categorías del producto (los carga el BL).</summary>
         public List<ValorCategoria> ValoresCategorias { get; set; }
+        public UnidadGestion UnidadGestion { get; set; }
+        /// <summary>Unidad en que se vende (sus decimales admitidos en la cantidad).</summary>
+        public UnidadMedida UnidadMedida { get; set; }
+        /// <summary>Al facturarlo se ingresa su descripción (y su precio si no lo tiene).</summary>
+        public bool CambiarDescripcion { get; set; }
+        /// <summary>Al comprarlo (o facturarlo) se ingresa su precio.</summary>
+        public bool CambiarPrecio { get; set; }
+        /// <summary>Datos técnicos (texto en formato XAML de documento).</summary>
+        public string DatosTecnicos { get; set; }
+        public string URLVideo { get; set; }
+        /// <summary>Imágenes del producto, los productos que lo tienen como relacionado y el producto en cada empresa (los carga el BL).</summary>
+        public List<Imagen> Imagenes { get; set; }
+        public List<ProductoRelacionado> ProductosRelacionadosOrigen { get; set; }
+        public List<ProductoRelacionado> ProductosRelacionadosDestino { get; set; }
+        public List<ProductoEmpresa> ProductosEmpresa { get; set; }
 
         public string TemporadaString
         {
@@ -38,6 +57,12 @@ namespace IPoint.Entities
         }
     }
 
+    /// <summary>Unidad de medida de los productos: cuántos decimales admite la cantidad.</summary>
+    public class UnidadMedida : DescriptionableEntity
+    {
+        public int CantDecimales { get; set; }
+    }
+
     /// <summary>Producto relacionado con otro (sustituto, complemento ...).</summary>
     public class ProductoRelacionado : Entity
     {
@@ -48,6 +73,11 @@ namespace IPoint.Entities
     /// <summary>El producto en una empresa: su impuesto, su costo y si se vende.</summary>
     public class ProductoEmpresa : Entity
     {
+        public ProductoEmpresa()
+        {
+            SKUsEmpresa = new List<SKUEmpresa>();
+        }
+
         public Producto Producto { get; set; }
         public Empresa Empresa { get; set; }
         public Impuesto Impuesto { get; set; }
@@ -55,13 +85,22 @@ namespace IPoint.Entities
         /// <summary>El costo se lleva por producto (no por SKU).</summary>
         public bool CostoNivelProducto { get; set; }
         public bool HabilitadoVenta { get; set; }
+        /// <summary>El producto está activo en la empresa (uno inactivo no se factura).</summary>
+        public bool Activo { get; set; }
+        /// <summary>El SKU es saldo (o no) para todo el producto.</summary>
+        public bool SaldoNivelProducto { get; set; }
         public long IDProducto { get { return Producto == null ? 0 : Producto.ID; } }
+        public long IDEmpresa { get { return Empresa == null ? 0 : Empresa.ID; } }
+        /// <summary>Los SKU del producto en la empresa (los carga el BL).</summary>
+        public List<SKUEmpresa> SKUsEmpresa { get; set; }
     }
 
     /// <summary>Valor de una categoría de producto (p. ej. Color: Rojo).</summary>
     public class ValorCategoria : Entity
     {
         public Producto Producto { get; set; }
+        /// <summary>El SKU del producto al que corresponde el valor (null: vale para todo el producto).</summary>
+        public SKU SKU { get; set; }
         public CategoriaProducto Categoria { get; set; }
         public long IDCategoria { get { return Categoria == null ? 0 : Categoria.ID; } }
         public string Valor { get; set; }
@@ -70,7 +109,7 @@ namespace IPoint.Entities
     /// <summary>Categoría y valor de un SKU (fila de consulta).</summary>
     public class TuplaCategoriaValor
     {
-        public long IDCategoria { get; set; }
+        public long? IDCategoria { get; set; }
         public string Valor { get; set; }
     }
 
@@ -105,12 +144,21 @@ namespace IPoint.Entities
     /// <summary>Unidad de gestión (la estructura de categorías de un grupo de productos).</summary>
     public class UnidadGestion : DescriptionableEntity
     {
+        public long IDUnidadGestion
+        {
+            get { return ID; }
+        }
+
         public UnidadGestion()
         {
             EstructurasUnidadesGestion = new List<EstructuraUnidadGestion>();
         }
 
         public List<EstructuraUnidadGestion> EstructurasUnidadesGestion { get; set; }
+        /// <summary>Los productos de la unidad se distinguen por talle.</summary>
+        public bool UsaTalles { get; set; }
+        /// <summary>La unidad se usa en las búsquedas de productos.</summary>
+        public bool Habilitada { get; set; }
     }
 
     /// <summary>El SKU de un producto: su combinación de categorías (talle, variante ...).</summary>
@@ -120,6 +168,12 @@ namespace IPoint.Entities
         public Talle Talle { get; set; }
         public Variante Variante { get; set; }
         public bool EsSaldo { get; set; }
+
+        /// <summary>El SKU lleva stock (como su producto por defecto).</summary>
+        public bool ContabilizaStock
+        {
+            get { return Producto == null || Producto.ContabilizaStockDefecto; }
+        }
     }
 
     /// <summary>Código de barras de un SKU en la empresa.</summary>
@@ -173,6 +227,11 @@ namespace IPoint.Entities
             return ValoresCategorias.FirstOrDefault(x => x.IDCategoria == idCategoria);
         }
 
+        public TuplaCategoriaValor GetValorCategoria(CategoriaProducto categoria)
+        {
+            return categoria == null ? null : GetValorCategoria(categoria.ID);
+        }
+
         public override string ToString()
         {
             return Nombre;
@@ -204,12 +263,42 @@ namespace IPoint.Entities
         public Variante Variante { get; set; }
         public bool EsSaldo { get; set; }
         public decimal Precio { get; set; }
+        /// <summary>Símbolo de la moneda del precio.</summary>
+        public string MonedaSimbolo { get; set; }
         public double ImpuestoTasa { get; set; }
         public double StockSucursal { get; set; }
         public string TemporadaNombre { get; set; }
         /// <summary>(código, es el interno, ID del código).</summary>
         public List<Tuple<string, bool, long>> CodigosBarra { get; set; }
         public List<TuplaCategoriaValor> ValoresCategorias { get; set; }
+        public long IDUnidadGestion { get; set; }
+        public string Calidad { get; set; }
+        /// <summary>Precio y moneda (código) con que se imprime la etiqueta de un SKU outlet, y el texto de la etiqueta.</summary>
+        public decimal PrecioOutlet { get; set; }
+        public string Moneda { get; set; }
+        public string Descripcion { get; set; }
+
+        /// <summary>Los valores de categoría que definen el SKU.</summary>
+        public List<TuplaCategoriaValor> ValoresSKUTupla
+        {
+            get { return ValoresCategorias; }
+        }
+
+        public EntityID<SKUEmpresa> GetSelectionEntityID()
+        {
+            return GetSelectionEntityID<SKUEmpresa>();
+        }
+
+        /// <summary>La misma fila, o la fila del mismo SKU (otra SKUEmpresaSelectionData o la SKUEmpresa).</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is SKUEmpresaSelectionData || obj is SKUEmpresa ? ((ISTEntity)obj).ID == ID : false;
+        }
+
+        public override int GetHashCode()
+        {
+            return ID.GetHashCode();
+        }
 
         public string CodigoYNombreProducto
         {
@@ -233,6 +322,8 @@ namespace IPoint.Entities
                 CodigoProducto = producto == null ? null : producto.CodigoInterno;
                 CodigoInterno = sku.CodigoInterno == null ? null : sku.CodigoInterno.CodigoBarras;
                 Talle = sku.SKU == null ? null : sku.SKU.Talle;
+                IDUnidadGestion = producto == null || producto.UnidadGestion == null ? 0 : producto.UnidadGestion.ID;
+                Calidad = sku.Calidad == null ? null : sku.Calidad.Nombre;
                 Variante = sku.SKU == null ? null : sku.SKU.Variante;
                 EsSaldo = sku.EsSaldo;
                 TemporadaNombre = producto == null ? null : producto.TemporadaString;
@@ -266,6 +357,9 @@ namespace IPoint.Entities
         public decimal PrecioConIVA { get; set; }
         public ConsultaStock ConsultaStock { get; set; }
         public List<Categoria> Categorias { get; set; }
+        /// <summary>En las entregas de órdenes de compra: el SKU entregado y cuánto se entregó.</summary>
+        public long IDSKUEmpresa { get; set; }
+        public double CantEntregada { get; set; }
     }
 
     /// <summary>SKU pendiente de recibir en la sucursal (en tránsito).</summary>
@@ -291,6 +385,37 @@ namespace IPoint.Entities
         public string ClienteRUT { get; set; }
         public int Cantidad { get; set; }
         public bool Seleccionado { get; set; }
+
+        public int DiasPrestado
+        {
+            get { return (DateTime.Today - Fecha.Date).Days; }
+        }
+
+        public EntityID<PrestamoMercaderia> GetSelectionEntityID()
+        {
+            return GetSelectionEntityID<PrestamoMercaderia>();
+        }
+    }
+
+    /// <summary>
+    /// Préstamo de mercadería a un cliente: la unidad sale del depósito al prestarse y vuelve al devolverse
+    /// (o se factura: Vendido).
+    /// </summary>
+    public class PrestamoMercaderia : Entity
+    {
+        public Sucursal Sucursal { get; set; }
+        public Cliente Cliente { get; set; }
+        public SKUEmpresa SKUEmpresa { get; set; }
+        public Deposito Deposito { get; set; }
+        public DepositoUbicacion DepositoUbicacion { get; set; }
+        public Usuario Usuario { get; set; }
+        public Moneda Moneda { get; set; }
+        public DateTime Fecha { get; set; }
+        public DateTime? FechaDevolucion { get; set; }
+        public EstadoPrestamo EstadoPrestamo { get; set; }
+        public int Cantidad { get; set; }
+        public decimal Precio { get; set; }
+        public string Observaciones { get; set; }
     }
 
     public class Proveedor : DescriptionableEntity
@@ -299,19 +424,12 @@ namespace IPoint.Entities
         public string NumRegImpositivo { get; set; }
         public string Notas { get; set; }
         public string Email { get; set; }
-        /// <summary>Datos de la empresa del proveedor (direcciones ...).</summary>
-        public ProveedorDatosEmpresa DatosEmpresa { get; set; }
-    }
+        /// <summary>Datos de la empresa del proveedor (razón social, direcciones).</summary>
+        public DatosEmpresa DatosEmpresa { get; set; }
 
-    /// <summary>Datos de la empresa de un proveedor (los carga el BL).</summary>
-    public class ProveedorDatosEmpresa
-    {
-        public ProveedorDatosEmpresa()
+        public string RazonSocial
         {
-            Direcciones = new List<Direccion>();
+            get { return DatosEmpresa == null || string.IsNullOrWhiteSpace(DatosEmpresa.RazonSocial) ? Nombre : DatosEmpresa.RazonSocial; }
         }
-
-        public string RazonSocial { get; set; }
-        public List<Direccion> Direcciones { get; set; }
     }
 }

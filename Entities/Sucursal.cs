@@ -9,6 +9,7 @@ namespace IPoint.Entities
             POSs = new List<POS>();
             Cajas = new List<Caja>();
             ListasPrecios = new List<ListaPrecioSucursal>();
+            Depositos = new List<Deposito>();
         }
 
         public int IDSucursal { get; set; }
@@ -18,6 +19,7 @@ namespace IPoint.Entities
         public TipoSucursal TipoSucursal { get; set; }
         public Direccion Direccion { get; set; }
         public Deposito DepositoVentas { get; set; }
+        public long? IDDepositoVentas { get { return DepositoVentas == null ? (long?)null : DepositoVentas.ID; } }
         /// <summary>Código de comercio de la sucursal ante el validador de tarjetas.</summary>
         public string CodigoValidacionTC { get; set; }
         /// <summary>Mensaje que se imprime al pie de las facturas.</summary>
@@ -28,6 +30,10 @@ namespace IPoint.Entities
         public List<POS> POSs { get; set; }
         public List<Caja> Cajas { get; set; }
         public List<ListaPrecioSucursal> ListasPrecios { get; set; }
+        /// <summary>Las promociones financieras de la sucursal (las carga el BL).</summary>
+        public List<PromocionFinanciera> PromocionesFinancieras { get; set; }
+        /// <summary>Depósitos de la sucursal (los carga el BL).</summary>
+        public List<Deposito> Depositos { get; set; }
 
         public override string ToString()
         {
@@ -53,6 +59,13 @@ namespace IPoint.Entities
         /// <summary>Minutos entre sincronizaciones (null o 0: no sincroniza).</summary>
         public int? IntervaloSync { get; set; }
         public Imagen ImagenFondo { get; set; }
+        /// <summary>El POS es fijo (en el local), no móvil: factura solo las ventas web suspendidas.</summary>
+        public bool EsFijo { get; set; }
+        public long IDSucursal { get { return Sucursal == null ? 0 : Sucursal.ID; } }
+        /// <summary>Caja de supermercado: modificar una factura pide autorización.</summary>
+        public bool CajaTipoSupermercado { get; set; }
+        /// <summary>Los tipos de documento (y monedas) con que venden los usuarios en el POS (los carga el BL).</summary>
+        public List<ConfiguracionMenuPOS> TiposDocumentoUsuarios { get; set; }
 
         public override string ToString()
         {

@@ -7,7 +7,7 @@ using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using RalbeFen.Properties;
 using static MileLio.Commons.Utils.Constants;
 

@@ -1,4 +1,4 @@
-using MileLio.Commons.Data;
+using MileLio.Commons.Utils;
 using System;
 using System.IO;
 using Xunit;

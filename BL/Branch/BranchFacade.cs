@@ -1,6 +1,5 @@
 using IPoint.Common.BL;
 using IPoint.Entities;
-using MileLio.Commons.Data;
 using MileLio.Commons.Utils;
 using System.IO;
 
@@ -40,10 +39,7 @@ namespace IPoint.Branch.BL
         /// </summary>
         public string GetMainServerConnection()
         {
-            string configurada = PropertiesManager.GetApplicationProperty("MainServerConnectionString");
-            if (!string.IsNullOrWhiteSpace(configurada))
-                return configurada;
-            return "Data Source=" + Path.Combine(PropertiesManager.Carpeta, "RalbeFenServidor.db");
+            return ConexionServidorCentral(0);
         }
         #endregion
     }

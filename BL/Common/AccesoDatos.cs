@@ -87,23 +87,29 @@ namespace IPoint.Common.BL
                 accion();
                 return;
             }
-            using (conexionActual = new SqliteConnection(ConnectionString))
+            try
             {
-                conexionActual.Open();
-                using (transaccionActual = conexionActual.BeginTransaction())
+                using (conexionActual = new SqliteConnection(ConnectionString))
                 {
-                    try
+                    conexionActual.Open();
+                    using (transaccionActual = conexionActual.BeginTransaction())
                     {
-                        accion();
-                        transaccionActual.Commit();
-                    }
-                    finally
-                    {
-                        transaccionActual = null;
+                        try
+                        {
+                            accion();
+                            transaccionActual.Commit();
+                        }
+                        finally
+                        {
+                            transaccionActual = null;
+                        }
                     }
                 }
             }
-            conexionActual = null;
+            finally
+            {
+                conexionActual = null;
+            }
         }
 
         R Ejecutar<R>(string sql, object[] parametros, Func<SqliteCommand, R> ejecutar)

@@ -22,9 +22,11 @@ namespace IPoint.Common.BL
             return entidad;
         }
 
-        public T GetEmptyObjectByID<T>(long id, QueryHelper queryHelper = null) where T : Entity, new()
+        public T GetEmptyObjectByID<T>(long id, QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
         {
-            return Datos.GetObjectByID<T>(id, Contexto(queryHelper, false));
+            T entidad = Datos.GetObjectByID<T>(id, Contexto(queryHelper, sinSeguimiento));
+            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            return entidad;
         }
 
         public List<T> GetAllObject<T>(QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
@@ -43,6 +45,19 @@ namespace IPoint.Common.BL
         public T GetObjectByCode<T>(string codigo, QueryHelper queryHelper = null) where T : Entity, new()
         {
             return Datos.GetAll<T>(Contexto(queryHelper, false), "Codigo = @p0", codigo).FirstOrDefault();
+        }
+
+        public T GetEmptyObjectByCode<T>(string codigo, QueryHelper queryHelper = null) where T : Entity, new()
+        {
+            return GetObjectByCode<T>(codigo, queryHelper);
+        }
+
+        /// <summary>La entidad del código, con las colecciones de los caminos dados cargadas.</summary>
+        public T GetObjectByCode<T>(string codigo, QueryHelper queryHelper, bool sinSeguimiento, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
+        {
+            T entidad = Datos.GetAll<T>(Contexto(queryHelper, sinSeguimiento), "Codigo = @p0", codigo).FirstOrDefault();
+            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            return entidad;
         }
 
         /// <summary>
@@ -64,6 +79,13 @@ namespace IPoint.Common.BL
                 CargarCamino(entidad, NombresDelCamino(camino.Body), 0, Contexto(queryHelper, false));
         }
 
+        /// <summary>Como LoadPropertiesIfNull, en cada entidad de la lista.</summary>
+        public void LoadCollectionPropertiesIfNull<T>(IEnumerable<T> entidades, QueryHelper queryHelper, params Expression<Func<T, object>>[] includeProperties)
+        {
+            foreach (T entidad in entidades ?? new T[0])
+                LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+        }
+
         public void LoadCollectionPropertiesIfNull<T>(T entidad, QueryHelper queryHelper, params Expression<Func<T, object>>[] includeProperties)
         {
             LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
@@ -82,7 +104,9 @@ namespace IPoint.Common.BL
             if (propiedad == null)
                 return;
             object valor = propiedad.GetValue(objeto, null);
-            if (valor == null && objeto is Entity && propiedad.PropertyType.IsGenericType && propiedad.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
+            // Una colección vacía de una entidad guardada (la que crea su constructor) tampoco está cargada.
+            bool sinCargar = valor == null || (valor is IList && ((IList)valor).Count == 0 && objeto is Entity && ((Entity)objeto).ID != 0);
+            if (sinCargar && objeto is Entity && propiedad.PropertyType.IsGenericType && propiedad.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                 valor = Datos.CargarColeccion((Entity)objeto, propiedad, cargadas);
             if (valor is IList)
                 foreach (object elemento in (IList)valor)

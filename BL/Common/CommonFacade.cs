@@ -1,6 +1,5 @@
 using IPoint.Common.BL.Utils;
 using IPoint.Entities;
-using MileLio.Commons.Data;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
@@ -52,6 +51,12 @@ namespace IPoint.Common.BL
         public Sucursal Sucursal { get; private set; }
 
         public POS Pos { get; private set; }
+
+        /// <summary>La empresa de la sucursal de la sesión.</summary>
+        public Empresa Empresa
+        {
+            get { return Sucursal == null ? null : Sucursal.Empresa; }
+        }
         #endregion
 
         #region Session
@@ -62,6 +67,10 @@ namespace IPoint.Common.BL
             Pos = Datos.GetObjectByID<POS>(posID.ID);
             if (Sucursal == null || Pos == null || Pos.Sucursal == null || Pos.Sucursal.ID != Sucursal.ID)
                 throw new BusinessException("La sucursal o el POS configurados no existen en la base de datos.", ExceptionType.Error);
+            // La caja del POS con sus fondos fijos y la caja a donde remesa con sus POS (los usan los arqueos y las remesas).
+            LoadPropertiesIfNull(Pos, null, x => x.CajaAcumula.FondosFijos, x => x.CajaAcumula.CajaADondeRemesa.POSs);
+            // Los depósitos de la sucursal (los préstamos de mercadería salen del primero).
+            LoadPropertiesIfNull(Sucursal, null, x => x.Depositos);
         }
 
         protected static Usuario BuscarUsuario(AccesoDatos datos, string usuario, string password)
@@ -130,9 +139,9 @@ namespace IPoint.Common.BL
         /// <summary>
         /// Si entre los permisos está la función, para todas las sucursales o para la dada.
         /// </summary>
-        public bool UsuarioTienePermiso(string codigoFuncion, Sucursal sucursal, List<PermisoFuncionUsuario> permisos)
+        public bool UsuarioTienePermiso(string codigoFuncion, MileLio.Commons.Interfaces.ISTEntity sucursal, List<PermisoFuncionUsuario> permisos)
         {
-            return permisos != null && permisos.Any(p => p.CodigoFuncion == codigoFuncion && (p.Sucursal == null || (sucursal != null && p.Sucursal.ID == sucursal.ID)));
+            return permisos != null && permisos.Any(p => p.CodigoFuncion == codigoFuncion && (p.Sucursal == null || (sucursal is Sucursal && p.Sucursal.ID == sucursal.ID)));
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ CREATE TABLE Empresa (
     IDPais INTEGER,
     TipoDocumentoRegImpositivoDefault INTEGER,
     IDTipoDocumentoIdentidadDefault INTEGER,
-    IDTerminoPagoDefault INTEGER
+    TerminoPagoDefaultID INTEGER REFERENCES TerminoPago(ID)
 );
 
 CREATE TABLE Sucursal (
@@ -44,7 +44,9 @@ CREATE TABLE POS (
     PuedeCerrarVta INTEGER NOT NULL DEFAULT 0,
     EsPosConSyncrinonizacion INTEGER NOT NULL DEFAULT 0,
     IntervaloSync INTEGER,
-    ImagenFondoID INTEGER REFERENCES Imagen(ID)
+    ImagenFondoID INTEGER REFERENCES Imagen(ID),
+    CajaTipoSupermercado INTEGER NOT NULL DEFAULT 0,
+    EsFijo INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE Usuario (
@@ -74,7 +76,24 @@ CREATE TABLE ArqueoCaja (
     TipoArqueo INTEGER,
     Fecha TEXT,
     Comentarios TEXT,
-    TotalVentasML REAL
+    TotalVentasML REAL,
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    Auditado INTEGER NOT NULL DEFAULT 0,
+    FechaEntrega TEXT,
+    ComentariosEntrega TEXT,
+    UsuarioEntregaID INTEGER REFERENCES Usuario(ID)
+);
+
+CREATE TABLE ArqueoValorCaja (
+    ID INTEGER PRIMARY KEY,
+    ArqueoCajaID INTEGER NOT NULL REFERENCES ArqueoCaja(ID),
+    TipoValorArqueo INTEGER NOT NULL DEFAULT 1,
+    TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    PlanPagosID INTEGER REFERENCES PlanPagos(ID),
+    Nombre TEXT,
+    MontoTeorico REAL NOT NULL DEFAULT 0,
+    MontoReal REAL NOT NULL DEFAULT 0
 );
 
 CREATE TABLE Autorizacion (
@@ -114,7 +133,8 @@ CREATE TABLE CajaFondoFijo (
 CREATE TABLE Calidad (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT,
-    SolicitarPrecioAlFacturar INTEGER
+    SolicitarPrecioAlFacturar INTEGER,
+    Habilitada INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE CanalVenta (
@@ -122,10 +142,12 @@ CREATE TABLE CanalVenta (
     Nombre TEXT
 );
 
-CREATE TABLE CategoriaCliente (
+CREATE TABLE CategoriaClienteRetail (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT,
-    CreditoMaximo REAL
+    CreditoMaximo REAL,
+    Descuento REAL NOT NULL DEFAULT 0,
+    ListaPreciosID INTEGER REFERENCES ListaPrecio(ID)
 );
 
 CREATE TABLE CategoriaProducto (
@@ -158,24 +180,37 @@ CREATE TABLE Cliente (
     Apellido TEXT,
     TipoDocIdentidadID INTEGER REFERENCES TipoDocumentoIdentidad(ID),
     DocumentoIdentidad TEXT,
-    CategoriaClienteID INTEGER REFERENCES CategoriaCliente(ID),
+    CategoriaClienteID INTEGER REFERENCES CategoriaClienteRetail(ID),
     FechaNacimiento TEXT,
-    PropiedadesExternas TEXT,
     ListaPreciosID INTEGER REFERENCES ListaPrecio(ID),
     DatosEmpresaID INTEGER REFERENCES DatosEmpresa(ID),
     CreditoValor REAL,
     IDMonedaFacturacionDefault INTEGER,
     IDTipoDocDefault INTEGER,
-    IDTerminoPagoDefault INTEGER,
+    TerminoPagoDefaultID INTEGER REFERENCES TerminoPago(ID),
     TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID),
-    EmpleadoHabilitado INTEGER
+    EmpleadoHabilitado INTEGER,
+    CondicionesFacturacion TEXT,
+    CreditoMonedaID INTEGER REFERENCES Moneda(ID),
+    LimiteMesMonto REAL,
+    LimiteMesUnidades REAL
+);
+
+CREATE TABLE ClientePropiedadExterna (
+    ID INTEGER PRIMARY KEY,
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    Sistema TEXT,
+    Propiedad TEXT,
+    Valor TEXT,
+    Autorizado INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ConfiguracionMenuPOS (
     ID INTEGER PRIMARY KEY,
     POSID INTEGER REFERENCES POS(ID),
     TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
-    MonedaID INTEGER REFERENCES Moneda(ID)
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    PorDefecto INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE Costo (
@@ -189,7 +224,9 @@ CREATE TABLE Costo (
 CREATE TABLE DataImportFormat (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT,
-    DataImportType INTEGER
+    DataImportType INTEGER,
+    Separador TEXT,
+    Columnas TEXT
 );
 
 CREATE TABLE DatosEmpresa (
@@ -210,6 +247,53 @@ CREATE TABLE Deposito (
     SucursalID INTEGER REFERENCES Sucursal(ID)
 );
 
+CREATE TABLE Inventario (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    Fecha TEXT NOT NULL,
+    DepositoID INTEGER NOT NULL REFERENCES Deposito(ID),
+    EsParcial INTEGER NOT NULL DEFAULT 0,
+    Filtro TEXT,
+    Finalizado INTEGER NOT NULL DEFAULT 0,
+    UsuarioID INTEGER REFERENCES Usuario(ID)
+);
+
+CREATE TABLE InventarioLinea (
+    ID INTEGER PRIMARY KEY,
+    InventarioID INTEGER NOT NULL REFERENCES Inventario(ID),
+    SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
+    CantidadContada REAL NOT NULL DEFAULT 0,
+    CantidadSistema REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MovimientoStock (
+    ID INTEGER PRIMARY KEY,
+    SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
+    DepositoID INTEGER NOT NULL REFERENCES Deposito(ID),
+    Fecha TEXT NOT NULL,
+    Cantidad REAL NOT NULL DEFAULT 0,
+    Concepto TEXT,
+    UsuarioID INTEGER REFERENCES Usuario(ID)
+);
+CREATE INDEX IX_MovimientoStock_SKU ON MovimientoStock (SKUEmpresaID, DepositoID);
+
+CREATE TABLE PrestamoMercaderia (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
+    DepositoID INTEGER REFERENCES Deposito(ID),
+    DepositoUbicacionID INTEGER REFERENCES DepositoUbicacion(ID),
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    Fecha TEXT NOT NULL,
+    FechaDevolucion TEXT,
+    EstadoPrestamo INTEGER NOT NULL DEFAULT 1,
+    Cantidad INTEGER NOT NULL DEFAULT 1,
+    Precio REAL NOT NULL DEFAULT 0,
+    Observaciones TEXT
+);
+
 CREATE TABLE DepositoUbicacion (
     ID INTEGER PRIMARY KEY,
     DepositoID INTEGER REFERENCES Deposito(ID),
@@ -220,6 +304,7 @@ CREATE TABLE DepositoUbicacion (
 
 CREATE TABLE Direccion (
     ID INTEGER PRIMARY KEY,
+    ClienteID INTEGER REFERENCES Cliente(ID),
     Calle TEXT,
     Numero TEXT,
     Apartamento TEXT,
@@ -230,7 +315,8 @@ CREATE TABLE Direccion (
 );
 
 CREATE TABLE DocumentoDatosSecundarios (
-    ID INTEGER PRIMARY KEY
+    ID INTEGER PRIMARY KEY,
+    LugarEntrega TEXT
 );
 
 CREATE TABLE DocumentoFormulario (
@@ -249,12 +335,15 @@ CREATE TABLE EntradaSalida (
     FechaHora TEXT,
     Entrada TEXT,
     Salida TEXT,
-    EsRegistroFalta INTEGER
+    EsRegistroFalta INTEGER,
+    Comentarios TEXT
 );
 
 CREATE TABLE EnvioVenta (
     ID INTEGER PRIMARY KEY,
     EstimadoEntrega TEXT,
+    DireccionEnvioID INTEGER REFERENCES Direccion(ID),
+    DireccionFacturacionID INTEGER REFERENCES Direccion(ID),
     EstadoEnvioVenta INTEGER,
     Notas TEXT
 );
@@ -313,7 +402,13 @@ CREATE TABLE Factura (
     ExpoModoVenta INTEGER,
     ExpoViaTransporte INTEGER,
     ExpoClausulaVenta TEXT,
-    IDSucursalFactura INTEGER
+    IDSucursalFactura INTEGER,
+    FechaImpresion TEXT,
+    PeriodoFacturacion TEXT,
+    CanalVentaID INTEGER REFERENCES CanalVenta(ID),
+    CFEEstado INTEGER,
+    ComienzoFactura TEXT,
+    MotivoNoRegistroCliente INTEGER
 );
 
 CREATE TABLE FacturaCompra (
@@ -330,7 +425,26 @@ CREATE TABLE FacturaCompra (
     Descuento REAL,
     DescuentoPromoReglas REAL,
     Observaciones TEXT,
-    OrdenCompraCliente TEXT
+    OrdenCompraCliente TEXT,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    DepositoID INTEGER REFERENCES Deposito(ID),
+    TerminoPagoID INTEGER REFERENCES TerminoPago(ID),
+    TotalFinalIVAIncl REAL NOT NULL DEFAULT 0,
+    Redondeo REAL NOT NULL DEFAULT 0,
+    ImportePendiente REAL,
+    NombreProveedor TEXT,
+    NumRegImpositivo TEXT,
+    Direccion TEXT,
+    RatioCostoPlaza REAL
+);
+
+CREATE TABLE FacturaCompraVencimiento (
+    ID INTEGER PRIMARY KEY,
+    FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
+    Cuota INTEGER NOT NULL DEFAULT 0,
+    FechaVencimiento TEXT NOT NULL,
+    Monto REAL NOT NULL DEFAULT 0,
+    FechaSaldado TEXT
 );
 
 CREATE TABLE FacturaCompraLinea (
@@ -403,7 +517,8 @@ CREATE TABLE FacturaLinea (
     ManuallySplitted INTEGER,
     IDFacturaOrigenVenta INTEGER,
     MonedaSimbolo TEXT,
-    ProductoPropiedades TEXT
+    ProductoPropiedades TEXT,
+    CostoSKU REAL
 );
 
 CREATE TABLE FacturaMedioPago (
@@ -488,12 +603,14 @@ CREATE TABLE FacturaVencimiento (
     Cuota INTEGER,
     FechaVencimiento TEXT,
     Monto REAL,
-    FechaSaldado TEXT
+    FechaSaldado TEXT,
+    FechaMoraFacturada TEXT
 );
 
 CREATE TABLE FallaMercaderia (
     ID INTEGER PRIMARY KEY,
-    IDFallaSKU INTEGER
+    IDFallaSKU INTEGER,
+    Nombre TEXT
 );
 
 CREATE TABLE FidelizacionCliente (
@@ -507,9 +624,24 @@ CREATE TABLE FidelizacionCliente (
 
 CREATE TABLE FormularioNumerador (
     ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
     IDImpresora INTEGER,
     UltimaSerieImpresa TEXT,
     UltimoNumeroImpreso INTEGER
+);
+
+CREATE TABLE AnulacionFormulario (
+    ID INTEGER PRIMARY KEY,
+    Fecha TEXT NOT NULL,
+    FormularioNumeradorID INTEGER REFERENCES FormularioNumerador(ID),
+    SeriePreImpresa TEXT,
+    NumeroPreImpreso INTEGER NOT NULL,
+    MotivoReimpresionDocumentoID INTEGER REFERENCES MotivoReimpresionDocumento(ID),
+    POSID INTEGER REFERENCES POS(ID),
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    Comentarios TEXT,
+    DocumentoID INTEGER REFERENCES Factura(ID),
+    PorReimpresion INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE GadgetUsuario (
@@ -526,8 +658,10 @@ CREATE TABLE GadgetUsuario (
 
 CREATE TABLE Imagen (
     ID INTEGER PRIMARY KEY,
+    ProductoID INTEGER REFERENCES Producto(ID),
     Img BLOB,
-    Thumbnail BLOB
+    Thumbnail BLOB,
+    URL TEXT
 );
 
 CREATE TABLE Impuesto (
@@ -540,6 +674,34 @@ CREATE TABLE ListaPrecio (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT
 );
+
+CREATE TABLE EmpleadoLimiteUG (
+    ID INTEGER PRIMARY KEY,
+    EmpleadoID INTEGER NOT NULL REFERENCES Cliente(ID),
+    UnidadGestionID INTEGER NOT NULL REFERENCES UnidadGestion(ID),
+    LimiteMesUnidades REAL NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CuponDescuento (
+    ID INTEGER PRIMARY KEY,
+    ClienteID INTEGER REFERENCES Cliente(ID),
+    Email TEXT,
+    Codigo TEXT NOT NULL,
+    Descuento REAL NOT NULL DEFAULT 0,
+    FechaEmision TEXT NOT NULL,
+    Vencimiento TEXT NOT NULL,
+    Usado INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE PrecioSKU (
+    ID INTEGER PRIMARY KEY,
+    ListaPrecioID INTEGER NOT NULL REFERENCES ListaPrecio(ID),
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    ProductoEmpresaID INTEGER REFERENCES ProductoEmpresa(ID),
+    MonedaID INTEGER NOT NULL REFERENCES Moneda(ID),
+    Precio REAL NOT NULL DEFAULT 0
+);
+CREATE INDEX IX_PrecioSKU_SKU ON PrecioSKU (SKUEmpresaID, ListaPrecioID);
 
 CREATE TABLE ListaPrecioSucursal (
     ID INTEGER PRIMARY KEY,
@@ -583,21 +745,40 @@ CREATE TABLE MovimientoCaja (
     UsuarioID INTEGER REFERENCES Usuario(ID),
     BatchID TEXT,
     Manual INTEGER NOT NULL DEFAULT 0,
-    Extornado INTEGER NOT NULL DEFAULT 0
+    Extornado INTEGER NOT NULL DEFAULT 0,
+    FacturaMedioPagoID INTEGER REFERENCES FacturaMedioPago(ID),
+    IDDocumento INTEGER,
+    ArqueoCajaID INTEGER REFERENCES ArqueoCaja(ID)
+);
+
+CREATE TABLE MovimientoCajaCheque (
+    ID INTEGER PRIMARY KEY,
+    MovimientoCajaID INTEGER NOT NULL REFERENCES MovimientoCaja(ID),
+    FacturaMedioPagoID INTEGER NOT NULL REFERENCES FacturaMedioPago(ID)
 );
 
 CREATE TABLE Orden (
     ID INTEGER PRIMARY KEY,
     ProveedorID INTEGER REFERENCES Proveedor(ID),
     NroOrdenProveedor TEXT,
-    Fecha TEXT NOT NULL
+    Fecha TEXT NOT NULL,
+    Finalizado INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE OrdenLinea (
+    ID INTEGER PRIMARY KEY,
+    OrdenID INTEGER REFERENCES Orden(ID),
+    SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
+    Cantidad REAL NOT NULL DEFAULT 0,
+    PrecioUnitario REAL NOT NULL DEFAULT 0
 );
 
 CREATE TABLE OrdenEntregaParcial (
     ID INTEGER PRIMARY KEY,
     OrdenID INTEGER REFERENCES Orden(ID),
     NroDocProveedor TEXT,
-    Fecha TEXT NOT NULL
+    Fecha TEXT NOT NULL,
+    IDFacturaCompra INTEGER
 );
 
 CREATE TABLE OrdenWeb (
@@ -654,6 +835,14 @@ CREATE TABLE Pedido (
     EstadoPedido INTEGER NOT NULL DEFAULT 0
 );
 
+CREATE TABLE PedidoLinea (
+    ID INTEGER PRIMARY KEY,
+    PedidoID INTEGER NOT NULL REFERENCES Pedido(ID),
+    SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
+    Cantidad REAL NOT NULL DEFAULT 0,
+    CantidadServida REAL NOT NULL DEFAULT 0
+);
+
 CREATE TABLE PlanPagos (
     ID INTEGER PRIMARY KEY,
     TarjetaCreditoID INTEGER REFERENCES TarjetaCredito(ID),
@@ -680,7 +869,19 @@ CREATE TABLE Producto (
     ContabilizaStockDefecto INTEGER NOT NULL DEFAULT 0,
     ImagenPrincipalID INTEGER REFERENCES Imagen(ID),
     ProductoSustitutoID INTEGER REFERENCES Producto(ID),
-    Nombre TEXT
+    Nombre TEXT,
+    UnidadGestionID INTEGER REFERENCES UnidadGestion(ID),
+    DatosTecnicos TEXT,
+    URLVideo TEXT,
+    UnidadMedidaID INTEGER REFERENCES UnidadMedida(ID),
+    CambiarDescripcion INTEGER NOT NULL DEFAULT 0,
+    CambiarPrecio INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE UnidadMedida (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT,
+    CantDecimales INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ProductoEmpresa (
@@ -690,7 +891,9 @@ CREATE TABLE ProductoEmpresa (
     ImpuestoID INTEGER REFERENCES Impuesto(ID),
     CostoID INTEGER REFERENCES Costo(ID),
     CostoNivelProducto INTEGER NOT NULL DEFAULT 0,
-    HabilitadoVenta INTEGER NOT NULL DEFAULT 0
+    HabilitadoVenta INTEGER NOT NULL DEFAULT 0,
+    SaldoNivelProducto INTEGER NOT NULL DEFAULT 0,
+    Activo INTEGER NOT NULL DEFAULT 1
 );
 
 CREATE TABLE ProductoRelacionado (
@@ -703,7 +906,11 @@ CREATE TABLE Promocion (
     ID INTEGER PRIMARY KEY,
     TipoPromocionComision INTEGER NOT NULL DEFAULT 0,
     Color TEXT,
-    Nombre TEXT
+    Nombre TEXT,
+    Descuento REAL NOT NULL DEFAULT 0,
+    CantidadMinima INTEGER NOT NULL DEFAULT 0,
+    ProductoEmpresaID INTEGER REFERENCES ProductoEmpresa(ID),
+    Accion TEXT
 );
 
 CREATE TABLE PromocionAplicada (
@@ -719,12 +926,16 @@ CREATE TABLE PromocionEnGrupo (
     PromocionesGrupoID INTEGER REFERENCES PromocionesGrupo(ID),
     Habilitada INTEGER NOT NULL DEFAULT 0,
     DeshabilitarPlanPagosConDtoFactura INTEGER NOT NULL DEFAULT 0,
-    DeshabilitarPlanPagosCuotasMayor INTEGER NOT NULL DEFAULT 0
+    DeshabilitarPlanPagosCuotasMayor INTEGER NOT NULL DEFAULT 0,
+    PorcentajeComision REAL NOT NULL DEFAULT 0,
+    ImporteMinimo REAL,
+    TipoEmpleadoID INTEGER REFERENCES TipoEmpleado(ID)
 );
 
 CREATE TABLE PromocionesGrupo (
     ID INTEGER PRIMARY KEY,
-    Nombre TEXT
+    Nombre TEXT,
+    SucursalID INTEGER REFERENCES Sucursal(ID)
 );
 
 CREATE TABLE PromocionFinanciera (
@@ -747,11 +958,15 @@ CREATE TABLE PromocionFinanciera (
     Viernes INTEGER NOT NULL DEFAULT 0,
     Sabado INTEGER NOT NULL DEFAULT 0,
     Domingo INTEGER NOT NULL DEFAULT 0,
+    SucursalID INTEGER REFERENCES Sucursal(ID),
+    FechaDesde TEXT,
+    FechaHasta TEXT,
     Nombre TEXT
 );
 
 CREATE TABLE PropiedadExternaFactura (
     ID INTEGER PRIMARY KEY,
+    FacturaID INTEGER REFERENCES Factura(ID),
     IDSistema TEXT,
     ImagenSistema TEXT,
     IDPropiedad TEXT,
@@ -766,6 +981,7 @@ CREATE TABLE Proveedor (
     NumRegImpositivo TEXT,
     Notas TEXT,
     Email TEXT,
+    DatosEmpresaID INTEGER REFERENCES DatosEmpresa(ID),
     Nombre TEXT
 );
 
@@ -784,7 +1000,8 @@ CREATE TABLE Recibo (
     TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
     SerieInterna TEXT,
     NumeroInterno INTEGER,
-    FechaDocumento TEXT NOT NULL
+    FechaDocumento TEXT NOT NULL,
+    FechaImpresion TEXT
 );
 
 CREATE TABLE ReciboDocumentoPago (
@@ -792,7 +1009,8 @@ CREATE TABLE ReciboDocumentoPago (
     ReciboID INTEGER REFERENCES Recibo(ID),
     IDDocumentoPago INTEGER NOT NULL DEFAULT 0,
     MontoPago REAL NOT NULL DEFAULT 0,
-    ValorCotizacion REAL NOT NULL DEFAULT 0
+    ValorCotizacion REAL NOT NULL DEFAULT 0,
+    PagaReciboACuenta INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ReciboMedioPago (
@@ -860,7 +1078,18 @@ CREATE TABLE Remito (
     TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
     SerieInterna TEXT,
     NumeroInterno INTEGER,
-    FechaDocumento TEXT NOT NULL
+    FechaDocumento TEXT NOT NULL,
+    DepositoOrigenID INTEGER REFERENCES Deposito(ID),
+    FechaEnvio TEXT,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    FechaImpresion TEXT
+);
+
+CREATE TABLE RemitoLinea (
+    ID INTEGER PRIMARY KEY,
+    RemitoID INTEGER NOT NULL REFERENCES Remito(ID),
+    SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
+    Cantidad REAL NOT NULL DEFAULT 0
 );
 
 CREATE TABLE ReporteLayout (
@@ -874,6 +1103,13 @@ CREATE TABLE ReporteLayout (
 CREATE TABLE Rol (
     ID INTEGER PRIMARY KEY,
     Nombre TEXT
+);
+
+CREATE TABLE UsuarioRol (
+    ID INTEGER PRIMARY KEY,
+    UsuarioID INTEGER NOT NULL REFERENCES Usuario(ID),
+    RolID INTEGER NOT NULL REFERENCES Rol(ID),
+    SucursalID INTEGER REFERENCES Sucursal(ID)
 );
 
 CREATE TABLE SKU (
@@ -993,6 +1229,7 @@ CREATE TABLE TipoDocumento (
     CantLineasFormulario INTEGER NOT NULL DEFAULT 0,
     ImagenMenuID INTEGER REFERENCES Imagen(ID),
     TipoDocGeneracionValeID INTEGER REFERENCES TipoDocumento(ID),
+    TipoDocumentoContraDocumentoID INTEGER REFERENCES TipoDocumento(ID),
     Nombre TEXT
 );
 
@@ -1005,7 +1242,8 @@ CREATE TABLE TipoDocumentoIdentidad (
 CREATE TABLE TipoEmpleado (
     ID INTEGER PRIMARY KEY,
     PuedeSerVendedorFactura INTEGER NOT NULL DEFAULT 0,
-    Nombre TEXT
+    Nombre TEXT,
+    HabilitadoControlHorario INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE TipoMedioPago (
@@ -1014,6 +1252,9 @@ CREATE TABLE TipoMedioPago (
     TipoMPago INTEGER NOT NULL DEFAULT 0,
     EsDepositable INTEGER NOT NULL DEFAULT 0,
     HabilitadoCobranza INTEGER NOT NULL DEFAULT 0,
+    SolicitarEnArqueo INTEGER NOT NULL DEFAULT 1,
+    CierreCajaNegativo INTEGER NOT NULL DEFAULT 0,
+    ModificarCobranzaCajaCerrada INTEGER NOT NULL DEFAULT 0,
     Nombre TEXT
 );
 
@@ -1021,7 +1262,8 @@ CREATE TABLE TipoMedioPagoEmpresa (
     ID INTEGER PRIMARY KEY,
     TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
     EmpresaID INTEGER REFERENCES Empresa(ID),
-    MonedaID INTEGER REFERENCES Moneda(ID)
+    MonedaID INTEGER REFERENCES Moneda(ID),
+    MensajeCobranza TEXT
 );
 
 CREATE TABLE TipoMovimientoCaja (
@@ -1030,6 +1272,8 @@ CREATE TABLE TipoMovimientoCaja (
     Signo INTEGER NOT NULL DEFAULT 0,
     RequiereDescripcion INTEGER NOT NULL DEFAULT 0,
     RolAutorizaID INTEGER REFERENCES Rol(ID),
+    EsDeposito INTEGER NOT NULL DEFAULT 0,
+    HabilitadoMovimientoManual INTEGER NOT NULL DEFAULT 0,
     Nombre TEXT
 );
 
@@ -1040,7 +1284,18 @@ CREATE TABLE TipoProducto (
 
 CREATE TABLE UnidadGestion (
     ID INTEGER PRIMARY KEY,
-    Nombre TEXT
+    Nombre TEXT,
+    UsaTalles INTEGER NOT NULL DEFAULT 0,
+    Habilitada INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE VistaGrilla (
+    ID INTEGER PRIMARY KEY,
+    Ventana TEXT NOT NULL,
+    Nombre TEXT,
+    UsuarioID INTEGER REFERENCES Usuario(ID),
+    Publica INTEGER NOT NULL DEFAULT 0,
+    Layout TEXT
 );
 
 CREATE TABLE Vale (
@@ -1066,6 +1321,7 @@ CREATE TABLE Vale (
 CREATE TABLE ValorCategoria (
     ID INTEGER PRIMARY KEY,
     ProductoID INTEGER REFERENCES Producto(ID),
+    SKUID INTEGER REFERENCES SKU(ID),
     CategoriaID INTEGER REFERENCES CategoriaProducto(ID),
     Valor TEXT
 );
@@ -1074,7 +1330,9 @@ CREATE TABLE VariableNegocio (
     ID INTEGER PRIMARY KEY,
     Codigo TEXT,
     Nombre TEXT,
-    Valor TEXT
+    Valor TEXT,
+    VigenciaDesde TEXT,
+    VigenciaHasta TEXT
 );
 
 CREATE TABLE Variante (
@@ -1086,6 +1344,44 @@ CREATE TABLE TipoDocumentoRol (
     ID INTEGER PRIMARY KEY,
     TipoDocumentoID INTEGER NOT NULL REFERENCES TipoDocumento(ID),
     RolID INTEGER NOT NULL REFERENCES Rol(ID)
+);
+
+-- Cobranza: planes de pago habilitados por sucursal, numeradores de documentos y mapeo de impresoras por POS.
+CREATE TABLE PlanPagosSucursal (
+    ID INTEGER PRIMARY KEY,
+    PlanPagosID INTEGER NOT NULL REFERENCES PlanPagos(ID),
+    SucursalID INTEGER NOT NULL REFERENCES Sucursal(ID)
+);
+
+CREATE TABLE NumeradorDocumento (
+    ID INTEGER PRIMARY KEY,
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    Codigo TEXT,
+    Serie TEXT,
+    UltimoNumero INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE GrupoComisionesSucursal (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER NOT NULL REFERENCES Sucursal(ID),
+    PromocionesGrupoID INTEGER NOT NULL REFERENCES PromocionesGrupo(ID),
+    VigenciaDesde TEXT NOT NULL,
+    VigenciaHasta TEXT
+);
+
+CREATE TABLE MapeoImpresoraLocal (
+    ID INTEGER PRIMARY KEY,
+    POSID INTEGER NOT NULL REFERENCES POS(ID),
+    TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
+    NombreImpresoraSistema TEXT,
+    IsImpresionCustomizada INTEGER NOT NULL DEFAULT 0,
+    IDReporteLayout INTEGER REFERENCES ReporteLayout(ID),
+    ParamsImpresora TEXT,
+    ImplImprimible INTEGER,
+    DireccionIPImpresora TEXT,
+    Opciones TEXT,
+    IDImpresoraVirtual INTEGER REFERENCES FormularioNumerador(ID),
+    IsImpresoraTicketCambio INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE PromocionEnGrupoPlanPagos (
@@ -1105,4 +1401,106 @@ CREATE TABLE HuellaUsuario (
     UsuarioID INTEGER NOT NULL REFERENCES Usuario(ID),
     Dedo INTEGER NOT NULL,
     Minucias BLOB
+);
+
+CREATE TABLE ConfiguracionCampoDato (
+    ID INTEGER PRIMARY KEY,
+    Entidad TEXT NOT NULL,
+    Campo TEXT NOT NULL,
+    Visible INTEGER NOT NULL DEFAULT 1,
+    Obligatorio INTEGER NOT NULL DEFAULT 0
+);
+
+-- Propiedades de las interfaces de la sucursal (secuenciales y carpeta de la interfaz con el shopping).
+CREATE TABLE Propiedades_Sucursal (
+    ID INTEGER PRIMARY KEY,
+    ID_SUCURSAL INTEGER NOT NULL REFERENCES Sucursal(ID),
+    Interfaz TEXT,
+    Clave TEXT NOT NULL,
+    Valor TEXT,
+    UNIQUE (ID_SUCURSAL, Clave)
+);
+
+CREATE TABLE Notificacion (
+    ID INTEGER PRIMARY KEY,
+    UsuarioOrigenID INTEGER REFERENCES Usuario(ID),
+    SucursalDestinoID INTEGER REFERENCES Sucursal(ID),
+    Fecha TEXT NOT NULL,
+    Tipo INTEGER NOT NULL DEFAULT 0,
+    Asunto TEXT,
+    Mensaje TEXT,
+    Leida INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ObjetivoSucursal (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER NOT NULL REFERENCES Sucursal(ID),
+    Codigo TEXT NOT NULL,
+    FechaDesde TEXT NOT NULL,
+    FechaHasta TEXT NOT NULL,
+    ObjetivoMonto REAL NOT NULL DEFAULT 0,
+    ObjetivoUnidades REAL NOT NULL DEFAULT 0
+);
+
+-- Rangos de numeración autorizados (CAE) de los comprobantes fiscales electrónicos, y el último número usado de cada uno.
+CREATE TABLE CAE (
+    ID INTEGER PRIMARY KEY,
+    CAERucE TEXT NOT NULL,
+    CAETCFE TEXT NOT NULL,
+    CAESerie TEXT NOT NULL,
+    CAEDNro INTEGER NOT NULL,
+    CAEHNro INTEGER NOT NULL,
+    CAENroAutorizacion TEXT,
+    CAEFechaAutorizacion TEXT,
+    CAEFechaVencimiento TEXT,
+    CAEUltimoNroUtilizado INTEGER NOT NULL DEFAULT 0,
+    UNIQUE (CAERucE, CAETCFE, CAESerie, CAEDNro)
+);
+
+-- Certificados de firma electrónica de la instalación.
+CREATE TABLE CertificadoElectronico (
+    ID INTEGER PRIMARY KEY,
+    Nombre TEXT NOT NULL,
+    FchVencimiento TEXT NOT NULL
+);
+
+-- Sesiones de sincronización con el servidor central (la última da el estado de la réplica).
+CREATE TABLE SesionSincronizacion (
+    ID INTEGER PRIMARY KEY,
+    Inicio TEXT NOT NULL,
+    Fin TEXT,
+    Estado INTEGER NOT NULL,
+    Resumen TEXT
+);
+
+-- Pedidos de control de sincronización de cada sucursal (lo pide el servidor central) y su último resultado.
+CREATE TABLE SincroControlSucursal (
+    ID INTEGER PRIMARY KEY,
+    SucursalID INTEGER NOT NULL UNIQUE REFERENCES Sucursal(ID),
+    Estado TEXT NOT NULL,
+    Fecha TEXT,
+    Resultado TEXT
+);
+
+-- Registro de lo que hacen las interfaces y los procesos desatendidos.
+CREATE TABLE InterfaceLog (
+    ID INTEGER PRIMARY KEY,
+    Fecha TEXT NOT NULL,
+    Interfaz TEXT,
+    Nivel TEXT,
+    Entidad TEXT,
+    IDEntidad TEXT,
+    Mensaje TEXT
+);
+
+-- Datos de la instalación (versión del sistema, mantenimiento de la base).
+CREATE TABLE ConfiguracionSistema (
+    Clave TEXT PRIMARY KEY,
+    Valor TEXT
+);
+
+-- Comprobantes electrónicos ya enviados al servidor de sincronización de CFE.
+CREATE TABLE SincronizacionCFE (
+    FacturaID INTEGER PRIMARY KEY REFERENCES Factura(ID),
+    Fecha TEXT NOT NULL
 );

@@ -198,6 +198,11 @@ namespace MileLio.Commons.CreditValidations
         public string IPointBancoCode { get; set; }
 
         /// <summary>
+        /// Código de la moneda de la transacción en el sistema.
+        /// </summary>
+        public string IPointMonedaCode { get; set; }
+
+        /// <summary>
         /// Texto de la devolución de IVA (ley de inclusión financiera).
         /// </summary>
         public string DevIVATexto { get; set; }
@@ -217,6 +222,11 @@ namespace MileLio.Commons.CreditValidations
         /// Envía la operación a la terminal y devuelve su respuesta. leerTarjeta: la terminal lee la tarjeta.
         /// </summary>
         public abstract CreditValidatorResult DoQuery(CreditValidatorParams parametros, bool leerTarjeta = true);
+
+        /// <summary>
+        /// Lee la tarjeta (banda, chip, contactless o QR) sin operar, para saber su tarjeta y banco antes de elegir el plan.
+        /// </summary>
+        public abstract CreditValidatorResult ReadCard(CreditValidatorParams parametros);
 
         /// <summary>
         /// Confirma una transacción aprobada, asociándola al documento; false si la terminal la rechaza.

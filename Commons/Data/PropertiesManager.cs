@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace MileLio.Commons.Data
+namespace MileLio.Commons.Utils
 {
     /// <summary>
     /// Propiedades de la aplicación en esta máquina (conexión, sucursal y POS del login), guardadas como

@@ -9,5 +9,11 @@ namespace MileLio.Commons.Interfaces
         /// Si el resultado del envío al shopping se imprime en la factura.
         /// </summary>
         bool ImprimirResultadoEnFactura { get; }
+
+        /// <summary>
+        /// Entrega al shopping el registro (una factura, una anulación o un cierre de caja) con su número de secuencia;
+        /// devuelve el comprobante de la entrega.
+        /// </summary>
+        string Enviar(long secuencia, string registro);
     }
 }

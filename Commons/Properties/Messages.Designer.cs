@@ -174,5 +174,47 @@ namespace MileLio.Commons.Properties
         {
             get { return ResourceManager.GetString("TipoArqueo_CambioCajero_MSG", Culture); }
         }
+
+        /// <summary>Hay facturas temporales (guardadas sin imprimir) en este POS.</summary>
+        public static string FacturasTemporales_GeneralError
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_GeneralError", Culture); }
+        }
+
+        /// <summary>Reintentar impresión</summary>
+        public static string FacturasTemporales_Resolver_ButtonLabel
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_Resolver_ButtonLabel", Culture); }
+        }
+
+        /// <summary>Anular factura</summary>
+        public static string FacturasTemporales_Eliminar_ButtonLabel
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_Eliminar_ButtonLabel", Culture); }
+        }
+
+        /// <summary>Resolver luego</summary>
+        public static string FacturasTemporales_Resolver_ResolverLuego_ButtonLabel
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_Resolver_ResolverLuego_ButtonLabel", Culture); }
+        }
+
+        /// <summary>No se pudo imprimir la factura: {0}. Elija '{1}' para volver a imprimirla, anúlela, o resuélvalo luego (la factura queda temporal).</summary>
+        public static string FacturasTemporales_Resolver_MessageText
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_Resolver_MessageText", Culture); }
+        }
+
+        /// <summary>Reintento de impresión de factura temporal: </summary>
+        public static string FacturasTemporales_Reintentar
+        {
+            get { return ResourceManager.GetString("FacturasTemporales_Reintentar", Culture); }
+        }
+
+        /// <summary>Error en la interfaz con el shopping {0}: {1}</summary>
+        public static string InterfazShopping_Error
+        {
+            get { return ResourceManager.GetString("InterfazShopping_Error", Culture); }
+        }
     }
 }

@@ -9,6 +9,15 @@ namespace MileLio.Commons.Utils
     /// </summary>
     public static class CollectionUtils
     {
+        /// <summary>
+        /// Quita el elemento de la colección de una entidad: al grabarse la entidad, su colección se guarda como quedó y el
+        /// elemento quitado se borra de la base.
+        /// </summary>
+        public static bool RemoveWithDelete<T>(this ICollection<T> coleccion, T elemento)
+        {
+            return coleccion != null && coleccion.Remove(elemento);
+        }
+
         #region SumIfAny
         /// <summary>
         /// Suma de los valores; 0 si la colección es nula o está vacía.

@@ -10,6 +10,12 @@ namespace MileLio.Commons.Utils
             ID = id;
         }
 
+        /// <summary>El identificador de un ID que puede faltar (sin ID: 0, ninguna entidad).</summary>
+        public EntityID(long? id)
+            : this(id ?? 0)
+        {
+        }
+
         public long ID { get; private set; }
 
         public override bool Equals(object obj)

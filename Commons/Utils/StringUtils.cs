@@ -27,6 +27,12 @@ namespace MileLio.Commons.Utils
         /// <summary>
         /// Igualdad sin distinguir mayúsculas (dos nulos son iguales).
         /// </summary>
+        /// <summary>True si el texto tiene al menos un carácter y son todos dígitos.</summary>
+        public static bool IsDigitsOnly(this string texto)
+        {
+            return !string.IsNullOrEmpty(texto) && texto.All(char.IsDigit);
+        }
+
         public static bool EqualsIgnoreCase(this string texto, string otro)
         {
             return string.Equals(texto, otro, StringComparison.OrdinalIgnoreCase);

@@ -6,6 +6,7 @@ using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -18,7 +19,7 @@ namespace MileLio.Commons.UI.BaseWindows
     /// Base de cada caso de uso: una ventana que se abre como popup (ShowPopup) o dentro de la ventana principal
     /// (App.Attach), con su sesión, su fachada, su contexto de consultas y el control de cambios sin guardar.
     /// </summary>
-    public class CasoUso : Window, INotifyPropertyChanged
+    public partial class CasoUso : Window, INotifyPropertyChanged
     {
         #region Class members
         protected QueryHelper _QueryHelper;
@@ -26,12 +27,15 @@ namespace MileLio.Commons.UI.BaseWindows
         Action<CasoUso> quitarDelContenedor;
         string titulo;
         bool cerrando;
+        bool adjunto;
         #endregion
 
         #region Events
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler Opened;
         public event EventHandler AfterLoaded;
+        /// <summary>El caso de uso guardó sus cambios.</summary>
+        public event EventHandler Saved;
         #endregion
 
         #region Constructors
@@ -146,6 +150,14 @@ namespace MileLio.Commons.UI.BaseWindows
             return CasoResult;
         }
 
+        /// <summary>
+        /// Abre el caso de uso como documento de la ventana principal (App.Attach); true si se abrió.
+        /// </summary>
+        public bool Open(Window owner, WaitCursorHelper wait = null)
+        {
+            return App.Attach(this, owner, wait);
+        }
+
         public void ShowNonModalPopup(Window owner, WaitCursorHelper wait = null)
         {
             if (!PuedeAbrir(owner, wait))
@@ -178,20 +190,26 @@ namespace MileLio.Commons.UI.BaseWindows
         }
 
         /// <summary>
-        /// Cierra el caso de uso (popup o documento de la ventana principal), liberando antes el cursor de espera.
+        /// Cierra el caso de uso (popup o documento de la ventana principal), liberando antes el cursor de espera; true si se cerró.
         /// </summary>
-        public void Close(WaitCursorHelper wait)
+        public bool Close(WaitCursorHelper wait)
         {
             if (wait != null)
                 wait.Dispose();
             if (quitarDelContenedor == null)
+            {
                 Close();
-            else if (PuedeCerrarDocumento())
-                quitarDelContenedor(this);
+                return IsClosed;
+            }
+            if (!PuedeCerrarDocumento())
+                return false;
+            quitarDelContenedor(this);
+            return true;
         }
 
         /// <summary>
-        /// Lo llama la ventana principal al adjuntar el caso de uso: su contenido pasa al documento.
+        /// Lo llama la ventana principal al adjuntar el caso de uso: su contenido pasa al documento que lo muestra
+        /// (la ventana lo suelta de su árbol lógico, y Content sigue devolviéndolo).
         /// quitar saca el documento de la ventana principal (y luego llama a DocumentoCerrado).
         /// </summary>
         public object AdjuntarA(Window principal, Action<CasoUso> quitar)
@@ -200,9 +218,18 @@ namespace MileLio.Commons.UI.BaseWindows
             quitarDelContenedor = quitar;
             IsPopup = false;
             object contenido = Content;
-            Content = null;
+            adjunto = true;
+            RemoveLogicalChild(contenido);
             AlCargar();
             return contenido;
+        }
+
+        /// <summary>
+        /// Adjunto, el contenido es del documento que lo muestra, no de la ventana.
+        /// </summary>
+        protected override System.Collections.IEnumerator LogicalChildren
+        {
+            get { return adjunto ? new object[0].GetEnumerator() : base.LogicalChildren; }
         }
 
         /// <summary>
@@ -272,12 +299,55 @@ namespace MileLio.Commons.UI.BaseWindows
             if (!Validate(wait) || !DoSave(closing, wait))
                 return false;
             IsModified = false;
+            if (Saved != null)
+                Saved(this, EventArgs.Empty);
             return true;
         }
 
         protected virtual bool DoSave(bool closing, WaitCursorHelper wait)
         {
             return Validate(wait);
+        }
+
+        /// <summary>
+        /// Botón Aceptar de las vistas: guarda (DoSave, que cierra la ventana cuando corresponde).
+        /// </summary>
+        protected void Save_Click(object sender, RoutedEventArgs e)
+        {
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                try
+                {
+                    if (Save(false, wait))
+                        CasoResult = true;
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, this, wait);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Botón Cancelar / Cerrar de las vistas.
+        /// </summary>
+        protected void Close_Click(object sender, RoutedEventArgs e)
+        {
+            using (WaitCursorHelper wait = WaitCursor())
+                Close(wait);
+        }
+
+        /// <summary>
+        /// Botón Cancelar de las vistas: descarta (DoCancel) y cierra, si DoCancel no la cerró ya.
+        /// </summary>
+        protected void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                CasoResult = false;
+                if (DoCancel(wait) && IsVisible)
+                    Close(wait);
+            }
         }
 
         protected virtual bool DoCancel(WaitCursorHelper wait)
@@ -421,6 +491,153 @@ namespace MileLio.Commons.UI.BaseWindows
         public void RaisePropertyChanged<T>(T sender, System.Linq.Expressions.Expression<Func<T, object>> property)
         {
             RaisePropertyChanged(NombrePropiedad(property.Body));
+        }
+
+        /// <summary>Avisa el cambio de la propiedad nombrada (() => Actual).</summary>
+        public void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            RaisePropertyChanged(NombrePropiedad(property.Body));
+        }
+
+        #region Grilla principal
+        DevExpress.Xpf.Grid.GridControl grillaPrincipal;
+
+        /// <summary>
+        /// La grilla sobre la que actúan las acciones de grilla de la barra (vista previa, exportar, agregar columna);
+        /// si no se fija, la primera grilla del contenido.
+        /// </summary>
+        public void SetManinGridForCasosUsoGridView(DevExpress.Xpf.Grid.GridControl grilla)
+        {
+            grillaPrincipal = grilla;
+        }
+
+        DevExpress.Xpf.Grid.GridControl GrillaPrincipal()
+        {
+            return grillaPrincipal ?? BuscarGrilla(Content as DependencyObject ?? this);
+        }
+
+        static DevExpress.Xpf.Grid.GridControl BuscarGrilla(DependencyObject elemento)
+        {
+            if (elemento is DevExpress.Xpf.Grid.GridControl)
+                return (DevExpress.Xpf.Grid.GridControl)elemento;
+            foreach (object hijo in LogicalTreeHelper.GetChildren(elemento))
+            {
+                DevExpress.Xpf.Grid.GridControl grilla = hijo is DependencyObject ? BuscarGrilla((DependencyObject)hijo) : null;
+                if (grilla != null)
+                    return grilla;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Quita de la lista la fila enfocada de la grilla (si confirmar, preguntándolo antes) y la devuelve; null si no quitó nada.
+        /// </summary>
+        public T RemoveFromGrid<T>(DevExpress.Xpf.Grid.GridControl grilla, System.Collections.Generic.ICollection<T> lista, bool confirmar = true) where T : class
+        {
+            T fila = grilla.GetFocusedRow() as T;
+            if (fila == null || !lista.Contains(fila))
+                return null;
+            if (confirmar && !MessageHandler.ShowConfirmationMessage(ContainerWindow, "¿Desea quitar la fila seleccionada?"))
+                return null;
+            lista.Remove(fila);
+            grilla.RefreshData();
+            return fila;
+        }
+
+        /// <summary>
+        /// Imprime la grilla principal (el diálogo de impresión deja elegir la impresora).
+        /// </summary>
+        protected void PrintPreviewGrid_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
+        {
+            DevExpress.Xpf.Grid.GridControl grilla = GrillaPrincipal();
+            PrintDialog dialogo = new PrintDialog();
+            if (grilla != null && dialogo.ShowDialog() == true)
+                dialogo.PrintVisual(grilla, Titulo ?? Title);
+        }
+
+        /// <summary>
+        /// Exporta las filas de la grilla principal, con sus columnas visibles, a un archivo CSV que abre Excel.
+        /// </summary>
+        protected void ExportExcelGrid_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
+        {
+            DevExpress.Xpf.Grid.GridControl grilla = GrillaPrincipal();
+            Microsoft.Win32.SaveFileDialog dialogo = new Microsoft.Win32.SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = (Titulo ?? "Grilla") + ".csv" };
+            if (grilla == null || dialogo.ShowDialog() != true)
+                return;
+            var columnas = grilla.Columns.Where(c => c.Visible).ToList();
+            var lineas = new System.Collections.Generic.List<string> { string.Join(";", columnas.Select(c => Csv(c.Header ?? c.FieldName))) };
+            for (int fila = 0; fila < grilla.VisibleRowCount; fila++)
+                lineas.Add(string.Join(";", columnas.Select(c => Csv(grilla.GetCellValue(fila, c)))));
+            System.IO.File.WriteAllLines(dialogo.FileName, lineas, System.Text.Encoding.UTF8);
+        }
+
+        static string Csv(object valor)
+        {
+            return "\"" + Convert.ToString(valor).Replace("\"", "\"\"") + "\"";
+        }
+
+        /// <summary>
+        /// Agrega a la grilla principal una columna con el campo (o camino, p. ej. SKU.Nombre) que indique el usuario.
+        /// </summary>
+        protected void AddUnboundColumn_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
+        {
+            DevExpress.Xpf.Grid.GridControl grilla = GrillaPrincipal();
+            if (grilla == null)
+                return;
+            Controls.MessageInputPopup popup = new Controls.MessageInputPopup("Agregar columna");
+            popup.AddTextField("Campo", "Campo", true);
+            popup.AddTextField("Titulo", "Título");
+            if (popup.ShowWindowDialog() != true)
+                return;
+            string campo = Convert.ToString(popup.GetFieldValue("Campo"));
+            string titulo = Convert.ToString(popup.GetFieldValue("Titulo"));
+            grilla.Columns.Add(new DevExpress.Xpf.Grid.GridColumn { FieldName = campo, Header = string.IsNullOrWhiteSpace(titulo) ? campo : titulo });
+        }
+
+        /// <summary>
+        /// El vínculo de una celda de texto largo: muestra el texto completo de la celda.
+        /// </summary>
+        protected void TextColumnViewText_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.Documents.Hyperlink vinculo = sender as System.Windows.Documents.Hyperlink;
+            string texto = vinculo == null ? null : new System.Windows.Documents.TextRange(vinculo.ContentStart, vinculo.ContentEnd).Text;
+            if (!string.IsNullOrWhiteSpace(texto))
+                MessageHandler.ShowInformationMessage(ContainerWindow, texto);
+        }
+        #endregion
+
+        /// <summary>
+        /// Avisa el cambio de la propiedad que nombra el camino (x => x.Actual.Ubicacion avisa "Actual", con lo que
+        /// se refresca todo lo que cuelga de ella). El camino se recorre sobre un registrador, no sobre la ventana.
+        /// </summary>
+        public void RaisePropertyChanged(Func<dynamic, object> property)
+        {
+            RegistroCamino registro = new RegistroCamino();
+            property(registro);
+            if (registro.Nombres.Count > 0)
+                RaisePropertyChanged(registro.Nombres[0]);
+        }
+
+        sealed class RegistroCamino : System.Dynamic.DynamicObject
+        {
+            public readonly System.Collections.Generic.List<string> Nombres;
+
+            public RegistroCamino()
+                : this(new System.Collections.Generic.List<string>())
+            {
+            }
+
+            RegistroCamino(System.Collections.Generic.List<string> nombres)
+            {
+                Nombres = nombres;
+            }
+
+            public override bool TryGetMember(System.Dynamic.GetMemberBinder binder, out object result)
+            {
+                Nombres.Add(binder.Name);
+                result = new RegistroCamino(Nombres);
+                return true;
+            }
         }
 
         static string NombrePropiedad(System.Linq.Expressions.Expression cuerpo)

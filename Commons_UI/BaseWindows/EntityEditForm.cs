@@ -27,13 +27,18 @@ namespace MileLio.Commons.UI.BaseWindows
         #endregion
 
         #region Methods
-        public void Select<T>(long? id, WaitCursorHelper wait)
+        /// <summary>Carga la entidad id de T (una nueva si id es null); false si no existe.</summary>
+        public bool Select<T>(long? id, WaitCursorHelper wait)
         {
             EntityType = typeof(T);
             EntityID = id;
             LoadEntity(id, wait);
             IsModified = false;
+            return HayEntidad;
         }
+
+        /// <summary>Hay una entidad cargada.</summary>
+        protected abstract bool HayEntidad { get; }
 
         /// <summary>
         /// Carga la entidad id (o crea una nueva si id es null) y la muestra.
@@ -53,6 +58,7 @@ namespace MileLio.Commons.UI.BaseWindows
 
 namespace MileLio.Commons.UI.BaseWindows
 {
+    using IPoint.Common.BL;
     using IPoint.Entities;
     using System.Linq;
     using System.Reflection;
@@ -75,12 +81,19 @@ namespace MileLio.Commons.UI.BaseWindows
 
         #region Properties
         public T Entidad { get; protected set; }
+
+        protected override bool HayEntidad
+        {
+            get { return Entidad != null; }
+        }
         #endregion
 
         #region Overrides
         protected override void LoadEntity(long? id, WaitCursorHelper wait)
         {
             Entidad = id.HasValue ? Facade.GetObjectByID<T>(id.Value, _QueryHelper) : new T();
+            if (!id.HasValue)
+                NuevaEntidad(Entidad);
             Content = CrearFormulario();
         }
 
@@ -94,12 +107,23 @@ namespace MileLio.Commons.UI.BaseWindows
         #endregion
 
         #region Methods
+        /// <summary>Completa una entidad nueva antes de mostrarla.</summary>
+        protected virtual void NuevaEntidad(T entidad)
+        {
+        }
+
+        /// <summary>Lo que el formulario muestra debajo de los campos (líneas, datos de la acción ...); null: nada.</summary>
+        protected virtual FrameworkElement ContenidoAdicional()
+        {
+            return null;
+        }
+
         FrameworkElement CrearFormulario()
         {
             var grilla = new Grid { Margin = new Thickness(10) };
             grilla.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grilla.ColumnDefinitions.Add(new ColumnDefinition());
-            foreach (PropertyInfo propiedad in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite && p.Name != "ID" && EsSimple(p.PropertyType)))
+            foreach (PropertyInfo propiedad in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite && p.Name != "ID" && (EsSimple(p.PropertyType) || EsReferencia(p.PropertyType))))
             {
                 grilla.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 var etiqueta = new TextBlock { Text = propiedad.Name, Margin = new Thickness(0, 3, 8, 3) };
@@ -110,7 +134,39 @@ namespace MileLio.Commons.UI.BaseWindows
                 grilla.Children.Add(etiqueta);
                 grilla.Children.Add(editor);
             }
-            return new ScrollViewer { Content = grilla, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            var guardar = new Button { Content = "Guardar", MinWidth = 90, Margin = new Thickness(4), IsEnabled = !IsReadOnly };
+            guardar.Click += (s, e) =>
+            {
+                using (WaitCursorHelper wait = WaitCursor())
+                {
+                    try
+                    {
+                        if (!Save(false, wait))
+                            return;
+                        CasoResult = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionHandler.HandleException(ex, ContainerWindow, wait);
+                        return;
+                    }
+                    if (IsPopup)
+                        Close(wait);
+                }
+            };
+            var botones = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            botones.Children.Add(guardar);
+            var panel = new DockPanel();
+            DockPanel.SetDock(botones, Dock.Bottom);
+            panel.Children.Add(botones);
+            FrameworkElement adicional = ContenidoAdicional();
+            if (adicional != null)
+            {
+                DockPanel.SetDock(adicional, Dock.Bottom);
+                panel.Children.Add(adicional);
+            }
+            panel.Children.Add(new ScrollViewer { Content = grilla, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+            return panel;
         }
 
         FrameworkElement CrearEditor(PropertyInfo propiedad)
@@ -128,6 +184,13 @@ namespace MileLio.Commons.UI.BaseWindows
                 editor = new DatePicker { IsEnabled = !IsReadOnly };
                 editor.SetBinding(DatePicker.SelectedDateProperty, enlace);
             }
+            else if (EsReferencia(tipo))
+            {
+                var todas = typeof(CommonFacade).GetMethod("GetAllObject").MakeGenericMethod(tipo)
+                    .Invoke(Facade, new object[] { _QueryHelper, false, Array.CreateInstance(typeof(System.Linq.Expressions.Expression<>).MakeGenericType(typeof(Func<,>).MakeGenericType(tipo, typeof(object))), 0) });
+                editor = new ComboBox { ItemsSource = (System.Collections.IEnumerable)todas, IsEnabled = !IsReadOnly };
+                editor.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, enlace);
+            }
             else if (tipo.IsEnum)
             {
                 editor = new ComboBox { ItemsSource = Enum.GetValues(tipo), IsEnabled = !IsReadOnly };
@@ -142,6 +205,15 @@ namespace MileLio.Commons.UI.BaseWindows
             editor.SourceUpdated += (s, e) => SetModified(editor);
             enlace.NotifyOnSourceUpdated = true;
             return editor;
+        }
+
+        /// <summary>
+        /// Una referencia a otra entidad de un catálogo (se elige de una lista con todas las de su tipo); no los documentos ni las imágenes.
+        /// </summary>
+        static bool EsReferencia(Type tipo)
+        {
+            return typeof(Entity).IsAssignableFrom(tipo) && !tipo.IsAbstract && tipo.GetConstructor(Type.EmptyTypes) != null
+                && !typeof(Documento).IsAssignableFrom(tipo) && tipo != typeof(FacturaCompra) && tipo != typeof(Imagen);
         }
 
         static bool EsSimple(Type tipo)

@@ -36,7 +36,8 @@ namespace MileLio.Commons.UI.BaseWindows
             IsModificationControlEnabled = false;
             Items = new List<EntitySelectionData>();
             SelectedItemsList = new List<EntitySelectionData>();
-            Loaded += (s, e) => EnlazarControl();
+            DataContext = this;
+            AfterLoaded += (s, e) => EnlazarControl();
         }
         #endregion
 
@@ -45,6 +46,15 @@ namespace MileLio.Commons.UI.BaseWindows
         public bool AllowEdit { get; set; }
         public bool DoViewOnSelect { get; set; }
         public bool ShowRemoveButton { get; set; }
+        public bool ShowClearButton { get; set; }
+        /// <summary>
+        /// Si se muestra la ficha de la fila elegida junto a la grilla (esta selección no tiene ficha).
+        /// </summary>
+        public bool ShowViewFichaControl { get; set; }
+        /// <summary>
+        /// Si la ventana se cierra sin preguntar por cambios sin guardar.
+        /// </summary>
+        public bool ForceClose { get; set; }
         public List<EntitySelectionData> Items { get; private set; }
         public EntitySelectionData SelectedItem { get; protected set; }
         public List<EntitySelectionData> SelectedItemsList { get; protected set; }
@@ -65,6 +75,14 @@ namespace MileLio.Commons.UI.BaseWindows
         public EntitySelection EntitySelectionControl
         {
             get { return control ?? (control = Buscar(Content as DependencyObject)); }
+        }
+
+        /// <summary>
+        /// Otro nombre de EntitySelectionControl.
+        /// </summary>
+        protected EntitySelection SelectionControl
+        {
+            get { return EntitySelectionControl; }
         }
         #endregion
 
@@ -105,6 +123,14 @@ namespace MileLio.Commons.UI.BaseWindows
             Items.Clear();
             RefreshGridData();
         }
+
+        /// <summary>
+        /// Borra la entidad de la fila (botón Eliminar); true si se borró, y la fila sale de la grilla.
+        /// </summary>
+        public virtual bool DeleteEntity(EntitySelectionData entity, WaitCursorHelper wait)
+        {
+            return false;
+        }
         #endregion
 
         #region Methods
@@ -144,13 +170,19 @@ namespace MileLio.Commons.UI.BaseWindows
             if (SelectedItem == null)
                 return;
             CasoResult = true;
+            if (ForceClose)
+                IsModified = false;
             Close(null);
         }
 
-        public void ForceClose(WaitCursorHelper wait = null)
+        /// <summary>
+        /// El EntitySelection se busca al ponerse el contenido: adjunta a la ventana principal, la ventana queda sin él.
+        /// </summary>
+        protected override void OnContentChanged(object oldContent, object newContent)
         {
-            IsModified = false;
-            Close(wait);
+            base.OnContentChanged(oldContent, newContent);
+            if (newContent != null)
+                control = Buscar(newContent as DependencyObject);
         }
 
         void EnlazarControl()
@@ -162,16 +194,42 @@ namespace MileLio.Commons.UI.BaseWindows
             if (string.IsNullOrEmpty(Titulo))
                 Titulo = MakeTitle();
             sel.ShowSelectButton = EsSeleccion;
-            sel.Grid.SelectionMode = EsMultiple ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
+            sel.ShowClearButton = ShowClearButton;
+            sel.ShowRemoveButton = ShowRemoveButton;
+            sel.EsMultiple = EsMultiple;
             sel.SearchClick += (s, e) => Buscar(true);
+            sel.ClearClick += (s, e) => ClearFilter();
+            sel.RemoveClick += (s, e) => Eliminar();
             sel.SelectClick += (s, e) => { if (EsSeleccion) SelectFocused(); };
-            sel.CloseClick += (s, e) => Close(null);
+            sel.CloseClick += (s, e) => { if (ForceClose) IsModified = false; Close(null); };
             sel.FocusedRowChanged += (s, e) =>
             {
                 SelectedItem = sel.FocusedItem;
                 SelectedItemsList = sel.SelectedItems;
                 FocusedRowHandleChanged(sel, new FocusedRowHandleChangedEventArgs());
             };
+            if (sel.FilterOnLoad)
+                Buscar(false);
+        }
+
+        void Eliminar()
+        {
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                try
+                {
+                    EntitySelectionData fila = EntitySelectionControl.FocusedItem;
+                    if (fila != null && DeleteEntity(fila, wait))
+                    {
+                        Items.Remove(fila);
+                        RefreshGridData();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, this, wait);
+                }
+            }
         }
 
         void Buscar(bool desdeBoton)

@@ -47,6 +47,7 @@ namespace MileLio.Commons.UI.Controls
         public Cliente Cliente
         {
             get { return edit.Entity as Cliente; }
+            set { edit.Entity = value; }
         }
 
         public TipoCliente[] ClientesMostrados { get; set; }

@@ -23,7 +23,8 @@ namespace MileLio.Commons.UI.Controls
         }
 
         public object OldValue { get; private set; }
-        public object NewValue { get; private set; }
+        /// <summary>La entidad elegida; quien atiende el cambio puede rechazarla poniéndola en null.</summary>
+        public object NewValue { get; set; }
         public string Code { get; private set; }
     }
 
@@ -162,7 +163,12 @@ namespace MileLio.Commons.UI.Controls
             if (!ClearInputAfterSearch)
                 texto.Text = nueva == null ? string.Empty : nueva.ToString();
             if (EntityChanged != null)
-                EntityChanged(this, new EntityChangeEventArgs(anterior, nueva, ultimoCodigo));
+            {
+                var cambio = new EntityChangeEventArgs(anterior, nueva, ultimoCodigo);
+                EntityChanged(this, cambio);
+                if (nueva != null && cambio.NewValue == null)
+                    Entity = null;
+            }
         }
 
         public string GetNotFoundMessage(string code)

@@ -20,6 +20,8 @@ namespace MileLio.Commons.UI.Controls
         public event EditValueChangedEventHandler EditValueChanged;
         public event EditValueChangingEventHandler EditValueChanging;
         public event RoutedEventHandler SelectedIndexChanged;
+        /// <summary>Validación propia de la ventana sobre el valor elegido (e.SetError lo marca como inválido).</summary>
+        public event ValidationEventHandler Validate;
         #endregion
 
         #region Constructors
@@ -74,35 +76,43 @@ namespace MileLio.Commons.UI.Controls
             if (EditValueChanged != null)
                 EditValueChanged(this, new EditValueChangedEventArgs(anterior, nuevo));
             if (HasValidationError)
-                Validate();
+                Validar();
         }
 
         /// <summary>
         /// Valida (con las reglas activas, o si es Required, debe haber un valor elegido) y marca el control.
         /// </summary>
-        public bool Validate()
+        bool Validar()
         {
             HasValidationError = (reglasActivas ?? Required) && SelectedItem == null;
+            object error = "Debe seleccionar un valor";
+            if (!HasValidationError && Validate != null)
+            {
+                ValidationEventArgs e = new ValidationEventArgs(EditValue);
+                Validate(this, e);
+                HasValidationError = !e.IsValid;
+                error = e.ErrorContent;
+            }
             BorderBrush = HasValidationError ? System.Windows.Media.Brushes.Red : System.Windows.Media.Brushes.Gray;
-            ToolTip = HasValidationError ? "Debe seleccionar un valor" : null;
+            ToolTip = HasValidationError ? error : null;
             return !HasValidationError;
         }
 
         public bool DoValidate()
         {
-            return Validate();
+            return Validar();
         }
 
         public bool ForceValidation()
         {
-            return Validate();
+            return Validar();
         }
 
         public void SetValidationRulesActive(bool activas, object valor = null, bool validar = true)
         {
             reglasActivas = activas;
             if (validar)
-                Validate();
+                Validar();
         }
 
         public void Clear()
@@ -111,5 +121,10 @@ namespace MileLio.Commons.UI.Controls
             EditValue = null;
         }
         #endregion
+    }
+
+    /// <summary>Las columnas que muestran las opciones de una lista desplegable (su campo, título y formato).</summary>
+    public class LookUpColumnCollection : System.Collections.ObjectModel.Collection<DevExpress.Xpf.Grid.GridColumn>
+    {
     }
 }

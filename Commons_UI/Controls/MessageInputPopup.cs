@@ -44,7 +44,7 @@ namespace MileLio.Commons.UI.Controls
         #endregion
 
         #region Constructors
-        public MessageInputPopup(string titulo, string mensaje = null, bool showCancelIcon = true, bool aceptarConEnter = true, bool hideCancelButton = false)
+        public MessageInputPopup(string titulo, string mensaje = null, bool showCancelIcon = true, bool aceptarConEnter = true, bool hideCancelButton = false, bool appendCancel = true)
         {
             Fields = new List<MessageInputField>();
             Title = titulo;
@@ -59,7 +59,7 @@ namespace MileLio.Commons.UI.Controls
 
             Button aceptar = new Button { Content = "Aceptar", MinWidth = 80, Margin = new Thickness(6, 0, 0, 0), IsDefault = aceptarConEnter };
             aceptar.Click += (s, e) => { if (Validar()) DialogResult = true; };
-            Button cancelar = new Button { Content = "Cancelar", MinWidth = 80, Margin = new Thickness(6, 0, 0, 0), IsCancel = true, Visibility = hideCancelButton ? Visibility.Collapsed : Visibility.Visible };
+            Button cancelar = new Button { Content = "Cancelar", MinWidth = 80, Margin = new Thickness(6, 0, 0, 0), IsCancel = true, Visibility = hideCancelButton || !appendCancel ? Visibility.Collapsed : Visibility.Visible };
             StackPanel botones = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             botones.Children.Add(aceptar);
             botones.Children.Add(cancelar);
@@ -79,18 +79,39 @@ namespace MileLio.Commons.UI.Controls
         #endregion
 
         #region Fields
-        public void AddTextField(string name, string caption = null, bool required = false, MaskType? maskType = null, string mask = null, object value = null, bool upperCase = false)
+        /// <summary>
+        /// Un texto con su máscara y su valor inicial (value, o editValue); maskCulture: la cultura de la máscara, que aquí es
+        /// siempre la del sistema.
+        /// </summary>
+        public MessageInputPopup AddTextField(string name, string caption = null, bool required = false, MaskType? maskType = null, string mask = null, object value = null, bool upperCase = false, int? maxLength = null,
+            string maskCulture = null, object editValue = null)
         {
-            TextBox texto = new TextBox { Text = FormatearValor(value, maskType, mask), CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal };
+            value = value ?? editValue;
+            TextBox texto = new TextBox { Text = FormatearValor(value, maskType, mask), CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal, MaxLength = maxLength ?? 0 };
             MessageInputField campo = Agregar(name, caption, required, texto, () => LeerTexto(texto.Text, maskType, mask), v => texto.Text = FormatearValor(v, maskType, mask));
             campo.MaskType = maskType;
             campo.Mask = mask;
+            return this;
         }
 
-        public void AddDescripcionField(string name, string caption = null, bool required = false, string value = null, int? maxLength = null, double? height = null, bool readOnly = false, string mask = null, string toolTip = null, bool upperCase = false)
+        /// <summary>Un texto con el formato de su valor (displayFormat) que puede ser de solo lectura.</summary>
+        public void AddTextField(string name, string caption, bool required, MaskType? maskType, string displayFormat, object value, bool isReadOnly)
+        {
+            AddTextField(name, caption, required, maskType, displayFormat, value);
+            SetFieldReadOnly(name, isReadOnly);
+        }
+
+        public MessageInputPopup AddDescripcionField(string name, string caption = null, bool required = false, string value = null, int? maxLength = null, double? height = null, bool readOnly = false, string mask = null, string toolTip = null, bool upperCase = false)
         {
             TextBox texto = new TextBox { Text = value ?? string.Empty, AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = height ?? 80, IsReadOnly = readOnly, ToolTip = toolTip, MaxLength = maxLength ?? 0, CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal };
             Agregar(name, caption, required, texto, () => string.IsNullOrWhiteSpace(texto.Text) ? null : texto.Text, v => texto.Text = v == null ? string.Empty : v.ToString());
+            return this;
+        }
+
+        /// <summary>Un texto de varias líneas con su valor inicial (editValue); la máscara no se aplica a los textos libres.</summary>
+        public void AddDescripcionField(string name, string caption, bool required, MaskType? maskType, string maskCulture, object editValue = null)
+        {
+            AddDescripcionField(name, caption, required, editValue == null ? null : editValue.ToString());
         }
 
         public void AddDateField(string name, string caption = null, bool required = false, string format = null, DateTime? value = null)
@@ -105,6 +126,12 @@ namespace MileLio.Commons.UI.Controls
             Agregar(name, caption, false, check, () => check.IsChecked == true, v => check.IsChecked = v is bool && (bool)v);
         }
 
+        /// <summary>Una lista desplegable con el nombre como título.</summary>
+        public void AddComboField(string name, bool required, IEnumerable source)
+        {
+            AddComboField(name, name, required, source);
+        }
+
         public void AddComboField(string name, string caption, bool required, IEnumerable items, string displayMember = null, object selected = null, bool editable = false, string toolTip = null, EditValueChangedEventHandler valueChanged = null)
         {
             LookUpEditExtended combo = new LookUpEditExtended { ItemsSource = items, DisplayMember = displayMember, IsEditable = editable, ToolTip = toolTip, Required = required };
@@ -112,6 +139,26 @@ namespace MileLio.Commons.UI.Controls
             if (valueChanged != null)
                 combo.EditValueChanged += valueChanged;
             Agregar(name, caption, required, combo, () => combo.EditValue, v => combo.EditValue = v);
+        }
+
+        /// <summary>Una lista desplegable cuyas opciones muestran las columnas dadas (su campo, con su formato).</summary>
+        public void AddLookupEditExtendedField(string name, string caption, bool required, IEnumerable items, string displayMember, LookUpColumnCollection columns)
+        {
+            AddComboField(name, caption, required, items, displayMember);
+            if (columns == null || columns.Count == 0)
+                return;
+            FrameworkElementFactory fila = new FrameworkElementFactory(typeof(StackPanel));
+            fila.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            foreach (DevExpress.Xpf.Grid.GridColumn columna in columns)
+            {
+                FrameworkElementFactory celda = new FrameworkElementFactory(typeof(TextBlock));
+                celda.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(columna.FieldName) { StringFormat = columna.EditSettings == null ? null : columna.EditSettings.DisplayFormat });
+                celda.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 12, 0));
+                fila.AppendChild(celda);
+            }
+            LookUpEditExtended combo = (LookUpEditExtended)Campo(name).Control;
+            combo.DisplayMemberPath = null;
+            combo.ItemTemplate = new DataTemplate { VisualTree = fila };
         }
 
         public void AddCustomField(string name, string caption, bool required, FrameworkElement control)
@@ -168,7 +215,7 @@ namespace MileLio.Commons.UI.Controls
                 campo.Control.IsEnabled = !readOnly;
         }
 
-        public void SetInfo(string texto, double fontSize)
+        public void SetInfo(string texto, double fontSize = 12)
         {
             info.Text = texto;
             info.FontSize = fontSize;

@@ -70,9 +70,21 @@ namespace MileLio.Commons.UI.Misc
                 IDDocumento = value;
             }
         }
+
+        /// <summary>Cuántos archivos tiene adjuntos el documento.</summary>
+        public int FileAmount
+        {
+            get { return Directory.GetFiles(Carpeta(idDocumento)).Length; }
+        }
         #endregion
 
         #region Methods
+        /// <summary>Vuelve a leer los archivos adjuntos del documento.</summary>
+        public void RefreshData()
+        {
+            Refrescar();
+        }
+
         static string Carpeta(long id)
         {
             string carpeta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RalbeFen", "Adjuntos", id.ToString());

@@ -17,6 +17,13 @@ namespace MileLio.Commons.UI.OMS
         {
             Title = "Órdenes web";
             Content = new EntitySelection();
+            EntitySelectionControl.Grid.MouseDoubleClick += (o, a) =>
+            {
+                var fila = EntitySelectionControl.FocusedItem as OrdenWebSelectionData;
+                if (fila != null)
+                    using (WaitCursorHelper wait = WaitCursor())
+                        ((CRM.CommonApp)App).LoadOrderEditingOMS(ContainerWindow, wait, fila, this);
+            };
         }
 
         public override List<EntitySelectionData> GetFilteredItems(WaitCursorHelper wait)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Validation;
 using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.BaseWindows;

@@ -3,8 +3,8 @@ using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using MileLio.Common.BL.Utils;
-using MileLio.Entities;
+using IPoint.Common.BL.Utils;
+using IPoint.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,9 +123,9 @@ namespace RalbeFen.Busquedas
                         return;
                     }
 
-                    RalbeFen.Facturacion.Facturacion newFacturacion = RalbeFen.Facturacion.Facturacion.CreateFacturacionNormal(App, search.IDTipoDocumento, search.IDMoneda, cotizacionEditable: true, _queryHelper);
+                    RalbeFen.Facturacion.Facturacion newFacturacion = RalbeFen.Facturacion.Facturacion.CreateFacturacionNormal(App, search.IDTipoDocumento, search.IDMoneda, true, _queryHelper);
                     Factura factura = this.Facade.ReanudarFactura(search.GetSelectionEntityID(), PrincipalBase.AllCategoriasProducto, withDetails: false, _queryHelper);
-                    newFacturacion.SetFactura(factura, withoutDetails: true, wait, desdeRemito: EsFacturaDeRemito(selected, _queryHelper));
+                    newFacturacion.SetFactura(factura, true, wait, EsFacturaDeRemito(selected, _queryHelper));
                     Principal.OpenNewDocument(Principal.SubMenu_Facturacion_Reanudar, newFacturacion, wait);
                     Task.Run(() => Facade.DeleteFacturaSuspendida(search.GetSelectionEntityID()));
                 }
@@ -163,7 +163,7 @@ namespace RalbeFen.Busquedas
                         return;
                     AutorizacionWindow authWindow = new AutorizacionWindow(App, ContainerWindow, typeof(FacturaSelection), selected.ID,
                                                                            Properties.Labels.FacturaSelection_Autorizacion_ReImprimirCFE,
-                                                                           Properties.Labels.FacturaSelection_Autorizacion_ReImprimirCFE_Denegada, null, null, visibleUsuarioBotonAceptar: true, MileLio.Commons.Properties.FuncionesSeguridadCodes.REIMPRIMIR_CFE);
+                                                                           Properties.Labels.FacturaSelection_Autorizacion_ReImprimirCFE_Denegada, null, null, true, MileLio.Commons.Properties.FuncionesSeguridadCodes.REIMPRIMIR_CFE);
                     if (authWindow == null || authWindow.ShowWindowDialog(wait) == true)
                     {
                         ReimprimirCFE(selected, wait);

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Bars;
-using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using System;

@@ -98,7 +98,7 @@ namespace RalbeFen.Facturacion
                         CreditValidatorBehaviour validationBehaviour = Facade.GetCreditValidatorBehaviour(mpTCVal, mpTCValPath);
 
                         decimal cotizacionConversionSMPAMedioPago = 1;
-                        if (Factura == null)
+                        if (Factura != null)
                             cotizacionConversionSMPAMedioPago = Facade.ConvertPrecio(1, new EntityID<Moneda>(Factura.IDMoneda), realMedio.Moneda.GetEntityID());
 
                         using (CreditValidator cv = Facade.CreateCreditValidator(mpTCVal, false))
@@ -256,7 +256,7 @@ namespace RalbeFen.Facturacion
                         CreditValidatorBehaviour validationBehaviour = Facade.GetCreditValidatorBehaviour(mpTCVal, mpTCValPath);
 
                         decimal cotizacionConversionSMPAMedioPago = 1;
-                        if (Recibo == null)
+                        if (Recibo != null)
                             cotizacionConversionSMPAMedioPago = Facade.ConvertPrecio(1, new EntityID<Moneda>(Recibo.IDMoneda), realMedio.Moneda.GetEntityID());
 
                         using (CreditValidator cv = Facade.CreateCreditValidator(mpTCVal, false))

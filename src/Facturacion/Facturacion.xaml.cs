@@ -1,48 +1,17 @@
-using DevExpress.Xpf.Controls;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.ExpressionEditor;
-using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.LightweightEditors;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Validation;
-using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Themes;
 using DevExpress.XtraPrinting;
-using FingerPrintReaderJL;
-using IDU.Commands;
-using IDU.Controls;
-using IDU.CustomizedControl;
-using IDU.EditableClass;
 using MileLio.Commons;
-using MileLio.Commons.Facades;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
-using IPoint.Gadget;
-using IPoint.Gadget.Configuration;
-using IPoint.Branch.BL.DTOs;
-using IPoint.Branch.BL.ParamObjects;
-using IPoint.Common.BL.DTOs;
 using IPoint.Common.BL.ParamObjects;
-using IPoint.SyremexUtils;
-using IPoint.ConectoresExternos.IxvitecEcommerce;
-using IPoint.ConectoresExternos.LorlavikEcommerce;
-using RalbeFen.Commands;
-using RalbeFen.EditableClasses;
 using RalbeFen.Properties;
-using RalbeFen.ReportUtils;
-using RalbeFen.Securitys;
-using RalbeFen.Src;
-using IDU;
-using IpointMobile.Model;
-using IpointMobile.Model.Response;
 using Microsoft.Win32;
-using ModalidadTicket;
-using MVVM.Commands;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -61,10 +30,11 @@ using System.ServiceProcess;
 using System.Xml.Serialization;
 using IPoint.Common.BL;
 using IPoint.Branch.BL;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {
-    public partial class Facturacion : FacturacionConcrete, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class Facturacion : FacturacionConcrete, System.ComponentModel.INotifyPropertyChanged
     {
         private void RequiereCierreCajaCheck()
         {
@@ -156,7 +126,7 @@ namespace RalbeFen.Facturacion
                     // Nueva factura
                     var bkpVendedor = (Actual == null) ? null : Actual.Vendedor;
                     this.Actual = new Factura();
-                    DescuentoDefault = Facade.GetDescuentoFacturaDefault() ?? decimal.Zero;
+                    DescuentoDefault = Facade.GetDescuentoFacturaDefault() ?? 0;
                     Actual.Descuento = DescuentoDefault;
                     Actual.TipoDocumento = this.TipoDocumento;
                     Actual.FechaDocumento = Facade.GetFechaActual();

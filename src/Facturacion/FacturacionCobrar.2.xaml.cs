@@ -1,36 +1,13 @@
-using DevExpress.Xpf.PivotGrid;
-using FingerPrintReader;
-using MileLio.BL;
-using MileLio.Common.BL;
-using MileLio.Common.UI;
-using MileLio.Common.Utils;
-using MileLio.Commons;
-using MileLio.Commons.Enums;
+using IPoint.Common.Utils;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
-using MileLio.Commons.Logging;
-using MileLio.Commons.MVC;
-using MileLio.Commons.Printing;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Security;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
-using MileLio.Commons.Wait;
-using MileLio.Entities;
-using MileLio.Entities.Filters;
-using MileLio.Entities.Messages;
+using IPoint.Entities;
 
-using RalbeFen.ConexExt;
-using RalbeFen.Coupons;
-using RalbeFen.CtaCteServicio;
-using RalbeFen.EComercioServices.Common;
-using RalbeFen.HistoricosWindows;
 using RalbeFen.Properties;
-using RalbeFen.UI;
-using RalbeFen.Utils;
-using RalbeFen.Votacion;
-using RalbeFen.Votacion.Service;
 
 
 using System;
@@ -171,7 +148,7 @@ namespace RalbeFen.Facturacion
                                                                      nc.SeriePreImpresaFormVia1,
                                                                      nc.NumeroPreImpresoFormVia1.Value);
 
-                                    Principal.PrintFactura(notaCreditoAutogenerada.GetID(), isVia1: true, null, wait, true);
+                                    Principal.PrintFactura(notaCreditoAutogenerada.GetID(), true, null, wait, true);
                                 }
 
                                 //Imprimir factura de Retail
@@ -213,7 +190,7 @@ namespace RalbeFen.Facturacion
                             LogHelper.LogFacturacionEndMessage(); 
 
                             MessageHandler.ShowErrorMessage(this, StringUtils.FormatString(
-                                Messages.Facturacion_Cobranza_ErrorDeImpresion, this.Factura.TipoDocumento.Nombre, ex.Message), wait);
+                                Properties.Messages.Facturacion_Cobranza_ErrorDeImpresion, this.Factura.TipoDocumento.Nombre, ex.Message), wait);
                         }
                     }
                     else
@@ -228,7 +205,7 @@ namespace RalbeFen.Facturacion
                                 if (this.Principal.PrintFactura(this.Factura.GetID(), true, null, wait, true) != null)
                                 {
                                     FacturaSelectionData fNew = this.Facade.GetFactura(this.Factura.GetID());
-                                    Principal.FacturaFinished(fNew, wait, isManual: false, this.IsManual);
+                                    Principal.FacturaFinished(fNew, wait, false, this.IsManual);
                                 }
                                 else
                                 {
@@ -242,7 +219,7 @@ namespace RalbeFen.Facturacion
                             {
                                 FacturaSelectionData f2 = this.Facade.GetFactura(this.Factura.GetID());
 
-                                Principal.FacturaFinished(f2, wait, isManual: false, this.IsManual);
+                                Principal.FacturaFinished(f2, wait, false, this.IsManual);
                             }
                         }
                         catch (Exception ex)
@@ -556,7 +533,7 @@ namespace RalbeFen.Facturacion
         {
             AutorizacionWindow autorizacionWindow = new AutorizacionWindow(Window.App, this, v, String.Format(Labels.FacturacionCobrar_Autorizacion_AceptarValeVencido_Reason,v.Vencimiento.GetValueOrDefault().ToShortDateString() )
                 , Labels.Facturacion_Cobranza_AutorizacionUsoValeVencidoDenegada, null, queryHelper: Window.QueryHelper,
-                permitirPersonalizarAccionesAutorizador: true, new string[] { FuncionesSeguridadCodes.ACEPTAR_VALE_VENCIDO });
+                true, new string[] { FuncionesSeguridadCodes.ACEPTAR_VALE_VENCIDO });
             if (autorizacionWindow.ShowWindowDialog(wait) == true)
             {
                 Factura.AutorizacionesPendientes.Add(autorizacionWindow.Autorizacion);

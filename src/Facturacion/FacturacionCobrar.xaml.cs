@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Data;
 using System.Collections.Generic;
 using IPoint.Branch.BL;
-using MileLio.Commons;
 using IPoint.Common.BL.ParamObjects;
 using IPoint.Entities;
 namespace RalbeFen.Facturacion {
@@ -214,7 +213,7 @@ namespace RalbeFen.Facturacion {
             {
                 if (IsAddingMedioPago)
                 {
-                    WindowExtensions.BreakIntoDebugger();
+                    MileLio.Commons.Utils.WindowExtensions.BreakIntoDebugger();
                     return;
                 }
 

@@ -7,7 +7,6 @@ using MileLio.Commons.Exceptions.CreditValidation;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Interfaces;
 using System;
@@ -27,7 +26,6 @@ using MileLio.Commons.Utils.Params;
 using IPoint.Common.Utils;
 using IPoint.Branch.BL.ParamObjects;
 using IPoint.Common.BL.Utils;
-using MileLio.Commons.BL;
 using MileLio.Commons.Interfaces;
 using System.Linq;
 namespace RalbeFen.Facturacion

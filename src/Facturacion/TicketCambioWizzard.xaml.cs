@@ -12,17 +12,13 @@ using MileLio.Commons.Utils;
 using IPoint.Branch.BL;
 using IPoint.Entities;
 using IPoint.Common.BL.Utils;
-using RalbeFen.BL.Utils.ReportesDevExpress;
 using System.ComponentModel;
 using IPoint.Common.BL;
 using MileLio.Commons.Interfaces;
-using MileLio.Commons.Utils.Report;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Exceptions;
 using IPoint.Common.Utils;
 using IPoint.Common.BL.Model;
-using RalbeFen.BL;
-using RalbeFen.BL.Utils;
 
 namespace RalbeFen.Facturacion
 {

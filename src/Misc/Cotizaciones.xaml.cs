@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Entities;
+using IPoint.Entities;
 using System.Collections.Generic;
 using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Util;

@@ -4,27 +4,20 @@ using System.Collections.Generic;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.Interfaces;
 using System.Linq;
-using MileLio.Entities;
-using MileLio.Common.BL;
+using IPoint.Entities;
+using IPoint.Common.BL;
 using MileLio.Commons.Utils;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using System.Windows.Threading;
 using MileLio.Commons.UI.Interfaces;
 using DevExpress.Xpf.Editors;
 using System.ComponentModel.DataAnnotations;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.Json;
-using MileLio.Common.BL.ParamObjects;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Exceptions.ExceptionsHandler;
 using RalbeFen.Properties;
 using MileLio.Commons.Properties;
-using MileLio.Altus.Comun.Utils;
-using MileLio.Altus.Comun.Entities.Services;
-using MileLio.Altus.Comun.Entities.ParamObjects;
 using MileLio.Commons.UI.Popups;
-using MileLio.Front.Comun.Utils;
-using MileLio.Common.BL.Model;
+using IPoint.Common.BL.Model;
 
 namespace RalbeFen.Misc
 {

@@ -1,9 +1,9 @@
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using System.Windows;
 
 namespace RalbeFen.Misc

@@ -2,12 +2,8 @@ using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Interfaces;
 using System;
 using System.Collections.Generic;
-using DevExpress.Xpf.Grid;
-using MileLio.Entities.ViewModelsData;
-using MileLio.Entities;
 using System.Windows;
 using System.Windows.Media;
-using MileLio.Commons.Extensions;
 
 namespace RalbeFen.Misc
 {

@@ -6,23 +6,16 @@ using System.Windows.Threading;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using IPoint.Branch.BL;
 
 using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Bars;
 
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.Utils;
-using MileLio.Commons.Data;
-using MileLio.Commons.UI.Helpers;
-using MileLio.Commons.Interfaces;
-using MileLio.Commons.SecurityConstants;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Exceptions;
 
 
 using IPoint.Entities;
-using IPoint.Common.BL;
 using IPoint.Common.Utils;
 using IPoint.Common.BL.Utils;
 using IPoint.Common.BL.Model;
@@ -283,7 +276,7 @@ namespace RalbeFen
             base.OnAppClosed();
 
             // cierro la sesion
-            MileLio.Commons.Utils.SessionManager.GetInstance().Logout();
+            SessionManager.GetInstance().Logout();
 
             if (SyncReplicationTimer != null)
             {

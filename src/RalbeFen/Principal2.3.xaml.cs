@@ -13,14 +13,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 
-using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
-using MileLio.Commons.Utils.Updates;
 using IPoint.Entities;
 
 using Dev = DevExpress.Xpf;

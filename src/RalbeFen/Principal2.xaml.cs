@@ -1,60 +1,21 @@
-using DevExpress.Charts.Designer.Native;
-using DevExpress.Xpo.Logger;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Branch;
-using MileLio.Commons.UI.Cash;
-using MileLio.Commons.UI.Customers;
-using MileLio.Commons.UI.Gadgets;
-using MileLio.Commons.UI.POS;
-using MileLio.Commons.UI.Purchases;
-using MileLio.Commons.UI.Sales;
-using MileLio.Commons.UI.Sales.Customers;
-using MileLio.Commons.UI.Sales.Facturacion;
-using MileLio.Commons.UI.Sales.Vales;
 using MileLio.Commons.UI.Stock;
-using MileLio.Commons.UI.System;
 using MileLio.Commons.Utils;
-using Setup;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DevExpress.Xpf.Core;
 using MileLio.Commons.Interfaces;
 using IPoint.Entities;
-using MileLio.Commons.UI.Reportes;
-using MileLio.Commons.UI.Configuration;
-using MileLio.Commons.UI.Util;
 
-using MileLio.Commons.UI.Microsoft.Attributes;
-using MileLio.Commons.BaseClasses.ContratoServicios;
-using MileLio.Commons.BaseClasses;
-using MileLio.Commons.Cross.Exceptions;
-using MileLio.Commons.Exceptions;
-using DevExpress.Xpf.PivotGrid;
 using System.Windows.Media.Imaging;
-using MileLio.Commons.RetailCommon.Utils;
-using Common.ManejoPermisos.BL;
-using Common.ServiceHelper;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.NavBar;
-using DevExpress.Xpf.Docking.Base;
 using System.ServiceProcess;
-using DevExpress.Xpf.Grid;
-using ImpresionFiscal;
-using ImpresionFiscal.Utils;
 using System.IO.Compression;
-using IPoint.Common.BL.Consts;
-using IPoint.Common.BL.Interfaces;
-using IPoint.Common.BL.Utils;
 using System.Diagnostics.Tracing;
 using MileLio.Commons.UI.OMS.Notifications;
-using Gadget;
-using IPoint.SincroControl.EF;
 using IPoint.Common.BL.Model;
-using Common.Send_Print;
 using RalbeFen.Misc;
 
 namespace RalbeFen
@@ -167,7 +128,7 @@ namespace RalbeFen
             if (DownloadExtensiones) ReplaceNewExtensions(false);
 
             GadgetsUsuario = new List<GadgetUsuario>();
-            InitializeComponent();
+            InitializeLayout();
 
             // Pongo esto para que muestre el tab de Reportes vacío cuando inicia
             ReportsGrid.ItemsSource = new List<object>() { new object() };

@@ -14,7 +14,6 @@ using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.CRM;
 using MileLio.Commons.Utils;
 using RalbeFen.Facturacion;
-using MileLio.Commons.UI.Compras;
 using RalbeFen.Compras;
 using MileLio.Commons.UI.OMS;
 using RalbeFen.Producto;

@@ -1,17 +1,11 @@
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Docking;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 
-using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Reports;
 
-using IPoint.Common.BL.VieModelReportes;
 using System.Timers;
 using System.Windows.Forms;
-using MileLio.Commons.UI.ErrorMsgUI;
 
 
 namespace RalbeFen

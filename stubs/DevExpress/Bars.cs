@@ -36,8 +36,12 @@ namespace DevExpress.Xpf.Bars
         public BarItem Item { get; }
     }
 
+    /// <summary>Arguments of a bar's visibility change: whether it is visible now.</summary>
     public class BarVisibleChangedEventArgs : EventArgs
     {
+        public BarVisibleChangedEventArgs(bool newValue) { NewValue = newValue; }
+
+        public bool NewValue { get; }
     }
 
     /// <summary>A command of the bars; shown through its links.</summary>
@@ -281,7 +285,7 @@ namespace DevExpress.Xpf.Bars
         private void OnVisibleChanged()
         {
             if (menu != null) menu.Visibility = Visible ? Visibility.Visible : Visibility.Collapsed;
-            VisibleChanged?.Invoke(this, new BarVisibleChangedEventArgs());
+            VisibleChanged?.Invoke(this, new BarVisibleChangedEventArgs(Visible));
         }
     }
 

@@ -43,6 +43,12 @@ namespace DevExpress.Xpf.Core
         public static string ApplicationThemeName { get; set; }
     }
 
+    /// <summary>Whether the controls clear their UI Automation events; kept as a setting (plain WPF raises them as usual).</summary>
+    public static class ClearAutomationEventsHelper
+    {
+        public static bool IsEnabled { get; set; }
+    }
+
     /// <summary>A window (plain WPF Window).</summary>
     public class DXWindow : Window
     {

@@ -79,6 +79,22 @@ namespace DevExpress.Xpf.Docking
     /// <summary>A document tab; the Allow*/Show* options are kept (the stand-in neither floats nor pins).</summary>
     public class DocumentPanel : LayoutPanel
     {
+        private Window document;
+
+        /// <summary>
+        /// The panel's content. A Window set here is shown by its Content (which the window must have released from
+        /// its logical tree); the panel's Content then stays the window.
+        /// </summary>
+        public new object Content
+        {
+            get => document ?? base.Content;
+            set
+            {
+                document = value as Window;
+                base.Content = document != null ? document.Content : value;
+            }
+        }
+
         public bool AllowActivate { get; set; } = true;
         public bool AllowClose { get; set; } = true;
         public bool AllowDock { get; set; } = true;
@@ -99,6 +115,12 @@ namespace DevExpress.Xpf.Docking
         public LayoutGroup()
         {
             Content = Host;
+        }
+
+        /// <summary>The items of the group, in tab order.</summary>
+        public IEnumerable<BaseLayoutItem> Items
+        {
+            get { foreach (var item in Host.Items) if (item is BaseLayoutItem b) yield return b; }
         }
 
         public void Add(BaseLayoutItem item)

@@ -444,19 +444,23 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    /// <summary>A numeric TextEdit with a calculator popup (ShowPopup/ClosePopup).</summary>
-    public class PopupCalcEdit : TextEdit
+    /// <summary>A numeric TextEdit with a calculator popup (ShowPopup/ClosePopup); its popup content is Child.</summary>
+    public class PopupCalcEdit : TextEdit, DevExpress.Xpf.Editors.Popups.IPopupContentOwner
     {
         public static readonly RoutedEvent PopupOpenedEvent = EventManager.RegisterRoutedEvent(
             "PopupOpened", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PopupCalcEdit));
 
         private Popup popup;
         private TextBox expression;
+        private DevExpress.Xpf.Editors.Popups.PopupContentControl content;
 
         public PopupCalcEdit()
         {
             MaskType = MaskType.Numeric;
         }
+
+        /// <summary>The popup's content (null until the popup is first opened).</summary>
+        public object Child => content;
 
         public event RoutedEventHandler PopupOpened
         {
@@ -480,7 +484,8 @@ namespace DevExpress.Xpf.Editors
                 var panel = new StackPanel { Orientation = Orientation.Horizontal, Background = SystemColors.ControlBrush };
                 panel.Children.Add(expression);
                 panel.Children.Add(equals);
-                popup = new Popup { Child = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Child = panel },
+                content = new DevExpress.Xpf.Editors.Popups.PopupContentControl { Content = panel };
+                popup = new Popup { Child = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Child = content },
                     PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
             }
             expression.Text = Text;
@@ -829,10 +834,22 @@ namespace DevExpress.Xpf.Editors
 
         public event RoutedEventHandler SelectedIndexChanged;
 
+        /// <summary>Deselects every item.</summary>
+        public void UnSelectAll() => UnselectAll();
+
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
             SelectedIndexChanged?.Invoke(this, new RoutedEventArgs(e.RoutedEvent, this));
+        }
+    }
+
+    /// <summary>Adds several items at once to a list editor's Items.</summary>
+    public static class ItemCollectionExtensions
+    {
+        public static void AddRange(this ItemCollection items, System.Collections.IEnumerable values)
+        {
+            foreach (object value in values) items.Add(value);
         }
     }
 
@@ -905,5 +922,19 @@ namespace DevExpress.Xpf.Editors.Settings
         public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
 
         protected override Freezable CreateInstanceCore() => new ComboBoxEditSettings();
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Popups
+{
+    /// <summary>An editor whose popup exposes its content.</summary>
+    public interface IPopupContentOwner
+    {
+        object Child { get; }
+    }
+
+    /// <summary>The content of an editor's popup: a plain ContentControl.</summary>
+    public class PopupContentControl : ContentControl
+    {
     }
 }

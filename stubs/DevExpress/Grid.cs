@@ -98,10 +98,12 @@ namespace DevExpress.Xpf.Grid
 
     public class CellValueChangedEventArgs : CellValueEventArgs
     {
-        public CellValueChangedEventArgs(GridColumn column, int rowHandle, object row, object value)
-            : base(column, rowHandle, row) { Value = value; }
+        public CellValueChangedEventArgs(GridColumn column, int rowHandle, object row, object value, object oldValue = null)
+            : base(column, rowHandle, row) { Value = value; OldValue = oldValue; }
 
         public object Value { get; }
+        /// <summary>The cell's value before the edit.</summary>
+        public object OldValue { get; }
     }
 
     /// <summary>Validation of one cell's new value (GridColumn.Validate).</summary>
@@ -210,6 +212,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty FixedWidthProperty = Register("FixedWidth", typeof(bool), false);
         public static readonly DependencyProperty EditSettingsProperty = Register("EditSettings", typeof(BaseEditSettings), null);
         public static readonly DependencyProperty CellTemplateProperty = Register("CellTemplate", typeof(DataTemplate), null);
+        public static readonly DependencyProperty CellTemplateSelectorProperty = Register("CellTemplateSelector", typeof(DataTemplateSelector), null);
         public static readonly DependencyProperty UnboundTypeProperty = Register("UnboundType", typeof(UnboundColumnType), UnboundColumnType.Bound);
         public static readonly DependencyProperty UnboundExpressionProperty = Register("UnboundExpression", typeof(string), null);
         public static readonly DependencyProperty SortIndexProperty = Register("SortIndex", typeof(int), -1);
@@ -239,6 +242,8 @@ namespace DevExpress.Xpf.Grid
         public bool FixedWidth { get => (bool)GetValue(FixedWidthProperty); set => SetValue(FixedWidthProperty, value); }
         public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
         public DataTemplate CellTemplate { get => (DataTemplate)GetValue(CellTemplateProperty); set => SetValue(CellTemplateProperty, value); }
+        /// <summary>Chooses the cell template per cell (used when CellTemplate is not set).</summary>
+        public DataTemplateSelector CellTemplateSelector { get => (DataTemplateSelector)GetValue(CellTemplateSelectorProperty); set => SetValue(CellTemplateSelectorProperty, value); }
         /// <summary>Set for a column whose values come from CustomUnboundColumnData or UnboundExpression.</summary>
         public UnboundColumnType UnboundType { get => (UnboundColumnType)GetValue(UnboundTypeProperty); set => SetValue(UnboundTypeProperty, value); }
         /// <summary>Arithmetic over other fields, e.g. "[MontoReal] - [MontoTeorico]".</summary>
@@ -295,6 +300,12 @@ namespace DevExpress.Xpf.Grid
 
         public bool AllowEditing { get => (bool)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
 
+        protected DataViewBase()
+        {
+            CommandBindings.Add(new CommandBinding(GridCommands.MovePrevRow, (s, e) => MovePrevRow()));
+            CommandBindings.Add(new CommandBinding(GridCommands.MoveNextRow, (s, e) => MoveNextRow()));
+        }
+
         /// <summary>The GridControl this view shows.</summary>
         public GridControl DataControl { get; internal set; }
 
@@ -333,6 +344,13 @@ namespace DevExpress.Xpf.Grid
             FocusedRowHandleChanged?.Invoke(this, new FocusedRowHandleChangedEventArgs());
 
         internal void RaiseMouseDoubleClick(MouseButtonEventArgs e) => MouseDoubleClick?.Invoke(this, e);
+    }
+
+    /// <summary>Keyboard commands of the grid views (executed on a view: DataViewBase binds them).</summary>
+    public static class GridCommands
+    {
+        public static readonly RoutedCommand MovePrevRow = new RoutedCommand("MovePrevRow", typeof(GridCommands));
+        public static readonly RoutedCommand MoveNextRow = new RoutedCommand("MoveNextRow", typeof(GridCommands));
     }
 
     /// <summary>A table of rows and columns.</summary>
@@ -384,6 +402,24 @@ namespace DevExpress.Xpf.Grid
         internal void RaiseInitNewRow(InitNewRowEventArgs e) => InitNewRow?.Invoke(this, e);
         internal void RaiseValidateRow(GridRowValidationEventArgs e) => ValidateRow?.Invoke(this, e);
         internal void RaiseRowCanceled(RowEventArgs e) => RowCanceled?.Invoke(this, e);
+
+        /// <summary>
+        /// Adds a new row: a new item of the list's element type, added to ItemsSource (an IList), initialized by InitNewRow
+        /// and focused. Does nothing if the list cannot take a new item.
+        /// </summary>
+        public void AddNewRow()
+        {
+            var lista = DataControl?.ItemsSource as IList;
+            Type tipo = lista?.GetType().GetInterfaces().Concat(new[] { lista.GetType() })
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IList<>)).Select(t => t.GetGenericArguments()[0]).FirstOrDefault();
+            if (lista == null || lista.IsReadOnly || lista.IsFixedSize || tipo == null || tipo.IsAbstract || tipo.GetConstructor(Type.EmptyTypes) == null) return;
+            object nuevo = Activator.CreateInstance(tipo);
+            lista.Add(nuevo);
+            DataControl.RefreshData();
+            int handle = DataControl.GetRowHandle(nuevo);
+            RaiseInitNewRow(new InitNewRowEventArgs(handle));
+            FocusedRowHandle = handle;
+        }
     }
 
     /// <summary>A view of the rows as cards (shown as a read-only table), with a search string.</summary>
@@ -540,6 +576,8 @@ namespace DevExpress.Xpf.Grid
 
         public event GridColumnDataEventHandler CustomUnboundColumnData;
         public event CustomColumnSortEventHandler CustomColumnSort;
+        /// <summary>For a column in Custom sort mode: says which rows fall in the same group (Result 0, Handled).</summary>
+        public event CustomColumnSortEventHandler CustomColumnGroup;
         public event RowFilterEventHandler CustomRowFilter;
         public event SelectedItemChangedEventHandler SelectedItemChanged;
         public event RowAllowEventHandler GroupRowCollapsing;
@@ -569,6 +607,9 @@ namespace DevExpress.Xpf.Grid
 
         public object GetRow(int rowHandle) => view != null && rowHandle >= 0 && rowHandle < view.Count ? view.GetItemAt(rowHandle) : null;
         public object GetFocusedRow() => GetRow(FocusedHandle);
+        public int VisibleRowCount => RowCount;
+        /// <summary>Value shown in a cell (bound field, unbound expression or CustomUnboundColumnData).</summary>
+        public object GetCellValue(int rowHandle, GridColumn column) => GetCellValue(GetRow(rowHandle), column);
         public object GetRowByListIndex(int listSourceRowIndex) =>
             sourceList != null && listSourceRowIndex >= 0 && listSourceRowIndex < sourceList.Count ? sourceList[listSourceRowIndex] : null;
         public int GetRowHandleByListIndex(int listSourceRowIndex) => GetRowHandle(GetRowByListIndex(listSourceRowIndex));
@@ -922,8 +963,24 @@ namespace DevExpress.Xpf.Grid
         {
             private readonly GridControl owner;
             private readonly GridColumn column;
+            private readonly List<object> representatives = new List<object>();
             public GroupKeyConverter(GridControl owner, GridColumn column) { this.owner = owner; this.column = column; }
-            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => owner.GetCellValue(value, column);
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                if (column.SortMode != ColumnSortMode.Custom || owner.CustomColumnGroup == null || owner.sourceList == null)
+                    return owner.GetCellValue(value, column);
+                // Custom grouping: the key is the first row that CustomColumnGroup puts in the same group.
+                representatives.RemoveAll(r => owner.sourceList.IndexOf(r) < 0);
+                int index = owner.sourceList.IndexOf(value);
+                foreach (object r in representatives)
+                {
+                    var args = new CustomColumnSortEventArgs(index, owner.sourceList.IndexOf(r), 0);
+                    owner.CustomColumnGroup(owner, args);
+                    if (args.Handled && args.Result == 0) return r;
+                }
+                representatives.Add(value);
+                return value;
+            }
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
         }
 
@@ -1049,11 +1106,14 @@ namespace DevExpress.Xpf.Grid
             string format = (c.EditSettings as TextEditSettings) is TextEditSettings ts && string.IsNullOrEmpty(ts.DisplayFormat)
                 && ts.MaskUseAsDisplayFormat && !string.IsNullOrEmpty(ts.Mask) ? ts.Mask : c.EditSettings?.DisplayFormat;
             DataGridColumn dc;
-            if (c.CellTemplate != null)
+            if (c.CellTemplate != null || c.CellTemplateSelector != null)
             {
                 var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
                 presenter.SetBinding(ContentPresenter.ContentProperty, new Binding(".") { Converter = new CellDataConverter(this, c) });
-                presenter.SetValue(ContentPresenter.ContentTemplateProperty, c.CellTemplate);
+                if (c.CellTemplate != null)
+                    presenter.SetValue(ContentPresenter.ContentTemplateProperty, c.CellTemplate);
+                else
+                    presenter.SetValue(ContentPresenter.ContentTemplateSelectorProperty, c.CellTemplateSelector);
                 if (editable) presenter.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler(new CellEditorHook(this, c).OnLoaded));
                 dc = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = presenter } };
                 editable = false;
@@ -1232,8 +1292,8 @@ namespace DevExpress.Xpf.Grid
                 {
                     var tv = owner.View as TableView;
                     int handle = owner.GetRowHandle(row);
-                    tv?.RaiseCellValueChanging(new CellValueChangedEventArgs(column, handle, row, args.NewValue));
-                    tv?.RaiseCellValueChanged(new CellValueChangedEventArgs(column, handle, row, args.NewValue));
+                    tv?.RaiseCellValueChanging(new CellValueChangedEventArgs(column, handle, row, args.NewValue, args.OldValue));
+                    tv?.RaiseCellValueChanged(new CellValueChangedEventArgs(column, handle, row, args.NewValue, args.OldValue));
                     owner.UpdateTotalSummary();
                 };
                 if (editor is TextEdit te) te.EditValueChanged += changed;
@@ -1279,10 +1339,10 @@ namespace DevExpress.Xpf.Grid
                 return;
             }
             var tv = View as TableView;
-            tv?.RaiseCellValueChanging(new CellValueChangedEventArgs(column, handle, row, newValue));
+            tv?.RaiseCellValueChanging(new CellValueChangedEventArgs(column, handle, row, newValue, oldValue));
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                tv?.RaiseCellValueChanged(new CellValueChangedEventArgs(column, GetRowHandle(row), row, GetCellValue(row, column)));
+                tv?.RaiseCellValueChanged(new CellValueChangedEventArgs(column, GetRowHandle(row), row, GetCellValue(row, column), oldValue));
                 UpdateTotalSummary();
             }), System.Windows.Threading.DispatcherPriority.Background);
         }

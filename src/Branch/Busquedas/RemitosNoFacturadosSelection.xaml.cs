@@ -9,14 +9,10 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using MileLio.Commons.Utils;
 using DevExpress.Xpf.Editors;
-using Common.Utils;
-using DevExpress.Xpf.WindowsUI;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.Clientes;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Commons.Utils.Log;
-using Commons.UI;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.Controls;
 using IPoint.Branch.BL;
@@ -114,7 +110,7 @@ namespace RalbeFen.Busquedas
                 .Cast<EntitySelectionData>().ToList();
         }
 
-        public override EntitySelectionData CreateDataFromEntity(ISTEntity entity)
+        public override EntitySelectionData CreateDataFromEntity(MileLio.Commons.Interfaces.ISTEntity entity)
         {
             return new RemitoSelectionData().CreateSelectionDataFromEntity((Remito)entity);
         }

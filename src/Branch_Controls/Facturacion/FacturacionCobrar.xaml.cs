@@ -1,5 +1,4 @@
 using IPoint.Branch.BL;
-using MileLio.Commons;
 using MileLio.Commons.CreditValidations;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
@@ -7,8 +6,6 @@ using MileLio.Commons.UI.Controls;
 using MileLio.Commons.Utils;
 using IPoint.Common.Utils;
 using IPoint.Entities;
-using IPoint.Entities.Branch.Criterias;
-using IPoint.Entities.Common.Criterias;
 using RalbeFen.Properties;
 using System;
 using System.ComponentModel;

@@ -1,10 +1,10 @@
 using DevExpress.Xpf.Bars;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Utils;
-using MileLio.Common.BL;
-using MileLio.Common.BL.ParamObjects;
+using IPoint.Common.BL;
+using IPoint.Common.BL.ParamObjects;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Entities;
+using IPoint.Entities;
 using RalbeFen;
 using System;
 using System.Collections.Generic;
@@ -12,11 +12,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using StringUtilsLocal = MileLio.Commons.Utils.StringUtils;
-using StringUtilsUI = MileLio.Commons.UI.Utils.StringUtils;
-using MileLio.Commons.UI.Utils;
-using MileLio.Common.BL.Impresion.Impresoras;
-using MileLio.Common.BL.ImpresionFiscal;
-using MileLio.Common.BL.Impresion;
 
 namespace MileLio.Commons.UI.Misc
 {
@@ -179,7 +174,7 @@ namespace MileLio.Commons.UI.Misc
                 else
                 {
                     MessageHandler.ShowInformationMessage(ContainerWindow, StringUtilsLocal.FormatString(Commons.Properties.Messages.Facturacion_WriteFacturaManual, f.TipoDocumentoNombre, f.SerieYNroInterno), wait);
-                    Principal.FacturaFinished(new FacturaSelectionData().CreateSelectionDataFromEntity(f) as FacturaSelectionData, wait, isManual: f.TipoDocumento.Manual);
+                    Principal.FacturaFinished(new FacturaSelectionData().CreateSelectionDataFromEntity(f) as FacturaSelectionData, wait, isFacturaManual: f.TipoDocumento.Manual);
                 }
                 if (f.MediosPagoTarjeta.Any())
                     MessageHandler.ShowInformationMessage(ContainerWindow, RalbeFen.Properties.Labels.FacturaSelection_Anular_DevolucionTC, wait);

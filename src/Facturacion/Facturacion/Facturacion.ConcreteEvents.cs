@@ -2,32 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using MileLio.Common.BL;
-using MileLio.Commons.BL.Misc;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.BaseWindows.CasoUso;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Properties;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
-using RalbeFen.Promociones;
+using IPoint.Entities;
 using DevExpress.Xpf.Core;
 using MileLio.Commons.Interfaces;
 using System.Windows.Controls.Primitives;
 using MileLio.Commons.Properties;
 using System.Windows.Input;
 using System.Windows.Threading;
-using MileLio.Common.BL.Enums;
-using MileLio.Common.Utils;
+using IPoint.Common.Utils;
 using RalbeFen.Util;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using RalbeFen.Properties;
-using RalbeFen.LendingAndBorrowings;
-using RalbeFen.DevolucionesMeLiV2;
-using MileLio.Commons.UI.Tickets;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {
@@ -35,7 +28,7 @@ namespace RalbeFen.Facturacion
     {
         public override void LoadCustomStaticParams()
         {
-            List<Parametro> pCache = Facade.GetParametros(queryHelper: null, codes: new[]
+            List<Parametro> pCache = Facade.GetParametros(queryHelper: null, codigos: new[]
                                     {
                                         ParametrosCodes.ACPT_DEVOLUCION_SIN_BOLETA,
                                         ParametrosCodes.ACPT_DEVOLUCION_SIN_BOLETA,

@@ -2,14 +2,12 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.XtraEditors.DXErrorProvider;
 using System;
-using RalbeFen.Enums;
 using MileLio.Commons.Utils;
 using MileLio.Commons.Logger;
 using System.Windows;
-using RalbeFen.Seguridad;
 using System.Windows.Controls;
-using MileLio.Entities;
-using MileLio.Commons.UI.ArticleSelection;
+using IPoint.Entities;
+using IPoint.Entities.PresentationModelDefinitions;
 using DevExpress.Xpf.Grid;
 using MileLio.Commons.Properties;
 using System.Linq.Expressions;
@@ -18,57 +16,15 @@ using System.Linq;
 using DevExpress.Xpf.PivotGrid;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI;
-using MileLio.Commons.Utils.FidelizacionCliente;
 using MileLio.Commons.UI.Misc;
 using System.Windows.Input;
-using RalbeFen.ComisionManagementData;
-using RalbeFen.BaseWindows;
-using MileLio.Commons.Permisos;
 using System.Windows.Threading;
-using MileLio.Commons.Display;
 using MileLio.Commons.Logger.Entities;
 
 namespace RalbeFen.Facturacion
 {
     public partial class Facturacion : FacturacionConcrete
     {
-        public override Principal2 Principal { get { return base.Principal as Principal2; } }
-
-        Moneda Moneda;
-        ListaPrecio ListaPreciosOverride;
-
-        #region DescuentoFactura
-
-        double _DescuentoFacturaTemp;
-
-        bool _DescuentoPopupAccepted;
-
-        bool _gridHasDescuentoErrors;
-        bool _IsOpeningBottomMenu;
-        bool _IsClosingBottomMenu;
-        bool _IsValidatingDescuentoTotal;
-        bool _IsSettingFactura;
-        double _DescuentoFacturaAutorizado;
-
-        private string MaskPositiveDecimalTwoDecimals;
-
-        private bool _DescuentoFacturaFromCliente;
-
-        private bool _IsUpdateingDescuentoInternal = false;
-        private double DescuentoDefault;
-
-        public Factura Actual { get; set; }
-        public override FidelizacionCliente TarjetaFidelizacionCliente { get; set; }
-
-        public BottomMenu BMenuCliente { get; set; }
-        public Cliente Cliente { get { return Actual == null ? null : Actual.Cliente; } }
-
-        public string TipoCliente
-        {
-            get { return Actual.Cliente == null ? null : Enunciados.GetLabelFromCodigo(Enunciados.CLIENTES_TIPO_CLIENTE, Actual.Cliente.TipoCliente); }
-        }
-        #endregion
-
         #region TerminoDePago
         void teminoPago_Changed(object sender, EditValueChangedEventArgs e)
         {

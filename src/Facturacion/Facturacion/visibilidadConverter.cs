@@ -1,5 +1,6 @@
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
+using MileLio.Commons.Utils;
 using System;
 using System.Windows;
 using System.Windows.Data;

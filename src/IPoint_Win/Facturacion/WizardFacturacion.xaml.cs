@@ -1,12 +1,10 @@
 using IPoint.Branch.BL;
-using MileLio.Commons.SendReceiveObjectTypes.Venta.Temporal;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Common.BL;
 using IPoint.Entities;
-using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,4 @@
-using FirefoxExtension.Misc;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using System;
 using System.ComponentModel;
@@ -13,9 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using Entities.Webservice.ResolucionDGI;
 using IPoint.Entities;
-using Services.Misc;
 
 namespace RalbeFen.Misc
 {
@@ -130,7 +125,7 @@ namespace RalbeFen.Misc
                 string rutaFirmador = Path.Combine(RutaInstalacion, "agentodosCFE.exe");
 
                 int port = 200;
-                string rut = Misc.SessionManager.GetInstance().Empresa.NroRegImpositivo;
+                string rut = SessionManager.GetInstance().Empresa.NroRegImpositivo;
                 string command = string.Format("{0} {1} {2}", rutaFirmador, rut, port);
 
                 File.WriteAllText(NewFileStarterBat, command);

@@ -10,7 +10,6 @@ using MileLio.Commons.UI.Ediciones;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
-using RalbeFen.Windows;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

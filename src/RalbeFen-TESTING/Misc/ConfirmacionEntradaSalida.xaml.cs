@@ -12,7 +12,7 @@ namespace RalbeFen.Misc
     /// </summary>
     public partial class ConfirmacionEntradaSalida : Window
     {
-        public ConfirmacionEntradaSalida(EntradaSalida entradaSalida)
+        public ConfirmacionEntradaSalida(IPoint.Entities.EntradaSalida entradaSalida)
         {
             InitializeComponent();
             if (entradaSalida != null)

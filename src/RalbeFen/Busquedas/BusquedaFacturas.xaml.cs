@@ -6,12 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using IPoint.Entities;
-using MileLio.Commons.UI.BuscarPor;
 using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Controls.Grid;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.Print;
 using IPoint.Common.BL.Utils;
 using IPoint.Common.BL.Model;
 using IPoint.Common.Utils;
@@ -24,25 +21,14 @@ using RalbeFen.Misc;
 using RalbeFen.Facturacion;
 using DevExpress.XtraReports;
 using System.Windows.Threading;
-using ImpresionFiscal;
 using System.Security.Cryptography;
-using MileLio.Commons.Misc.Connectors;
-using RalbeFen.Masters;
 using System.ComponentModel;
 using DevExpress.XtraReports.UI;
 using IPoint.Common;
-using IPoint.Common.Facturacion;
-using IPoint.Common.Misc;
-using MileLio.Commons.Factura;
-using MileLio.Commons.Misc;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Interfaces;
 using System.Collections;
-using IPoint.Printing;
-using DevExpress.Pdf;
-using MileLio.Commons.Misc.BillRequestData;
 using MileLio.Commons.Utils.WS.GetData;
-using RalbeFen.Printing;
 
 namespace RalbeFen.Busquedas
 {
@@ -100,7 +86,7 @@ namespace RalbeFen.Busquedas
                     }
                     if (MessageHandler.ShowConfirmationMessage(ContainerWindow, medios, wait))
                     {
-                        ParametroInst pAutorizacionSolicitada = Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.PEDIR_AUT_EN_NOTA_CREDITO, true, null);
+                        ParametroInst pAutorizacionSolicitada = Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.PEDIR_AUT_EN_NOTA_CREDITO, true, (QueryHelper)null);
                         MileLio.Commons.UI.Misc.AutorizacionWindow wAutorizacion = null;
                         if (pAutorizacionSolicitada.GetBoolean() && !tipoDocumento.RolesAutorizados.Any())
                         {
@@ -304,7 +290,7 @@ namespace RalbeFen.Busquedas
                 msgFactura.AddComboField(EntitiesFields.Entity_ReporteLayout, null, true, allLayout, "Nombre", selLayout, false, null, null);
                 msgFactura.AddTextField(MileLio.Commons.UI.Properties.Labels.FacturaSelection_AsuntoCorreo, null, true, null, null, string.Format("{0} Generada - {1}", facturaSelectioData.TipoDocumentoEsDevolucion ? "Nota de Crédito" : "Factura", App.SessionManager.Empresa.Nombre), false, null);
                 // cuando se reintenta siempre se muestra el último mensaje que se envió, para que se le facilite al usuario
-                msgFactura.AddDescripcionField(MileLio.Commons.UI.Properties.Labels.FacturaSelection_TextoCorreo, dataContext: ultimoTextoFacturaEnviado);
+                msgFactura.AddDescripcionField(MileLio.Commons.UI.Properties.Labels.FacturaSelection_TextoCorreo, value: ultimoTextoFacturaEnviado);
                 if (msgFactura.ShowWindowDialog(wait) == true)
                 {
                     Boolean doEnvio = true;

@@ -1,13 +1,12 @@
 using DevExpress.Xpf.Grid;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Extensions;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +16,9 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Bars;
 using System.Windows.Threading;
-using MileLio.Common.BL.Utils;
+using IPoint.Common.BL.Utils;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.BaseWindows.Selectors;
 using MileLio.Commons.Properties;
-using MileLio.UI.ComAmbientes;
 using MileLio.Commons.UI.Clientes;
 using MileLio.Commons.UI.Properties;
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.LayoutControl;
-using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Properties;
 using MileLio.Commons.Utils;
 using System;

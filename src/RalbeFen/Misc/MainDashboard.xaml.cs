@@ -1,4 +1,3 @@
-using MileLio.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
@@ -7,7 +6,7 @@ using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using RalbeFen.Busquedas;
 using RalbeFen.Configuracion;
 using RalbeFen.Facturacion;
@@ -29,7 +28,7 @@ namespace RalbeFen.Misc
 	{		
 		private System.ComponentModel.BackgroundWorker bgWorker;
 		
-		private MileLio.Branch.BL.BranchFacade Facade { get => base.Facade as MileLio.Branch.BL.BranchFacade; } 
+		private IPoint.Branch.BL.BranchFacade Facade { get => base.Facade as IPoint.Branch.BL.BranchFacade; } 
 		public Principal2 Principal { get => System.Windows.Application.Current.MainWindow as Principal2; }
 		
 		public DatosEnvio Envios { get; set; }
@@ -150,8 +149,8 @@ namespace RalbeFen.Misc
 			try
 			{
 				int cantSuspendidas = Facade.GetFacturasSuspendidas();
-				List<MileLio.Entities.Factura> listTemporales = Facade.GetFacturasTemporales(true);
-				List<MileLio.Entities.Factura> listSuspndidasFinalizar = Facade.GetFacturasSuspendidasFinalizar();
+				List<IPoint.Entities.Factura> listTemporales = Facade.GetFacturasTemporales(true);
+				List<IPoint.Entities.Factura> listSuspndidasFinalizar = Facade.GetFacturasSuspendidasFinalizar();
 
 				int cantTemporales = listTemporales == null ? 0 : listTemporales.Count;
 				int suspendidasAFinalizar = listSuspndidasFinalizar == null ? 0 : listSuspndidasFinalizar.Count;
@@ -171,8 +170,8 @@ namespace RalbeFen.Misc
 			try
 			{
 				Tuple<int, double> pedPend = Facade.GetPedidosPendientes(true, (int)EstadoPedido.RECIBIDO, (int)EstadoPedido.RECIBIDO_PARCIAL);
-				Tuple<int, double> preRemitos = Facade.GetRemitosPendientes(true, (int)MileLio.Entities.EstadoRemito.PRE_REMITO);
-				Tuple<int, double> remitosProceso = Facade.GetRemitosPendientes(true, (int)MileLio.Entities.EstadoRemito.NUEVO, (int)MileLio.Entities.EstadoRemito.PROCESO);
+				Tuple<int, double> preRemitos = Facade.GetRemitosPendientes(true, (int)IPoint.Entities.EstadoRemito.PRE_REMITO);
+				Tuple<int, double> remitosProceso = Facade.GetRemitosPendientes(true, (int)IPoint.Entities.EstadoRemito.NUEVO, (int)IPoint.Entities.EstadoRemito.PROCESO);
 
 				this.Envios = new DatosEnvio() { PedidosPendientes = pedPend.Item1, TotalPendientes = pedPend.Item2, PreRemitos = preRemitos.Item1, TotalPreRemitos = preRemitos.Item2, RemitosProceso = remitosProceso.Item1, TotalRemitosProceso = remitosProceso.Item2 };
 			}
@@ -307,14 +306,14 @@ namespace RalbeFen.Misc
 		{
 			try
 			{
-				List<MileLio.Server.BL.Model.ReportsDTO.RptObjetivoSucursal> objetivosActuales = Facade.GetObjetivosActualesSucursal(IDsHelper.GetEntityID<Sucursal>(SessionManager.GetInstance().Sucursal), false);
+				List<IPoint.Server.BL.Model.ReportsDTO.RptObjetivoSucursal> objetivosActuales = Facade.GetObjetivosActualesSucursal(IDsHelper.GetEntityID<Sucursal>(SessionManager.GetInstance().Sucursal), false);
 				int avanceImporte = 0, avanceUnidades = 0;
 				string NombreObjetivo = "No hay Objetivos";
 				string textoAvanceImporte = "Avance Importe: ";
 				string textoAvanceUnidades = "Avance Unidades: ";
 				if(objetivosActuales != null && objetivosActuales.Count > 0)
 				{
-					MileLio.Server.BL.Model.ReportsDTO.RptObjetivoSucursal obj = objetivosActuales[0];
+					IPoint.Server.BL.Model.ReportsDTO.RptObjetivoSucursal obj = objetivosActuales[0];
 					NombreObjetivo = obj.Codigo;
 					avanceImporte = obj.ObjetivoPeriodoMonto == 0 ? 0 : (int)((obj.ValorPeriodoMonto / obj.ObjetivoPeriodoMonto) * 100);
 					avanceUnidades = obj.ObjetivoPeriodoUnidades == 0 ? 0 : (int)((obj.ValorPeriodoUnidades / obj.ObjetivoPeriodoUnidades) * 100);
@@ -356,7 +355,7 @@ namespace RalbeFen.Misc
 				{
 					FacturaSelectionData selectionData = usc.SelectedItem as FacturaSelectionData;
 					//desde acá crear la facturación de contado con esto como dependencia
-					MileLio.Common.BL.Utils.QueryHelper _QueryHelper = new MileLio.Common.BL.Utils.QueryHelper();
+					IPoint.Common.BL.Utils.QueryHelper _QueryHelper = new IPoint.Common.BL.Utils.QueryHelper();
 					Facturacion.Facturacion facturas = Facturacion.Facturacion.CreateFacturacionNormal(this.App,
 						selectionData.IDTipoDocumento,
 						selectionData.IDMoneda,
@@ -592,14 +591,14 @@ namespace RalbeFen.Misc
 			//ver cuales facturadas sincronizaron ok el CAE.
 			this.FirmarFacturas(llamadaDesdeProcesoAutomatico);
 			
-			MileLio.Entities.ParametroInst mailFactAutomatico = this.Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.ENVIO_FACTURA_POR_MAIL);
-			MileLio.Entities.ParametroInst mailFactAutomaticoMsg = this.Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.TEXTO_ENVIO_FACTURA_POR_MAIL);
+			IPoint.Entities.ParametroInst mailFactAutomatico = this.Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.ENVIO_FACTURA_POR_MAIL);
+			IPoint.Entities.ParametroInst mailFactAutomaticoMsg = this.Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.TEXTO_ENVIO_FACTURA_POR_MAIL);
 
 			//por cada factura suspendida Pendiente de facturar, facturar.
 			List<Factura> suspendidasAFinalizarLista = pSuspendidasFinalizar != null ? pSuspendidasFinalizar : this.Facade.GetFacturasSuspendidasFinalizar();
 			if (suspendidasAFinalizarLista != null && suspendidasAFinalizarLista.Any())
 			{
-				foreach(MileLio.Entities.Factura facturaParaFacturar in suspendidasAFinalizarLista)
+				foreach(IPoint.Entities.Factura facturaParaFacturar in suspendidasAFinalizarLista)
 				{
 					try
 					{	//es un metodo del XAML code behind. si no salío olvidate de que pueda salir un frustado. (ademas q la impresion ante un fallo de impresora es fallo de impresion, no de facturacion.)
@@ -623,7 +622,7 @@ namespace RalbeFen.Misc
 
 		}
 
-		private MileLio.Entities.ReporteLayout reporteDefaultEnvioMailFactura = null;		
+		private IPoint.Entities.ReporteLayout reporteDefaultEnvioMailFactura = null;		
 		private FacturaSelectionData Facturar(Factura facturaForFacturacion, bool llamadaDesdeProcesoAutomatico)
         {
             try
@@ -642,16 +641,16 @@ namespace RalbeFen.Misc
 					throw exc;
             }
         }
-		private void SendFacturaPorMail(MileLio.Entities.FacturaSelectionData facturaSelectioData, string mailBody)
+		private void SendFacturaPorMail(IPoint.Entities.FacturaSelectionData facturaSelectioData, string mailBody)
         {
 			try
 			{
 				bool sendOriginal = true;
 				if (this.reporteDefaultEnvioMailFactura == null)
 				{
-					EntityID<MileLio.Entities.POS> posID = new EntityID<MileLio.Entities.POS>(this.App.SessionManager.POSid.Value);
+					EntityID<IPoint.Entities.POS> posID = new EntityID<IPoint.Entities.POS>(this.App.SessionManager.POSid.Value);
 					this.reporteDefaultEnvioMailFactura = null;
-					MileLio.Common.BL.Model.MapeoImpresoraLocal mapeo = this.Facade.FindMapeoImpresora(facturaSelectioData.IDTipoDocumento, this.App.SessionManager.POSid.Value, this._QueryHelper);
+					IPoint.Common.BL.Model.MapeoImpresoraLocal mapeo = this.Facade.FindMapeoImpresora(facturaSelectioData.IDTipoDocumento, this.App.SessionManager.POSid.Value, this._QueryHelper);
 					if (mapeo != null)
 						this.reporteDefaultEnvioMailFactura = this.Facade.GetEmptyObjectByID<ReporteLayout>(mapeo.IDReporteLayout.Value, null);
 
@@ -673,7 +672,7 @@ namespace RalbeFen.Misc
 				{		
 					var subject = StringUtils.FormatString("{0} Generada - {1}", facturaSelectioData.TipoDocumentoEsDevolucion ? "Nota de Crédito" : "Factura", base.App.SessionManager.Empresa.Nombre);
 					string path = Facturacion.IUIFacturacion.GeneratePDFFactura(facturaSelectioData, this.reporteDefaultEnvioMailFactura);
-					MileLio.Common.Utils.MailUtils.SendMail(PrincipalBase.MailConfiguration, mailDestinatario, subject, mailBody, sendOriginal, path);
+					IPoint.Common.Utils.MailUtils.SendMail(PrincipalBase.MailConfiguration, mailDestinatario, subject, mailBody, sendOriginal, path);
 				}
 			}
 			catch (Exception ex)

@@ -1,21 +1,18 @@
 using DevExpress.Data;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Busquedas;
-using MileLio.Commons.UI.Busquedas.SkuOfProductoSelection;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Stock;
 using MileLio.Commons.UI.Util;
-using MileLio.Commons.UI.Util.Comparers;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
-using MileLio.Reports;
+using IPoint.Entities;
 using RalbeFen.Facturacion;
 using RalbeFen.Properties;
 using System;
@@ -30,7 +27,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Commons = MileLio.Commons;
-using Entities = MileLio.Entities;
+using Entities = IPoint.Entities;
 
 namespace RalbeFen.Producto
 {
@@ -53,7 +50,7 @@ namespace RalbeFen.Producto
         public SKUEmpresa Actual { get; set; }
         public List<StockSucursal> LstStockSucursales { get; set; }
         public ObservableCollection<Categoria> Categorias { get; set; }
-        public ObservableCollection<MileLio.Common.BL.ParamObjects.SKUPrecioEdit> Precios { get; set; }
+        public ObservableCollection<IPoint.Common.BL.ParamObjects.SKUPrecioEdit> Precios { get; set; }
         public List<SKUClass> SKUs { get; set; }
         public Entities.Producto ProductoSustituto { get; set; }
         public List<ProductoRelacionado> ProductosRelacionados { get; set; }
@@ -64,7 +61,7 @@ namespace RalbeFen.Producto
 
         private string ImgURL { get; set; }
         public byte[] Thumbnail { get; set; }
-        public MileLio.Common.BL.Model.ConsultaStock ConsultaStock { get; set; }
+        public IPoint.Entities.ConsultaStock ConsultaStock { get; set; }
 
         public class StockSucursal
         {
@@ -131,7 +128,7 @@ namespace RalbeFen.Producto
             bgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
 
             Categorias = new ObservableCollection<Categoria>();
-            Precios = new ObservableCollection<MileLio.Common.BL.ParamObjects.SKUPrecioEdit>();
+            Precios = new ObservableCollection<IPoint.Common.BL.ParamObjects.SKUPrecioEdit>();
             IsModificationControlEnabled = false;
             AllowSendToFactura = allowSendToFactura;
 
@@ -297,13 +294,13 @@ namespace RalbeFen.Producto
 
                         var unidadGestion = PrincipalBase.SKUFilterUnidadesGestionHabilitadas;
                         var lookUpCalidad = PrincipalBase.SKUFilterCalidadesHabilitadas;
-                        var artSelection = Facade.GetSKUsEmpresaByFilter(new MileLio.Common.BL.ParamObjects.ProductoFilterParam { IdsSKUsEmpresa = new List<long>() { Actual.ID } }, lookUpCalidad, unidadGestion, false, false, null, false).FirstOrDefault();
+                        var artSelection = Facade.GetSKUsEmpresaByFilter(new IPoint.Common.BL.ParamObjects.ProductoFilterParam { IdsSKUsEmpresa = new List<long>() { Actual.ID } }, lookUpCalidad, unidadGestion, false, false, null, false).FirstOrDefault();
                         ConsultaStock = Facade.GetConsultaStockSKUEmpresa(artSelection, SessionManager.GetInstance().Sucursal.ID, true, _QueryHelper);
 
                         #region Stock Otras Sucursales y Depositos
                         this.LstStockSucursales = new List<StockSucursal>();
                         List<Sucursal> sucursales = Facade.GetAllObject<Sucursal>().ToList();
-                        List<MileLio.Common.BL.Model.ConsultaStock> consulta = new List<MileLio.Common.BL.Model.ConsultaStock>();
+                        List<IPoint.Entities.ConsultaStock> consulta = new List<IPoint.Entities.ConsultaStock>();
 
                         var stockOtrasSucrusales = Facade.GetFotoStockOtrasSucursales(new List<EntityID<Entities.Producto>>() { new EntityID<Entities.Producto>(artSelection.IDProducto) }, null, false, true, _QueryHelper);
 
@@ -345,7 +342,7 @@ namespace RalbeFen.Producto
                             List<SKUEmpresaSelectionData> skusEmpresa = new List<SKUEmpresaSelectionData>() { artSelection };
                             List<ListaPrecioSelectionData> listasPrecio = Facade.GetListasPreciosByFilters(null, null, true);
                             List<EntityID<ListaPrecio>> idsListasPrecio = listasPrecio.Select(p => new EntityID<ListaPrecio>(p.ID)).ToList();
-                            List<MileLio.Common.BL.ParamObjects.SKUPrecioEdit> precios = Facade.GetPreciosSKU(skusEmpresa, idsListasPrecio, _QueryHelper);
+                            List<IPoint.Common.BL.ParamObjects.SKUPrecioEdit> precios = Facade.GetPreciosSKU(skusEmpresa, idsListasPrecio, _QueryHelper);
                             foreach (var p in precios) Precios.Add(p);
                         }
 

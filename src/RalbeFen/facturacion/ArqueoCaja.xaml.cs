@@ -31,8 +31,7 @@ using RalbeFen.Busquedas;
 using MileLio.Commons.UI.Controls;
 using System.Windows.Threading;
 using RalbeFen.Misc;
-using MileLio.Commons.Extensions;
-using IPoint.Server.BL.Model.ReportsDTO;
+using DevExpress.Xpf.Grid;
 
 namespace RalbeFen.Facturacion
 {
@@ -658,7 +657,7 @@ namespace RalbeFen.Facturacion
          {
             try
             {
-               Principal.PrintCierreZ(wait, (RalbeFenApp)App);
+               Principal.PrintCierreZ(wait, (RalbeFenApp)App, false);
             }
             catch (Exception ex)
             {

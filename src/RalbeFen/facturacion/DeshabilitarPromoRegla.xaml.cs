@@ -6,7 +6,7 @@ namespace RalbeFen.Facturacion
     using MileLio.Commons.UI.BaseWindows;
     using MileLio.Commons.UI.Interfaces;
     using MileLio.Commons.Utils;
-    using MileLio.Entities;
+    using IPoint.Entities;
     using RalbeFen.Properties;
 
     /// <summary>

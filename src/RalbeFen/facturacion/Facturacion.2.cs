@@ -1,24 +1,17 @@
-using DevExpress.Pdf.Native;
 using DevExpress.Xpf.Editors;
 using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI;
-using MileLio.Commons.UI.BasicControls;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Busquedas;
-using MileLio.Commons.UI.Configuration;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.DashBoard;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.ValidationRules;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
-using RalbeFen.Caja;
-using RalbeFen.Controles.Recepcion;
-using RalbeFen.Preferencias;
-using RalbeFen.Recepcion;
+using IPoint.Entities.PresentationModelDefinitions;
 using RalbeFen.Properties;
 using System;
 using System.Collections.Generic;
@@ -31,6 +24,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {

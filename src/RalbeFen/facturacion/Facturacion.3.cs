@@ -2,23 +2,15 @@ using DevExpress.Utils;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraReports.UI;
-using MileLio.Branch.BL.TaskSystem;
-using MileLio.Common.BL;
-using MileLio.Common.BL.BusinessFacade;
-using MileLio.Common.BL.ParamObjects;
+using IPoint.Branch.BL.TaskSystem;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Observability;
-using MileLio.Commons.Security;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.Utils;
-using MileLio.Commons.Workflow;
-using MileLio.Entities;
-using MileLio.Entities.PresentationModelDefinitions;
-using RalbeFen.ConfGlobal.EmailSender;
+using IPoint.Entities;
+using IPoint.Entities.PresentationModelDefinitions;
 using RalbeFen.Controls;
-using RalbeFen.Facturacion.Commons;
 using RalbeFen.Misc;
 using System;
 using System.Collections.Generic;
@@ -30,9 +22,7 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Windows.Documents;
-using MileLio.Common.BL.TableValidations;
 using DevExpress.Xpf.PivotGrid;
-using MileLio.Entities.StatementsForPrinting;
 
 namespace RalbeFen.Facturacion
 {

@@ -3,35 +3,16 @@
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Formatters;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Reports;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Behaviors;
-using MileLio.Commons.UI.DragDropCommons;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using IPoint.ElectronicInvoice.Entities;
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
-using IPoint.Entities.Utils;
-using IPoint.Printer;
-using IPoint.Security;
-using IPoint.Validations.Comunications;
-using IPoint.Validations.DataAccess;
-using IPoint.Validations.Documento;
-using IPoint.Validations.Impuesto;
-using IPoint.Validations.Producto;
-using RalbeFen.Koha;
 using RalbeFen.Properties;
-using RalbeFen.Reports;
-using RalbeFen.Reports.PresentationModels;
-using RalbeFen.Reports.ReportBehaviors;
-using RalbeFen.Reports.Som;
-using RalbeFen.Tarea;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -43,7 +24,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using Image = IPoint.Entities.Image;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {
@@ -176,7 +157,7 @@ namespace RalbeFen.Facturacion
                     {
                         if (linea is FacturaLineaGroup)
                         {
-                            throw new Commons.Exceptions.BusinessException("Para ingresar el Lote / Serie debe ver las líneas detalladas, no resumidas.", ExceptionType.BussinessMessageBox);
+                            throw new MileLio.Commons.Exceptions.BusinessException("Para ingresar el Lote / Serie debe ver las líneas detalladas, no resumidas.", ExceptionType.BussinessMessageBox);
                         }
                         ShowStockPorLotePopUp((FacturaLinea)linea);
                     }
@@ -308,8 +289,8 @@ namespace RalbeFen.Facturacion
                             Actual,
                             Labels.Facturacion_Autorizacion_EliminarLinea,
                             Labels.Facturacion_AutorizacionModificarFacturaModoSupermercado_Denegada,
-                            QueryHelper: _QueryHelper, 
-                            additionalFunctions: FuncionesSeguridadCodes.MODIFICAR_FACTURA_EN_MODO_SUPERMERCADO);
+                            null, _QueryHelper, true,
+                            FuncionesSeguridadCodes.MODIFICAR_FACTURA_EN_MODO_SUPERMERCADO);
 
                         if(awindow.ShowWindowDialog(wait) == true)
                             Actual.AutorizacionesPendientes.Add(awindow.Autorizacion);

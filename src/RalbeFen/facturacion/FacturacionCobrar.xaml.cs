@@ -7,10 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using MaterialDesignThemes;
 using DevExpress.Xpf.Editors;
 using IPoint.Entities;
-using MileLio.Commons;
 using MileLio.Commons.CreditValidations;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
@@ -22,12 +20,7 @@ using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Misc;
 using IPoint.Common.BL.ParamObjects;
 using IPoint.Common.Utils;
-using MileLio.Commons.Logic;
-using RalbeFen.Common;
-using RalbeFen.Gadget;
 using RalbeFen.Busquedas;
-using RalbeFen.Common.TiendaVirtual.BL;
-using RalbeFen.Common.TiendaVirtual.BL.ParamObject;
 
 namespace RalbeFen.Facturacion
 {
@@ -280,7 +273,7 @@ namespace RalbeFen.Facturacion
 
                     if (authWin.ShowWindowDialog(wait) == true)
                     {
-                        var psWin = new ValeSelection(new RalbeFenApp(), SelectionType.Single);
+                        var psWin = new ValeSelection(new RalbeFenApp(), SelectionType.Single, false, false);
                         if (psWin.ShowPopup(this, wait))
                         {
                             ValeSearch = Facade.SearchVale(new EntityID<Vale>(psWin.SelectedItem.ID).ID.ToString());

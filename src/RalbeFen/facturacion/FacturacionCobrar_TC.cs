@@ -4,7 +4,6 @@ using MileLio.Commons.CreditValidations;
 using MileLio.Commons.Exceptions.CreditValidation;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Utils;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using System;

@@ -1,12 +1,10 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
-using MileLio.Branch.BL;
-using MileLio.Common.BL.ParamObjects;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using RalbeFen.Misc;
 using RalbeFen.Properties;
 using System;
@@ -14,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using MileLio.Commons.Properties;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {

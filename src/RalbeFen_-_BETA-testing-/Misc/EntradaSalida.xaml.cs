@@ -22,8 +22,6 @@ using System.ComponentModel;
 using MileLio.Commons.Properties;
 using System.Data;
 using FingerReader;
-using FingerPrint.MinuteaeLogging;
-using static FingerPrint.MinuteaeLogging.MinuteaeLogging;
 using System.Windows.Documents;
 
 

@@ -1,8 +1,7 @@
-using DevExpress.Xpf.Editors;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using System;
 using System.ComponentModel;
 using System.IO;

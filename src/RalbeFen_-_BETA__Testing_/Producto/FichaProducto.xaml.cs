@@ -8,20 +8,18 @@ using System.Windows.Documents;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Entities;
+using IPoint.Entities;
 using MileLio.Commons.UI.BaseWindows;
 using System.IO;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Util;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using DevExpress.Xpf.Grid;
-using MileLio.Common.BL;
-using MileLio.Common.BL.Model;
+using IPoint.Common.BL;
 using System.Data;
 using DevExpress.Data;
-using MileLio.Entities.Exceptions;
 using MileLio.Commons;
 using MileLio.Commons.Exceptions;
 using DevExpress.Xpf.Core;
@@ -140,7 +138,7 @@ namespace RalbeFen.Producto
             CategoriasProducto = new List<Categoria>();
             Categorias = Facade.GetCategoriasDeUnidadGestion(Actual.Producto.UnidadGestion.GetEntityID(), _QueryHelper);
             List<ConsultaStock> consultaStock = Facade.GetConsultaStockProducto(Actual.ID, false, null, _QueryHelper);
-            var consultaPrecios = Facade.GetPreciosSKUsEmpresaForSales(Actual.SKUsEmpresa.Select(x => x.ID).ToList(), App.SessionManager.Sucursal, _QueryHelper);
+            var consultaPrecios = Facade.GetPreciosSKUsEmpresaForSales(Actual.SKUsEmpresa.Select(x => x.ID).ToList(), App.SessionManager.Sucursal, _QueryHelper).ToList();
             Actual.SKUsEmpresa.ToList().ForEach(x => SKUs.Add(CreateSKUClass(x, consultaStock, consultaPrecios)));
             SKUs = SKUs.OrderBy(x => x.SKU.ID).ToList();
             InitializeComponent();
@@ -232,7 +230,7 @@ namespace RalbeFen.Producto
                     using (WaitCursorHelper wait = WaitCursor())
                     {
                         StackPanel s = sender as StackPanel;
-                        MileLio.Entities.Producto p = s.Tag as MileLio.Entities.Producto;
+                        IPoint.Entities.Producto p = s.Tag as IPoint.Entities.Producto;
                         if (p != null)
                         {
                             ProductoEmpresa pe = Facade.GetProductoEmpresa(p.GetEntityID(),_QueryHelper);

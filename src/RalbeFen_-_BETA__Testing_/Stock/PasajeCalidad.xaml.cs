@@ -5,7 +5,6 @@ using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.Utils;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.Interfaces;
-using IPoint.Properties;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.Interfaces;
 using IPoint.Common.BL;
@@ -18,13 +17,10 @@ using System.Windows.Media;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using MileLio.Commons.UI.Busquedas;
-using DevExpress.Xpf.Printing;
-using MileLio.Commons.Utils.WaitCursor;
 using System.Collections.ObjectModel;
 using IPoint.Common.BL.Model;
 using IPoint.Common.BL.Utils;
 using MileLio.Commons.UI.Misc;
-using MileLio.Commons.UI.Filters;
 using DevExpress.Xpf.Editors;
 using MileLio.Commons.Properties;
 
@@ -34,7 +30,7 @@ namespace RalbeFen.Stock
 	{
 		public class Data
 		{
-			public Producto Producto { get; set; }
+			public IPoint.Entities.Producto Producto { get; set; }
 			public Calidad CalidadHacia { get; set; }
 			public int? Cantidad { get; set; }
 			public Deposito Deposito { get; set; }

@@ -9,7 +9,6 @@ using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Common.BL;
-using MileLio.Commons.Extensions;
 using IPoint.Entities;
 using System;
 using System.Collections.Generic;
@@ -314,9 +313,7 @@ namespace RalbeFen.Facturacion
                     this.FacturasPendientes = new List<PagoFacturaSelectionData>();
 
                     // Busco las facturas pendientes de pago.
-                    List<FacturaSelectionData> facturas = this.Facade.GetFacturas(fFacturaTipo: null, IDFactura: null, IDArqueoCaja: null, fFacturaEsNC: false, fTipoDoc: null,
-                        fMoneda: null, fFechaInicio: null, fFechaFin: null, fSerieNroInterno: null, stringConexion: null, nroInterno: null, IDSucursal: null,
-                        cliente: null, pos: null, caja: null, usuario: null, fFacturaEstado: true, nroCaea: null, fNotaCreditoEstado: null, TipoConexion: TipoConexion);
+                    List<FacturaSelectionData> facturas = this.Facade.GetFacturas(suspendidas: false, pendientes: true, tipoConexion: TipoConexion).Where(x => !x.TipoDocumentoEsDevolucion).ToList();
 
                     // Obtengo los ID's de los clientes sorteados.
                     List<long> clientes_distincts = facturas.Where(x => x.IDCliente.HasValue).Select(x => x.IDCliente.Value).Distinct().ToList();

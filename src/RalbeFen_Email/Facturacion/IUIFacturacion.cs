@@ -15,8 +15,6 @@ using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
-using IPoint.IPointAppService;
-using IPoint.Printers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

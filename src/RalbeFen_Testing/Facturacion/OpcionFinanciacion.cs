@@ -4,7 +4,6 @@ using System.Text;
 
 using IPoint.Entities;
 using MileLio.Commons.Utils;
-using MileLio.Commons.UI.ImagenBinary;
 using RalbeFen.Properties;
 
 namespace RalbeFen.Facturacion
@@ -127,7 +126,7 @@ namespace RalbeFen.Facturacion
                 if (this.IsPromocion)
                 {
                     if (!Dias.ContainsKey(DateTime.Today.DayOfWeek) || Dias[DateTime.Today.DayOfWeek] == false)
-                        return string.Format(Messages.OpcionFinanciacion_NotAvailable_Dias, new Commons.UI.Util.DisponibilidadDiasConverter().Convert(Dias, null, null, null));
+                        return string.Format(Messages.OpcionFinanciacion_NotAvailable_Dias, new MileLio.Commons.UI.Util.DisponibilidadDiasConverter().Convert(Dias, null, null, null));
                     else if (!Promocion.IsEnableForPay(SaldoImpagoMonedaLocal))
                         return StringUtils.FormatString(Messages.OpcionFinanciacion_NotAvailable_RangoImporte, Promocion.ImporteDesde ?? PlanPagos.ImporteDesde, Promocion.ImporteHasta ?? 9999999);
                 }

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using MileLio.Commons.BaseWindows;
 using IPoint.Common.BL;
-using MileLio.Commons.Reports;
 using IPoint.Entities;
 
 namespace RalbeFen.Facturacion
@@ -12,9 +10,9 @@ namespace RalbeFen.Facturacion
     /// </summary>
     public partial class ProdRelacionadosPopup : Window
     {
-        public Producto Producto { get; set; }               
+        public IPoint.Entities.Producto Producto { get; set; }               
         
-        public ProdRelacionadosPopup(Producto producto) 
+        public ProdRelacionadosPopup(IPoint.Entities.Producto producto) 
         {
             Producto = producto;
             InitializeComponent();

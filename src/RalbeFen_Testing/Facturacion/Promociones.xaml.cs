@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
-using MileLio.Commons.BaseWindows;
 using IPoint.Common.BL;
-using MileLio.Commons.Reports;
 using IPoint.Entities;
 using MileLio.Commons.UI.Interfaces;
 using IPoint.Common.BL.Utils;
@@ -15,7 +13,7 @@ namespace RalbeFen.Facturacion
     /// <summary>
     /// Interaction logic for Promociones.xaml
     /// </summary>
-    public partial class Promociones : Commons.UI.BaseWindows.CasoUso
+    public partial class Promociones : MileLio.Commons.UI.BaseWindows.CasoUso
     {
         public Promociones(IIPointApp app, List<TarjetaCredito> tarjetas, List<PlanPagos> planesHabilitados, QueryHelper qHelper) : base(app)
         {

@@ -14,10 +14,8 @@ using DevExpress.Xpf.Grid;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
-using MileLio.Entities.Interfaces;
+using IPoint.Entities;
 using RalbeFen.Facturacion;
-using MileLio.Common.BL;
 
 namespace RalbeFen.Facturacion
 {

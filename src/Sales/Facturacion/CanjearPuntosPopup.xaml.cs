@@ -9,8 +9,6 @@ using IPoint.Branch.BL;
 using IPoint.Entities;
 using MileLio.Commons.Utils;
 using IPoint.Common.BL.Utils;
-using MileLio.Commons.BackGroundProcess;
-using DevExpress.Xpf.Printing;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons;
 using IPoint.Common.BL;

@@ -13,14 +13,13 @@ using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.ValidationRules;
 using MileLio.Commons.Utils;
 using IPoint.Branch.BL;
-using IPoint.Branch.BL.ParamObjects;
 using IPoint.Common.BL.ParamObjects;
 using IPoint.Entities;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Properties;
 using IPoint.Common.BL.Utils;
 using RalbeFen.Properties;
-using RalbeFen.Fidelizacion;
+using Messages = RalbeFen.Properties.Messages;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 

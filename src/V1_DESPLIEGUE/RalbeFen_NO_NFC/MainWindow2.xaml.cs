@@ -1,10 +1,8 @@
-using MileLio.Branch_BL;
+using IPoint.Branch.BL;
 using MileLio.Commons;
 using MileLio.Commons.CreditValidations;
-using MileLio.Commons.OMS;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
-using MileLio.Commons.VentaCentrada;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -13,53 +11,25 @@ using System.Runtime;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MileLio.Common.BL;
-using MileLio.Commons.Utils.Exceptions;
-using MileLio.Entities;
-using MileLio.Entities.Filters;
-using MileLio.Commons.SessionData;
-using MileLio.Commons.UI.Presenters;
+using IPoint.Common.BL;
+using IPoint.Entities;
 using System.Threading;
 using System;
-using MileLio.Commons.DynamicProgramming;
-using MileLio.Commons.LectoresSerie;
-using MileLio.Commons.ImpresionTicket;
-using MileLio.Commons.UI.Filters;
-using MileLio.Commons.Interfaces;
-using MileLio.Commons.UI.Presenters.CRUD;
-using MileLio.Commons.UI.ListWindows;
-using MileLio.Commons.UI.Util;
 using MileLio.Commons.UI.BaseWindows;
 using DevExpress.Xpf.Docking;
-using MileLio.Commons.Interfaces.Connectors;
-using MileLio.Commons.UI.Interfaces;
 using DevExpress.Xpf.Bars;
-using MileLio.Commons.ConectoresExternosHelper;
-using MileLio.Commons.UI.ListWindows.CRUD;
 using System.Windows.Controls.Primitives;
 using RalbeFen.Controls;
 using System.Windows.Threading;
-using DevExpress.Xpf.Grid;
 
 using System.Data;
-using MileLio.Common.BL.Utils;
-using MileLio.Entities.Enumerations;
+using IPoint.Common.BL.Utils;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Utils.UserPrinting;
-using MileLio.Commons.DTO;
-using MileLio.Common.BL.Managers;
-using MileLio.Entities.Utils;
 using System.Collections.ObjectModel;
-using MileLio.Commons.Connectors.OMS;
 using System.Security.Cryptography;
 using System.Collections.Concurrent;
 
-using MileLio.Commons.UI.Util.ProgressLoader;
-using DevExpress.Xpf.PivotGrid;
-using DevExpress.Xpf.LayoutControl;
-using RalbeFen.MovesBetweenAccounts.VentasYMovsEntreCuentasConsulta;
 using System.Net.NetworkInformation;
-using MileLio.Commons.VentaPopUpValidators;
 
 namespace RalbeFen
 {
@@ -383,6 +353,7 @@ namespace RalbeFen
 
         public void RefreshArqueosConDiferenciasLabel()
         {
+            if (!ArqueoCajaDifBG.IsBusy) ArqueoCajaDifBG.RunWorkerAsync();
         }
 
         private void ArqueoCajaDifBG_DoWork(object sender, DoWorkEventArgs e)
@@ -406,7 +377,7 @@ namespace RalbeFen
             }
         }
 
-        private void BarFavs_VisibleChanged(object sender, BarVisibileChangedEventArgs e)
+        private void BarFavs_VisibleChanged(object sender, BarVisibleChangedEventArgs e)
         {
             try
             {

@@ -5,13 +5,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
-using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraEditors.DXErrorProvider;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
@@ -23,11 +21,11 @@ using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using MileLio.Common.BL;
-using MileLio.Common.BL.Model;
-using MileLio.Common.BL.Utils;
-using MileLio.Common.Utils;
-using MileLio.Entities;
+using IPoint.Common.BL;
+using IPoint.Common.BL.Model;
+using IPoint.Common.BL.Utils;
+using IPoint.Common.Utils;
+using IPoint.Entities;
 using MileLio.Commons.UI.Ediciones;
 using MileLio.Commons.UI.Properties;
 using System.Windows.Input;
@@ -123,7 +121,7 @@ namespace RalbeFen.Facturacion
             {
                 if(_AllReporteLayout == null)
                 {
-                    _AllReporteLayout = Facade.GetAllReprteLayout(null, ReportType)
+                    _AllReporteLayout = Facade.GetAllReprteLayout(null, ReportType, true, true)
                                                     .Cast<IReporteLayout>()
                                                     .ToList()
                                                     .Cast<ReporteLayout>()
@@ -1084,7 +1082,7 @@ namespace RalbeFen.Facturacion
                     string text = (string)msg.GetFieldValue(Labels.FacturaSelection_TextoCorreo);
                     string pdfDocumento = GeneratePDFDocumento(reciboSelectionData, selectedReport);
                     string targetEmail = toEmail + (string.IsNullOrWhiteSpace(copy) ? "" : (";" + copy));
-                    MileLio.Common.Utils.MailUtils.SendMail(PrincipalBase.MailConfiguration, 
+                    IPoint.Common.Utils.MailUtils.SendMail(PrincipalBase.MailConfiguration, 
                         targetEmail, subject, text, bodyIsHtml, pdfDocumento);
                 }
             }

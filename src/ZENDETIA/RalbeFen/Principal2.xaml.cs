@@ -1,25 +1,15 @@
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
 using DevExpress.XtraReports.UI;
 using IPoint.Branch.BL;
 using MileLio.Commons.Interfaces;
-using MileLio.Commons.ParamObjects;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.OMS;
-using MileLio.Commons.UI.OMS.Notifications;
-using MileLio.Commons.UI.Stock;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
-using MileLio.Commons.WCF;
-using IPoint.Common.Utils;
 using IPoint.Entities;
-using IPoint.Entities.Enumerados;
-using IPoint.Entities.Proxies;
 using RalbeFen.Facturacion;
-using RalbeFen.NavBar;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +23,7 @@ using System.Windows.Threading;
 
 namespace RalbeFen
 {
-    public partial class Principal2 : PrincipalBase, IPrincipal, IPrincipalUtil, IComponentConnector, IStyleConnector
+    public partial class Principal2 : PrincipalBase, IPrincipal, IPrincipalUtil
     {
         private void OMSSeeArticles_Click(object sender, RoutedEventArgs e)
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IPoint.BL;
 using MileLio.Commons;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
@@ -12,13 +11,10 @@ using IPoint.Entities;
 using RalbeFen.Properties;
 using System.ComponentModel;
 using DevExpress.Xpf.Editors;
-using static MileLio.Commons.Utils.EntityTypes.Model;
-using static MileLio.Commons.UI.SucursalXAML;
 using IPoint.Common.BL;
-using IPoint.Common.BL.Model;
 using MileLio.Commons.Properties;
 using RalbeFen.Busquedas;
-using static MileLio.Commons.Utils.DateTimeHelper;
+using Messages = RalbeFen.Properties.Messages;
 using static MileLio.Commons.Utils.ExceptionHandler;
 using static MileLio.Commons.Utils.MessageHandler;
 #pragma warning disable 436
@@ -69,12 +65,12 @@ namespace RalbeFen.Facturacion
 
             if (cantidadArticulos > 0)
             {
-              new ImpresionTicketCambio(aParametroInst: impresionTicketCambioParam, 
-                                        facturaId: facturaId,
-                                        commonFacade: Facade,
-                                        containerWindow: this.ContainerWindow,
-                                        aImprimirFisicamente: true,
-                                        cantidadArticulos: cantidadArticulos).ShowWindowDialog(wait);
+              new ImpresionTicketCambio(impresionTicketCambioParam, 
+                                        facturaId,
+                                        Facade,
+                                        this.ContainerWindow,
+                                        true,
+                                        cantidadArticulos).ShowWindowDialog(wait);
 
               if (impresionTicketCambioParam != null && impresionTicketCambioParam.GetLOV().Codigo == ParametrosValues.IMPRESION_TICKET_CAMBIO_NO_IMPRIMIR)
               { 
@@ -177,11 +173,10 @@ namespace RalbeFen.Facturacion
         }
 
         var motivoImpresion = Facade.GetAllObject<MotivoReimpresionDocumento>(_QueryHelper).First();
-        Facade.ReimprimirDocumento(ID: facturaSelectioData.ID, 
-                                   motivoID: motivoImpresion.ID,
-                                   pos: App.SessionManager.POSid.Value, 
-                                   aLugarImpresion: "Reimpresión",
-                                   aImpresoraLocal: null);
+        Facade.ReimprimirDocumento(facturaSelectioData.ID, 
+                                   motivoImpresion.ID,
+                                   App.SessionManager.POSid.Value, 
+                                   "Reimpresión");
       }
       catch (Exception ex)
       {

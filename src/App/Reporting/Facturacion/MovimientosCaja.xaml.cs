@@ -14,7 +14,7 @@ using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using RalbeFen.Properties;
-using ImpresionFiscal;
+using Messages = RalbeFen.Properties.Messages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

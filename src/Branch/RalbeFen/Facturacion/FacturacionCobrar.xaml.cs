@@ -1,24 +1,9 @@
-using DevExpress.Xpf.Core.ServerMode;
-using MileLio.BackOffice.Entities;
-using MileLio.Branch.BL;
-using MileLio.Common.BL;
-using MileLio.Common.BL.ParamObjects;
-using MileLio.Common.BL.Queries;
-using MileLio.Commons;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Facades;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
-using MileLio.ImpresionFiscal;
-using RalbeFen.Facturacion.Reports;
-using RalbeFen.Impresiones;
-using RalbeFen.Impresiones.Reports;
-using RalbeFen.Inicio;
-using RalbeFen.Inicio.Params.Views;
-using RalbeFen.Drawers;
-using RalbeFen.Drawers.Exceptions;
+using IPoint.Entities;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -33,7 +18,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using MileLio.Branch.BL.Querys;
 using DevExpress.XtraReports.UI;
 using static RalbeFen.Facturacion.FacturacionCobrar;
 
@@ -355,7 +339,7 @@ namespace RalbeFen.Facturacion
                         {
                             if (Factura.TipoDocumento.Fiscal)
                             {
-                                new MileLio.ImpresionFiscal.ImpresionFiscal().StatusRequest(this.Window.MapeoImpresora.GetParamsImpresora());
+                                new IPoint.ImpresionFiscal.ImpresionFiscal().StatusRequest(this.Window.MapeoImpresora.GetParamsImpresora());
                             }
                         }
                         catch (Exception exPrinter)
@@ -449,7 +433,11 @@ namespace RalbeFen.Facturacion
                                         AskForClienteAndSetCliente("", wCursor, false);
                                         this._ReturnFactura = Facade.GetReturnFactura(this.Factura, tarjFidel, Window.QueryHelper);
                                     }
+                                    var serieNumeroVale = new ValeSeriaNumeroPopup { Owner = this, Title = RalbeFen.Properties.Labels.Facturacion_Cobranza_ValeSerieNumero_Title };
+                                    if (serieNumeroVale.ShowDialog() != true) return;
                                     this._ValeFacturaManual = Facade.CreateValeManual(this.Factura, IDsHelper.GetEntityID(this.Factura.Moneda), IDsHelper.GetEntityID(this.Factura.TipoDocumento.TipoDocGeneracionVale), this._ReturnFactura.VueltoValeEnMonedaFactura, null, Window.QueryHelper);
+                                    this._ValeFacturaManual.SerieInterna = serieNumeroVale.Serie;
+                                    this._ValeFacturaManual.NumeroInterno = serieNumeroVale.Numero;
                                 }
                                 else
                                 {

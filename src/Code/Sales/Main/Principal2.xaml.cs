@@ -2,24 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using DevExpress.Xpf.Docking;
 using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI;
-using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.Misc;
-using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using System.Windows;
 using IPoint.Entities;
-using ImpresoraFiscal;
-using IPoint.Common.BL;
 using RalbeFen.Busquedas;
 using RalbeFen.Facturacion;
 using RalbeFen.Properties;
+using Messages = MileLio.Commons.Properties.Messages;
 using IPoint.Common.BL.Model;
 
 namespace RalbeFen
@@ -29,18 +23,7 @@ namespace RalbeFen
 	/// </summary>
 	public partial class Principal2
 	{
-		#region Variables Locales
-
-		protected QueuedBackgroundWorker InterfazShoppingFacturasBG;
-
-		#endregion
-
 		#region Properties
-
-		private MileLio.Commons.Interfaces.IShopping _ShoppingInterface;
-		public IPoint.Branch.BL.BranchFacade Facade { get; } = new BranchFacade();
-
-		public bool ShowVencimientosEnFacturas { get; set; }
 
 		public MileLio.Commons.Interfaces.IShopping ShoppingInterface
 		{
@@ -410,8 +393,6 @@ namespace RalbeFen
 			catch (Exception)
 			{ }
 		}
-
-        private bool _ShoppingInterfaceConsultado;
 
         internal void ArqueoCajaFinished(TipoArqueo tipo, WaitCursorHelper wait)
 		{

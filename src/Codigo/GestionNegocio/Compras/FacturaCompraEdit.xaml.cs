@@ -10,12 +10,9 @@ namespace RalbeFen.Compras
 	using System.Windows.Controls;
     using System.Windows.Input;
 	using DevExpress.Xpf.Core;
-    using DevExpress.Xpf.Editors.DataPager;
-    using DevExpress.Xpf.Editors.Filtering;
-    using DevExpress.Xpf.Editors.Helpers;
     using DevExpress.Xpf.LayoutControl;	
 	
-	using MileLio.Branch.BL;
+	using IPoint.Branch.BL;
     using MileLio.Commons.Exceptions;
 	using MileLio.Commons.Interfaces;
 	using MileLio.Commons.UI;
@@ -25,20 +22,17 @@ namespace RalbeFen.Compras
 	using MileLio.Commons.UI.Controls;
     using MileLio.Commons.UI.Interfaces;
     using MileLio.Commons.UI.Misc;
-    using MileLio.Commons.UI.Promociones;
     using MileLio.Commons.UI.Util;
     using MileLio.Commons.Utils;
-    using MileLio.Entities;
-    using MileLio.Entities.PresentationModelDefinitions;
-    using MileLio.Branch.BL.ParamObjects;
-    using MileLio.Common.BL.ParamObjects;
+    using IPoint.Entities;
+    using IPoint.Entities.PresentationModelDefinitions;
+    using IPoint.Branch.BL.ParamObjects;
+    using IPoint.Common.BL.ParamObjects;
     using System.ComponentModel;
     using System.Text.RegularExpressions;
     using DevExpress.Xpf.Editors;
     using DevExpress.Xpf.Grid;
-    using MileLio.Commons.Utils.Loggger;
     using MileLio.Commons.UI.Properties;
-    using MileLio.Commons.BL.Ext;
     using RalbeFen.Facturacion;
 
     /// <summary>
@@ -820,14 +814,14 @@ namespace RalbeFen.Compras
                     {
                         List<FacturaSelectionData.FacturaLineaSelectionData> linesToImport = new List<FacturaSelectionData.FacturaLineaSelectionData>();
 
-                        MileLio.Entities.DataImportFormat dataFormat = null;
+                        IPoint.Entities.DataImportFormat dataFormat = null;
 
                         bool alt = false;
 
                         try
                         {
 
-                            List<MileLio.Entities.DataImportFormat> availableFormats = Facade.GetAllDataImportFormats(DataImportType.Compra_Proveedor);
+                            List<IPoint.Entities.DataImportFormat> availableFormats = Facade.GetAllDataImportFormats(DataImportType.Compra_Proveedor);
 
                             if (!availableFormats.Any())
                             {
@@ -850,7 +844,7 @@ namespace RalbeFen.Compras
 
                                 if (misP.ShowWindowDialog(wait) == true)
                                 {
-                                    dataFormat = (MileLio.Entities.DataImportFormat)misP.GetFieldValue(Labels.ImportData_ImportFormat_Label);
+                                    dataFormat = (IPoint.Entities.DataImportFormat)misP.GetFieldValue(Labels.ImportData_ImportFormat_Label);
                                     alt = (bool)misP.GetFieldValue(RalbeFen.Properties.Labels.ImportData_PreciosIVAIncl_Label);
                                 }
                                 else
@@ -1171,7 +1165,7 @@ namespace RalbeFen.Compras
                     var cantPerSKU = lineas.Select(x => new { x.idSKUEmpresa, x.cantidad }).ToList();
 
                     Dictionary<long, SKUEmpresa> sku_dict =
-                        Facade.GetSKUsEmpresaByIDs(cantPerSKU.Select(x => new EntityID<SKUEmpresa>(x.idSKUEmpresa)).ToList(), true, _QueryHelper, false).ToDictionary(x => x.ID);
+                        Facade.GetSKUsEmpresaByIDs(cantPerSKU.Select(x => new EntityID<SKUEmpresa>(x.idSKUEmpresa)).ToList(), true, _QueryHelper).ToDictionary(x => x.ID);
 
                     foreach (var x in cantPerSKU)
                     {

@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraEditors.DXErrorProvider;
 using IPoint.Common.BL;
-using IPoint.Common.BL.Model;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
@@ -21,13 +20,11 @@ using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
-using IPoint.Entities.Agenda;
 using IPoint.Entities.PresentationModelDefinitions;
-using IPoint.Entities.Promociones;
 using MileLio.Commons.Properties;
 using RalbeFen.Properties;
 using DevExpress.Xpf.Editors;
-using IPoint.Common.BL.FacturarPos;
+using Messages = RalbeFen.Properties.Messages;
 
 #endregion
 
@@ -459,7 +456,7 @@ namespace RalbeFen.Facturacion
             {
                 if (linea.Cantidad == 1)
                 {
-                    var win = new MessageInputPopup(Labels.Facturacion_IngresarNroSerie, isMandatory: true);
+                    var win = new MessageInputPopup(Labels.Facturacion_IngresarNroSerie, hideCancelButton: true);
                     win.AddTextField(Labels.Facturacion_NroSerie, Labels.Facturacion_NroSerie);
                     var result = win.ShowWindowDialog();
                     if (result == true)

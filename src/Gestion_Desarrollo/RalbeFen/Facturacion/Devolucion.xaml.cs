@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using IPoint.Branch.BL.Facturacion.Facturas;
 using MileLio.Commons;
 using MileLio.Commons.CreditValidations;
 using MileLio.Commons.Exceptions;
@@ -16,13 +15,9 @@ using IPoint.Entities;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Util;
 using RalbeFen.Properties;
-using MileLio.Commons.Utils.Devices.Impresion;
 using IPoint.Branch.BL;
 using MileLio.Commons.UI.Interfaces;
-using IPoint.Branch.BL.Facturacion;
-using RalbeFen.Facturacion.Cobrar;
 using System.Windows;
-using MileLio.Commons.Logging;
 using IPoint.Common.Utils;
 using Messages = RalbeFen.Properties.Messages;
 
@@ -103,7 +98,7 @@ namespace RalbeFen.Facturacion
                 #region Si el NroDocTX es encontrado en busqueda de TC
 
                 // Obtengo la factura anulada (de la búsqueda del medio de pago), en el caso de tratarse de una NC
-                FacturaSelectionData facturaNC = Facade.GetFacturas(tipoFactura: null, facturaIDfilter: new EntityID<Factura>(MedioPagoTC.IDFactura),
+                FacturaSelectionData facturaNC = Facade.GetFacturas(tipoFactura: null, facturaID: new EntityID<Factura>(MedioPagoTC.IDFactura),
                     incluirAnuladas: false).FirstOrDefault();
 
                 decimal rateMPaIPointMonCode = 1M;

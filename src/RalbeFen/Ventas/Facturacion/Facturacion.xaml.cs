@@ -4,21 +4,14 @@ using MileLio.Commons.UI;
 using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.WPFCustomControls;
-using MileLio.Commons.UI.WPFCustomControls.GridControlDataHandlers;
 using MileLio.Commons.Utils;
+using MileLio.Commons.Properties;
+using MileLio.Commons.UI.BaseWindows;
 using IPoint.Common.BL;
 using IPoint.Entities;
-using IPoint.Entities.Reports;
-using IPoint.Entities.WrapperObjects;
-using IPoint.FacturacionHelpers;
-using IPoint.Interfaces;
-using IPoint.Properties;
 using RalbeFen.Properties;
-using RalbeFen.Ventas.Inventario;
-using RalbeFen.Ventas.Facturacion_e;
+using Messages = RalbeFen.Properties.Messages;
 using DevExpress.XtraReports.UI;
-using MileLio.Commons.Utils.Serializer;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,12 +20,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MileLio.Commons.UI.Validations;
 using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Grid;
 using MileLio.Commons;
 using IPoint.Common;
-using IPoint.Permisos.BL;
 
 namespace RalbeFen.Facturacion
 {

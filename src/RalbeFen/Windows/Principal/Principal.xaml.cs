@@ -1,46 +1,13 @@
-using DevExpress.Utils;
-using DevExpress.XtraPrintingLinks;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Docking.Base;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Reports.UserDesigner;
-using DevExpress.Xpf.Reports.UserDesigner.CoveredUI;
-using DevExpress.Xpf.Reports.UserDesigner.Native;
-using DevExpress.Xpf.Reports.UserDesigner.Ribbon;
-using DevExpress.Xpf.WindowsUI.Navigation;
-using MileLio.Branch.BL;
-using MileLio.Commerce.BL;
-using MileLio.Common.BL;
-using MileLio.Common.BL.Context;
-using MileLio.Common.BL.LocalConfig;
-using MileLio.Common.BL.LocalConfig.Entities;
-using MileLio.Common.BL.Model;
-using MileLio.Common.Utils;
-using MileLio.Commons.Data.SQLServer;
+using IPoint.Branch.BL;
+using IPoint.Common.BL.Model;
+using IPoint.Common.Utils;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
-using MileLio.Commons.Interfaces.BL.Entities;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Grids;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Commons.UI.Reporting;
-using MileLio.Commons.UI.Stock;
-using MileLio.Commons.UI.Utils;
 using MileLio.Commons.Utils;
-using MileLio.Commons.Verification;
-using MileLio.Entities;
-using MileLio.Entities.Exceptions;
-using MileLio.Entities.MediosPago;
-using MileLio.Entities.Reportes;
-using MileLio.Entities.Validation;
-using MileLio.Impresion.Fiscal;
-using MileLio.Impresion.Fiscal.Entities;
-using MileLio.Reporting;
-using MileLio.Reports;
+using IPoint.Entities;
 using RalbeFen.Misc;
 using RalbeFen.Properties;
 using Microsoft.Win32;
@@ -56,8 +23,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shell;
 using System.Windows.Threading;
-using static MileLio.Commons.UI.BaseWindows.VentanaListableGridBase;
-using static MileLio.Entities.Diagnostico;
 
 namespace RalbeFen {
     /// <summary>
@@ -248,7 +213,7 @@ namespace RalbeFen {
         #endregion
 
         #region Override metodos
-        protected override bool CanOpenNewDocument(DevExpress.Xpf.Bars.BarButtonItem item, MileLio.Commons.UI.Utils.WaitCursorHelper wait) {
+        protected override bool CanOpenNewDocument(DevExpress.Xpf.Bars.BarButtonItem item, WaitCursorHelper wait) {
             CheckServerTime(wait, true);
             if (IsMenuItemFacturacionWindow(item.Name)) {
                 if (DockLayoutManagerExtension.GetItems(DockManagerControl).Where(x => IsMenuItemFacturacionWindow((x as FrameworkElement).Name)).Any()) {

@@ -1,4 +1,3 @@
-using MileLio.Commons.BaseWindows;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.Controls;
@@ -7,13 +6,7 @@ using MileLio.Commons.UI.Interfaces;
 using MileLio.Commons.Utils;
 using IPoint.Common.BL.Utils;
 using IPoint.Entities;
-using IPoint.Reports;
-using IPoint.Reports.ImpresionFiscal.Impresoras;
-using RalbeFen.Facturacion.Performance;
-using RalbeFen.Facturacion.WindowsApp;
-using RalbeFen.Facturacion.WindowsMainMenu;
 using RalbeFen.Properties;
-using RalbeFen.Widgets;
 using System;
 using System.Data;
 using System.Linq;
@@ -89,7 +82,7 @@ namespace RalbeFen.Facturacion
                         return;
 
                     var cliente = Facade.GetClienteForFacturacion(ClienteSel.Cliente.ID, QueryHelper);
-                    SetCliente(cliente, changedByFidelizacion: true, wait: wait);
+                    SetCliente(cliente, true, wait);
 
                     if (Actual.Vendedor != null)
                         BtnEditAddSKU.Focus();
@@ -188,7 +181,7 @@ namespace RalbeFen.Facturacion
                                 {
                                     var cliente = Facade.GetClienteForFacturacion(Actual.Cliente.ID, QueryHelper);
                                     Facade.Refresh(cliente, QueryHelper);
-                                    SetCliente(cliente, wait: wait);
+                                    SetCliente(cliente, false, wait);
                                 };
                             }
                         }
@@ -211,7 +204,7 @@ namespace RalbeFen.Facturacion
                     RaisePropertyChanged(x => x.TarjetaFidelizacionCliente);
                     if (TarjetaFidelizacionCliente != null)
                     {
-                        SetCliente(Facade.GetClienteForFacturacion(TarjetaFidelizacionCliente.IDClienteRetail, QueryHelper), changedByFidelizacion: false, wait: wait);
+                        SetCliente(Facade.GetClienteForFacturacion(TarjetaFidelizacionCliente.IDClienteRetail, QueryHelper), false, wait);
                         Facade.LoadPropertiesIfNull(Actual.Cliente, QueryHelper, x => ((ClienteRetail)x).Fidelizaciones[0].TarjetaFidelizacion);
                     }
                 }

@@ -6,40 +6,19 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MileLio.Commons.UI;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
-using MileLio.Branch.BL;
+using IPoint.Entities;
 using MileLio.Commons.Interfaces;
 using System.Windows.Threading;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Common.BL;
-using RalbeFen.Cambios;
-using ConectoresComunicacion;
-using DevExpress.Xpf.Editors.Validation;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using System.Data.SqlClient;
 using System.Data;
-using MileLio.Entities.DTOs;
-using MileLio.Common.BL.QueryHelpers;
-using RalbeFen.Devoluciones;
-using MileLio.Expedicion.BL;
-using MileLio.Reservations.Entities;
-using MileLio.Reservations.BL;
-using MileLio.Reservations.Entities.Objects;
 using RalbeFen.Busquedas;
 using MileLio.Commons.UI.Misc;
-using MileLio.Commons.Printer.Fiscal;
-using MileLio.Facturacion.Entities.Objects;
-using RalbeFen.Carencias;
 using System.Threading.Tasks;
 using DevExpress.Xpf.Docking;
-using MileLio.Branch.BL.QueryHelpers;
-using MileLio.WS.Point.BL;
-using MileLio.Commons.Extensions;
 using System.Security.Cryptography;
-using MileLio.WsCasino.Entities.DataContract;
-using MileLio.WsCasino.BL;
-using MileLio.WsCasino.BL.Services;
 using Labels = RalbeFen.Properties.Labels;
 
 namespace RalbeFen.Facturacion
@@ -457,18 +436,18 @@ namespace RalbeFen.Facturacion
 
                         FacturaSelectionData fSelection = selection.SelectedItem as FacturaSelectionData;
                         //Reanudar la factura seleccionada
-                        Factura f = Facade.ReanudarFactura(selection.SelectedItem.GetSelectionEntityID(), PrincipalBase.AllCategoriasProducto, QueryHelper: QueryHelper);
+                        Factura f = Facade.ReanudarFactura(selection.SelectedItem.GetSelectionEntityID(), PrincipalBase.AllCategoriasProducto, queryHelper: QueryHelper);
 
                         if (!f.IngresoManual && TipoDocumento != null && f.TipoDocumento.ID != TipoDocumento.ID)
                         {
-                            Facturacion vf = Facturacion.CreateFacturacionNormal(base.App, f.TipoDocumento.ID,f.Moneda.ID, reanudarFacturaMode:true);
-                            vf.SetFactura(f, true, _wait, containRetenciones: false);
+                            Facturacion vf = Facturacion.CreateFacturacionNormal(base.App, f.TipoDocumento.ID,f.Moneda.ID);
+                            vf.SetFactura(f, true, _wait);
                             App.Attach(vf, ContainerWindow, _wait);
                             this.Close(_wait);
                         }
                         else
                         {
-                            SetFactura(f, true, _wait, containRetenciones: false);
+                            SetFactura(f, true, _wait);
                             TarjetaFidelizacionCliente = Facade.GetTarjetaFidelizacion(Actual.ClienteRetail, QueryHelper);
                             base.RaisePropertyChanged(x => x.TarjetaFidelizacionCliente);
                             

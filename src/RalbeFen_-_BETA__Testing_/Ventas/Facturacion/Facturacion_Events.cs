@@ -1,14 +1,11 @@
 using DevExpress.Xpf.Grid;
-using MileLio.BusinessLogic.Common.Utils;
-using MileLio.Common.BL.Utils;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.Utils;
-using MileLio.Common.BL;
-using MileLio.Entities;
-using MileLio.Entities.PresentationModelDefinitions;
+using IPoint.Entities;
+using IPoint.Entities.PresentationModelDefinitions;
 using RalbeFen.Properties;
 using System;
 using System.Collections.Generic;
@@ -18,6 +15,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using Messages = RalbeFen.Properties.Messages;
 
 namespace RalbeFen.Facturacion
 {

@@ -61,7 +61,7 @@ namespace RalbeFen.Misc
         {
             try
             {
-                string emailSoporte = Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.COMPANY_SUPPORT_MAIL)
+                string emailSoporte = Facade.GetValorParametro(SessionManager.GetInstance().Pos, MileLio.Commons.Properties.ParametrosCodes.COMPANY_SUPPORT_MAIL)
                     .GetString();
 
                 Facade.CambioLibreta(IDsHelper.GetEntityID(Formulario), SeriePreImpresa, NumeroPreImpreso);

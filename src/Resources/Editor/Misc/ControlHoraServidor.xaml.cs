@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MileLio.Commons.Utils;
-using IPoint.Common.BL;
 using IPoint.Branch.BL;
 using MileLio.Commons.Properties;
 using System.Windows.Threading;

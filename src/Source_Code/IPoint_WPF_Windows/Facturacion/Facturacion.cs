@@ -7,11 +7,6 @@ using MileLio.Commons.UI;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
-using IPoint.ImpresionFiscal;
-using IPoint.ImpresionFiscal.Excepciones;
-using IPoint.ImpresionFiscal.Workers;
-using IPoint.Reports;
-using RalbeFen.ModuloEncuestas;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,11 +20,9 @@ using MileLio.Commons.UI.BaseWindows;
 using IPoint.Common.BL.Utils;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Interfaces;
-using IPoint.ImpresionFiscal.Modelos;
 using IPoint.Common.Utils;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Util;
-using IPoint.ImpresionFiscal.Excepciones.Nativos;
 
 namespace RalbeFen.Facturacion
 {
@@ -53,7 +46,7 @@ namespace RalbeFen.Facturacion
             f.StartTracking();
             f.StartTrackings(h=>h.EnvioVenta,h=>h.Lineas,h=>h.MediosPago);
 
-            Constructor(f.IDTipoDocumento, f.IDMoneda.Value, false, f, initializeComponents);
+            Constructor(f.IDTipoDocumento, f.IDMoneda, false, f, initializeComponents);
 
             List<PromocionAplicada> promAplicadas = f.PromocionesAplicadas.Where(x=>x.Promocion.TipoPromocionComision == TipoPromocionComision.Normal).ToList();
             foreach (FacturaLinea Linea in f.Lineas)
@@ -219,7 +212,7 @@ namespace RalbeFen.Facturacion
                 //La primera vez que se carga Facturacion para Fac Elect es después de abrir caja, por lo tanto
                 //el parametro checkFacturasTemporalesOnLoad = false
                 //Cuando se carga por segunda vez SIEMPRE es después de Reimprimir fac, BIEN cuando se hace un traspaso
-                if (this.CheckFacturasTemporalesOnLoad && this.IsEditable && Principal.CheckAndFixFacturasTemporalesPosActual() == false)
+                if (this.CheckFacturasTemporalesOnLoad && this.IsEditable && Principal.CheckAndFixFacturasTemporalesPosActual(null) == false)
                 {
                     if (ApplicationHelper.EsPCDesarrolloOTesting())
                     {
@@ -245,9 +238,9 @@ namespace RalbeFen.Facturacion
                     Hasar.StatusResponse status = null;
                     try
                     {
-                        status = new ImpresionFiscal().StatusRequest(this.MapeoImpresora.GetParamsImpresora());
+                        status = new IPoint.ImpresionFiscal.ImpresionFiscal().StatusRequest(this.MapeoImpresora.GetParamsImpresora());
 
-                        if (this.IsEditable && Principal.CheckAndFixFacturasTemporalesPosActual() == false)
+                        if (this.IsEditable && Principal.CheckAndFixFacturasTemporalesPosActual(null) == false)
                         {
                             status = null;
                             if (!initializeComponents)
@@ -267,7 +260,7 @@ namespace RalbeFen.Facturacion
 
                         if (status != null)
                         {
-                            long nroComprobante = ImpresionFiscal.GetNumeroComprobante(status, this.TipoDocumento.EsDevolucion, this.TipoDocumento.CondicionIVA);
+                            long nroComprobante = IPoint.ImpresionFiscal.ImpresionFiscal.GetNumeroComprobante(status, this.TipoDocumento.EsDevolucion, (int)this.TipoDocumento.CondicionIVA);
                             nroComprobante = ++nroComprobante; //Para traer el proximo que se va a usar
                             TxtNumeroFiscal.Text = nroComprobante.ToString();
                         }
@@ -312,7 +305,7 @@ namespace RalbeFen.Facturacion
             if (!SessionManager.GetInstance().Pos.AdmiteFacturarEmpleados)
                 BtnBottomMenuClienteSelEmpleado.Visibility = Visibility.Collapsed;
 
-            SetFactura(factura, false);
+            SetFactura(factura, false, null);
 
             ListMensajesError.ItemsSource = new List<string>();
             MensajesErrorPopup.IsOpen = false;

@@ -7,9 +7,6 @@ using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
-using IPoint.Entities.Fiscal;
-using IPoint.Reports;
-using RalbeFen.Manejadores;
 using RalbeFen.Properties;
 using System;
 using System.Collections.Generic;
@@ -44,8 +41,8 @@ namespace RalbeFen.Busquedas
                     }
 
                     MessageInputPopup popup = new MessageInputPopup(Labels.FacturaSelection_NumerarFactura_PopupTitle);
-                    popup.AddTextField(Labels.FacturaSelection_NumerarFactura_NewSerie, null, mask: MaskType.RegEx, maskRegEx: "[A-Z0-9]*");
-                    popup.AddTextField(Labels.FacturaSelection_NumerarFactura_NewNumero, null, mask: MaskType.Numeric, maskRegEx: "d");
+                    popup.AddTextField(Labels.FacturaSelection_NumerarFactura_NewSerie, null, maskType: MaskType.RegEx, mask: "[A-Z0-9]*");
+                    popup.AddTextField(Labels.FacturaSelection_NumerarFactura_NewNumero, null, maskType: MaskType.Numeric, mask: "d");
                     popup.AddDateField(EntitiesFields.Property_Fecha, null, true, "dd/MM/yyyy HH:mm", selectedItem.FechaDocumento);
 
                     var dialogRes = popup.ShowWindowDialog(waitCursor);

@@ -1,5 +1,4 @@
 using DevExpress.Data;
-using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
@@ -9,45 +8,21 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Common.UI.Utils;
 using DevExpress.Xpf.Core;
-using MileLio.Common.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Model;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Triggers;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.Utils;
-using MileLio.Entities.Constants;
-using MileLio.Entities.PresentationModelDefinitions;
-using Common_BL;
-using Common_BL.Contratos;
-using Ficticia.TC;
+using IPoint.Entities.PresentationModelDefinitions;
 using MileLio;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Helpers;
-using MileLio.Common.BL.Helpers;
+using IPoint.Common.BL.Helpers;
 using System.Linq;
-using MileLio.Commons.UI.Params;
-using MileLio.Entities;
-using MileLio.Entities.Reportes;
-using RalbeFen.InterconnectionAsync;
-using RalbeFen.Windows.Common.Base;
-using Branch_BL;
-using NSMediosPago;
+using IPoint.Entities;
 using RalbeFen.Properties;
 using System.Windows.Threading;
-using Tactoui;
-using Common.UI.Controls;
-using FingerPrintReader;
 using Control = System.Windows.Controls.Control;
-using DevExpress.Xpf.Navigation;
-using MileLio.Commons.UI.MileLioApp;
-using MileLio.ConectoresExternosDefault;
-using Impresoras = RalbeFen.Properties.Impresoras;
 using Messages = RalbeFen.Properties.Messages;
-using MileLio.Commons.UI.Params.Responses;
-using Common_BL.Users.Auth;
 using DevExpress.Xpf.LayoutControl;
 namespace RalbeFen.Facturacion
 {
@@ -249,9 +224,9 @@ namespace RalbeFen.Facturacion
 
             int decimalesCantidad = MathUtils.GetDecimalPlacesCount(AddSKU_Cantidad);
             if (sku.ProductoEmpresa.Producto == null)
-                MileLio.Common.Utils.MailUtils.SendMailToSupport(StringUtils.FormatString("sku.ProductoEmpresa.Producto es NULL en Facturacion Linea 4947. SKU {0}", sku), "Control Producto Unidad Medida = null", true);
+                IPoint.Common.Utils.MailUtils.SendMailToSupport(StringUtils.FormatString("sku.ProductoEmpresa.Producto es NULL en Facturacion Linea 4947. SKU {0}", sku), "Control Producto Unidad Medida = null", true);
             else if (sku.ProductoEmpresa.Producto.UnidadGestion == null)
-                MileLio.Common.Utils.MailUtils.SendMailToSupport(StringUtils.FormatString("sku.ProductoEmpresa.Producto.UnidadGestion es NULL en Facturacion Linea 4953. SKU {0}", sku), "Control Producto Unidad Medida 2 = null", true);
+                IPoint.Common.Utils.MailUtils.SendMailToSupport(StringUtils.FormatString("sku.ProductoEmpresa.Producto.UnidadGestion es NULL en Facturacion Linea 4953. SKU {0}", sku), "Control Producto Unidad Medida 2 = null", true);
 
             try
             {

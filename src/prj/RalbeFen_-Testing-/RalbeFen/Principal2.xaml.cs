@@ -8,17 +8,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using IPoint.Branch.BL;
 using IPoint.Common.BL;
-using IPoint.Common.BL.ITP;
-using IPoint.Common.BL.ITP.DTO;
 using IPoint.Common.BL.Model;
-using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.BaseWindows;
-using MileLio.Commons.UI.Exceptions;
-using MileLio.Commons.UI.Gadgets;
 using MileLio.Commons.UI.Misc;
 using MileLio.Commons.UI.Notificaciones;
 using MileLio.Commons.Utils;
@@ -31,57 +25,25 @@ using RalbeFen.Misc;
 using RalbeFen.Producto;
 using RalbeFen.Stock;
 using Microsoft.Win32;
-using Commons.Const;
-using Commons_UI.ExtendedControls.Principal;
-using DevExpress.Data.Filtering;
-using MileLio.Commons.UI.BaseWindows.Base;
 using MileLio.Commons.UI.OMS;
-using MileLio.Commons.UI.Resources;
 using MileLio.Commons.UI.Stock;
-using MaterialDesignThemes.Wpf;
 using Application = System.Windows.Application;
 using Binding = System.Windows.Data.Binding;
 using ContentControl = System.Windows.Controls.ContentControl;
 using Control = System.Windows.Controls.Control;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.NavBar;
-using IPoint.Common.BL.ITP.DTO.Response;
 using IPoint.Common.BL.Utils;
-using MileLio.Commons.DTO.ArticulosDeProveedores;
-using MileLio.Commons.DTO.ITP;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.Busquedas;
 using MileLio.Commons.UI.Clientes;
-using MileLio.Commons.UI.Comuns.Cupones;
 using MileLio.Commons.UI.Controls;
-using MileLio.Commons.UI.Controls.Forms;
 using MileLio.Commons.UI.Ediciones;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Commons.UI.Validations;
-using MileLio.Commons.Utils.ControlIDentificate;
-using IPoint.Entities.DTO.ITP;
-using MessageBox = DevExpress.Xpf.Core.MessageBox;
 using ProductoFilterParam = IPoint.Common.BL.ParamObjects.ProductoFilterParam;
-using MileLio.Commons.UI.Misc.Login;
-using MileLio.Commons.UI.Usuarios;
-using IPoint.Common.BL.ITP.DTO.Request;
 using AutorizacionWindow = MileLio.Commons.UI.Misc.AutorizacionWindow;
 using Clipboard = System.Windows.Clipboard;
-using IPoint.Common.BL.Login;
-using IPoint.Entities.Extensions;
-using Commons_UI.ExtendedControls.Principal.SubMenu1;
 using Task = System.Threading.Tasks.Task;
-using Commons_UI.ExtendedControls.Principal.SubMenu3;
-using Commons_UI.ExtendedControls.Principal.SubMenu2;
-using MileLio.Commons.DTO.Misc;
-using MileLio.Commons.UI.Mailing;
-using MileLio.Commons.UI.PoSnet;
-using WPFTabTip;
-using IPoint.Entities.RedPoints;
 using System.Net.NetworkInformation;
-using MileLio.Commons.UI.Usuarios.Login;
 
 namespace RalbeFen
 {
@@ -152,7 +114,7 @@ namespace RalbeFen
                     }
                     else if (item == SubMenu_EntradaSalida)
                     {
-                        new EntradaSalida(app).ShowPopup(this, wait);
+                        new Misc.EntradaSalida(app).ShowPopup(this, wait);
                     }
                     else if (item == SubMenu_CambiarUsuario)
                     {
@@ -235,7 +197,7 @@ namespace RalbeFen
                     }
                     else if (item == SubMenu_Consultas_Vales)
                     {
-                        caso = new ValeSelection(app, SelectionType.SelectionWindow);
+                        caso = new ValeSelection(app, SelectionType.SelectionWindow, true, true);
                     }
                     else if (item == SubMenu_Consultas_GiftCard)
                     {
@@ -243,7 +205,7 @@ namespace RalbeFen
                     }
                     else if (item == SubMenu_ConsultaSKU)
                     {
-                        ShowConsultaArticulo(wait, app);
+                        ShowConsultaArticulo(wait, app, true);
                     }
                     else if (item == SubMenu_FichaProducto)
                     {

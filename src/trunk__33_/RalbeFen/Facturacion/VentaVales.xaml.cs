@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Commons_UI;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using IPoint.Branch.BL;
@@ -25,7 +24,6 @@ using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.Busquedas;
 using RalbeFen.Util;
 using IPoint.Common.BL.ParamObjects;
-using MileLio.Commons.UI.Cobrar;
 using MileLio.Commons.UI;
 using MileLio.Commons.UI.ValidationRules;
 using System.ComponentModel;
@@ -319,6 +317,15 @@ namespace RalbeFen.Facturacion
                     }
                 }
 
+                if (IsManual)
+                {
+                    var valeManual = new ValeManualPopup(new List<TipoDocumento> { TipoDocumentoVale }) { Owner = ContainerWindow };
+                    if (valeManual.ShowDialog() != true) return false;
+                    Vale.SerieInterna = valeManual.ValeGenerated.Serie;
+                    Vale.NumeroInterno = valeManual.ValeGenerated.Numero;
+                    Vale.TipoDocumento = valeManual.ValeGenerated.TipoDocumento ?? TipoDocumentoVale;
+                }
+
                 Vale.Comentarios = TxtComentarios.Text;
                 Factura.ValeVendido = Vale;
                 Facade.CalculateFacturaTotals(Factura, IsReadOnly);
@@ -338,7 +345,7 @@ namespace RalbeFen.Facturacion
                     }
                     else
                     {
-                        var window = new FacturacionCobrar(Facade, this, GetOrCreateCobrarInitData(), enableTipoMedioPassCheckbox: true);
+                        var window = new FacturacionCobrar(Facade, this, GetOrCreateCobrarInitData(), windowWillShow: true);
 
                         var res = window.ShowWindowDialog(wait);
 
@@ -1026,7 +1033,7 @@ namespace RalbeFen.Facturacion
                 {
                     if (IsManual) FacturacionCobrarData.FacturaSerieNumero = string.Format("{0}-{1}", TxtSerieManual.Text, TxtNumeroManual.Text);
                     else if (TipoDocumento.Fiscal) FacturacionCobrarData.FacturaSerieNumero = string.Format("{0}-{1}", TxtSerieFiscal.Text, TxtNumeroFiscal.Text);
-                    else FacturacionCobrarData.FacturaSerieNumero = Facade.GetSiguienteNumeroDocumento((Factura.TipoDocumento).GetEntityID())?.ToString() ?? "";
+                    else FacturacionCobrarData.FacturaSerieNumero = Facade.GetSiguienteNumeroDocumento((Factura.TipoDocumento).GetEntityID(), null)?.ToString() ?? "";
                 }
             }
 

@@ -1,8 +1,8 @@
 using DevExpress.Xpf.Editors;
 using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Reporting;
 using MileLio.Commons.UI.Busquedas;
+using SKUClass = MileLio.Commons.UI.Busquedas.SkuOfProductoSelection.SKUClass;
 using MileLio.Commons.UI.Controls;
 using MileLio.Commons.UI.Interfaces;
 using IPoint.Common.BL.ParamObjects;
@@ -25,7 +25,6 @@ using DevExpress.Xpf.Grid;
 using MileLio.Commons.UI.BaseWindows;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Bars;
-using static MileLio.Commons.UI.Busquedas.SkuOfProductoSelection;
 using static IPoint.Entities.RemitoSelectionData;
 using DevExpress.Xpf.PivotGrid;
 using DevExpress.XtraReports.UI;

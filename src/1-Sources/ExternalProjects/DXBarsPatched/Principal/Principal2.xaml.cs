@@ -15,19 +15,15 @@ namespace RalbeFen
     using System.ComponentModel;
 
     using System.Linq;
-    using DevExpress.Data;
     using System.Threading;
-    using IPoint;
     using IPoint.Entities;
     using MileLio.Commons.Exceptions;
-    using IPoint.Common.BL.Utils;
     using MileLio.Commons.Utils;
     using MileLio.Commons.UI;
     using MileLio.Commons.UI.Interfaces;
     using MileLio.Commons.UI.Misc;
     using MileLio.Commons;
     using MileLio.Commons.Interfaces;
-    using IPoint.Common.BL;
     using IPoint.Common.BL.Model;
     using IPoint.ImpresionFiscal;
     using MileLio.Commons.UI.BaseWindows;

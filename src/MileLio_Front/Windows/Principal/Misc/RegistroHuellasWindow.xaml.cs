@@ -1,6 +1,6 @@
-using MileLio.Common.BL;
+using IPoint.Common.BL;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 using System;
 using System.Windows;
 using System.Windows.Input;

@@ -1,6 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Printing;
-using MileLio.Commons.Extensions;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using System.Collections.Generic;
@@ -13,16 +11,9 @@ using System.Windows.Threading;
 
 
 using entities = IPoint.Entities;
-using RalbeFen.Utils;
-using RalbeFen.Entities;
-using IPointMP = RalbeFen.Medio_Pago;
-using RalbeFen.NotificacionesWs;
 using IPoint.Common.BL;
-using RalbeFen.Colectores;
-using RalbeFen.PasarelaPagos;
 using MileLio.Commons.UI.Controls;
 using IPoint.Common.BL.ParamObjects;
-using RalbeFen.ConectoresExternos;
 
 namespace RalbeFen.Facturacion
 {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using RalbeFen.Utils;
 using MileLio.Commons.Utils;
-using RalbeFen.Entities;
 using IPoint.Common.BL.ParamObjects;
 using RalbeFen.Properties;
 

@@ -1,6 +1,5 @@
-using MileLio.Commons.Interfaces;
-using MileLio.Entities;
-using MileLio.Gadgets;
+using IPoint.Entities;
+using IPoint.Gadgets;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -13,7 +12,6 @@ namespace RalbeFen.Controls
 {
     using MileLio.Commons.UI;
     using MileLio.Commons.UI.Interfaces;
-    using MileLio.Commons.UI.Util;
     using MileLio.Commons.Utils;
 
     /// <summary>

@@ -1,7 +1,6 @@
-using MileLio.Branch.BL;
-using MileLio.Commons.Interfaces;
+using IPoint.Branch.BL;
 using MileLio.Commons.Utils;
-using MileLio.Gadgets;
+using IPoint.Gadgets;
 using System;
 using System.Collections.Generic;
 using System.Linq;

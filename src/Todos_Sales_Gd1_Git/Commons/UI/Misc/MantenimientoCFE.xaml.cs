@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Grid;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.UI.BaseWindows;
 using MileLio.Commons.UI.Controls;
@@ -48,7 +47,7 @@ namespace MileLio.Commons.UI.Misc
                 openFileDialog.Title = "Selección de Archivos XML de CAEs";
                 openFileDialog.Multiselect = true;
 
-                if (openFileDialog.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     foreach (String archivo in openFileDialog.FileNames)
                     {

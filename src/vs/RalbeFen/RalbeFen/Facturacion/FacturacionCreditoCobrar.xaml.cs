@@ -5,11 +5,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
-using MileLio.Branch.BL;
+using IPoint.Branch.BL;
 using MileLio.Commons.UI.Interfaces;
-using MileLio.Commons.UI.Popups;
 using MileLio.Commons.Utils;
-using MileLio.Entities;
+using IPoint.Entities;
 
 namespace RalbeFen.Facturacion
 {
@@ -51,7 +50,7 @@ namespace RalbeFen.Facturacion
 
         public bool IsPagoFidelizacionEnable { get; set; }
 
-        public FacturacionCreditoCobrar(IIPointApp app, decimal totalFactura, List<TerminoPago> terminosPago, List<Moneda> monedas, Moneda moneda, TerminoPago terminoDefault, ClienteRetail cliente, FidelizacionCliente fidelizacionCliente, MileLio.Common.BL.Utils.QueryHelper qHelper = null)
+        public FacturacionCreditoCobrar(IIPointApp app, decimal totalFactura, List<TerminoPago> terminosPago, List<Moneda> monedas, Moneda moneda, TerminoPago terminoDefault, ClienteRetail cliente, FidelizacionCliente fidelizacionCliente, IPoint.Common.BL.Utils.QueryHelper qHelper = null)
         {
             Facade = app.Facade as BranchFacade;
             Empresa = app.SessionManager.Empresa;
@@ -132,7 +131,7 @@ namespace RalbeFen.Facturacion
         private void Canjear_Click(object sender, RoutedEventArgs e)
         {
             var tasaConversion = Facade.ConvertPrecio(1, Facade.GetAllEmptyObject<Moneda>(null).Where(x => x.Codigo == Empresa.Moneda.Codigo).First().GetEntityID(), Moneda.GetEntityID());
-            CanjearPuntosPopup popup = new CanjearPuntosPopup( new Gadget.RalbeFenApp(), this.MontoFactura, this.Moneda, tasaConversion,ClienteFid);
+            CanjearPuntosPopup popup = new CanjearPuntosPopup( new RalbeFenApp(), this.MontoFactura, this.Moneda, tasaConversion,ClienteFid, (double)fidCliente.Puntos);
             if (popup.ShowPopup(this))
             {
                 this.MontoCanjear = popup.MontoACanjear;

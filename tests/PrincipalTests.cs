@@ -1,0 +1,133 @@
+using IPoint.Branch.BL;
+using IPoint.Entities;
+using MileLio.Commons.Exceptions;
+using MileLio.Commons.Utils;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace RalbeFen.Tests
+{
+    /// <summary>El inicio y la ventana principal: el menú de documentos, la interfaz con el shopping, los gadgets y el login.</summary>
+    public class PrincipalTests : BaseDatosTemporal
+    {
+        static readonly EntityID<Sucursal> SucursalID = new EntityID<Sucursal>(1);
+        static readonly EntityID<POS> PosID = new EntityID<POS>(1);
+
+        BranchFacade Facade
+        {
+            get { return SessionManager.GetInstance().BranchFacade; }
+        }
+
+        public PrincipalTests()
+        {
+            SessionManager.GetInstance().Login("Admin", StringUtils.EncryptMD5("TEST", true), SucursalID, PosID);
+        }
+
+        [Fact]
+        public void LosMenusDeFacturacionYValesSonLosDocumentosDelPosConElDefaultMarcado()
+        {
+            Facade.ExecuteNonSelectSQL("INSERT INTO Moneda (ID, Codigo, Simbolo, Nombre) VALUES (9900, 'TST', 'T$', 'Moneda de prueba')");
+            Facade.ExecuteNonSelectSQL("INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Manual) VALUES " +
+                "(9900, 'TCK', 'Ticket prueba', 5, 0), (9901, 'FCM', 'Factura manual prueba', 5, 1), (9902, 'VAL', 'Vale prueba', 17, 0), (9903, 'OTRO', 'Otro POS', 5, 0)");
+            Facade.ExecuteNonSelectSQL("UPDATE ConfiguracionMenuPOS SET PorDefecto = 0");
+            Facade.ExecuteNonSelectSQL("INSERT INTO POS (ID, Numero, Descripcion, SucursalID) VALUES (9900, 2, 'Caja 2', 1)");
+            Facade.ExecuteNonSelectSQL("INSERT INTO ConfiguracionMenuPOS (POSID, TipoDocumentoID, MonedaID, PorDefecto) VALUES " +
+                "(1, 9900, 9900, 1), (1, 9901, 9900, 0), (1, 9902, 9900, 0), (9900, 9903, 9900, 0)");
+
+            var minoristas = Facade.GetConfiguracionMenu(TipoDoc.Minorista, true, false).Select(x => x.TipoDocumento.Nombre).ToList();
+            var manuales = Facade.GetConfiguracionMenu(TipoDoc.Minorista, true, true).Select(x => x.TipoDocumento.Nombre).ToList();
+            var vales = Facade.GetConfiguracionMenu(TipoDoc.Vale, true, false);
+
+            Assert.Contains("Ticket prueba", minoristas);
+            Assert.DoesNotContain("Factura manual prueba", minoristas);
+            Assert.DoesNotContain("Otro POS", minoristas);
+            Assert.Contains("Factura manual prueba", manuales);
+            Assert.Contains(vales, x => x.TipoDocumento.Nombre == "Vale prueba" && x.Moneda.Simbolo == "T$");
+            ConfiguracionMenuPOS porDefecto = Facade.GetTipoDocumentoDefaultForFacturacion();
+            Assert.Equal(9900, porDefecto.IDTipoDocumento);
+            Assert.Equal(9900, porDefecto.IDMoneda);
+        }
+
+        [Fact]
+        public void ElSecuencialQuePrincipalActualizaPorSqlEsElQueLeeSuSelectYElQueUsaLaInterfaz()
+        {
+            long? sucursalId = ApplicationHelper.GetLoggedSucursalID().ID;
+            string select = $"SELECT * FROM Propiedades_Sucursal WHERE ID_SUCURSAL = {sucursalId} AND Clave like '%SECUENCIAL%'";
+            Dictionary<string, string> numeradores = Facade.ExecuteSelectSQL(select).Rows.Cast<System.Data.DataRow>().ToDictionary(row => row[3].ToString(), row => row[4].ToString());
+            Assert.Equal("0", numeradores["INTERFAZ_IRSA_SECUENCIAL_FACTURAS"]);
+
+            string numeradorSql = "INTERFAZ_IRSA_SECUENCIAL_FACTURAS".Replace("'", "''");
+            Facade.ExecuteNonSelectSQL($"UPDATE Propiedades_Sucursal set Valor = '{41}' where Clave = '{numeradorSql}' and ID_SUCURSAL = {sucursalId}");
+
+            numeradores = Facade.ExecuteSelectSQL(select).Rows.Cast<System.Data.DataRow>().ToDictionary(row => row[3].ToString(), row => row[4].ToString());
+            Assert.Equal("41", numeradores["INTERFAZ_IRSA_SECUENCIAL_FACTURAS"]);
+
+            string envios = Path.Combine(Carpeta, "Irsa");
+            Facade.ExecuteNonSelectSQL($"UPDATE Propiedades_Sucursal SET Valor = '{envios}' WHERE Clave = 'INTERFAZ_IRSA_CARPETA'");
+            Facade.ExecuteNonSelectSQL("UPDATE ParametroInst SET ValorID = 9007 WHERE ID = 9026");
+            string enviado = Facade.ExecuteAfterFactura(new FacturaSelectionData { ID = 1, TipoDocumentoNombre = "Ticket", NumeroInterno = 7, MonedaSimbolo = "$", TotalFinalIVAIncl = 150 }, false);
+
+            Assert.Equal("00000042.txt", enviado);
+            Assert.Contains("FACTURA", File.ReadAllText(Path.Combine(envios, enviado)));
+        }
+
+        [Fact]
+        public void UnGadgetGuardadoParaElUsuarioSeListaEnSuPaginaYSeBorra()
+        {
+            var gadget = new GadgetUsuario { ImplGadget = "IPoint.Gadgets.NotasGadget", Pagina = 2, PosicionX = 100, PosicionY = 50, Settings = "Texto=Hola" };
+            Facade.SaveUserGadget(gadget);
+
+            GadgetUsuario guardado = Assert.Single(Facade.GetUserGadgets(2));
+            Assert.Equal("Texto=Hola", guardado.Settings);
+            Assert.Equal(SessionManager.GetInstance().Usuario.ID, guardado.Usuario.ID);
+            Assert.Empty(Facade.GetUserGadgets(1));
+
+            Facade.DeleteUserGadget(guardado.ID);
+            Assert.Empty(Facade.GetUserGadgets(2));
+        }
+
+        [Fact]
+        public void ElLoginRechazaUnaSucursalQueNoExisteOUnPosDeOtraSucursal()
+        {
+            Sucursal sucursal;
+            POS pos;
+            string conexion = PropertiesManager.GetConnectionString();
+
+            Assert.Throws<BusinessException>(() => BranchFacade.GetSucursalAndPOSForLogin(out sucursal, out pos, new EntityID<Sucursal>(99), PosID, conexion));
+            Facade.ExecuteNonSelectSQL("INSERT INTO Sucursal (ID, IDSucursal, Nombre, EmpresaID) VALUES (9900, 2, 'Otra', 1)");
+            Assert.Throws<BusinessException>(() => BranchFacade.GetSucursalAndPOSForLogin(out sucursal, out pos, new EntityID<Sucursal>(9900), PosID, conexion));
+
+            BranchFacade.GetSucursalAndPOSForLogin(out sucursal, out pos, SucursalID, PosID, conexion);
+            Assert.Equal("Casa Central", sucursal.Nombre);
+            Assert.Equal("Caja 1", pos.Descripcion);
+            Assert.True(BranchFacade.CanStartUpApp(SucursalID, PosID));
+        }
+
+        [Fact]
+        public void CambiarLaClavePideLaActualYElLoginSigueConLaNueva()
+        {
+            var ex = Assert.Throws<BusinessException>(() => Facade.CambiarClaveUsr("OTRA", "NUEVA"));
+            Assert.Equal(ExceptionType.Warning, ex.ExceptionType);
+
+            Facade.CambiarClaveUsr("TEST", "nueva");
+
+            SessionManager.GetInstance().Login("Admin", StringUtils.EncryptMD5("NUEVA", true), SucursalID, PosID);
+            Assert.Equal("Admin", SessionManager.GetInstance().Usuario.NombreUsuario);
+        }
+
+        [Fact]
+        public void UnCaeQueSeSuperponeOUnUltimoNumeroFueraDeRangoSeRechazan()
+        {
+            var hoy = System.DateTime.Today;
+            Facade.SaveCAE("214567890012", "101", "A", "1", "1000", "90001", hoy, hoy.AddYears(1), 0);
+
+            Assert.Throws<BusinessException>(() => Facade.SaveCAE("214567890012", "101", "A", "500", "1500", "90002", hoy, hoy.AddYears(1), 0));
+            Assert.Throws<BusinessException>(() => Facade.SetUltimoNumeroCAEUtilizado("214567890012", "101", "A", "1", "1001"));
+            Facade.SetUltimoNumeroCAEUtilizado("214567890012", "101", "A", "1", "10");
+            Assert.Throws<BusinessException>(() => Facade.DeleteCAE("214567890012", "101", "A", "1"));
+            Assert.Equal(990L, System.Convert.ToInt64(Facade.GetCAEs().Rows[0]["Disponibles"]));
+        }
+    }
+}
