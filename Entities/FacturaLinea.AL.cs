@@ -164,9 +164,10 @@ namespace IPoint.Entities.PresentationModelDefinitions
             get { return 1; }
         }
 
+        /// <summary>La línea que vende el vale de su factura: la que no es de un artículo (BranchFacade.ActualizarLineaValeVendido).</summary>
         public bool IsVale
         {
-            get { return false; }
+            get { return SKUEmpresa == null && Factura != null && Factura.ValeVendido != null; }
         }
 
         /// <summary>Los lotes del texto "lote:cantidad;lote:cantidad".</summary>
@@ -222,10 +223,30 @@ namespace IPoint.Entities.PresentationModelDefinitions
         public bool CambiarPrecio { get { return LineasInternas.Any(x => x.CambiarPrecio); } }
         public List<Autorizacion> AutorizacionesPendientes { get { return Primera.AutorizacionesPendientes; } }
 
+        /// <summary>
+        /// La cantidad del grupo: lo que crece se suma a la primera línea; lo que baja se quita de las últimas (la que queda en cero
+        /// sale del grupo y de su factura) y, si no alcanza, de la primera.
+        /// </summary>
         public double Cantidad
         {
             get { return LineasInternas.Sum(x => x.Cantidad); }
-            set { }
+            set
+            {
+                double diferencia = value - Cantidad;
+                for (int i = LineasInternas.Count - 1; i > 0 && diferencia * LineasInternas[i].Cantidad < 0; i--)
+                {
+                    FacturaLinea linea = LineasInternas[i];
+                    double quitado = Math.Abs(diferencia) >= Math.Abs(linea.Cantidad) ? -linea.Cantidad : diferencia;
+                    linea.Cantidad += quitado;
+                    diferencia -= quitado;
+                    if (linea.Cantidad != 0)
+                        continue;
+                    LineasInternas.RemoveAt(i);
+                    if (linea.Factura != null)
+                        linea.Factura.Lineas.Remove(linea);
+                }
+                Primera.Cantidad += diferencia;
+            }
         }
 
         public decimal PrecioUnitario

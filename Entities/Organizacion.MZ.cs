@@ -137,7 +137,6 @@ namespace IPoint.Entities
     public class MailConfig
     {
         public const string IPointNotificationsAddress = "notificaciones@ralbefen.example";
-        public const string IPointNotificationsServer = "smtp.ralbefen.example";
 
         public string Address { get; set; }
         public string FromDisplayName { get; set; }
@@ -157,14 +156,17 @@ namespace IPoint.Entities
                 throw new InvalidOperationException("El puerto SMTP no es válido.");
         }
 
-        /// <summary>La configuración del servidor de notificaciones del producto, para cuando la propia falla.</summary>
+        /// <summary>
+        /// La configuración del servidor de notificaciones del producto, para cuando la propia falla: el servidor SMTP es el
+        /// de la propiedad de la aplicación ServidorSMTPNotificaciones (por defecto, el de esta máquina).
+        /// </summary>
         public static MailConfig CreateIPointNotificationsConfig()
         {
             return new MailConfig
             {
                 Address = IPointNotificationsAddress,
                 FromDisplayName = "I-POINT Notificaciones",
-                SMTPServer = IPointNotificationsServer,
+                SMTPServer = MileLio.Commons.Utils.PropertiesManager.GetApplicationProperty("ServidorSMTPNotificaciones") ?? "localhost",
                 SMTPPort = 587,
                 SSL = true
             };

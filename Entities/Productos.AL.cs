@@ -236,6 +236,8 @@ namespace IPoint.Entities
     {
         /// <summary>El producto del que es imagen (null si es de otra cosa).</summary>
         public Producto Producto { get; set; }
+        /// <summary>La variante del producto (color ...) que muestra; null: el producto en general.</summary>
+        public Variante Variante { get; set; }
         public byte[] Img { get; set; }
         public byte[] Thumbnail { get; set; }
         /// <summary>URL de la imagen (la da el BL; no se guarda).</summary>

@@ -520,7 +520,7 @@ namespace RalbeFen
 				SubMenu_Proveedores_ConsultaDeRecibos, SubMenu_IngresarFacturaCompra, SubMenu_PreciosProveedor);
 			Link(SubMenu_StockRemitosMenu, SubMenu_Stock_Remitos, SubMenu_Stock_RecepcionRemito, SubMenu_ArticulosRecibir, SubMenu_EntregarRemitos, SubMenu_EnviarRemitos, SubMenu_ContinuarRemito);
 			Link(SubMenu_StockPedidosMenu, SubMenu_Stock_Pedidos, SubMenu_Stock_NuevoPedidoSalida, SubMenu_Stock_NuevoPedidoEntrada, SubMenu_ServirPedidoDeProd, SubMenu_Stock_PedidosPull);
-			Link(SubMenu_StockOrdenesMenu, SubMenu_OrdenesWeb, SubMenu_OrdenesWebSelection, SubMenu_OrdenesWebParametros, SubMenu_OrdenesWebDashboard, SubMenu_Ordenes,
+			Link(SubMenu_StockOrdenesMenu, SubMenu_OrdenesWebSelection, SubMenu_OrdenesWebParametros, SubMenu_OrdenesWebDashboard, SubMenu_Ordenes,
 				SubMenu_RecepcionOrdenEntregaParcial, SubMenu_OrdenEntregasParciales, SubMenu_RemitoIngreso);
 			Link(SubMenu_StockInventarioMenu, SubMenu_Inventario_Consulta, SubMenu_Inventario_Nuevo, SubMenu_Inventario_Continuar);
 			Link(Menu_Stock, SubMenu_StockRemitosMenu, SubMenu_StockAperturaPack, SubMenu_StockPasajeCalidad, SubMenu_Stock_MovimientosStock, SubMenu_AjusteStock, SubMenu_TransferenciaEntreDepositos,

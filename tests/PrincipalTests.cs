@@ -45,6 +45,7 @@ namespace RalbeFen.Tests
             Assert.DoesNotContain("Otro POS", minoristas);
             Assert.Contains("Factura manual prueba", manuales);
             Assert.Contains(vales, x => x.TipoDocumento.Nombre == "Vale prueba" && x.Moneda.Simbolo == "T$");
+            Assert.Subset(new HashSet<string>(Facade.GetConfiguracionMenu(TipoDoc.Documentos, true, false).Select(x => x.TipoDocumento.Nombre)), new HashSet<string> { "Ticket prueba", "Vale prueba" });
             ConfiguracionMenuPOS porDefecto = Facade.GetTipoDocumentoDefaultForFacturacion();
             Assert.Equal(9900, porDefecto.IDTipoDocumento);
             Assert.Equal(9900, porDefecto.IDMoneda);
@@ -115,6 +116,24 @@ namespace RalbeFen.Tests
 
             SessionManager.GetInstance().Login("Admin", StringUtils.EncryptMD5("NUEVA", true), SucursalID, PosID);
             Assert.Equal("Admin", SessionManager.GetInstance().Usuario.NombreUsuario);
+        }
+
+        [Fact]
+        public void ElInicioEncuentraLosParametrosQueLeeYElAdminVeLosMenusDeVentasRemitosYProveedores()
+        {
+            POS pos = SessionManager.GetInstance().Pos;
+            foreach (string codigo in new[] { "SOLICITAR_USUARIO_AL_EMITIR_REMITO", "WEBSERVICE_DATE_CHECK_DIFFERENCE_H", "DIR_DLLS_EXTENSION", "URL_DLLS_EXTENSION",
+                "CHECK_UPDATE_INTERVAL", "COMPANY_SUPPORT_MAIL", "SHOW_PRODUCT_IMAGES_DEFAULT", "BUSQUEDA_PROD_INCL_CATEGORIAS", "BUSQUEDA_PROD_INCL_STOCK",
+                "BUSQUEDA_PROD_INCL_PRECIOS", "BUSQUEDA_PROD_INCL_STOCK_EMPRESA", "BUSQUEDA_PROD_POR_PROVEEDOR", "MOSTRAR_MENU_INTERFAZ_SHOPPING_PERIODO",
+                "PROMOCIONES_ENABLED", "CIERRE_CAJA_CAMBIO_CAJERO", "MOSTRAR_MENU_PRUEBA_IMPRESION", "ENABLE_BETA_FUNCTIONS", "CUPON_AFTER_FACTURA_TIPO_DOC",
+                "INCLUIR_DATOS_VENCIMIENTOS_AL_FACTURAR", "FE_PATH_INS_FIRMADOR", "FE_SERVIDOR_SINCRONIZACION", "FACTURACION_AUTO_FACTURAS_SUSPENDIDAS_WEB", "WS_USUARIO" })
+                Assert.True(Facade.GetValorParametro(pos, codigo) != null, codigo);
+            foreach (string codigo in new[] { "SELECCION_TIPO_CLIENTE_POR_DEFECTO", "SINCRONIZAR_AL_CERRAR", "FE_FIRMADOR_CFE", "EXEC_PROG_AFTER_FACTURA" })
+                Assert.True(Facade.GetValorParametro(pos, codigo).GetLOV() != null, codigo);
+
+            var menus = Facade.UsuarioTienePermisos(new[] { "FACTURACION_MINORISTA", "REMITOS", "INGRESO_FACTURAS_PROVEEDOR", "INGRESO_RECIBOS_PROVEEDOR" },
+                SessionManager.GetInstance().Sucursal, SessionManager.GetInstance().PermisosUsuario);
+            Assert.All(menus, permiso => Assert.True(permiso.Value, permiso.Key));
         }
 
         [Fact]

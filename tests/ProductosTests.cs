@@ -79,6 +79,10 @@ namespace RalbeFen.Tests
         public void UnProductoBuscadoPorCodigoMuestraSuPrecioYSuStockPorDeposito()
         {
             var p = Producto();
+            var manga = new IPoint.Entities.Producto { CodigoInterno = "REM-002", Nombre = "Remera manga larga" };
+            facade.SaveObject(manga);
+            facade.SaveObject(new ProductoRelacionado { ProductoOrigen = p.primera.SKU.Producto, ProductoDestino = manga });
+            facade.SaveObject(new ValorCategoria { Producto = p.primera.SKU.Producto, Categoria = facade.GetObjectByID<CategoriaProducto>(7000), Valor = "Gris" });
 
             SKUEmpresa actual = facade.GetSKUEmpersaForFacturacion(null, "7799000000017", null, null, true);
             decimal precioFinal = facade.GetPrecioSKUEmpresaRetail(actual.ID, null, qh) * (1 + (decimal)actual.ProductoEmpresa.Impuesto.Tasa / 100);
@@ -88,6 +92,8 @@ namespace RalbeFen.Tests
             var otrasSucursales = facade.GetFotoStockOtrasSucursales(new List<EntityID<IPoint.Entities.Producto>> { new EntityID<IPoint.Entities.Producto>(artSelection.IDProducto) }, null, false, true, qh);
 
             Assert.Equal(p.primera.ID, actual.ID);
+            Assert.Equal("Gris", actual.GetValorCategoria(7000).Valor);
+            Assert.Equal(manga.ID, actual.SKU.Producto.ProductosRelacionadosOrigen.Single().ProductoDestino.ID);
             Assert.Equal(122m, precioFinal);
             Assert.Equal(13, consulta.CantDeposito);
             Assert.Equal(10, porDeposito["Depósito principal"]);
@@ -110,6 +116,22 @@ namespace RalbeFen.Tests
             Assert.Equal(0, stock.Single(x => x.SKUEmpresaData.Equals(p.outlet)).CantDeposito);
             Assert.Equal("REM-001", facade.GetProductoEmpresaByCodigo("rem-001", true, qh).Producto.CodigoInterno);
             Assert.Null(facade.GetProductoEmpresaByCodigo("NO-EXISTE", true, qh));
+        }
+
+        [Fact]
+        public void LaConsultaMuestraLaImagenDeLaVarianteOLaDelProducto()
+        {
+            var producto = new IPoint.Entities.Producto { CodigoInterno = "REM-002", Nombre = "Remera lisa" };
+            var roja = new Variante { Nombre = "Roja" };
+            facade.SaveObject(producto);
+            facade.SaveObject(roja);
+            var general = new Imagen { Producto = producto, Img = new byte[] { 1 } };
+            var deLaRoja = new Imagen { Producto = producto, Variante = roja, Img = new byte[] { 2 } };
+            facade.SaveObject(general);
+            facade.SaveObject(deLaRoja);
+
+            Assert.Equal(deLaRoja.ID, facade.GetImagenProductoVariante(producto.ID, roja.ID).ID);
+            Assert.Equal(general.ID, facade.GetImagenProductoVariante(producto.ID, null).ID);
         }
         #endregion
 

@@ -140,12 +140,13 @@ namespace RalbeFen.Tests
             decimal puntosAntes = tarjeta.Puntos;
             decimal canjeado = 150;
 
-            VentaACredito(1000, null, new FacturaMedioPago { Monto = canjeado, TipoMedioPago = efectivo, Moneda = local, TarjetaFidFidelizacionCliente = tarjeta });
+            Factura factura = VentaACredito(1000, null, new FacturaMedioPago { Monto = canjeado, TipoMedioPago = efectivo, Moneda = local, TarjetaFidFidelizacionCliente = tarjeta });
 
             decimal puntos = facade.ConvertMonedaToPuntos(canjeado, local.GetEntityID(), tarjeta.TarjetaFidelizacion, false);
             Assert.Equal(300m, puntos);
             Assert.Equal(puntosAntes - puntos, facade.GetObjectByID<FidelizacionCliente>(IDTarjetaAna).Puntos);
             Assert.Equal(850m, Saldo());
+            Assert.DoesNotContain(facade.GetAllObject<MovimientoCaja>(), m => m.IDDocumento == factura.ID);
         }
 
         [Fact]

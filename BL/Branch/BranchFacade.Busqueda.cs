@@ -30,7 +30,8 @@ namespace IPoint.Branch.BL
         /// <summary>
         /// Las facturas que cumplen todos los filtros dados (los null no filtran), de la más reciente a la más antigua, con sus líneas,
         /// pagos, vencimientos y términos de pago. suspendidas: sólo las suspendidas (true) o sólo las finalizadas (false); pendientes:
-        /// sólo las que tienen importe pendiente; incluirAnuladas: false quita las anuladas por otro documento, true deja sólo ésas.
+        /// sólo las que tienen importe pendiente; incluirAnuladas: false quita las anuladas por otro documento, true deja sólo ésas;
+        /// forzarReenvio false: sólo las que aún no se informaron a la interfaz con el shopping (ExecuteAfterFactura).
         /// La base local tiene las facturas de la sucursal y de las que se sincronizan con ella: toda conexión la lee.
         /// desde / cantidad: la página (cantidad 0: todas).
         /// </summary>
@@ -97,6 +98,8 @@ namespace IPoint.Branch.BL
                 filtro("ID IN (SELECT FacturaID FROM FacturaLinea WHERE TextoLote LIKE {0})", new object[] { "%" + numeroSerieLote.Trim() + "%" });
             if (incluirAnuladas.HasValue)
                 filtro((incluirAnuladas.Value ? "" : "NOT ") + "EXISTS (SELECT 1 FROM Factura a WHERE a.FacturaAnulacionID = Factura.ID)", new object[0]);
+            if (forzarReenvio == false)
+                filtro("CAST(ID AS TEXT) NOT IN (SELECT IDEntidad FROM InterfaceLog WHERE Entidad = 'Factura' AND Nivel = 'INFO')", new object[0]);
 
             var cargadas = new Dictionary<Tuple<Type, long>, Entity>();
             IEnumerable<Factura> facturas = Datos.GetAll<Factura>(cargadas, condiciones.Count == 0 ? null : string.Join(" AND ", condiciones), parametros.ToArray())

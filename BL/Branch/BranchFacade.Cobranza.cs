@@ -315,7 +315,7 @@ namespace IPoint.Branch.BL
         /// puntos de fidelización. En las facturas de contado lo pagado debe cubrir el total (PagoMenorTotalFactura); en las de
         /// crédito lo que falta queda pendiente. Una factura con sólo IDDocumento es la factura suspendida de ese ID.
         /// facturacionAutomatica: la graba un proceso sin cajero que cobre (lo no pagado queda pendiente); registrarMovimientosCaja:
-        /// los pagos entran en la caja del POS;
+        /// los pagos (no los puntos canjeados, que no son dinero) entran en la caja del POS;
         /// moverStock: false si la mercadería ya salió con su remito.
         /// </summary>
         public Tuple<ReturnFacturacion, Factura> CreateFactura(Factura factura, Vale valeManual, FidelizacionCliente tarjetaFidelizacionCliente, decimal vueltoMonedaLocal,
@@ -422,7 +422,7 @@ namespace IPoint.Branch.BL
                             signo * (string.IsNullOrWhiteSpace(mp.ExternoNumero) ? ConvertMonedaToPuntos(mp.Monto, mp.Moneda.GetEntityID(),
                                 Datos.GetObjectByID<FidelizacionCliente>(mp.TarjetaFidFidelizacionCliente.ID).TarjetaFidelizacion, false)
                                 : decimal.Parse(mp.ExternoNumero, System.Globalization.CultureInfo.InvariantCulture)), mp.TarjetaFidFidelizacionCliente.ID);
-                    if (caja != null && mp.TipoMPago != TipoMPago.CuentaCorriente && mp.TipoMPago != TipoMPago.Descuento && mp.TipoMPago != TipoMPago.Ninguno)
+                    if (caja != null && !mp.EsTarjetaFidelizacion && !new[] { TipoMPago.CuentaCorriente, TipoMPago.Descuento, TipoMPago.Ninguno, TipoMPago.TarjetaFidelizacion }.Contains(mp.TipoMPago))
                         Datos.Save(new MovimientoCaja
                         {
                             Caja = caja, TipoMovimientoCaja = tipoMovimiento, TipoMedioPago = mp.TipoMedioPago, PlanPagos = mp.TarjetaCreditoPlanPagos,
@@ -477,17 +477,16 @@ namespace IPoint.Branch.BL
             });
         }
 
-        /// <summary>Un vale nuevo (sin guardar) del cliente de la factura, numerado por su tipo de documento, que vence al año.</summary>
+        /// <summary>Un vale nuevo (sin guardar, como CreateVale) del cliente de la factura, numerado por su tipo de documento.</summary>
         Vale NuevoVale(Factura factura, Moneda moneda, TipoDocumento tipoVale, decimal monto, DateTime fecha)
         {
             if (tipoVale == null)
                 throw new BusinessException(StringUtils.FormatString("El tipo de documento {0} no tiene tipo de documento para generar vales.", factura.TipoDocumentoNombre), ExceptionType.Parametrization);
+            Vale vale = CreateVale(factura.Cliente, fecha, moneda == null ? null : moneda.GetEntityID(), Math.Round(monto, 2), tipoVale.GetEntityID(), null);
             SerieNumero numero = Numerador(tipoVale.ID, null, true);
-            return new Vale
-            {
-                TipoDocumento = tipoVale, SerieInterna = numero.Serie, NumeroInterno = numero.Numero, FechaDocumento = fecha, Cliente = factura.Cliente,
-                Sucursal = Sucursal, Moneda = moneda, MontoIVAInc = Math.Round(monto, 2), MontoSinIVA = Math.Round(monto, 2), Vencimiento = fecha.Date.AddYears(1)
-            };
+            vale.SerieInterna = numero.Serie;
+            vale.NumeroInterno = numero.Numero;
+            return vale;
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace IPoint.Branch.BL
         #region Menú de documentos
         /// <summary>
         /// Los documentos (tipo y moneda) de la clase del tipo dado (ClasesTipoDoc) que tiene configurados el POS de la sesión (o, si no soloPosActual,
-        /// cualquier POS de la sucursal), manuales o no.
+        /// cualquier POS de la sucursal), manuales o no. TipoDoc.Documentos: los de todas las clases.
         /// </summary>
         public List<ConfiguracionMenuPOS> GetConfiguracionMenu(TipoDoc tipo, bool soloPosActual, bool manuales, QueryHelper queryHelper = null)
         {
@@ -72,7 +72,7 @@ namespace IPoint.Branch.BL
             var configuracion = soloPosActual
                 ? Datos.GetAll<ConfiguracionMenuPOS>(Cargadas(queryHelper), "POSID = @p0", Pos.ID)
                 : Datos.GetAll<ConfiguracionMenuPOS>(Cargadas(queryHelper), "POSID IN (SELECT ID FROM POS WHERE SucursalID = @p0)", Sucursal.ID);
-            return configuracion.Where(x => x.TipoDocumento != null && x.Moneda != null && clase.Contains(x.TipoDocumento.Tipo) && x.TipoDocumento.Manual == manuales)
+            return configuracion.Where(x => x.TipoDocumento != null && x.Moneda != null && (tipo == TipoDoc.Documentos || clase.Contains(x.TipoDocumento.Tipo)) && x.TipoDocumento.Manual == manuales)
                 .GroupBy(x => new { x.IDTipoDocumento, x.IDMoneda }).Select(g => g.First())
                 .OrderBy(x => x.TipoDocumento.Nombre).ThenBy(x => x.Moneda.Codigo).ToList();
         }
@@ -221,7 +221,7 @@ namespace IPoint.Branch.BL
         /// <summary>Vuelve a imprimir la factura: NoFiscal, sólo por su reporte; si no, también en la impresora fiscal (queda la autorización).</summary>
         public FacturaSelectionData ReimprimirDocumento(long idFactura, DocumentoAImprimir.DocumentoAImprimirModo modo, long idPos, string texto, EntityID<Usuario> autorizadoPor)
         {
-            return modo == DocumentoAImprimir.DocumentoAImprimirModo.NoFiscal ? PrintFactura(idFactura, new EntityID<POS>(idPos), true, null, false)
+            return modo == DocumentoAImprimir.DocumentoAImprimirModo.NoFiscal ? PrintFactura(idFactura, new EntityID<POS>(idPos), true, null, allowFiscalPrinter: false)
                 : ReimprimirDocumento(idFactura, 0L, idPos, texto, autorizadoPor);
         }
 

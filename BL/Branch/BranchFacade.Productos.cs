@@ -70,13 +70,14 @@ namespace IPoint.Branch.BL
                 .OrderBy(x => x.OrdenDespliegue).Select(x => x.Categoria).Where(x => x != null).ToList();
         }
 
-        /// <summary>La imagen del producto (la principal, o la primera que tenga).</summary>
+        /// <summary>La imagen de la variante del producto, si tiene; si no, la del producto (la principal, o la primera que tenga).</summary>
         public Imagen GetImagenProductoVariante(long idProducto, long? idVariante)
         {
             Producto producto = Datos.GetObjectByID<Producto>(idProducto);
             if (producto == null)
                 return null;
-            return producto.ImagenPrincipal ?? Datos.GetAll<Imagen>("ProductoID = @p0", idProducto).FirstOrDefault();
+            Imagen deLaVariante = idVariante.HasValue ? Datos.GetAll<Imagen>("ProductoID = @p0 AND VarianteID = @p1", idProducto, idVariante.Value).FirstOrDefault() : null;
+            return deLaVariante ?? producto.ImagenPrincipal ?? Datos.GetAll<Imagen>("ProductoID = @p0", idProducto).OrderBy(i => i.Variante != null).FirstOrDefault();
         }
 
         static Dictionary<Tuple<Type, long>, Entity> Cargadas(QueryHelper queryHelper)

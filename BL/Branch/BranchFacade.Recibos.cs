@@ -85,13 +85,6 @@ namespace IPoint.Branch.BL
         }
         #endregion
 
-        #region Tablero del cliente
-        protected override Dictionary<long, decimal> PreciosParaCliente(List<long> idsSKU, Cliente cliente)
-        {
-            return GetPreciosSKUsEmpresaForSales(idsSKU, cliente.ID, null, null, Sucursal, null);
-        }
-        #endregion
-
         #region Ventas a crédito
         /// <summary>
         /// Los términos de pago y las cuotas de una factura a crédito recién grabada (CreateFactura): lo pendiente se divide en la

@@ -43,7 +43,7 @@ namespace IPoint.Branch.BL
         {
             FacturaLinea linea = factura.Lineas.FirstOrDefault(l => l.SKUEmpresa == null);
             if (linea == null)
-                factura.Lineas.Add(linea = new FacturaLinea { Cantidad = 1, PrecioManual = true });
+                factura.AddLinea(linea = new FacturaLinea { Cantidad = 1, PrecioManual = true }, false);
             linea.TextoLinea = factura.ValeVendido.TipoDocumento == null ? "Vale" : factura.ValeVendido.TipoDocumento.Nombre;
             linea.PrecioUnitarioImpuestoInc = factura.ValeVendido.MontoIVAInc;
         }

@@ -278,7 +278,7 @@ namespace IPoint.Common.BL
                 if (sugeridos.Count == 10)
                     break;
             }
-            Dictionary<long, decimal> precios = PreciosParaCliente(sugeridos.Select(s => s.ID).ToList(), cliente);
+            Dictionary<long, decimal> precios = GetPreciosSKUsEmpresaForSales(sugeridos.Select(s => s.ID).ToList(), cliente.ID, null, null, Sucursal, null);
             Moneda monedaLocal = Empresa == null ? null : Empresa.Moneda;
             foreach (SKUEmpresaSelectionData s in sugeridos.Where(x => precios.ContainsKey(x.ID)))
             {
@@ -286,12 +286,6 @@ namespace IPoint.Common.BL
                 s.MonedaSimbolo = monedaLocal == null ? null : monedaLocal.Simbolo;
             }
             return sugeridos;
-        }
-
-        /// <summary>Los precios de venta (en moneda local) de los SKU para el cliente; los calcula la fachada de la sucursal (aquí no hay listas de precios).</summary>
-        protected virtual Dictionary<long, decimal> PreciosParaCliente(List<long> idsSKU, Cliente cliente)
-        {
-            return new Dictionary<long, decimal>();
         }
         #endregion
     }

@@ -17,7 +17,8 @@ namespace IPoint.Common.BL
     public partial class CommonFacade
     {
         /// <summary>
-        /// El SKU a facturar, por su ID o por un código de barras (sin distinguir mayúsculas), con sus códigos y componentes;
+        /// El SKU a facturar, por su ID o por un código de barras (sin distinguir mayúsculas), con sus códigos, componentes, valores de
+        /// categorías y los productos relacionados de su producto;
         /// null si no hay. buscarCodigoInterno: el código también puede ser el código interno del producto (si tiene un solo SKU).
         /// calidades y unidadesGestion: si se dan, sólo los SKU de esas calidades y unidades de gestión.
         /// </summary>
@@ -30,7 +31,7 @@ namespace IPoint.Common.BL
             else
                 sku = BuscarSKU(codigo, calidades, unidadesGestion, buscarCodigoInterno, queryHelper).FirstOrDefault();
             if (sku != null)
-                LoadPropertiesIfNull(sku, queryHelper, x => x.CodigosBarras, x => x.Componentes);
+                LoadPropertiesIfNull(CargarSKU(sku, queryHelper), queryHelper, x => x.Componentes, x => x.SKU.Producto.ProductosRelacionadosOrigen);
             return sku;
         }
 

@@ -659,6 +659,7 @@ CREATE TABLE GadgetUsuario (
 CREATE TABLE Imagen (
     ID INTEGER PRIMARY KEY,
     ProductoID INTEGER REFERENCES Producto(ID),
+    VarianteID INTEGER REFERENCES Variante(ID),
     Img BLOB,
     Thumbnail BLOB,
     URL TEXT

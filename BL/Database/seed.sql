@@ -10,7 +10,15 @@ INSERT INTO PermisoFuncionUsuario (UsuarioID, CodigoFuncion) VALUES
     (1, 'CONSULTAR_FACTURAS_VENTA'),
     (1, 'MODIFICAR_COBRANZA'),
     (1, 'ANULAR_DOCUMENTO'),
-    (1, 'COMPENSAR_MEDIOS_PAGO');
+    (1, 'COMPENSAR_MEDIOS_PAGO'),
+    -- Los que piden los menús (SetMenuItemsVisibility): documentos de venta y vales, remitos, proveedores y órdenes web.
+    (1, 'FACTURACION_MINORISTA'),
+    (1, 'REMITOS'),
+    (1, 'INGRESO_RECIBOS_PROVEEDOR'),
+    (1, 'INGRESO_FACTURAS_PROVEEDOR'),
+    (1, 'VER_ESTADO_CUENTA_PROVEEDOR'),
+    (1, 'VER_FACTURAS_PROVEEDOR'),
+    (1, 'OMS_HABILITADO');
 
 -- [Facturacion: productos, precios, monedas, tipos de documento, medios de pago, impuestos, stock]
 -- Monedas: el peso es la moneda local de la empresa; el dólar cotiza 40 a la compra y 42 a la venta.
@@ -247,8 +255,8 @@ INSERT INTO CanalVenta (ID, Nombre) VALUES (4000, 'Local'), (4001, 'Web'), (4002
 UPDATE TipoDocumento SET TipoDocumentoContraDocumentoID = 1001 WHERE ID = 1000;
 -- Factura manual (en libreta de formularios preimpresos A) que el POS 1 numera con su libreta; remito de entrega a clientes, a facturar.
 INSERT INTO FormularioNumerador (ID, Nombre, IDImpresora, UltimaSerieImpresa, UltimoNumeroImpreso) VALUES (4000, 'Libreta de facturas A', 4000, 'A', 0);
-INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Modo, ModoImpresion, CondicionIVA, EsContado, Manual, CalculaImpuestos, MueveStock) VALUES
-    (4000, 'FACTURA_MANUAL', 'Factura manual', 5, 0, 0, 1, 1, 1, 1, 1);
+INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Modo, ModoImpresion, CondicionIVA, EsContado, Manual, CalculaImpuestos, MueveStock, TipoDocGeneracionValeID) VALUES
+    (4000, 'FACTURA_MANUAL', 'Factura manual', 5, 0, 0, 1, 1, 1, 1, 1, 8);
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, RequiereFactura) VALUES (4001, 'REMITO_CLIENTE', 'Remito a cliente', 16, 1);
 INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, IDImpresoraVirtual) VALUES
     (4000, 1, 4000, 'Microsoft Print to PDF', 0, 4000);
@@ -541,6 +549,9 @@ INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo, ValorID)
     (9033, 9033, 1, '0', NULL),
     (9034, 9034, 1, '1', NULL),
     (9035, 9035, 1, 'oms@ralbefen.example', NULL);
+-- El usuario de la empresa en el sitio de soporte (Ayuda > Procesos de la empresa) y la conexión con TA Punto (condiciones especiales).
+INSERT INTO Parametro (ID, Codigo, Nombre) VALUES (9036, 'WS_USUARIO', 'Usuario de la empresa en el sitio de soporte'), (9037, 'EXEC_PROG_AFTER_FACTURA_PARAMS', 'Conexión con TA Punto');
+INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo, ValorID) VALUES (9036, 9036, 1, 'RalbeFen', NULL), (9037, 9037, 1, NULL, NULL);
 -- El menú de documentos del POS 1: cada tipo de factura minorista (5), de vale (17) y de remito (16) en su moneda (o la de la
 -- empresa); el primer tipo minorista no manual es el documento por defecto (Home).
 INSERT INTO ConfiguracionMenuPOS (POSID, TipoDocumentoID, MonedaID, PorDefecto)

@@ -172,7 +172,7 @@ namespace MileLio.Commons.UI.BaseWindows
         FrameworkElement CrearEditor(PropertyInfo propiedad)
         {
             Type tipo = Nullable.GetUnderlyingType(propiedad.PropertyType) ?? propiedad.PropertyType;
-            var enlace = new Binding(propiedad.Name) { Source = Entidad, Mode = IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay, ValidatesOnExceptions = true };
+            var enlace = new Binding(propiedad.Name) { Source = Entidad, Mode = IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay, ValidatesOnExceptions = true, NotifyOnSourceUpdated = true };
             FrameworkElement editor;
             if (tipo == typeof(bool))
             {
@@ -203,7 +203,6 @@ namespace MileLio.Commons.UI.BaseWindows
             }
             editor.Margin = new Thickness(0, 3, 0, 3);
             editor.SourceUpdated += (s, e) => SetModified(editor);
-            enlace.NotifyOnSourceUpdated = true;
             return editor;
         }
 

@@ -87,6 +87,21 @@ namespace MileLio.Commons.UI.BaseWindows
             return Buscar().Cast<EntitySelectionData>().ToList();
         }
 
+        /// <summary>Un botón de la barra que hace su acción con la fila enfocada (sinFila: también si no hay una, con null).</summary>
+        protected void Boton(string texto, Action<TData, WaitCursorHelper> accion, bool sinFila = false)
+        {
+            var boton = new DevExpress.Xpf.Bars.BarButtonItem { Content = texto };
+            boton.ItemClick += (s, e) =>
+            {
+                var fila = EntitySelectionControl.FocusedItem as TData;
+                if (fila != null || sinFila)
+                    using (WaitCursorHelper wait = WaitCursor())
+                        try { accion(fila, wait); }
+                        catch (Exception ex) { ExceptionHandler.HandleException(ex, ContainerWindow, wait); }
+            };
+            EntitySelectionControl.BarItems.Add(boton);
+        }
+
         /// <summary>Elige la fila (creada en la ventana) y cierra con resultado positivo.</summary>
         protected void Elegir(TData fila, WaitCursorHelper wait)
         {

@@ -484,7 +484,8 @@ namespace MileLio.Commons.UI.BaseWindows
                 Notifications_WorkCompleted(resultado.Item2 ?? new List<NotificacionSelectionData>());
             };
             NotificationsTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(NotificationsInterval) };
-            NotificationsTimer.Tick += (s, e) => { if (!workerNotificaciones.IsBusy) workerNotificaciones.RunWorkerAsync(); };
+            // Mientras la replicación sincroniza la base, la consulta de notificaciones espera al próximo intervalo.
+            NotificationsTimer.Tick += (s, e) => { if (!workerNotificaciones.IsBusy && !IsReplicationSynchronizing) workerNotificaciones.RunWorkerAsync(); };
             NotificationsTimer.Start();
         }
         #endregion

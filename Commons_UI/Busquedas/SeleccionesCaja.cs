@@ -23,6 +23,8 @@ namespace MileLio.Commons.UI.Busquedas
         protected ArqueoSelection(IIPointApp app, SelectionType tipo)
             : base(app, tipo, "Arqueos de caja")
         {
+            Boton("Facturas", (f, wait) => ((CRM.CommonApp)App).OpenConsultaFacturas(ContainerWindow, f.GetSelectionEntityID(), wait));
+            Boton("Movimientos de caja", (f, wait) => ((CRM.CommonApp)App).OpenConsultaMovimientosCaja(ContainerWindow, f.GetSelectionEntityID(), wait));
         }
 
         public static ArqueoSelection GetSingleForEntrega(IIPointApp app)
@@ -64,6 +66,14 @@ namespace MileLio.Commons.UI.Busquedas
         protected ReciboSelection(IIPointApp app, SelectionType tipo)
             : base(app, tipo, "Recibos de clientes")
         {
+            Boton("Editar", (f, wait) =>
+            {
+                if (compras)
+                    ((CRM.CommonApp)App).EditarReciboCompra(ContainerWindow, new EntityID<Recibo>(f.ID), wait);
+                else
+                    ((CRM.CommonApp)App).EditarReciboVenta(ContainerWindow, new EntityID<Recibo>(f.ID), wait);
+                ExecuteSearch(wait);
+            });
         }
 
         public static ReciboSelection GetInstanceVentasNone(IIPointApp app, WaitCursorHelper wait)
@@ -155,25 +165,12 @@ namespace MileLio.Commons.UI.Compras
         {
             Boton("Abrir", (f, wait) => ((CRM.CommonApp)App).LoadFacturaCompra(ContainerWindow, wait, f));
             Boton("Pagar", (f, wait) => ((CRM.CommonApp)App).PagarFactura(f, ContainerWindow));
+            Boton("Nueva", (f, wait) => ((CRM.CommonApp)App).OpenFacturaCompra(ContainerWindow, wait), true);
         }
 
         public static CasoUso CreateFacturaCompraSelection(IIPointApp app, EntityID<FacturaCompra> factura)
         {
             return Crear(app, SelectionType.VIEW, w => w.idFactura = factura.ID);
-        }
-
-        void Boton(string texto, Action<FacturaCompraSelectionData, WaitCursorHelper> accion)
-        {
-            var boton = new DevExpress.Xpf.Bars.BarButtonItem { Content = texto };
-            boton.ItemClick += (s, e) =>
-            {
-                var fila = EntitySelectionControl.FocusedItem as FacturaCompraSelectionData;
-                if (fila != null)
-                    using (WaitCursorHelper wait = WaitCursor())
-                        try { accion(fila, wait); }
-                        catch (Exception ex) { ExceptionHandler.HandleException(ex, ContainerWindow, wait); }
-            };
-            EntitySelectionControl.BarItems.Add(boton);
         }
 
         protected override IEnumerable<FacturaCompraSelectionData> Buscar()

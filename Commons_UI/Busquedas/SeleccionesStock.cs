@@ -351,6 +351,21 @@ namespace MileLio.Commons.UI.Busquedas
         protected PrestamoSelection(IIPointApp app, SelectionType tipo)
             : base(app, tipo, "Préstamos de mercadería")
         {
+            Boton("Prestar", (f, wait) =>
+            {
+                var clientes = ClienteSelection.GetSingle(App, wait, true);
+                if (clientes.ShowPopup(ContainerWindow, wait))
+                    AbrirPrestamo(clientes.SelectedItem.ID, ModoPrestamo.Prestar, wait);
+            }, true);
+            Boton("Devolver", (f, wait) => AbrirPrestamo(f.IDCliente, ModoPrestamo.Devolver, wait));
+            Boton("Facturar", (f, wait) => AbrirPrestamo(f.IDCliente, ModoPrestamo.Faturacion, wait));
+        }
+
+        /// <summary>La ventana de préstamos del cliente, en el modo dado (la abre la aplicación); al volver, la consulta se actualiza.</summary>
+        void AbrirPrestamo(long idCliente, ModoPrestamo modo, WaitCursorHelper wait)
+        {
+            ((CommonApp)App).OpenPrestamo(ContainerWindow, new EntityID<Cliente>(idCliente), modo, wait);
+            ExecuteSearch(wait);
         }
 
         protected override IEnumerable<PrestamoMercaderiaSelectionData> Buscar()

@@ -102,6 +102,8 @@ namespace MileLio.Commons.UI.Clientes
         public FichaCliente(IIPointApp app)
             : base(app, "Ficha del cliente", null, false)
         {
+            AgregarBoton("Facturas del cliente", w => { if (IDElegido.HasValue) ((CRM.CommonApp)App).OpenConsultaFacturas(ContainerWindow, Facade.GetObjectByID<Cliente>(IDElegido.Value, _QueryHelper), w); });
+            AgregarBoton("Facturar al cliente", w => { if (IDElegido.HasValue) ((CRM.CommonApp)App).FacturarACliente(IDElegido.Value, w); });
         }
 
         protected override IEnumerable ConsultarElegido(long id)

@@ -10,7 +10,7 @@ using System.Windows.Controls;
 
 namespace MileLio.Commons.UI.OMS
 {
-    /// <summary>Una orden web: su estado, retiro y observaciones, y sus artículos; al guardarla se actualiza la búsqueda que la abrió.</summary>
+    /// <summary>Una orden web: su estado, retiro y observaciones, y sus artículos; al guardarla se actualizan la búsqueda que la abrió y los avisos de órdenes web de la ventana principal.</summary>
     public class OrdenWebEdit : EntityEditForm<OrdenWeb>
     {
         public OrdenWebEdit(IIPointApp app, OrdenWebSelectionData orden, OrdenWebEntitySelection seleccion)
@@ -19,6 +19,7 @@ namespace MileLio.Commons.UI.OMS
             Title = "Orden web " + orden.NumeroTracking;
             if (seleccion != null)
                 Saved += (s, e) => seleccion.ExecuteSearch();
+            Saved += (s, e) => { var principal = Application.Current.MainWindow as PrincipalBase; if (principal != null) principal.OMSNotificationRefresh(); };
             Select<OrdenWeb>(orden.ID, null);
         }
 

@@ -231,8 +231,8 @@ namespace RalbeFen
                MileLio.Commons.UI.Properties.Labels.Login_ErrorConnection,
                MessageConfirmationType.YesNoCancel,
                this,
-               MileLio.Commons.UI.Properties.Labels.Login_BtnReintentar,
                MileLio.Commons.UI.Properties.Labels.Login_BtnConfigurarConn,
+               MileLio.Commons.UI.Properties.Labels.Login_BtnReintentar,
                MileLio.Commons.UI.Properties.Labels.Login_BtnCerrar);
 
             messageConfirmation.ShowWindowDialog();
@@ -385,6 +385,7 @@ namespace RalbeFen
             if (!CommonFacade.IsLicenceValid("RalbeFen"))
             {
                 Close();
+                return;
             }
 
             btnLogin.IsEnabled = true;
