@@ -9,7 +9,6 @@ using MileLio.Commons.UI.Util;
 using MileLio.Commons.Utils;
 using IPoint.Entities;
 using RalbeFen.Properties;
-using static MileLio.Commons.Utils.Constants;
 
 namespace RalbeFen
 {
