@@ -57,7 +57,7 @@ namespace IPoint.Entities
     }
 
     /// <summary>Cuota de vencimiento de una factura de compra a crédito.</summary>
-    public class FacturaCompraVencimiento : Entity
+    public class FacturaCompraVencimiento : Entity, ICuota
     {
         public FacturaCompra FacturaCompra { get; set; }
         public int Cuota { get; set; }

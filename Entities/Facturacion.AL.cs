@@ -448,7 +448,17 @@ namespace IPoint.Entities
     }
 
     /// <summary>Cuota de vencimiento de una factura a crédito.</summary>
-    public class FacturaVencimiento : Entity
+    /// <summary>Una cuota de un documento (de venta o de compra).</summary>
+    public interface ICuota
+    {
+        long ID { get; }
+        int Cuota { get; }
+        DateTime FechaVencimiento { get; }
+        decimal Monto { get; }
+        DateTime? FechaSaldado { get; }
+    }
+
+    public class FacturaVencimiento : Entity, ICuota
     {
         public Factura Factura { get; set; }
         public int Cuota { get; set; }

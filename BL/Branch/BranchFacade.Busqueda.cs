@@ -205,20 +205,7 @@ namespace IPoint.Branch.BL
                     TarjetaCreditoAutorizacionExterna = mp.TarjetaCreditoAutorizacionExterna,
                     EsVale = mp.Vale != null || mp.TipoMPago == TipoMPago.Vale
                 });
-            List<FacturaVencimiento> vencimientos = Datos.GetAll<FacturaVencimiento>(cargadas, "FacturaID = @p0", f.ID).OrderBy(v => v.Cuota).ToList();
-            List<decimal> pendientesCuota = PendientesPorCuota(vencimientos.Select(v => v.Monto).ToList(), f.ImportePendiente ?? 0);
-            for (int i = 0; i < vencimientos.Count; i++)
-                data.Vencimientos.Add(new FacturaVencimientoSelectionData
-                {
-                    ID = vencimientos[i].ID,
-                    IDFactura = f.ID,
-                    Cuota = vencimientos[i].Cuota,
-                    CantidadCuotas = vencimientos.Count,
-                    FechaVencimiento = vencimientos[i].FechaVencimiento,
-                    FechaSaldado = vencimientos[i].FechaSaldado,
-                    Monto = vencimientos[i].Monto,
-                    ImportePendiente = pendientesCuota[i]
-                });
+            AgregarCuotas(data, f.ID, f.ImportePendiente ?? 0, Datos.GetAll<FacturaVencimiento>(cargadas, "FacturaID = @p0", f.ID));
             data.TerminosPago.AddRange(Datos.GetAll<FacturaTerminoPago>(cargadas, "FacturaID = @p0", f.ID));
             return data;
         }

@@ -171,7 +171,7 @@ namespace IPoint.Branch.BL
                 return null;
             numero = numero.Trim();
             long id;
-            Vale vale = (long.TryParse(numero, out id) ? Datos.GetObjectByID<Vale>(id) : null) ?? Datos.GetFirst<Vale>("CodigoGiftCard = @p0", numero);
+            Vale vale = (long.TryParse(numero, out id) ? Datos.GetObjectByID<Vale>(id) : null) ?? GetValeByGiftCard(numero);
             if (vale == null && numero.Contains("-"))
             {
                 string serie = numero.Substring(0, numero.LastIndexOf('-')).Trim();

@@ -98,20 +98,7 @@ namespace IPoint.Branch.BL
                 IDSucursal = f.Sucursal == null ? 0 : f.Sucursal.ID,
                 SucursalNombre = f.Sucursal == null ? null : f.Sucursal.Nombre
             };
-            List<FacturaCompraVencimiento> vencimientos = Datos.GetAll<FacturaCompraVencimiento>(cargadas, "FacturaCompraID = @p0", f.ID).OrderBy(v => v.Cuota).ToList();
-            List<decimal> pendientes = PendientesPorCuota(vencimientos.Select(v => v.Monto).ToList(), f.ImportePendiente ?? 0);
-            for (int i = 0; i < vencimientos.Count; i++)
-                data.Vencimientos.Add(new FacturaVencimientoSelectionData
-                {
-                    ID = vencimientos[i].ID,
-                    IDFactura = f.ID,
-                    Cuota = vencimientos[i].Cuota,
-                    CantidadCuotas = vencimientos.Count,
-                    FechaVencimiento = vencimientos[i].FechaVencimiento,
-                    FechaSaldado = vencimientos[i].FechaSaldado,
-                    Monto = vencimientos[i].Monto,
-                    ImportePendiente = pendientes[i]
-                });
+            AgregarCuotas(data, f.ID, f.ImportePendiente ?? 0, Datos.GetAll<FacturaCompraVencimiento>(cargadas, "FacturaCompraID = @p0", f.ID));
             foreach (FacturaCompraMedioPago mp in Datos.GetAll<FacturaCompraMedioPago>(cargadas, "FacturaCompraID = @p0", f.ID))
                 data.AllMediosPago.Add(new FacturaSelectionData.FacturaMedioPagoSelectionData
                 {

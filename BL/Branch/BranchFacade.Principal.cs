@@ -514,7 +514,7 @@ namespace IPoint.Branch.BL
         /// <summary>Copia (inserta o reemplaza por ID) las filas de la tabla de una base a la otra; devuelve cuántas.</summary>
         static int Copiar(AccesoDatos origen, AccesoDatos destino, string tabla, Action<string> informar)
         {
-            if (!ExisteTabla(origen, tabla) || !ExisteTabla(destino, tabla))
+            if (!origen.ExisteTabla(tabla) || !destino.ExisteTabla(tabla))
                 return 0;
             DataTable filas = origen.ExecuteSelect("SELECT * FROM " + tabla);
             if (filas.Rows.Count > 0)
@@ -526,11 +526,6 @@ namespace IPoint.Branch.BL
             if (informar != null)
                 informar(StringUtils.FormatString("{0}: {1} filas", tabla, filas.Rows.Count));
             return filas.Rows.Count;
-        }
-
-        static bool ExisteTabla(AccesoDatos datos, string tabla)
-        {
-            return Convert.ToInt32(datos.ExecuteScalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", tabla)) > 0;
         }
 
         /// <summary>El estado de la última sesión de sincronización.</summary>
@@ -556,7 +551,7 @@ namespace IPoint.Branch.BL
         public Dictionary<string, Tuple<string, string>> SincroControl()
         {
             var servidor = new AccesoDatos(ConexionServidorCentral(0));
-            var totales = TablasDelServidor.Concat(TablasDeLaSucursal).Where(t => ExisteTabla(Datos, t) && ExisteTabla(servidor, t))
+            var totales = TablasDelServidor.Concat(TablasDeLaSucursal).Where(t => Datos.ExisteTabla(t) && servidor.ExisteTabla(t))
                 .ToDictionary(t => t, t => Tuple.Create(Convert.ToString(Datos.ExecuteScalar("SELECT COUNT(*) FROM " + t)), Convert.ToString(servidor.ExecuteScalar("SELECT COUNT(*) FROM " + t))));
             long bytes = Convert.ToInt64(Datos.ExecuteScalar("SELECT page_count * page_size FROM pragma_page_count(), pragma_page_size()"));
             totales["Espacio"] = Tuple.Create((bytes / 1024m / 1024m).ToString("0.00", CultureInfo.CurrentCulture), string.Empty);

@@ -168,6 +168,12 @@ namespace IPoint.Common.BL
                 return valor == DBNull.Value ? null : valor;
             });
         }
+
+        /// <summary>Si la base tiene la tabla.</summary>
+        public bool ExisteTabla(string tabla)
+        {
+            return Convert.ToInt32(ExecuteScalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", tabla)) > 0;
+        }
         #endregion
 
         #region Entities

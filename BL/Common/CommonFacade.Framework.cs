@@ -209,14 +209,6 @@ namespace IPoint.Common.BL
             });
         }
 
-        /// <summary>El SKU cuyo código de barras (o código interno) es el dado; null si no hay.</summary>
-        public SKUEmpresa GetSKUEmpresaPorCodigo(string codigo)
-        {
-            if (string.IsNullOrWhiteSpace(codigo))
-                return null;
-            return Datos.GetFirst<SKUEmpresa>("ID IN (SELECT SKUEmpresaID FROM SKUCodigoBarras WHERE CodigoBarras = @p0) OR CodigoInternoID IN (SELECT ID FROM SKUCodigoBarras WHERE CodigoBarras = @p0)", codigo.Trim());
-        }
-
         /// <summary>Las líneas del pedido.</summary>
         public List<PedidoLinea> GetLineasPedido(EntityID<Pedido> pedido)
         {

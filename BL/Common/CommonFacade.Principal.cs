@@ -234,7 +234,7 @@ namespace IPoint.Common.BL
             foreach (string indice in new[] { "Factura(POSID, FechaDocumento)", "Factura(SucursalID, Suspendida)", "FacturaLinea(FacturaID)", "MovimientoCaja(CajaID)", "ParametroInst(ParametroID)", "GadgetUsuario(UsuarioID, Pagina)" })
             {
                 string tabla = indice.Substring(0, indice.IndexOf('('));
-                if (Convert.ToInt32(Datos.ExecuteScalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", tabla)) > 0)
+                if (Datos.ExisteTabla(tabla))
                     Datos.ExecuteNonQuery("CREATE INDEX IF NOT EXISTS IX_" + indice.Replace("(", "_").Replace(", ", "_").Replace(")", string.Empty) + " ON " + indice);
             }
             SetConfiguracionSistema("INDICES_CREADOS", "1");

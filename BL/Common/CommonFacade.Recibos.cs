@@ -84,26 +84,36 @@ namespace IPoint.Common.BL
             data.ImportePendienteConSigno = f.ImportePendiente * signo;
             data.SucursalNombre = f.Sucursal == null ? null : f.Sucursal.Nombre;
             data.VendedorNombreUsuario = f.Vendedor == null ? null : f.Vendedor.NombreUsuario;
-            vencimientos = vencimientos.OrderBy(v => v.Cuota).ToList();
-            List<decimal> pendientes = PendientesPorCuota(vencimientos.Select(v => v.Monto).ToList(), f.ImportePendiente ?? 0);
-            for (int i = 0; i < vencimientos.Count; i++)
+            AgregarCuotas(data, f.ID, f.ImportePendiente ?? 0, vencimientos, (v, pendiente) =>
             {
-                FacturaVencimiento v = vencimientos[i];
                 DateTime desde = v.FechaMoraFacturada.HasValue && v.FechaMoraFacturada > v.FechaVencimiento ? v.FechaMoraFacturada.Value : v.FechaVencimiento;
+                return v.FechaSaldado.HasValue || pendiente <= 0 ? 0 : Math.Max(0, (DateTime.Today - desde.Date).Days);
+            });
+            return data;
+        }
+
+        /// <summary>
+        /// Agrega a data las filas de las cuotas del documento, en orden, con lo pendiente de cada una (PendientesPorCuota);
+        /// diasMora da los días de atraso de una cuota con su pendiente.
+        /// </summary>
+        protected static void AgregarCuotas<T>(FacturaSelectionData data, long idDocumento, decimal pendiente, IEnumerable<T> cuotas, Func<T, decimal, int> diasMora = null)
+            where T : ICuota
+        {
+            List<T> ordenadas = cuotas.OrderBy(v => v.Cuota).ToList();
+            List<decimal> pendientes = PendientesPorCuota(ordenadas.Select(v => v.Monto).ToList(), pendiente);
+            for (int i = 0; i < ordenadas.Count; i++)
                 data.Vencimientos.Add(new FacturaVencimientoSelectionData
                 {
-                    ID = v.ID,
-                    IDFactura = f.ID,
-                    Cuota = v.Cuota,
-                    CantidadCuotas = vencimientos.Count,
-                    FechaVencimiento = v.FechaVencimiento,
-                    FechaSaldado = v.FechaSaldado,
-                    Monto = v.Monto,
+                    ID = ordenadas[i].ID,
+                    IDFactura = idDocumento,
+                    Cuota = ordenadas[i].Cuota,
+                    CantidadCuotas = ordenadas.Count,
+                    FechaVencimiento = ordenadas[i].FechaVencimiento,
+                    FechaSaldado = ordenadas[i].FechaSaldado,
+                    Monto = ordenadas[i].Monto,
                     ImportePendiente = pendientes[i],
-                    DiasAtrasadoParaGenerarMora = v.FechaSaldado.HasValue || pendientes[i] <= 0 ? 0 : Math.Max(0, (DateTime.Today - desde.Date).Days)
+                    DiasAtrasadoParaGenerarMora = diasMora == null ? 0 : diasMora(ordenadas[i], pendientes[i])
                 });
-            }
-            return data;
         }
 
         /// <summary>

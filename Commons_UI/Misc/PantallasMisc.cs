@@ -14,8 +14,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Mail;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -640,17 +638,9 @@ namespace MileLio.Commons.UI.Misc
             MailConfig config = PrincipalBase.MailConfiguration;
             if (config == null || string.IsNullOrWhiteSpace(config.SMTPServer) || string.IsNullOrWhiteSpace(destinatario))
                 throw new BusinessException("No está configurado el correo saliente.", ExceptionType.Validation);
-            using (var correo = new MailMessage(new MailAddress(config.Address, config.FromDisplayName), new MailAddress(destinatario)))
-            using (var smtp = new SmtpClient(config.SMTPServer, config.SMTPPort) { EnableSsl = config.SSL, Credentials = new NetworkCredential(config.Address, config.Password) })
-            {
-                correo.Subject = asunto.Text;
-                correo.Body = encabezado + mensaje.Text;
-                string carpeta = LogHelper.GetLogsFolder();
-                if (incluirLogs && Directory.Exists(carpeta))
-                    foreach (string archivo in Directory.GetFiles(carpeta).OrderByDescending(File.GetLastWriteTime).Take(3))
-                        correo.Attachments.Add(new Attachment(archivo));
-                smtp.Send(correo);
-            }
+            string carpeta = LogHelper.GetLogsFolder();
+            var adjuntos = incluirLogs && Directory.Exists(carpeta) ? Directory.GetFiles(carpeta).OrderByDescending(File.GetLastWriteTime).Take(3) : null;
+            IPoint.Common.Utils.MailUtils.EnviarCorreo(config, destinatario, asunto.Text, encabezado + mensaje.Text, false, adjuntos);
             MessageHandler.ShowInformationMessage(this, "El correo se envió.", wait);
             return true;
         }

@@ -65,14 +65,40 @@ namespace MileLio.Commons.UI.Util
 
 namespace MileLio.Commons.Utils
 {
-    /// <summary>El nombre del registro impositivo (RUT, CUIT, RUC) para mostrar.</summary>
-    public class TipoRegistroImpositivoLabelConverter : IValueConverter
+    /// <summary>Muestra un valor de la enumeración T con su etiqueta (sólo de ida); lo que no es un T se muestra como otroValor.</summary>
+    public abstract class EtiquetaConverter<T> : IValueConverter where T : struct
     {
+        readonly string otroValor;
+
+        protected EtiquetaConverter(string otroValor)
+        {
+            this.otroValor = otroValor;
+        }
+
+        protected abstract string Etiqueta(T valor);
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (!(value is TipoRegistroImpositivo))
-                return "RUT";
-            switch ((TipoRegistroImpositivo)value)
+            return value is T ? Etiqueta((T)value) : otroValor;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Binding.DoNothing;
+        }
+    }
+
+    /// <summary>El nombre del registro impositivo (RUT, CUIT, RUC) para mostrar.</summary>
+    public class TipoRegistroImpositivoLabelConverter : EtiquetaConverter<TipoRegistroImpositivo>
+    {
+        public TipoRegistroImpositivoLabelConverter()
+            : base("RUT")
+        {
+        }
+
+        protected override string Etiqueta(TipoRegistroImpositivo valor)
+        {
+            switch (valor)
             {
                 case TipoRegistroImpositivo.CUIT:
                     return "CUIT";
@@ -82,24 +108,22 @@ namespace MileLio.Commons.Utils
                     return "RUT";
             }
         }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Binding.DoNothing;
-        }
     }
 }
 
 namespace MileLio.Commons.UI.ValidationRules
 {
     /// <summary>La condición de IVA para mostrar.</summary>
-    public class CondicionIVALabelConverter : IValueConverter
+    public class CondicionIVALabelConverter : EtiquetaConverter<CondicionIVA>
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public CondicionIVALabelConverter()
+            : base(string.Empty)
         {
-            if (!(value is CondicionIVA))
-                return string.Empty;
-            switch ((CondicionIVA)value)
+        }
+
+        protected override string Etiqueta(CondicionIVA valor)
+        {
+            switch (valor)
             {
                 case CondicionIVA.CONSUMIDOR_FINAL:
                     return "Consumidor final";
@@ -113,24 +137,22 @@ namespace MileLio.Commons.UI.ValidationRules
                     return "Otra";
             }
         }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Binding.DoNothing;
-        }
     }
 }
 
 namespace MileLio.Commons.UI.Misc
 {
     /// <summary>El estado de avisos (deuda) del cliente para mostrar.</summary>
-    public class ClienteEstadoAvisosLabelConverter : IValueConverter
+    public class ClienteEstadoAvisosLabelConverter : EtiquetaConverter<EstadoAvisosClienteEmpresa>
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public ClienteEstadoAvisosLabelConverter()
+            : base(string.Empty)
         {
-            if (!(value is EstadoAvisosClienteEmpresa))
-                return string.Empty;
-            switch ((EstadoAvisosClienteEmpresa)value)
+        }
+
+        protected override string Etiqueta(EstadoAvisosClienteEmpresa valor)
+        {
+            switch (valor)
             {
                 case EstadoAvisosClienteEmpresa.Advertencia:
                     return "Cliente con deuda vencida";
@@ -139,11 +161,6 @@ namespace MileLio.Commons.UI.Misc
                 default:
                     return "Sin avisos";
             }
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Binding.DoNothing;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace MileLio.Commons.UI.Stock
 
         public static SKUEmpresa PorCodigo(CasoUso caso, string codigo)
         {
-            SKUEmpresa sku = caso.Facade.GetSKUEmpresaPorCodigo(codigo);
+            SKUEmpresa sku = caso.Facade.GetSKUEmpresaByCodigoBarras(codigo, null, null, true, null, true, true);
             if (sku == null)
                 throw new BusinessException("No hay un artículo con el código '" + codigo + "'.", ExceptionType.Validation);
             return sku;

@@ -39,16 +39,13 @@ namespace DevExpress.Xpf.Editors
         public object NewValue { get; }
     }
 
-    public class EditValueChangingEventArgs : RoutedEventArgs
+    public class EditValueChangingEventArgs : EditValueChangedEventArgs
     {
         public EditValueChangingEventArgs(object oldValue, object newValue)
+            : base(oldValue, newValue)
         {
-            OldValue = oldValue;
-            NewValue = newValue;
         }
 
-        public object OldValue { get; }
-        public object NewValue { get; }
         /// <summary>Set by a handler to keep the old value.</summary>
         public bool IsCancel { get; set; }
     }

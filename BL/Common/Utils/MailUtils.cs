@@ -29,28 +29,7 @@ namespace IPoint.Common.Utils
         /// <summary>Envía el correo en segundo plano con el archivo filesPaths adjunto (si hay); alTerminar recibe el resultado (Error si falló).</summary>
         public static void SendMail(MailConfig config, string destinatario, string asunto, string cuerpo, bool esHtml = false, string filesPaths = null, Action<AsyncCompletedEventArgs> alTerminar = null)
         {
-            config.ValidateConfig();
-            var mensaje = new MailMessage(new MailAddress(config.Address, config.FromDisplayName ?? config.Address), new MailAddress(destinatario))
-            {
-                Subject = asunto,
-                Body = cuerpo,
-                IsBodyHtml = esHtml
-            };
-            if (!string.IsNullOrWhiteSpace(filesPaths))
-                mensaje.Attachments.Add(new Attachment(filesPaths));
-            var cliente = new SmtpClient(config.SMTPServer, config.SMTPPort) { EnableSsl = config.SSL };
-            if (!string.IsNullOrEmpty(config.Password))
-                cliente.Credentials = new NetworkCredential(config.Address, config.Password);
-            cliente.SendCompleted += (s, e) =>
-            {
-                mensaje.Dispose();
-                cliente.Dispose();
-                if (e.Error != null)
-                    LogHelper.LogUnhandledException(e.Error, "Error al enviar correo a " + destinatario);
-                if (alTerminar != null)
-                    alTerminar(e);
-            };
-            cliente.SendAsync(mensaje, null);
+            SendMailWithMultipleAttachments(config, destinatario, asunto, cuerpo, esHtml, new List<string> { filesPaths }, alTerminar == null ? null : new AsyncMailSendCompleted(alTerminar));
         }
 
         /// <summary>
@@ -58,18 +37,8 @@ namespace IPoint.Common.Utils
         /// </summary>
         public static void SendMailWithMultipleAttachments(MailConfig config, string destinatarios, string asunto, string cuerpo, bool esHtml, List<string> adjuntos, AsyncMailSendCompleted alTerminar)
         {
-            config.ValidateConfig();
-            var mensaje = new MailMessage { From = new MailAddress(config.Address, config.FromDisplayName ?? config.Address), Subject = asunto, Body = cuerpo, IsBodyHtml = esHtml };
-            foreach (string destinatario in (destinatarios ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
-                mensaje.To.Add(new MailAddress(destinatario.Trim()));
-            if (mensaje.To.Count == 0)
-                throw new MileLio.Commons.Exceptions.BusinessException("Ingrese el correo del destinatario.", MileLio.Commons.Exceptions.ExceptionType.Validation);
-            foreach (string adjunto in adjuntos ?? new List<string>())
-                if (!string.IsNullOrWhiteSpace(adjunto))
-                    mensaje.Attachments.Add(new Attachment(adjunto));
-            var cliente = new SmtpClient(config.SMTPServer, config.SMTPPort) { EnableSsl = config.SSL };
-            if (!string.IsNullOrEmpty(config.Password))
-                cliente.Credentials = new NetworkCredential(config.Address, config.Password);
+            var mensaje = CrearCorreo(config, destinatarios, asunto, cuerpo, esHtml, adjuntos);
+            var cliente = CrearClienteSmtp(config);
             cliente.SendCompleted += (s, e) =>
             {
                 mensaje.Dispose();
@@ -80,6 +49,36 @@ namespace IPoint.Common.Utils
                     alTerminar(e);
             };
             cliente.SendAsync(mensaje, null);
+        }
+
+        /// <summary>Envía el correo y espera al servidor: un error llega a quien llama.</summary>
+        public static void EnviarCorreo(MailConfig config, string destinatarios, string asunto, string cuerpo, bool esHtml, IEnumerable<string> adjuntos)
+        {
+            using (var mensaje = CrearCorreo(config, destinatarios, asunto, cuerpo, esHtml, adjuntos))
+            using (var cliente = CrearClienteSmtp(config))
+                cliente.Send(mensaje);
+        }
+
+        static MailMessage CrearCorreo(MailConfig config, string destinatarios, string asunto, string cuerpo, bool esHtml, IEnumerable<string> adjuntos)
+        {
+            config.ValidateConfig();
+            var mensaje = new MailMessage { From = new MailAddress(config.Address, config.FromDisplayName ?? config.Address), Subject = asunto, Body = cuerpo, IsBodyHtml = esHtml };
+            foreach (string destinatario in (destinatarios ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                mensaje.To.Add(new MailAddress(destinatario.Trim()));
+            if (mensaje.To.Count == 0)
+                throw new MileLio.Commons.Exceptions.BusinessException("Ingrese el correo del destinatario.", MileLio.Commons.Exceptions.ExceptionType.Validation);
+            foreach (string adjunto in adjuntos ?? new List<string>())
+                if (!string.IsNullOrWhiteSpace(adjunto))
+                    mensaje.Attachments.Add(new Attachment(adjunto));
+            return mensaje;
+        }
+
+        static SmtpClient CrearClienteSmtp(MailConfig config)
+        {
+            var cliente = new SmtpClient(config.SMTPServer, config.SMTPPort) { EnableSsl = config.SSL };
+            if (!string.IsNullOrEmpty(config.Password))
+                cliente.Credentials = new NetworkCredential(config.Address, config.Password);
+            return cliente;
         }
 
         /// <summary>
