@@ -26,7 +26,6 @@ namespace IPoint.Branch.BL
         public const string TipoMovCaja_Vuelto = "VUELTO";
         public const string NumeradorTransAct = "TRANSACT";
         const decimal MaxMontoImpagoPermitido = 0.005m;
-        const string SinTerminalMsg = "No hay una terminal de tarjetas conectada a este POS.";
         #endregion
 
         #region Medios de pago, planes y promociones
@@ -678,40 +677,7 @@ namespace IPoint.Branch.BL
         /// </summary>
         public CreditValidator CreateCreditValidator(ParametroInst validador, bool conectar = true)
         {
-            return new CreditValidatorSinTerminal();
-        }
-
-        /// <summary>El validador de tarjetas cuando no hay una terminal conectada.</summary>
-        class CreditValidatorSinTerminal : CreditValidator
-        {
-            public override CreditValidatorResult DoQuery(CreditValidatorParams parametros, bool leerTarjeta = true)
-            {
-                return new CreditValidatorResult { Aprobado = false, ErrorInterno = true, Respuesta = SinTerminalMsg };
-            }
-
-            public override CreditValidatorResult ReadCard(CreditValidatorParams parametros)
-            {
-                return DoQuery(parametros, true);
-            }
-
-            public override bool ConfirmTransaction(string nroDocumento, CreditValidatorResult resultado)
-            {
-                return false;
-            }
-
-            public override string DoCloseOfTransactions()
-            {
-                return SinTerminalMsg;
-            }
-
-            public override void PrintTransaction()
-            {
-                throw new BusinessException(SinTerminalMsg, ExceptionType.Warning);
-            }
-
-            public override void Dispose()
-            {
-            }
+            return new TerminalTarjetas.CreditValidatorSinTerminal();
         }
         #endregion
     }
