@@ -1,6 +1,6 @@
 // Los conectores de condiciones especiales de la factura (CondicionesEspecialesPopup). Los cupones y la tarjeta de
 // La Nación ingresada a mano se leen del cajero; los que consultan servicios de terceros (La Nación, Groupon, TA Punto)
-// son stand-ins: sin conexión con esos servicios, no obtienen resultado (RequestData devuelve false) y lo avisan.
+// son stand-ins, en stubs/ConectoresExternos.
 using IPoint.Branch.BL;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.UI.Controls;
@@ -86,57 +86,5 @@ namespace IPoint.ConectoresExternos
             Result = new PropiedadExternaResult { Autorizado = true, IDPropiedad = numero.Trim(), Propiedad = "Tarjeta Club La Nación", Resultado = numero.Trim() };
             return true;
         }
-    }
-
-    /// <summary>Stand-in de un servicio de terceros: sin conexión, avisa y no obtiene resultado.</summary>
-    public abstract class ConectorSinConexion : ConectorPropiedadExterna
-    {
-        readonly string servicio;
-
-        protected ConectorSinConexion(string idReader, string servicio)
-            : base(idReader, null)
-        {
-            this.servicio = servicio;
-        }
-
-        public override bool RequestData()
-        {
-            MessageHandler.ShowErrorMessage(StringUtils.FormatString("No hay conexión con el servicio de {0}.", servicio));
-            return false;
-        }
-    }
-
-    public class LaNacionReader : ConectorSinConexion
-    {
-        public LaNacionReader()
-            : base("LANACION", "La Nación")
-        {
-        }
-
-        /// <summary>Consulta el club de El País (mismo servicio) en lugar del de La Nación.</summary>
-        public void SetTipoPais()
-        {
-            IDReader = "ELPAIS";
-        }
-    }
-
-    public class GrouponReader : ConectorSinConexion
-    {
-        public GrouponReader()
-            : base("GROUPON", "Groupon")
-        {
-        }
-    }
-
-    public class TAPunto : ConectorSinConexion
-    {
-        /// <summary>parametros: la conexión con TA Punto (parámetro EXEC_PROG_AFTER_FACTURA_PARAMS).</summary>
-        public TAPunto(string parametros)
-            : base("TAPUNTO", "TA Punto")
-        {
-            Parametros = parametros;
-        }
-
-        public string Parametros { get; private set; }
     }
 }
