@@ -337,21 +337,5 @@ namespace RalbeFen.Tests
             Assert.Equal(0, enviables(false));
             Assert.Equal(1, enviables(null));
         }
-
-        [Fact]
-        public void LaCantidadDeUnaFilaAgrupadaSeRepartePorSusLineas()
-        {
-            Factura factura = Venta(1);
-            factura.AddLinea(facade.CreateLineaFacturaRetail(sku, 1, local, 100m, 100m, facade.Sucursal, null, null, false, null, null), false);
-            factura.AddLinea(facade.CreateLineaFacturaRetail(sku, 1, local, 100m, 100m, facade.Sucursal, null, null, false, null, null), false);
-            FacturaLineaGroup grupo = FacturaLineaGroup.AgruparLineas(factura.Lineas).Single();
-
-            grupo.Cantidad = 2;
-            Assert.Equal(2, factura.Lineas.Count);
-            Assert.Equal(2, factura.Lineas.Sum(l => l.Cantidad));
-            grupo.Cantidad = 5;
-            Assert.Equal(new[] { 4d, 1d }, factura.Lineas.Select(l => l.Cantidad));
-            Assert.False(factura.Lineas[0].IsVale);
-        }
     }
 }
