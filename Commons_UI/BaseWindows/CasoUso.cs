@@ -18,6 +18,7 @@ namespace MileLio.Commons.UI.BaseWindows
     /// <summary>
     /// Base de cada caso de uso: una ventana que se abre como popup (ShowPopup) o dentro de la ventana principal
     /// (App.Attach), con su sesión, su fachada, su contexto de consultas y el control de cambios sin guardar.
+    /// Sus vistas se enlazan a la ventana: es su DataContext, salvo que la vista fije otro.
     /// </summary>
     public partial class CasoUso : Window, INotifyPropertyChanged
     {
@@ -47,6 +48,7 @@ namespace MileLio.Commons.UI.BaseWindows
         public CasoUso(IIPointApp app)
         {
             App = app;
+            DataContext = this;
             _QueryHelper = new QueryHelper();
             DisposeContextOnClosed = true;
             ConfirmOnCancel = true;
@@ -211,6 +213,9 @@ namespace MileLio.Commons.UI.BaseWindows
         /// Lo llama la ventana principal al adjuntar el caso de uso: su contenido pasa al documento que lo muestra
         /// (la ventana lo suelta de su árbol lógico, y Content sigue devolviéndolo).
         /// quitar saca el documento de la ventana principal (y luego llama a DocumentoCerrado).
+        /// Fuera de la ventana, el contenido sigue como en ella: toma su DataContext (y lo sigue), sus nombres
+        /// (ElementName), y le pasa su primer Loaded y las teclas a los manejadores de la ventana (una vez, aunque
+        /// el caso de uso se vuelva a adjuntar, como las páginas de gadgets).
         /// </summary>
         public object AdjuntarA(Window principal, Action<CasoUso> quitar)
         {
@@ -218,10 +223,29 @@ namespace MileLio.Commons.UI.BaseWindows
             quitarDelContenedor = quitar;
             IsPopup = false;
             object contenido = Content;
+            FrameworkElement elemento = contenido as FrameworkElement;
+            if (!adjunto && elemento != null)
+            {
+                if (elemento.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
+                    elemento.SetBinding(DataContextProperty, new System.Windows.Data.Binding("DataContext") { Source = this });
+                if (NameScope.GetNameScope(elemento) == null)
+                    NameScope.SetNameScope(elemento, NameScope.GetNameScope(this));
+                elemento.Loaded += ContenidoCargado;
+                foreach (RoutedEvent tecla in new[] { Keyboard.PreviewKeyDownEvent, Keyboard.KeyDownEvent, Keyboard.PreviewKeyUpEvent, Keyboard.KeyUpEvent })
+                    elemento.AddHandler(tecla, new KeyEventHandler((s, e) => RaiseEvent(e)));
+            }
             adjunto = true;
             RemoveLogicalChild(contenido);
-            AlCargar();
             return contenido;
+        }
+
+        /// <summary>
+        /// La primera vez que se muestra el contenido adjunto, la ventana recibe su Loaded (como al abrirse sola).
+        /// </summary>
+        void ContenidoCargado(object sender, RoutedEventArgs e)
+        {
+            ((FrameworkElement)sender).Loaded -= ContenidoCargado;
+            RaiseEvent(new RoutedEventArgs(LoadedEvent, this));
         }
 
         /// <summary>
@@ -243,12 +267,20 @@ namespace MileLio.Commons.UI.BaseWindows
         }
 
         /// <summary>
-        /// El documento adjunto ya se quitó de la ventana principal: el caso de uso queda cerrado.
+        /// El documento adjunto ya se quitó de la ventana principal: la ventana se cierra (sin volver a confirmarlo).
         /// </summary>
         public void DocumentoCerrado()
         {
             quitarDelContenedor = null;
-            OnClosed(EventArgs.Empty);
+            cerrando = true;
+            try
+            {
+                Close();
+            }
+            finally
+            {
+                cerrando = false;
+            }
         }
 
         internal void RaiseOpened()

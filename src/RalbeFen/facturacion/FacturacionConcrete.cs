@@ -9,8 +9,7 @@ using System.Windows.Controls.Primitives;
 namespace RalbeFen.Facturacion
 {
     /// <summary>
-    /// La ventana de facturación sobre IUIFacturacion: su contenido toma la ventana como contexto de datos (también
-    /// cuando se adjunta a la ventana principal), los avisos de cambio de sus propiedades y las formas cortas de
+    /// La ventana de facturación sobre IUIFacturacion: los avisos de cambio de sus propiedades y las formas cortas de
     /// las operaciones de IUIFacturacion que usa la facturación.
     /// </summary>
     public abstract class FacturacionConcrete : IUIFacturacion
@@ -23,19 +22,6 @@ namespace RalbeFen.Facturacion
         protected FacturacionConcrete(IIPointApp app)
             : base(app)
         {
-        }
-        #endregion
-
-        #region Content
-        /// <summary>
-        /// El contenido se enlaza a la ventana: así sigue enlazado cuando la ventana principal lo muestra como documento.
-        /// </summary>
-        protected override void OnContentChanged(object oldContent, object newContent)
-        {
-            base.OnContentChanged(oldContent, newContent);
-            FrameworkElement contenido = newContent as FrameworkElement;
-            if (contenido != null)
-                contenido.DataContext = this;
         }
         #endregion
 
