@@ -193,14 +193,14 @@ namespace MileLio.Commons.UI.BaseWindows
             sel.Tag = this;
             if (string.IsNullOrEmpty(Titulo))
                 Titulo = MakeTitle();
-            sel.ShowSelectButton = EsSeleccion;
+            sel.ShowSelectButton = EsSeleccion || !DoViewOnSelect;
             sel.ShowClearButton = ShowClearButton;
             sel.ShowRemoveButton = ShowRemoveButton;
             sel.EsMultiple = EsMultiple;
             sel.SearchClick += (s, e) => Buscar(true);
             sel.ClearClick += (s, e) => ClearFilter();
             sel.RemoveClick += (s, e) => Eliminar();
-            sel.SelectClick += (s, e) => { if (EsSeleccion) SelectFocused(); };
+            sel.SelectClick += (s, e) => { if (EsSeleccion || !DoViewOnSelect) Seleccionar(); };
             sel.CloseClick += (s, e) => { if (ForceClose) IsModified = false; Close(null); };
             sel.FocusedRowChanged += (s, e) =>
             {
@@ -208,8 +208,51 @@ namespace MileLio.Commons.UI.BaseWindows
                 SelectedItemsList = sel.SelectedItems;
                 FocusedRowHandleChanged(sel, new FocusedRowHandleChangedEventArgs());
             };
-            if (sel.FilterOnLoad)
-                Buscar(false);
+            if (sel.FilterOnLoad && sel.IsLoaded)
+                BuscarAlCargar();
+            else if (sel.FilterOnLoad)
+                sel.Loaded += SeleccionCargada;
+        }
+
+        void SeleccionCargada(object sender, RoutedEventArgs e)
+        {
+            ((EntitySelection)sender).Loaded -= SeleccionCargada;
+            BuscarAlCargar();
+        }
+
+        /// <summary>
+        /// La búsqueda al abrirse corre cuando ya se cargaron los hijos del EntitySelection (sus Loaded, p. ej. ClienteSel_Loaded).
+        /// </summary>
+        void BuscarAlCargar()
+        {
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, new Action(() => Buscar(false)));
+        }
+
+        /// <summary>
+        /// Seleccionar (o doble clic): adjunta a la ventana principal y con DoViewOnSelect, abre la vista de la fila
+        /// (App.NewViewForm); si no, devuelve la fila y cierra.
+        /// </summary>
+        void Seleccionar()
+        {
+            if (!DoViewOnSelect || IsPopup)
+            {
+                SelectFocused();
+                return;
+            }
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                try
+                {
+                    EntitySelectionData fila = EntitySelectionControl.FocusedItem;
+                    CasoUso vista = fila == null ? null : App.NewViewForm<T>(fila.ID);
+                    if (vista != null)
+                        vista.Open(ContainerWindow, wait);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, this, wait);
+                }
+            }
         }
 
         void Eliminar()
