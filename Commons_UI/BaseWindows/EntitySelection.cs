@@ -30,6 +30,7 @@ namespace MileLio.Commons.UI.BaseWindows
         readonly Button btnEliminar = new Button { Content = "Eliminar", MinWidth = 90, Margin = new Thickness(4), Visibility = Visibility.Collapsed };
         readonly ObservableCollection<object> menuFilas = new ObservableCollection<object>();
         GridControl grilla;
+        DataViewBase vistaEnlazada;
         #endregion
 
         #region Events
@@ -135,9 +136,8 @@ namespace MileLio.Commons.UI.BaseWindows
                 grilla.Margin = new Thickness(4);
                 if (grilla.View == null)
                     grilla.View = new TableView { AllowEditing = false };
-                grilla.Loaded += (s, e) => { if (GridControlLoaded != null) GridControlLoaded(this, EventArgs.Empty); };
+                grilla.Loaded += (s, e) => { EnlazarVista(); AvisarGrillaCargada(); };
                 grilla.SelectedItemChanged += (s, e) => { if (FocusedRowChanged != null) FocusedRowChanged(this, EventArgs.Empty); };
-                grilla.View.MouseDoubleClick += (s, e) => { if (FocusedItem != null && SelectClick != null) SelectClick(this, EventArgs.Empty); };
                 panel.Children.Add(grilla);
                 ArmarMenuFilas();
             }
@@ -186,7 +186,7 @@ namespace MileLio.Commons.UI.BaseWindows
         public IList ItemsSource
         {
             get { return grilla.ItemsSource as IList; }
-            set { grilla.ItemsSource = value; }
+            set { grilla.ItemsSource = value; AvisarGrillaCargada(); }
         }
 
         public EntitySelectionData FocusedItem
@@ -201,6 +201,28 @@ namespace MileLio.Commons.UI.BaseWindows
         #endregion
 
         #region Methods
+        /// <summary>
+        /// La vista de la grilla (la que declare la vista XAML, puesta tras GridData) lleva el doble clic y el menú de las filas.
+        /// </summary>
+        void EnlazarVista()
+        {
+            if (grilla.View == null || grilla.View == vistaEnlazada)
+                return;
+            vistaEnlazada = grilla.View;
+            vistaEnlazada.MouseDoubleClick += (s, e) => { if (FocusedItem != null && SelectClick != null) SelectClick(this, EventArgs.Empty); };
+            ArmarMenuFilas();
+        }
+
+        /// <summary>
+        /// GridControlLoaded (sender: la grilla) cuando la grilla está cargada y con filas, es decir, con las columnas de sus filas.
+        /// </summary>
+        void AvisarGrillaCargada()
+        {
+            IList filas = ItemsSource;
+            if (GridControlLoaded != null && grilla.IsLoaded && filas != null && filas.Count > 0)
+                GridControlLoaded(grilla, EventArgs.Empty);
+        }
+
         void ArmarMenuFilas()
         {
             TableView vista = grilla == null ? null : grilla.View as TableView;

@@ -265,10 +265,13 @@ namespace DevExpress.Xpf.Grid
         internal void RaiseValidate(GridCellValidationEventArgs e) => Validate?.Invoke(this, e);
     }
 
-    /// <summary>The columns of a GridControl, also reachable by field name.</summary>
+    /// <summary>The columns of a GridControl, also reachable by field name (the generated ones too).</summary>
     public class GridColumnCollection : ObservableCollection<GridColumn>
     {
-        public GridColumn this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName);
+        internal IEnumerable<GridColumn> Generated { get; set; }
+
+        public GridColumn this[string fieldName] => this.FirstOrDefault(c => c.FieldName == fieldName)
+            ?? Generated?.FirstOrDefault(c => c.FieldName == fieldName);
     }
 
     /// <summary>A total (or group) summary: the Sum of FieldName, shown with DisplayFormat.</summary>
@@ -495,7 +498,7 @@ namespace DevExpress.Xpf.Grid
 
         public GridControl()
         {
-            Columns = new GridColumnCollection();
+            Columns = new GridColumnCollection { Generated = generatedColumns };
             TotalSummary = new GridSummaryItemCollection();
             GroupSummary = new GridSummaryItemCollection();
             Columns.CollectionChanged += OnColumnsChanged;
@@ -1064,6 +1067,7 @@ namespace DevExpress.Xpf.Grid
         /// <summary>Makes a DataGrid column for every visible GridColumn (and, with AddNew, for the other properties).</summary>
         private void RebuildColumns()
         {
+            var previous = generatedColumns.ToList();
             foreach (var c in generatedColumns) RemoveLogicalChild(c);
             generatedColumns.Clear();
             bool generate = AutoGenerateColumns == AutoGenerateColumnsMode.AddNew
@@ -1077,7 +1081,9 @@ namespace DevExpress.Xpf.Grid
                     foreach (var p in rowType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0))
                         if (Columns[p.Name] == null)
                         {
-                            var c = new GridColumn { FieldName = p.Name, Header = p.Name, ReadOnly = !p.CanWrite };
+                            // A column generated before keeps what was set on it (Visible ...).
+                            var c = previous.FirstOrDefault(g => g.FieldName == p.Name)
+                                ?? new GridColumn { FieldName = p.Name, Header = p.Name, ReadOnly = !p.CanWrite, Owner = this };
                             generatedColumns.Add(c);
                             AddLogicalChild(c);
                         }
