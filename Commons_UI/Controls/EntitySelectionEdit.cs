@@ -53,6 +53,7 @@ namespace MileLio.Commons.UI.Controls
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((EntitySelectionEdit)d).AlCambiarEntidad(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register("EditValue", typeof(object), typeof(EntitySelectionEdit),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((EntitySelectionEdit)d).Entity = e.NewValue));
+        public static readonly DependencyProperty IsQuickSearchEnabledProperty = DependencyProperty.Register("IsQuickSearchEnabled", typeof(bool), typeof(EntitySelectionEdit));
         readonly TextBox texto = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
         string ultimoCodigo;
         #endregion
@@ -73,14 +74,14 @@ namespace MileLio.Commons.UI.Controls
             buscar.Click += (s, e) => Ejecutar(w => SearchButtonClick == null ? Entity : SearchButtonClick(w), null);
             texto.KeyDown += (s, e) =>
             {
-                if (KeyPressed != null)
-                    KeyPressed(this, e.Key);
                 if (e.Key == Key.Enter)
                 {
                     e.Handled = true;
                     using (WaitCursorHelper wait = new WaitCursorHelper(this))
                         SearchCode(wait);
                 }
+                if (KeyPressed != null)
+                    KeyPressed(this, e.Key);
             };
             DockPanel panel = new DockPanel();
             DockPanel.SetDock(buscar, Dock.Right);
@@ -111,6 +112,19 @@ namespace MileLio.Commons.UI.Controls
         public bool Required { get; set; }
         public bool AvoidNotFoundMessage { get; set; }
         public bool ClearInputAfterSearch { get; set; }
+
+        /// <summary>
+        /// Búsqueda rápida: si el código no encuentra nada, se ofrecen las entidades que coinciden (SearchMatchingEntities).
+        /// </summary>
+        public bool IsQuickSearchEnabled
+        {
+            get { return (bool)GetValue(IsQuickSearchEnabledProperty); }
+            set { SetValue(IsQuickSearchEnabledProperty, value); }
+        }
+
+        /// <summary>En la búsqueda rápida: la propiedad que se muestra de cada coincidencia y la que da su código.</summary>
+        public string MatchingDisplayMember { get; set; } = "CodigoYNombreProducto";
+        public string MatchingCodeMember { get; set; } = "CodigoInterno";
         #endregion
 
         #region Methods
@@ -127,7 +141,33 @@ namespace MileLio.Commons.UI.Controls
             }
             SearchEntityByCodeHandler buscar = SerachEntityByCode ?? SearchMatchingEntities;
             if (buscar != null)
-                Ejecutar(w => buscar(codigo, w), codigo, wait);
+                Ejecutar(w => buscar(codigo, w) ?? BuscarCoincidentes(codigo, w), codigo, wait);
+        }
+
+        /// <summary>
+        /// Con la búsqueda rápida, un código que no se encontró ofrece las entidades que coinciden con el texto; la
+        /// elegida se busca por su código (SerachEntityByCode). null si no hay coincidencias o no se eligió ninguna.
+        /// </summary>
+        object BuscarCoincidentes(string codigo, WaitCursorHelper wait)
+        {
+            // La ventana puede fijar su parámetro después de armar la vista, sin avisar el cambio: se relee el enlace.
+            var enlace = GetBindingExpression(IsQuickSearchEnabledProperty);
+            if (enlace != null)
+                enlace.UpdateTarget();
+            if (!IsQuickSearchEnabled || SerachEntityByCode == null || SearchMatchingEntities == null)
+                return null;
+            System.Collections.IList coincidentes = SearchMatchingEntities(codigo, wait) as System.Collections.IList;
+            if (coincidentes == null || coincidentes.Count == 0)
+                return null;
+            MessageInputPopup popup = new MessageInputPopup("Búsqueda rápida", "No se encontró el código " + codigo + ". Coincidencias:");
+            popup.AddComboField("Coincidencia", "Coincidencia", true, coincidentes, MatchingDisplayMember, coincidentes[0]);
+            popup.Owner = Window.GetWindow(this);
+            if (popup.ShowWindowDialog(wait) != true)
+                return null;
+            object elegida = popup.GetFieldValue("Coincidencia");
+            var propiedad = elegida == null ? null : elegida.GetType().GetProperty(MatchingCodeMember);
+            string codigoElegida = propiedad == null ? null : Convert.ToString(propiedad.GetValue(elegida, null));
+            return string.IsNullOrEmpty(codigoElegida) ? null : SerachEntityByCode(codigoElegida, wait);
         }
 
         void Ejecutar(Func<WaitCursorHelper, object> buscar, string codigo, WaitCursorHelper wait = null)
