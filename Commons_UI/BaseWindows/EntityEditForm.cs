@@ -123,7 +123,7 @@ namespace MileLio.Commons.UI.BaseWindows
             var grilla = new Grid { Margin = new Thickness(10) };
             grilla.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grilla.ColumnDefinitions.Add(new ColumnDefinition());
-            foreach (PropertyInfo propiedad in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite && p.Name != "ID" && (EsSimple(p.PropertyType) || EsReferencia(p.PropertyType))))
+            foreach (PropertyInfo propiedad in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite && p.Name != "ID" && !EsAliasOEstado(p) && (EsSimple(p.PropertyType) || EsReferencia(p.PropertyType))))
             {
                 grilla.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 var etiqueta = new TextBlock { Text = propiedad.Name, Margin = new Thickness(0, 3, 8, 3) };
@@ -213,6 +213,19 @@ namespace MileLio.Commons.UI.BaseWindows
         {
             return typeof(Entity).IsAssignableFrom(tipo) && !tipo.IsAbstract && tipo.GetConstructor(Type.EmptyTypes) != null
                 && !typeof(Documento).IsAssignableFrom(tipo) && tipo != typeof(FacturaCompra) && tipo != typeof(Imagen);
+        }
+
+        /// <summary>
+        /// Lo que el formulario no muestra: los alias del ID (IDCliente de un cliente, IDPOS de un POS), que cambiarían
+        /// qué fila se guarda, y los estados (EstadoRemito ...), que sólo cambian con las operaciones de su circuito.
+        /// </summary>
+        static bool EsAliasOEstado(PropertyInfo propiedad)
+        {
+            for (Type tipo = typeof(T); tipo != null; tipo = tipo.BaseType)
+                if (propiedad.Name == "ID" + tipo.Name)
+                    return true;
+            Type tipoPropiedad = Nullable.GetUnderlyingType(propiedad.PropertyType) ?? propiedad.PropertyType;
+            return tipoPropiedad.IsEnum && propiedad.Name.StartsWith("Estado");
         }
 
         static bool EsSimple(Type tipo)
