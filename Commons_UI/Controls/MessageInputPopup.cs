@@ -243,7 +243,7 @@ namespace MileLio.Commons.UI.Controls
                     error = "Debe completar " + campo.Name + ".";
                 else if (texto != null && !vacio && campo.MaskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(campo.Mask) && !Regex.IsMatch(texto.Text, "^(" + campo.Mask + ")$"))
                     error = "El valor de " + campo.Name + " no es válido.";
-                else if (texto != null && !vacio && EsNumerica(campo.MaskType) && LeerTexto(texto.Text, campo.MaskType, campo.Mask) is string)
+                else if (texto != null && !vacio && EsNumerica(campo.MaskType) && LeerTexto(texto.Text, campo.MaskType, null) is string)
                     error = "El valor de " + campo.Name + " debe ser un número.";
                 if (error != null)
                 {
@@ -261,7 +261,9 @@ namespace MileLio.Commons.UI.Controls
         }
 
         /// <summary>
-        /// El valor de un texto según su máscara: número (decimal o long) si es numérica, el texto si no.
+        /// El valor de un texto según su máscara: número si es numérica (long con LongInt; con Numeric, int si la máscara
+        /// no tiene decimales, como "F0" o "d", o long si no cabe en un int; decimal si los tiene o no hay máscara; el texto
+        /// mismo si la máscara es un patrón, como "[0-9]*"), el texto si no.
         /// </summary>
         static object LeerTexto(string texto, MaskType? tipo, string mask)
         {
@@ -275,9 +277,33 @@ namespace MileLio.Commons.UI.Controls
             if (tipo == DevExpress.Xpf.Editors.MaskType.Numeric)
             {
                 decimal numero;
-                return decimal.TryParse(texto.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, CultureInfo.CurrentCulture, out numero) ? (object)numero : texto;
+                if (!decimal.TryParse(texto.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, CultureInfo.CurrentCulture, out numero))
+                    return texto;
+                if (EsPatron(mask))
+                    return texto.Trim();
+                if (!EsEntera(mask))
+                    return numero;
+                numero = decimal.Round(numero);
+                return numero >= int.MinValue && numero <= int.MaxValue ? (object)(int)numero : (long)numero;
             }
             return texto;
+        }
+
+        /// <summary>Una máscara que es un patrón de caracteres ("[0-9]*") y no un formato de número.</summary>
+        static bool EsPatron(string mask)
+        {
+            return !string.IsNullOrEmpty(mask) && mask.IndexOfAny("[]\\*+?(){}|".ToCharArray()) >= 0;
+        }
+
+        /// <summary>Un formato de número sin decimales: "d", "F0", "n0", o uno a medida sin punto ("0000;", "#,##0").</summary>
+        static bool EsEntera(string mask)
+        {
+            if (string.IsNullOrEmpty(mask))
+                return false;
+            Match estandar = Regex.Match(mask.Trim(), @"^([A-Za-z])(\d*)$");
+            if (estandar.Success)
+                return "DdXx".IndexOf(estandar.Groups[1].Value[0]) >= 0 || estandar.Groups[2].Value == "0";
+            return mask.Split(';')[0].IndexOf('.') < 0;
         }
 
         static string FormatearValor(object valor, MaskType? tipo, string mask)
@@ -285,7 +311,7 @@ namespace MileLio.Commons.UI.Controls
             if (valor == null)
                 return string.Empty;
             IFormattable f = valor as IFormattable;
-            if (f != null && EsNumerica(tipo) && !string.IsNullOrEmpty(mask))
+            if (f != null && EsNumerica(tipo) && !string.IsNullOrEmpty(mask) && !EsPatron(mask))
             {
                 try { return f.ToString(mask.TrimEnd(';'), CultureInfo.CurrentCulture); }
                 catch (FormatException) { }
