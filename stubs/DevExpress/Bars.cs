@@ -87,6 +87,13 @@ namespace DevExpress.Xpf.Bars
 
         internal void AddLink(BarItemLink link) { if (!links.Contains(link)) links.Add(link); }
 
+        /// <summary>The item left its manager: its links no longer show it (a link by name finds it again if it comes back).</summary>
+        internal void DropLinks()
+        {
+            foreach (var link in links) link.DropItem();
+            links.Clear();
+        }
+
         internal virtual void OnClick(BarItemLink link) => RaiseItemClick(link);
 
         internal void RaiseItemClick(BarItemLink link) => ItemClick?.Invoke(this, new ItemClickEventArgs(this));
@@ -197,6 +204,8 @@ namespace DevExpress.Xpf.Bars
                 }
             }
         }
+
+        internal void DropItem() => item = null;
     }
 
     public class BarButtonItemLink : BarItemLink { }
@@ -367,7 +376,7 @@ namespace DevExpress.Xpf.Bars
             Bars = new ObservableCollection<Bar>();
             Items.CollectionChanged += (s, e) =>
             {
-                if (e.OldItems != null) foreach (BarItem i in e.OldItems) { i.Manager = null; RemoveLogicalChild(i); }
+                if (e.OldItems != null) foreach (BarItem i in e.OldItems) { i.Manager = null; RemoveLogicalChild(i); i.DropLinks(); }
                 if (e.NewItems != null) foreach (BarItem i in e.NewItems) { i.Manager = this; if (LogicalTreeHelper.GetParent(i) == null) AddLogicalChild(i); }
                 RebuildBars();
             };
