@@ -116,6 +116,14 @@ namespace RalbeFen.Tests
             Assert.False(facade.GetValorParametro(pos, MileLio.Commons.Properties.ParametrosCodes.MOSTRAR_MENU_INTERFAZ_SHOPPING_PERIODO, true) == null);
             Assert.True(facade.UsuarioTienePermiso(MileLio.Commons.Properties.FuncionesSeguridadCodes.CONSULTAR_FACTURAS_VENTA, sucursal, facade.GetAllPermisosUsuario()));
             Assert.NotEmpty(facade.GetAllObject<MotivoReimpresionDocumento>());
+            // Como AutorizacionWindow: el Admin tiene lo que piden borrar, cambiar el vendedor, marcar no impresa y los CFE.
+            List<PermisoFuncionUsuario> permisos = facade.GetPermisosUsuario(facade.CallerUser.GetEntityID());
+            Assert.All(new[] { "BORRAR_DOCUMENTO_MANUAL_O_NO_IMPRESO", "ELIMINAR_FACTURA_CAJA_CERRADA", "MODIFICAR_VENDEDOR_FACT_FINALIZADAS", "MARCAR_FACTURA_NO_IMPRESA",
+                "REIMPRIMIR_CFE", "ELIMINAR_FIRMA_CFE_ERROR" }, f => Assert.True(facade.UsuarioTienePermiso(f, sucursal, permisos), f));
+            // El motivo de ReimprimirVale (6) y lo que ofrece el constructor de ReimprimirDocumento.
+            Assert.NotNull(facade.GetObjectByID<MotivoReimpresionDocumento>(6));
+            Assert.NotEmpty(facade.GetEmptyObjectByID<POS>(1, qh, true, x => x.TiposDocumentoUsuarios[0].TipoDocumento).TiposDocumentoUsuarios
+                .Where(x => !x.TipoDocumento.Manual && x.TipoDocumento.ModoImpresion == ModoImpresion.Fiscal));
         }
 
         [Fact]

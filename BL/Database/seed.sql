@@ -250,6 +250,16 @@ INSERT INTO Vale (ID, ClienteID, SucursalID, MonedaID, MontoIVAInc, MontoSinIVA,
 -- [Busqueda de facturas y documentos]
 -- Motivos de reimpresión y de anulación de formularios, y canales de venta de las facturas.
 INSERT INTO MotivoReimpresionDocumento (ID, Nombre) VALUES (4000, 'Papel atascado'), (4001, 'Copia para el cliente'), (4002, 'Formulario dañado');
+-- El motivo con que Misc/ReimprimirVale reimprime los vales (lo nombra por su número, 6).
+INSERT INTO MotivoReimpresionDocumento (ID, Nombre) VALUES (6, 'Reimpresión de vale');
+-- Lo que piden las autorizaciones de la búsqueda de facturas (borrar, vendedor, no impresa, CFE): el Admin las tiene.
+INSERT INTO PermisoFuncionUsuario (UsuarioID, CodigoFuncion) VALUES
+    (1, 'BORRAR_DOCUMENTO_MANUAL_O_NO_IMPRESO'),
+    (1, 'ELIMINAR_FACTURA_CAJA_CERRADA'),
+    (1, 'MODIFICAR_VENDEDOR_FACT_FINALIZADAS'),
+    (1, 'MARCAR_FACTURA_NO_IMPRESA'),
+    (1, 'REIMPRIMIR_CFE'),
+    (1, 'ELIMINAR_FIRMA_CFE_ERROR');
 INSERT INTO CanalVenta (ID, Nombre) VALUES (4000, 'Local'), (4001, 'Web'), (4002, 'Teléfono');
 -- La nota de crédito anula el ticket contado.
 UPDATE TipoDocumento SET TipoDocumentoContraDocumentoID = 1001 WHERE ID = 1000;
@@ -258,6 +268,11 @@ INSERT INTO FormularioNumerador (ID, Nombre, IDImpresora, UltimaSerieImpresa, Ul
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Modo, ModoImpresion, CondicionIVA, EsContado, Manual, CalculaImpuestos, MueveStock, TipoDocGeneracionValeID) VALUES
     (4000, 'FACTURA_MANUAL', 'Factura manual', 5, 0, 0, 1, 1, 1, 1, 1, 8);
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, RequiereFactura) VALUES (4001, 'REMITO_CLIENTE', 'Remito a cliente', 16, 1);
+-- Ticket fiscal (impreso en la impresora fiscal, ModoImpresion 2): el documento que ofrece la reimpresión (Misc/ReimprimirDocumento);
+-- entra en el menú del POS 1 con los demás minoristas (al final).
+INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Modo, ModoImpresion, CondicionIVA, EsContado, Fiscal, CalculaImpuestos, MueveStock) VALUES
+    (4002, 'TICKET_FISCAL', 'Ticket fiscal', 5, 0, 2, 1, 1, 1, 1, 1);
+INSERT INTO NumeradorDocumento (ID, TipoDocumentoID, Serie, UltimoNumero) VALUES (4000, 4002, 'F', 0);
 INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, IDImpresoraVirtual) VALUES
     (4000, 1, 4000, 'Microsoft Print to PDF', 0, 4000);
 -- La reimpresión no pide elegir diseño e impresora (sucursal 1).
