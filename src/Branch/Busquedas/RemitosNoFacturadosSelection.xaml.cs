@@ -276,7 +276,7 @@ namespace RalbeFen.Busquedas
 
                 if (TipoDocumentoFacturas != null)
                 {
-                    var validationErrors = Facade.GetErrorsForFacturarRemitos(SelectedItemsList.Select(x => x.GetSelectionEntityID()).ToList(),UtilizarTerminoEsp);
+                    var validationErrors = Facade.GetErrorsForFacturarRemitos(SelectedItemsList.Select(x => x.GetSelectionEntityID()).ToList(),UtilizarTerminoEsp && !esContado && TerminoPagoFactura != null);
                     if (validationErrors.Any())
                     {
                         MessageHandler.ShowErrorMessage(ContainerWindow, validationErrors.Take(20).Flatten(Environment.NewLine), wait);
