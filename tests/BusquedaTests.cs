@@ -333,6 +333,9 @@ namespace RalbeFen.Tests
             Assert.Contains(facade.GetAllObject<Autorizacion>(), a => a.IDEntidad == factura.ID && a.TextoAutorizacion.Contains("Papel atascado"));
             Assert.NotNull(facade.GetFactura(factura.GetEntityID()).FechaImpresion);
             Assert.Throws<BusinessException>(() => facade.ReimprimirDocumento(contado.ID, ultimo.Serie, 99999, motivo.ID, facade.Pos.ID, "", null));
+            // Como TipoDocumento_SelectedIndexChanged: el tipo no se imprime en formularios preimpresos.
+            SerieNumero siguiente = facade.GetSiguienteNumeroPreimpreso(contado.GetEntityID(), new EntityID<POS>(facade.Pos.ID), qh);
+            Assert.Equal(0, siguiente.Numero);
         }
 
         [Fact]

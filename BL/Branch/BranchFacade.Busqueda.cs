@@ -928,11 +928,14 @@ namespace IPoint.Branch.BL
             return mapeo == null || !mapeo.IDImpresoraVirtual.HasValue ? null : Datos.GetObjectByID<FormularioNumerador>(mapeo.IDImpresoraVirtual.Value);
         }
 
-        /// <summary>El próximo formulario preimpreso en que el POS imprimirá el tipo de documento; null si no imprime en formularios.</summary>
+        /// <summary>
+        /// El próximo formulario preimpreso en que el POS imprimirá el tipo de documento; si no imprime en formularios, uno vacío (sin serie,
+        /// número 0).
+        /// </summary>
         public SerieNumero GetSiguienteNumeroPreimpreso(EntityID<TipoDocumento> tipoDocumento, EntityID<POS> pos = null, QueryHelper queryHelper = null)
         {
             FormularioNumerador formulario = FormularioDelTipo(tipoDocumento.ID, pos == null ? Pos.ID : pos.ID);
-            return formulario == null ? null : GetSiguienteNumeroPreimpreso(formulario.GetEntityID(), false);
+            return formulario == null ? new SerieNumero() : GetSiguienteNumeroPreimpreso(formulario.GetEntityID(), false);
         }
 
         /// <summary>El próximo formulario del numerador; tomar: lo da por impreso.</summary>
