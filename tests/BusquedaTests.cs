@@ -217,6 +217,18 @@ namespace RalbeFen.Tests
             Assert.Equal(cajaAntes - 150m, EfectivoEnCaja());
             var mal = new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 10m } };
             Assert.Throws<BusinessException>(() => facade.ModificarCobranza(actual.GetSelectionEntityID(), mal));
+
+            // Pagada en parte con un vale: los pagos nuevos cubren todo el total (como los pide la ventana) y el vale queda libre.
+            Vale vale = facade.GetObjectByID<Vale>(3000);
+            TipoMedioPago medioVale = facade.GetTiposMedioPagoSucursalHabilitados(qh).First(t => t.TipoMPago == TipoMPago.Vale);
+            Factura conVale = Venta(6);
+            conVale.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = medioVale, Moneda = local, Monto = vale.MontoIVAInc, Vale = vale, ValeTemp = vale });
+            conVale.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 100m });
+            conVale = facade.CreateFactura(conVale, null, null, 0m, 0m, deposito.GetEntityID(), null).Item2;
+            Assert.NotNull(facade.GetObjectByID<Vale>(3000).FechaUso);
+            facade.ModificarCobranza(conVale.GetEntityID(), new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = externo, Moneda = local, Monto = 600m, ValorCotizacion = 1 } });
+            Assert.Equal(600m, facade.GetFactura(conVale.GetEntityID()).AllMediosPago.Single().Monto);
+            Assert.Null(facade.GetObjectByID<Vale>(3000).FechaUso);
         }
 
         [Fact]

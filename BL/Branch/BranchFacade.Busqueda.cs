@@ -440,22 +440,21 @@ namespace IPoint.Branch.BL
         }
 
         /// <summary>
-        /// Reemplaza los pagos de una factura por los dados, que deben sumar su total (en su moneda). Los pagos con vale no se tocan.
-        /// En la caja abierta del POS: los pagos reemplazados salen (sus movimientos se extornan si la factura es de la apertura
-        /// actual; si no, se registran los opuestos) y entran los nuevos.
+        /// Reemplaza los pagos de una factura por los dados, que deben sumar su total (en su moneda), como los pide ModificarCobranza.
+        /// Los vales con que se había pagado quedan otra vez disponibles. En la caja abierta del POS: los pagos reemplazados salen
+        /// (sus movimientos se extornan si la factura es de la apertura actual; si no, se registran los opuestos) y entran los nuevos.
         /// </summary>
         public void ModificarCobranza(EntityID<Factura> facturaID, List<FacturaMedioPago> mediosPago)
         {
             Factura factura = LeerFactura(facturaID.ID);
             List<FacturaMedioPago> actuales = Datos.GetAll<FacturaMedioPago>("FacturaID = @p0", factura.ID);
-            List<FacturaMedioPago> vales = actuales.Where(x => x.Vale != null || x.TipoMPago == TipoMPago.Vale).ToList();
             var nuevos = (mediosPago ?? new List<FacturaMedioPago>()).Where(x => x.Monto != 0).ToList();
             if (nuevos.Count == 0)
                 throw new BusinessException("La factura debe tener al menos un pago.", ExceptionType.Validation);
             foreach (FacturaMedioPago mp in nuevos)
                 if (mp.TipoMedioPago == null || mp.Moneda == null)
                     throw new BusinessException("Cada pago debe tener medio de pago y moneda.", ExceptionType.Validation);
-            decimal total = vales.Sum(x => x.Monto) + nuevos.Sum(x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false));
+            decimal total = nuevos.Sum(x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false));
             if (Math.Abs(total - factura.TotalFinalIVAIncl) > 0.01m)
                 throw new BusinessException(string.Format(PagosNoCubrenMsg, total, factura.TotalFinalIVAIncl), ExceptionType.Validation);
             Caja caja = CajaDelPOS(null);
@@ -467,8 +466,10 @@ namespace IPoint.Branch.BL
             DateTime ahora = DateTime.Now;
             Datos.EjecutarEnTransaccion(() =>
             {
-                foreach (FacturaMedioPago anterior in actuales.Except(vales))
+                foreach (FacturaMedioPago anterior in actuales)
                 {
+                    if (anterior.Vale != null)
+                        Datos.ExecuteNonQuery("UPDATE Vale SET FechaUso = NULL WHERE ID = @p0", anterior.Vale.ID);
                     RevertirMovimientosCaja(Datos.GetAll<MovimientoCaja>("Extornado = 0 AND FacturaMedioPagoID = @p0", anterior.ID), deLaAperturaActual ? null : caja, comprobante);
                     Datos.ExecuteNonQuery("DELETE FROM MovimientoCajaCheque WHERE FacturaMedioPagoID = @p0", anterior.ID);
                     Datos.ExecuteNonQuery("UPDATE MovimientoCaja SET FacturaMedioPagoID = NULL WHERE FacturaMedioPagoID = @p0", anterior.ID);
