@@ -116,6 +116,14 @@ namespace RalbeFen.Tests
             Assert.False(facade.GetValorParametro(pos, MileLio.Commons.Properties.ParametrosCodes.MOSTRAR_MENU_INTERFAZ_SHOPPING_PERIODO, true) == null);
             Assert.True(facade.UsuarioTienePermiso(MileLio.Commons.Properties.FuncionesSeguridadCodes.CONSULTAR_FACTURAS_VENTA, sucursal, facade.GetAllPermisosUsuario()));
             Assert.NotEmpty(facade.GetAllObject<MotivoReimpresionDocumento>());
+            // Como AutorizacionWindow: el Admin tiene lo que piden borrar, cambiar el vendedor, marcar no impresa y los CFE.
+            List<PermisoFuncionUsuario> permisos = facade.GetPermisosUsuario(facade.CallerUser.GetEntityID());
+            Assert.All(new[] { "BORRAR_DOCUMENTO_MANUAL_O_NO_IMPRESO", "ELIMINAR_FACTURA_CAJA_CERRADA", "MODIFICAR_VENDEDOR_FACT_FINALIZADAS", "MARCAR_FACTURA_NO_IMPRESA",
+                "REIMPRIMIR_CFE", "ELIMINAR_FIRMA_CFE_ERROR" }, f => Assert.True(facade.UsuarioTienePermiso(f, sucursal, permisos), f));
+            // El motivo de ReimprimirVale (6) y lo que ofrece el constructor de ReimprimirDocumento.
+            Assert.NotNull(facade.GetObjectByID<MotivoReimpresionDocumento>(6));
+            Assert.NotEmpty(facade.GetEmptyObjectByID<POS>(1, qh, true, x => x.TiposDocumentoUsuarios[0].TipoDocumento).TiposDocumentoUsuarios
+                .Where(x => !x.TipoDocumento.Manual && x.TipoDocumento.ModoImpresion == ModoImpresion.Fiscal));
         }
 
         [Fact]
@@ -209,6 +217,18 @@ namespace RalbeFen.Tests
             Assert.Equal(cajaAntes - 150m, EfectivoEnCaja());
             var mal = new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 10m } };
             Assert.Throws<BusinessException>(() => facade.ModificarCobranza(actual.GetSelectionEntityID(), mal));
+
+            // Pagada en parte con un vale: los pagos nuevos cubren todo el total (como los pide la ventana) y el vale queda libre.
+            Vale vale = facade.GetObjectByID<Vale>(3000);
+            TipoMedioPago medioVale = facade.GetTiposMedioPagoSucursalHabilitados(qh).First(t => t.TipoMPago == TipoMPago.Vale);
+            Factura conVale = Venta(6);
+            conVale.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = medioVale, Moneda = local, Monto = vale.MontoIVAInc, Vale = vale, ValeTemp = vale });
+            conVale.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 100m });
+            conVale = facade.CreateFactura(conVale, null, null, 0m, 0m, deposito.GetEntityID(), null).Item2;
+            Assert.NotNull(facade.GetObjectByID<Vale>(3000).FechaUso);
+            facade.ModificarCobranza(conVale.GetEntityID(), new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = externo, Moneda = local, Monto = 600m, ValorCotizacion = 1 } });
+            Assert.Equal(600m, facade.GetFactura(conVale.GetEntityID()).AllMediosPago.Single().Monto);
+            Assert.Null(facade.GetObjectByID<Vale>(3000).FechaUso);
         }
 
         [Fact]
@@ -325,6 +345,9 @@ namespace RalbeFen.Tests
             Assert.Contains(facade.GetAllObject<Autorizacion>(), a => a.IDEntidad == factura.ID && a.TextoAutorizacion.Contains("Papel atascado"));
             Assert.NotNull(facade.GetFactura(factura.GetEntityID()).FechaImpresion);
             Assert.Throws<BusinessException>(() => facade.ReimprimirDocumento(contado.ID, ultimo.Serie, 99999, motivo.ID, facade.Pos.ID, "", null));
+            // Como TipoDocumento_SelectedIndexChanged: el tipo no se imprime en formularios preimpresos.
+            SerieNumero siguiente = facade.GetSiguienteNumeroPreimpreso(contado.GetEntityID(), new EntityID<POS>(facade.Pos.ID), qh);
+            Assert.Equal(0, siguiente.Numero);
         }
 
         [Fact]
