@@ -180,7 +180,9 @@ namespace RalbeFen.Tests
             var p = Producto();
             var cliente = new EntityID<Cliente>(7000);
 
-            EntityID<PrestamoMercaderia> id = facade.RealizarPrestamo(new List<PrestamoMercaderiaSelectionData> { Unidad(p.primera), Unidad(p.primera) }, cliente,
+            var unidades = new List<PrestamoMercaderiaSelectionData> { Unidad(p.primera), Unidad(p.primera) };
+            unidades[0].Cantidad = 2; // "Agrupar por Producto" deja la cuenta en la primera fila
+            EntityID<PrestamoMercaderia> id = facade.RealizarPrestamo(unidades, cliente,
                 facade.CallerUser.GetEntityID(), facade.Sucursal.GetEntityID(), p.dep1.GetEntityID(), null, "Para probar", facade.GetMonedaLocal().GetEntityID());
             Assert.Equal(8, Stock(p.primera, p.dep1));
 
@@ -189,7 +191,7 @@ namespace RalbeFen.Tests
             Assert.Equal(2, lote.Count);
             Assert.All(lote, x => Assert.Equal(EstadoPrestamo.Pendiente, x.EstadoPrestamo));
             Assert.Equal(100m, lote[0].SKUEmpresa.Precio);
-            facade.PrintPrestamo(lote, facade.Pos.ID, true);
+            facade.PrintPrestamo(lote, facade.Pos.ID, !facade.Sucursal.Empresa.RazonSocial.ToUpper().Contains("TALLAREN"));
 
             facade.DevolverPrestamo(lote.Select(x => x.GetSelectionEntityID()).ToList(), facade.Sucursal.GetEntityID());
 

@@ -188,7 +188,7 @@ namespace IPoint.Common.BL
                 throw new BusinessException("El cliente del préstamo no existe.", ExceptionType.Validation);
             foreach (var sku in aPrestar.GroupBy(x => x.IDSKUEmpresa))
             {
-                double cantidad = sku.Sum(x => Math.Max(x.Cantidad, 1));
+                double cantidad = sku.Count();
                 if (GetStock(new EntityID<SKUEmpresa>(sku.Key), depositoID) < cantidad)
                     throw new BusinessException("No hay stock suficiente para prestar el artículo " + Datos.GetObjectByID<SKUEmpresa>(sku.Key) + ".", ExceptionType.Validation);
             }
@@ -209,7 +209,7 @@ namespace IPoint.Common.BL
                         Moneda = monedaID == null ? null : Datos.GetObjectByID<Moneda>(monedaID.ID),
                         Fecha = fecha,
                         EstadoPrestamo = EstadoPrestamo.Pendiente,
-                        Cantidad = Math.Max(fila.Cantidad, 1),
+                        Cantidad = 1,
                         Precio = fila.SKUEmpresa == null ? 0 : fila.SKUEmpresa.Precio,
                         Observaciones = observaciones
                     };

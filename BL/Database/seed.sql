@@ -1,7 +1,7 @@
 -- RalbeFen: datos iniciales. El usuario Admin tiene la contraseña "Test" (Login envía EncryptMD5("TEST", true)).
 
 INSERT INTO GrupoComercial (ID, Nombre) VALUES (1, 'RalbeFen');
-INSERT INTO Empresa (ID, Nombre, NroRegImpositivo, GrupoComercialID) VALUES (1, 'RalbeFen S.A.', '30-71234567-8', 1);
+INSERT INTO Empresa (ID, Nombre, NroRegImpositivo, GrupoComercialID, RazonSocial) VALUES (1, 'RalbeFen S.A.', '30-71234567-8', 1, 'RalbeFen S.A.');
 INSERT INTO Sucursal (ID, IDSucursal, Nombre, EmpresaID) VALUES (1, 1, 'Casa Central', 1);
 INSERT INTO POS (ID, Numero, Descripcion, SucursalID) VALUES (1, 1, 'Caja 1', 1);
 
