@@ -131,6 +131,30 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
+        public void ServirPedidosPorProductoEnviaLoPendienteEnUnRemitoYElPedidoLoRegistra()
+        {
+            var shopping = Guardar(new Sucursal { IDSucursal = 2, Nombre = "Shopping", Empresa = facade.Sucursal.Empresa });
+            SKUEmpresa camisa = Articulo("Camisa"), corbata = Articulo("Corbata");
+            facade.RegistrarMovimientoStock(camisa.GetEntityID(), facade.Sucursal.DepositoVentas.GetEntityID(), 5, "Stock inicial");
+            var pedido = new Pedido { SucursalOrigen = shopping, SucursalDestino = facade.Sucursal, Fecha = DateTime.Now, EstadoPedido = EstadoPedido.NUEVO };
+            facade.GuardarPedido(pedido, new List<PedidoLinea> { new PedidoLinea { SKUEmpresa = camisa, Cantidad = 3 }, new PedidoLinea { SKUEmpresa = corbata, Cantidad = 2 } });
+
+            // La pantalla propone servir lo pendiente hasta el stock: las 3 camisas, ninguna corbata.
+            facade.ServirPedidos(facade.GetPendienteServirPorArticulo(1).Select(t => Tuple.Create(new EntityID<SKUEmpresa>(t.Item1), Math.Max(0, Math.Min(t.Item4, t.Item5)))).ToList());
+
+            Remito remito = facade.GetRemitosEnEstado(1, shopping.ID, EstadoRemito.Confirmado).Single();
+            Assert.Equal(3, facade.GetRemitoForEdit(remito.GetEntityID(), null).Lineas.Single(l => l.SKUEmpresa.ID == camisa.ID).Cantidad);
+            Assert.Equal(2, Stock(camisa, facade.Sucursal.DepositoVentas));
+            Assert.Equal(new[] { 3.0, 0.0 }, facade.GetLineasPedido(pedido.GetEntityID()).Select(l => l.CantidadServida));
+            Assert.Equal(Tuple.Create(1, 2.0), facade.GetPedidosPendientes(false, (int)EstadoPedido.RECIBIDO_PARCIAL));
+            Assert.Throws<BusinessException>(() => facade.ServirPedidos(new List<Tuple<EntityID<SKUEmpresa>, double>> { Tuple.Create(camisa.GetEntityID(), 1.0) }));
+
+            facade.ServirPedidos(new List<Tuple<EntityID<SKUEmpresa>, double>> { Tuple.Create(corbata.GetEntityID(), 2.0) });
+            Assert.Equal(EstadoPedido.RECIBIDO, facade.GetObjectByID<Pedido>(pedido.ID).EstadoPedido);
+            Assert.Empty(facade.GetPendienteServirPorArticulo(1));
+        }
+
+        [Fact]
         public void UnRemitoNuevoSeGuardaConSusArticulosYSoloSeModificaMientrasNoSeSurta()
         {
             SKUEmpresa camisa = Articulo("Camisa"), corbata = Articulo("Corbata");

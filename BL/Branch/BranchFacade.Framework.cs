@@ -89,5 +89,50 @@ namespace IPoint.Branch.BL
             });
         }
         #endregion
+
+        #region Pedidos
+        /// <summary>
+        /// Sirve, por artículo, los pedidos que otras sucursales le hicieron a ésta: cada cantidad se reparte entre las líneas
+        /// pendientes (de los pedidos más antiguos primero) y sale del depósito de ventas en un remito a cada sucursal que
+        /// pidió, que se envía. Las líneas suman lo servido y su pedido queda RECIBIDO (todo servido) o RECIBIDO_PARCIAL.
+        /// </summary>
+        public List<EntityID<Remito>> ServirPedidos(List<Tuple<EntityID<SKUEmpresa>, double>> aServir)
+        {
+            List<PedidoLinea> pendientes = Datos.GetAll<PedidoLinea>("PedidoID IN (SELECT ID FROM Pedido WHERE SucursalDestinoID = @p0 AND EstadoPedido IN (@p1, @p2))",
+                Sucursal.ID, (int)EstadoPedido.NUEVO, (int)EstadoPedido.RECIBIDO_PARCIAL).Where(l => l.Cantidad > l.CantidadServida).OrderBy(l => l.Pedido.Fecha).ToList();
+            var servidas = new List<Tuple<PedidoLinea, double>>();
+            var remitos = new List<EntityID<Remito>>();
+            Datos.EjecutarEnTransaccion(() =>
+            {
+                foreach (Tuple<EntityID<SKUEmpresa>, double> articulo in aServir.Where(a => a.Item2 > 0))
+                {
+                    double resta = articulo.Item2;
+                    foreach (PedidoLinea linea in pendientes.Where(l => l.SKUEmpresa.ID == articulo.Item1.ID && resta > 0))
+                    {
+                        double cantidad = Math.Min(resta, linea.Cantidad - linea.CantidadServida);
+                        linea.CantidadServida += cantidad;
+                        resta -= cantidad;
+                        Datos.Save(linea);
+                        servidas.Add(Tuple.Create(linea, cantidad));
+                    }
+                    if (resta > 0)
+                        throw new BusinessException("Se sirven de " + Datos.GetObjectByID<SKUEmpresa>(articulo.Item1.ID) + " más unidades que las pedidas.", ExceptionType.Validation);
+                }
+                foreach (var destino in servidas.GroupBy(s => s.Item1.Pedido.IDSucursalOrigen))
+                {
+                    var remito = new Remito { EstadoRemito = EstadoRemito.NUEVO, FechaDocumento = DateTime.Now, SucursalOrigen = Sucursal, SucursalDestino = destino.First().Item1.Pedido.SucursalOrigen, DepositoOrigen = Sucursal.DepositoVentas };
+                    GuardarRemito(remito, destino.GroupBy(s => s.Item1.SKUEmpresa.ID).Select(g => new RemitoLinea { SKUEmpresa = g.First().Item1.SKUEmpresa, Cantidad = g.Sum(s => s.Item2) }).ToList());
+                    remitos.Add(remito.GetEntityID());
+                }
+                EnviarRemitos(remitos, "Pedidos servidos", true);
+                foreach (Pedido pedido in servidas.GroupBy(s => s.Item1.Pedido.ID).Select(g => g.First().Item1.Pedido))
+                {
+                    pedido.EstadoPedido = GetLineasPedido(pedido.GetEntityID()).All(l => l.CantidadServida >= l.Cantidad) ? EstadoPedido.RECIBIDO : EstadoPedido.RECIBIDO_PARCIAL;
+                    Datos.Save(pedido);
+                }
+            });
+            return remitos;
+        }
+        #endregion
     }
 }

@@ -235,16 +235,16 @@ namespace IPoint.Common.BL
         }
 
         /// <summary>
-        /// Lo que falta servir de los pedidos nuevos que otras sucursales le hicieron a la sucursal, por artículo:
-        /// (código, artículo, cantidad pendiente, stock en la sucursal).
+        /// Lo que falta servir de los pedidos nuevos (o servidos en parte) que otras sucursales le hicieron a la sucursal, por artículo:
+        /// (artículo, código, artículo, cantidad pendiente, stock en la sucursal).
         /// </summary>
-        public List<Tuple<string, string, double, double>> GetPendienteServirPorArticulo(long idSucursal)
+        public List<Tuple<long, string, string, double, double>> GetPendienteServirPorArticulo(long idSucursal)
         {
-            return Datos.GetAll<PedidoLinea>("PedidoID IN (SELECT ID FROM Pedido WHERE SucursalDestinoID = @p0 AND EstadoPedido = @p1)", idSucursal, (int)EstadoPedido.NUEVO)
+            return Datos.GetAll<PedidoLinea>("PedidoID IN (SELECT ID FROM Pedido WHERE SucursalDestinoID = @p0 AND EstadoPedido IN (@p1, @p2))", idSucursal, (int)EstadoPedido.NUEVO, (int)EstadoPedido.RECIBIDO_PARCIAL)
                 .Where(l => l.Cantidad > l.CantidadServida).GroupBy(l => l.SKUEmpresa.ID)
-                .Select(g => Tuple.Create(g.First().SKUEmpresa.CodigoInterno == null ? null : g.First().SKUEmpresa.CodigoInterno.CodigoBarras, g.First().SKUEmpresa.ToString(),
+                .Select(g => Tuple.Create(g.Key, g.First().SKUEmpresa.CodigoInterno == null ? null : g.First().SKUEmpresa.CodigoInterno.CodigoBarras, g.First().SKUEmpresa.ToString(),
                     g.Sum(l => l.Cantidad - l.CantidadServida), GetStockSucursal(g.Key, idSucursal)))
-                .OrderBy(t => t.Item1).ToList();
+                .OrderBy(t => t.Item2).ToList();
         }
 
         /// <summary>Registra una entrega de la orden de compra (con el documento del proveedor); finalizada: la orden se recibió completa.</summary>

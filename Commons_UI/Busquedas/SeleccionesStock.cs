@@ -190,6 +190,27 @@ namespace MileLio.Commons.UI.Busquedas
         protected PedidoSelection(IIPointApp app, SelectionType tipo)
             : base(app, tipo, "Pedidos")
         {
+            EntitySelectionControl.Grid.MouseDoubleClick += (o, a) => AbrirPedido();
+        }
+
+        /// <summary>En la consulta, doble clic abre el pedido (editable mientras es nuevo).</summary>
+        void AbrirPedido()
+        {
+            var fila = base.SelectedItem as FilaSeleccion<Pedido>;
+            if (EsSeleccion || fila == null)
+                return;
+            using (WaitCursorHelper wait = WaitCursor())
+            {
+                try
+                {
+                    Pedido pedido = Facade.GetObjectByID<Pedido>(fila.ID);
+                    ((CRM.CommonApp)App).OpenPedido(pedido, ContainerWindow, pedido.EstadoPedido == EstadoPedido.NUEVO, wait);
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex, ContainerWindow, wait);
+                }
+            }
         }
 
         /// <summary>Los pedidos nuevos que otras sucursales le hicieron a esta (a servir).</summary>

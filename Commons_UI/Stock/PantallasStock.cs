@@ -263,18 +263,37 @@ namespace MileLio.Commons.UI.Stock
         }
     }
 
-    /// <summary>Lo que falta servir, por artículo, de los pedidos que otras sucursales le hicieron a ésta, y su stock.</summary>
+    /// <summary>Un artículo pendiente de servir, su stock y lo que se sirve.</summary>
+    public class FilaServir
+    {
+        public long IDSKUEmpresa { get; set; }
+        public string Codigo { get; set; }
+        public string Articulo { get; set; }
+        public double Pendiente { get; set; }
+        public double Stock { get; set; }
+        public double AServir { get; set; }
+    }
+
+    /// <summary>
+    /// Lo que falta servir, por artículo, de los pedidos que otras sucursales le hicieron a ésta, y su stock; Guardar sirve
+    /// lo indicado en "A servir" (un remito enviado a cada sucursal que pidió).
+    /// </summary>
     public class ServirPedidosPorProducto : ConsultaSimple
     {
         public ServirPedidosPorProducto(IIPointApp app)
-            : base(app, "Servir pedidos por producto")
+            : base(app, "Servir pedidos por producto", true)
         {
         }
 
         protected override IEnumerable Consultar()
         {
             return Facade.GetPendienteServirPorArticulo(App.SessionManager.Sucursal.ID)
-                .Select(t => new { Codigo = t.Item1, Articulo = t.Item2, Pendiente = t.Item3, Stock = t.Item4 }).ToList();
+                .Select(t => new FilaServir { IDSKUEmpresa = t.Item1, Codigo = t.Item2, Articulo = t.Item3, Pendiente = t.Item4, Stock = t.Item5, AServir = Math.Max(0, Math.Min(t.Item4, t.Item5)) }).ToList();
+        }
+
+        protected override void Guardar(IEnumerable filas)
+        {
+            ((BranchFacade)Facade).ServirPedidos(filas.Cast<FilaServir>().Select(f => Tuple.Create(new EntityID<SKUEmpresa>(f.IDSKUEmpresa), f.AServir)).ToList());
         }
     }
 
