@@ -523,15 +523,16 @@ namespace IPoint.Common.BL
                 string.IsNullOrWhiteSpace(texto) ? null : "%" + texto.Trim() + "%", incluirDeshabilitados);
         }
 
-        /// <summary>Los SKU cuyo código, nombre o producto contiene el texto (todos si no hay texto), con su stock en la sucursal.</summary>
+        /// <summary>Los SKU cuyo código (interno o de barras), nombre o producto contiene el texto (todos si no hay texto), con su stock en la sucursal.</summary>
         public List<SKUEmpresaSelectionData> BuscarSKUsEmpresa(string texto, long? idProductoEmpresa = null)
         {
             return Datos.GetAll<SKUEmpresa>("(@p0 IS NULL OR Nombre LIKE @p0 OR CodigoInternoID IN (SELECT ID FROM SKUCodigoBarras WHERE CodigoBarras LIKE @p0)" +
+                " OR ID IN (SELECT SKUEmpresaID FROM SKUCodigoBarras WHERE CodigoBarras LIKE @p0)" +
                 " OR ProductoEmpresaID IN (SELECT pe.ID FROM ProductoEmpresa pe JOIN Producto p ON p.ID = pe.ProductoID WHERE p.Nombre LIKE @p0 OR p.CodigoInterno LIKE @p0))" +
                 " AND (@p1 IS NULL OR ProductoEmpresaID = @p1)", string.IsNullOrWhiteSpace(texto) ? null : "%" + texto.Trim() + "%", idProductoEmpresa)
                 .Select(s =>
                 {
-                    var fila = (SKUEmpresaSelectionData)new SKUEmpresaSelectionData().CreateSelectionDataFromEntity(s);
+                    var fila = (SKUEmpresaSelectionData)new SKUEmpresaSelectionData().CreateSelectionDataFromEntity(CargarSKU(s, null));
                     fila.StockSucursal = Sucursal == null ? 0 : GetStockSucursal(s.ID, Sucursal.ID);
                     return fila;
                 }).ToList();
