@@ -119,6 +119,16 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
+        public void LasEtiquetasAgreganElArticuloPorSuCodigoDeBarras()
+        {
+            string codigo = "7790001000028";
+
+            SKUEmpresaSelectionData sku = facade.BuscarSKUsEmpresa(codigo).FirstOrDefault(s => s.CodigoInterno == codigo || s.CodigosBarra.Any(c => c.Item1 == codigo));
+
+            Assert.Equal(1001, sku.ID);
+        }
+
+        [Fact]
         public void LaConsultaMuestraLaImagenDeLaVarianteOLaDelProducto()
         {
             var producto = new IPoint.Entities.Producto { CodigoInterno = "REM-002", Nombre = "Remera lisa" };
@@ -231,6 +241,18 @@ namespace RalbeFen.Tests
             Assert.True(turno.Cerrada);
             Assert.Equal("Cajero", turno.TipoEmpleado.Nombre);
             Assert.Empty(facade.GetEntradasSalidasActivas(new EntityID<Sucursal>(1), null));
+        }
+
+        [Fact]
+        public void UnRepositorSeBuscaPorSuCodigoParaMarcarEntrada()
+        {
+            var repositor = new Empleado { Nombre = "Pablo", Apellido = "Gómez", TipoEmpleado = facade.GetObjectByID<TipoEmpleado>(7001), EmpleadoHabilitado = true };
+            facade.SaveObject(repositor);
+            var usuario = new Usuario { IDUsuario = 7001, NombreUsuario = "pgomez", Password = "x", Empleado = repositor };
+            facade.SaveObject(usuario);
+
+            Assert.Equal(usuario.ID, facade.GetUsuariosByFilters(null, "pgomez", null, null, true, qh).Single().ID);
+            Assert.Empty(facade.GetUsuariosByFilters(null, "Admin", null, null, true, qh));
         }
 
         [Fact]

@@ -314,9 +314,9 @@ namespace IPoint.Branch.BL
 
         /// <summary>
         /// Los usuarios cuyo nombre de usuario (o número de usuario) es el código y cuyo nombre contiene el dado (los nulos no
-        /// filtran), no borrados; soloVendedores: sólo los que tienen un puesto que puede ser vendedor de facturas.
+        /// filtran), no borrados; soloEmpleados: sólo los que son empleados habilitados (el puesto lo controla quien los usa).
         /// </summary>
-        public List<UsuarioSelectionData> GetUsuariosByFilters(string nombre, string codigo, string apellido, string email, bool soloVendedores, QueryHelper queryHelper)
+        public List<UsuarioSelectionData> GetUsuariosByFilters(string nombre, string codigo, string apellido, string email, bool soloEmpleados, QueryHelper queryHelper)
         {
             IEnumerable<Usuario> usuarios = Datos.GetAll<Usuario>(Cargadas(queryHelper), "Borrado = 0");
             if (!string.IsNullOrWhiteSpace(codigo))
@@ -328,8 +328,8 @@ namespace IPoint.Branch.BL
                 usuarios = usuarios.Where(u => u.Empleado != null && (u.Empleado.Apellido ?? string.Empty).IndexOf(apellido.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
             if (!string.IsNullOrWhiteSpace(email))
                 usuarios = usuarios.Where(u => u.Empleado != null && string.Equals(u.Empleado.Email, email.Trim(), StringComparison.OrdinalIgnoreCase));
-            if (soloVendedores)
-                usuarios = usuarios.Where(u => u.Empleado != null && u.Empleado.EmpleadoHabilitado && u.Empleado.TipoEmpleado != null && u.Empleado.TipoEmpleado.PuedeSerVendedorFactura);
+            if (soloEmpleados)
+                usuarios = usuarios.Where(u => u.Empleado != null && u.Empleado.EmpleadoHabilitado);
             return usuarios.Select(u => new UsuarioSelectionData { ID = u.ID, IDUsuario = u.IDUsuario, NombreUsuario = u.NombreUsuario }).ToList();
         }
 

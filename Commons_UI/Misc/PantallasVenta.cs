@@ -12,7 +12,7 @@ using System.Windows.Data;
 
 namespace MileLio.Commons.UI.Busquedas
 {
-    /// <summary>Búsqueda de los vendedores: los usuarios activos cuyo puesto puede vender.</summary>
+    /// <summary>Búsqueda de los vendedores: los usuarios que son empleados habilitados (la facturación controla que su puesto pueda vender).</summary>
     public class VendedorSelectionWindow : SeleccionSimple<Usuario, VendedorSelectionWindow, UsuarioSelectionData>
     {
         protected VendedorSelectionWindow(IIPointApp app, SelectionType tipo)
