@@ -84,6 +84,7 @@ namespace RalbeFen.Tests
             facade.SaveObject(new ProductoRelacionado { ProductoOrigen = p.primera.SKU.Producto, ProductoDestino = manga });
             facade.SaveObject(new ValorCategoria { Producto = p.primera.SKU.Producto, Categoria = facade.GetObjectByID<CategoriaProducto>(7000), Valor = "Gris" });
 
+            List<CategoriaProducto> categorias = facade.GetAllEmptyObject<CategoriaProducto>(qh, true, x => x.EstructurasUnidadGestion);
             SKUEmpresa actual = facade.GetSKUEmpersaForFacturacion(null, "7799000000017", null, null, true);
             decimal precioFinal = facade.GetPrecioSKUEmpresaRetail(actual.ID, null, qh) * (1 + (decimal)actual.ProductoEmpresa.Impuesto.Tasa / 100);
             var artSelection = facade.GetSKUsEmpresaByFilter(new IPoint.Common.BL.ParamObjects.ProductoFilterParam { IdsSKUsEmpresa = new List<long> { actual.ID } }, null, null, false, false, null, false).Single();
@@ -93,6 +94,7 @@ namespace RalbeFen.Tests
 
             Assert.Equal(p.primera.ID, actual.ID);
             Assert.Equal("Gris", actual.GetValorCategoria(7000).Valor);
+            Assert.Equal(new[] { "Color", "Presentación" }, categorias.Where(c => c.EstructurasUnidadGestion.Any(e => e.DefineSKU)).Select(c => c.Nombre));
             Assert.Equal(manga.ID, actual.SKU.Producto.ProductosRelacionadosOrigen.Single().ProductoDestino.ID);
             Assert.Equal(122m, precioFinal);
             Assert.Equal(13, consulta.CantDeposito);

@@ -187,7 +187,7 @@ namespace RalbeFen
                     // La misma consulta de unidades de gestión se usa para las calidades
                     SKUFilterCalidadesHabilitadas = Facade.GetAllCalidadesHabilitadas(qhelper);
 
-                    AllCategoriasProducto = Facade.GetAllEmptyObject<CategoriaProducto>(qhelper, true).OrderBy(x => x.Nombre).ToList();
+                    AllCategoriasProducto = Facade.GetAllEmptyObject<CategoriaProducto>(qhelper, true, x => x.EstructurasUnidadGestion).OrderBy(x => x.Nombre).ToList();
 
                     AllTalles = Facade.GetAllEmptyObject<Talle>(qhelper, true).OrderBy(X => X.Orden).ToList();
 
