@@ -1,5 +1,6 @@
 using IPoint.Branch.BL;
 using IPoint.Common.BL;
+using IPoint.Common.BL.Model;
 using IPoint.Entities;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Utils;
@@ -197,6 +198,23 @@ namespace RalbeFen.Tests
             otro.FechaUso = DateTime.Now;
             facade.SaveObject(otro);
             Assert.Throws<BusinessException>(() => facade.AsociarGiftCard(otro.GetEntityID(), "GC-002"));
+        }
+
+        [Fact]
+        public void ElMapeoDeImpresorasGuardaTodasLasFilasJuntasConLaDeTicketsDeCambio()
+        {
+            var pos = new EntityID<POS>(1);
+            List<MapeoImpresoraLocal> mapeos = facade.GetMapeoImpresoraLocal(pos);
+            mapeos.ForEach(m => m.NombreImpresoraSistema = "Térmica");
+            mapeos.Add(new MapeoImpresoraLocal { NombreImpresoraSistema = "Sin documento" });
+
+            Assert.Throws<BusinessException>(() => facade.GuardarMapeosImpresora(pos, mapeos));
+            Assert.DoesNotContain(facade.GetMapeoImpresoraLocal(pos), m => m.NombreImpresoraSistema == "Térmica");
+
+            mapeos.RemoveAt(mapeos.Count - 1);
+            facade.GuardarMapeosImpresora(pos, mapeos);
+            Assert.All(facade.GetMapeoImpresoraLocal(pos), m => Assert.Equal("Térmica", m.NombreImpresoraSistema));
+            Assert.Contains(facade.GetMapeoImpresoraLocal(pos), m => m.IsImpresoraTicketCambio && m.TipoDocumento == null);
         }
 
         [Fact]

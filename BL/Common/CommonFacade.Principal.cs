@@ -178,6 +178,24 @@ namespace IPoint.Common.BL
         }
 
         /// <summary>
+        /// Guarda las impresoras del POS, todas juntas (o ninguna): cada una imprime un tipo de documento o es la de los tickets de cambio.
+        /// </summary>
+        public void GuardarMapeosImpresora(EntityID<POS> pos, List<MapeoImpresoraLocal> mapeos)
+        {
+            if (mapeos.Any(m => m.TipoDocumento == null && !m.IsImpresoraTicketCambio))
+                throw new BusinessException("Elija el documento de cada impresora (o márquela como la de los tickets de cambio).", ExceptionType.Validation);
+            POS p = Datos.GetObjectByID<POS>(pos.ID);
+            Datos.EjecutarEnTransaccion(() =>
+            {
+                foreach (MapeoImpresoraLocal mapeo in mapeos)
+                {
+                    mapeo.POS = p;
+                    Datos.Save(mapeo);
+                }
+            });
+        }
+
+        /// <summary>
         /// Las impresoras mapeadas del POS (agregadas también a mapeos, si se da). Lanza BusinessException si a un documento
         /// del menú del POS le falta su impresora.
         /// </summary>
