@@ -84,6 +84,7 @@ namespace RalbeFen.Tests
             facade.SaveObject(new ProductoRelacionado { ProductoOrigen = p.primera.SKU.Producto, ProductoDestino = manga });
             facade.SaveObject(new ValorCategoria { Producto = p.primera.SKU.Producto, Categoria = facade.GetObjectByID<CategoriaProducto>(7000), Valor = "Gris" });
 
+            List<CategoriaProducto> categorias = facade.GetAllEmptyObject<CategoriaProducto>(qh, true, x => x.EstructurasUnidadGestion);
             SKUEmpresa actual = facade.GetSKUEmpersaForFacturacion(null, "7799000000017", null, null, true);
             decimal precioFinal = facade.GetPrecioSKUEmpresaRetail(actual.ID, null, qh) * (1 + (decimal)actual.ProductoEmpresa.Impuesto.Tasa / 100);
             var artSelection = facade.GetSKUsEmpresaByFilter(new IPoint.Common.BL.ParamObjects.ProductoFilterParam { IdsSKUsEmpresa = new List<long> { actual.ID } }, null, null, false, false, null, false).Single();
@@ -93,6 +94,7 @@ namespace RalbeFen.Tests
 
             Assert.Equal(p.primera.ID, actual.ID);
             Assert.Equal("Gris", actual.GetValorCategoria(7000).Valor);
+            Assert.Equal(new[] { "Color", "Presentación" }, categorias.Where(c => c.EstructurasUnidadGestion.Any(e => e.DefineSKU)).Select(c => c.Nombre));
             Assert.Equal(manga.ID, actual.SKU.Producto.ProductosRelacionadosOrigen.Single().ProductoDestino.ID);
             Assert.Equal(122m, precioFinal);
             Assert.Equal(13, consulta.CantDeposito);
@@ -116,6 +118,16 @@ namespace RalbeFen.Tests
             Assert.Equal(0, stock.Single(x => x.SKUEmpresaData.Equals(p.outlet)).CantDeposito);
             Assert.Equal("REM-001", facade.GetProductoEmpresaByCodigo("rem-001", true, qh).Producto.CodigoInterno);
             Assert.Null(facade.GetProductoEmpresaByCodigo("NO-EXISTE", true, qh));
+        }
+
+        [Fact]
+        public void LasEtiquetasAgreganElArticuloPorSuCodigoDeBarras()
+        {
+            string codigo = "7790001000028";
+
+            SKUEmpresaSelectionData sku = facade.BuscarSKUsEmpresa(codigo).FirstOrDefault(s => s.CodigoInterno == codigo || s.CodigosBarra.Any(c => c.Item1 == codigo));
+
+            Assert.Equal(1001, sku.ID);
         }
 
         [Fact]
@@ -180,7 +192,9 @@ namespace RalbeFen.Tests
             var p = Producto();
             var cliente = new EntityID<Cliente>(7000);
 
-            EntityID<PrestamoMercaderia> id = facade.RealizarPrestamo(new List<PrestamoMercaderiaSelectionData> { Unidad(p.primera), Unidad(p.primera) }, cliente,
+            var unidades = new List<PrestamoMercaderiaSelectionData> { Unidad(p.primera), Unidad(p.primera) };
+            unidades[0].Cantidad = 2; // "Agrupar por Producto" deja la cuenta en la primera fila
+            EntityID<PrestamoMercaderia> id = facade.RealizarPrestamo(unidades, cliente,
                 facade.CallerUser.GetEntityID(), facade.Sucursal.GetEntityID(), p.dep1.GetEntityID(), null, "Para probar", facade.GetMonedaLocal().GetEntityID());
             Assert.Equal(8, Stock(p.primera, p.dep1));
 
@@ -189,7 +203,7 @@ namespace RalbeFen.Tests
             Assert.Equal(2, lote.Count);
             Assert.All(lote, x => Assert.Equal(EstadoPrestamo.Pendiente, x.EstadoPrestamo));
             Assert.Equal(100m, lote[0].SKUEmpresa.Precio);
-            facade.PrintPrestamo(lote, facade.Pos.ID, true);
+            facade.PrintPrestamo(lote, facade.Pos.ID, !facade.Sucursal.Empresa.RazonSocial.ToUpper().Contains("TALLAREN"));
 
             facade.DevolverPrestamo(lote.Select(x => x.GetSelectionEntityID()).ToList(), facade.Sucursal.GetEntityID());
 
@@ -229,6 +243,18 @@ namespace RalbeFen.Tests
             Assert.True(turno.Cerrada);
             Assert.Equal("Cajero", turno.TipoEmpleado.Nombre);
             Assert.Empty(facade.GetEntradasSalidasActivas(new EntityID<Sucursal>(1), null));
+        }
+
+        [Fact]
+        public void UnRepositorSeBuscaPorSuCodigoParaMarcarEntrada()
+        {
+            var repositor = new Empleado { Nombre = "Pablo", Apellido = "Gómez", TipoEmpleado = facade.GetObjectByID<TipoEmpleado>(7001), EmpleadoHabilitado = true };
+            facade.SaveObject(repositor);
+            var usuario = new Usuario { IDUsuario = 7001, NombreUsuario = "pgomez", Password = "x", Empleado = repositor };
+            facade.SaveObject(usuario);
+
+            Assert.Equal(usuario.ID, facade.GetUsuariosByFilters(null, "pgomez", null, null, true, qh).Single().ID);
+            Assert.Empty(facade.GetUsuariosByFilters(null, "Admin", null, null, true, qh));
         }
 
         [Fact]

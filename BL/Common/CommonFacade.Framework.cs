@@ -235,16 +235,16 @@ namespace IPoint.Common.BL
         }
 
         /// <summary>
-        /// Lo que falta servir de los pedidos nuevos que otras sucursales le hicieron a la sucursal, por artículo:
-        /// (código, artículo, cantidad pendiente, stock en la sucursal).
+        /// Lo que falta servir de los pedidos nuevos (o servidos en parte) que otras sucursales le hicieron a la sucursal, por artículo:
+        /// (artículo, código, artículo, cantidad pendiente, stock en la sucursal).
         /// </summary>
-        public List<Tuple<string, string, double, double>> GetPendienteServirPorArticulo(long idSucursal)
+        public List<Tuple<long, string, string, double, double>> GetPendienteServirPorArticulo(long idSucursal)
         {
-            return Datos.GetAll<PedidoLinea>("PedidoID IN (SELECT ID FROM Pedido WHERE SucursalDestinoID = @p0 AND EstadoPedido = @p1)", idSucursal, (int)EstadoPedido.NUEVO)
+            return Datos.GetAll<PedidoLinea>("PedidoID IN (SELECT ID FROM Pedido WHERE SucursalDestinoID = @p0 AND EstadoPedido IN (@p1, @p2))", idSucursal, (int)EstadoPedido.NUEVO, (int)EstadoPedido.RECIBIDO_PARCIAL)
                 .Where(l => l.Cantidad > l.CantidadServida).GroupBy(l => l.SKUEmpresa.ID)
-                .Select(g => Tuple.Create(g.First().SKUEmpresa.CodigoInterno == null ? null : g.First().SKUEmpresa.CodigoInterno.CodigoBarras, g.First().SKUEmpresa.ToString(),
+                .Select(g => Tuple.Create(g.Key, g.First().SKUEmpresa.CodigoInterno == null ? null : g.First().SKUEmpresa.CodigoInterno.CodigoBarras, g.First().SKUEmpresa.ToString(),
                     g.Sum(l => l.Cantidad - l.CantidadServida), GetStockSucursal(g.Key, idSucursal)))
-                .OrderBy(t => t.Item1).ToList();
+                .OrderBy(t => t.Item2).ToList();
         }
 
         /// <summary>Registra una entrega de la orden de compra (con el documento del proveedor); finalizada: la orden se recibió completa.</summary>
@@ -523,15 +523,16 @@ namespace IPoint.Common.BL
                 string.IsNullOrWhiteSpace(texto) ? null : "%" + texto.Trim() + "%", incluirDeshabilitados);
         }
 
-        /// <summary>Los SKU cuyo código, nombre o producto contiene el texto (todos si no hay texto), con su stock en la sucursal.</summary>
+        /// <summary>Los SKU cuyo código (interno o de barras), nombre o producto contiene el texto (todos si no hay texto), con su stock en la sucursal.</summary>
         public List<SKUEmpresaSelectionData> BuscarSKUsEmpresa(string texto, long? idProductoEmpresa = null)
         {
             return Datos.GetAll<SKUEmpresa>("(@p0 IS NULL OR Nombre LIKE @p0 OR CodigoInternoID IN (SELECT ID FROM SKUCodigoBarras WHERE CodigoBarras LIKE @p0)" +
+                " OR ID IN (SELECT SKUEmpresaID FROM SKUCodigoBarras WHERE CodigoBarras LIKE @p0)" +
                 " OR ProductoEmpresaID IN (SELECT pe.ID FROM ProductoEmpresa pe JOIN Producto p ON p.ID = pe.ProductoID WHERE p.Nombre LIKE @p0 OR p.CodigoInterno LIKE @p0))" +
                 " AND (@p1 IS NULL OR ProductoEmpresaID = @p1)", string.IsNullOrWhiteSpace(texto) ? null : "%" + texto.Trim() + "%", idProductoEmpresa)
                 .Select(s =>
                 {
-                    var fila = (SKUEmpresaSelectionData)new SKUEmpresaSelectionData().CreateSelectionDataFromEntity(s);
+                    var fila = (SKUEmpresaSelectionData)new SKUEmpresaSelectionData().CreateSelectionDataFromEntity(CargarSKU(s, null));
                     fila.StockSucursal = Sucursal == null ? 0 : GetStockSucursal(s.ID, Sucursal.ID);
                     return fila;
                 }).ToList();
