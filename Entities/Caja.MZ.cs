@@ -44,10 +44,10 @@ namespace IPoint.Entities
         public long? IDMoneda { get { return Referencias.IDDe(Moneda); } }
         public long? IDTipoMedioPago { get { return Referencias.IDDe(TipoMedioPago); } }
 
-        /// <summary>El monto con el signo de su tipo de movimiento (negativo en los egresos).</summary>
+        /// <summary>El monto con el signo de su tipo de movimiento (negativo en los que sacan valores de la caja).</summary>
         public decimal MontoConSigno
         {
-            get { return TipoMovimientoCaja != null && TipoMovimientoCaja.Signo == Signo.Egreso ? -Monto : Monto; }
+            get { return TipoMovimientoCaja != null && TipoMovimientoCaja.Signo == Signo.Ingreso ? -Monto : Monto; }
         }
     }
 

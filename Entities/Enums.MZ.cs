@@ -55,11 +55,15 @@ namespace IPoint.Entities
         Delivery = 1
     }
 
-    /// <summary>Sentido de un tipo de movimiento de caja.</summary>
+    /// <summary>
+    /// Sentido de un tipo de movimiento de caja, visto desde donde van los valores, como lo lee MovimientoCajaPopup: Ingreso (-1)
+    /// los lleva de la caja al banco o la tesorería (retiros, depósitos: se controla el saldo), Egreso (1) los entra en la caja.
+    /// La base guarda el número: -1 resta del saldo de la caja, 1 suma.
+    /// </summary>
     public enum Signo
     {
-        Egreso = -1,
-        Ingreso = 1
+        Ingreso = -1,
+        Egreso = 1
     }
 
     /// <summary>Tipo de arqueo de caja (los nombres en mayúsculas son los de la base).</summary>

@@ -175,6 +175,10 @@ namespace RalbeFen.Tests
             AbrirCon(1000m);
             MovimientoCaja retiro = Retirar(300m);
             Assert.Equal(700m, SaldoEfectivo(local));
+            // MovimientoCajaPopup controla el saldo (y ofrece los cheques a depositar) de los tipos que sacan valores: Signo.Ingreso.
+            Assert.Equal(Signo.Ingreso, retiro.TipoMovimientoCaja.Signo);
+            // Saldo de caja, desde los movimientos: del medio y la moneda del movimiento, al fin del día.
+            Assert.Equal(700m, facade.GetSaldosCaja(null, local.ID, efectivo.ID, null, DateTime.Today.AddDays(1).AddTicks(-1)).Single().Item5);
 
             facade.ExtornarMovimientoCaja(retiro.GetEntityID());
 
@@ -218,6 +222,16 @@ namespace RalbeFen.Tests
             Assert.Empty(facade.GetArqueosCaja(null, facade.Sucursal, null, null, null, null, null, true, qh));
             Assert.Equal("Entregado a tesorería", facade.GetObjectByID<ArqueoCaja>(cierre.ID).ComentariosEntrega);
             Assert.Throws<BusinessException>(() => facade.SaveEntregasCajas(new List<EntityID<ArqueoCaja>> { cierre.GetEntityID() }, DateTime.Now, null));
+        }
+
+        [Fact]
+        public void ElCambioDeCajeroCierraLaCajaEImprimeElCierreZ()
+        {
+            ArqueoCaja cierre = Arquear(TipoArqueo.CIERRE_CAJA);
+
+            var mapeo = facade.FindMapeoImpresora(facade.GetTipoDocumentoInterno("CIERRE_Z").ID, facade.Pos.ID);
+            Assert.NotNull(mapeo);
+            facade.PrintCierreZEPL(cierre.GetEntityID(), mapeo.NombreImpresoraSistema);
         }
 
         [Fact]

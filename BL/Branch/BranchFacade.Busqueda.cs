@@ -327,7 +327,7 @@ namespace IPoint.Branch.BL
             foreach (MovimientoCaja m in movimientos)
                 Datos.Save(new MovimientoCaja
                 {
-                    Caja = cajaActual, TipoMovimientoCaja = m.TipoMovimientoCaja != null && m.TipoMovimientoCaja.Signo == Signo.Egreso ? venta : devolucion,
+                    Caja = cajaActual, TipoMovimientoCaja = m.TipoMovimientoCaja != null && m.TipoMovimientoCaja.Signo == Signo.Ingreso ? venta : devolucion,
                     TipoMedioPago = m.TipoMedioPago, PlanPagos = m.PlanPagos, Moneda = m.Moneda, Monto = m.Monto, Cotizacion = m.Cotizacion, FechaHora = DateTime.Now,
                     Descripcion = "Anulación " + (m.Descripcion ?? comprobante), NroComprobante = comprobante, Usuario = CallerUser, IDDocumento = m.IDDocumento
                 });

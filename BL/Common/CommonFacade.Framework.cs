@@ -378,7 +378,7 @@ namespace IPoint.Common.BL
         /// </summary>
         public List<Tuple<string, string, string, string, decimal>> GetSaldosCaja(long? idCaja, long? idMoneda, long? idTipoMedioPago, long? idPlanPagos, DateTime? hasta)
         {
-            return Datos.ExecuteSelect(@"SELECT c.NombreCaja, tm.Nombre, mo.Nombre, pp.Nombre, SUM(CASE WHEN t.Signo = -1 THEN -m.Monto ELSE m.Monto END)
+            return Datos.ExecuteSelect(@"SELECT c.NombreCaja AS Caja, tm.Nombre AS MedioPago, mo.Nombre AS Moneda, pp.Nombre AS Plan, SUM(CASE WHEN t.Signo = -1 THEN -m.Monto ELSE m.Monto END) AS Saldo
                 FROM MovimientoCaja m JOIN Caja c ON c.ID = m.CajaID JOIN TipoMovimientoCaja t ON t.ID = m.TipoMovimientoCajaID
                     LEFT JOIN TipoMedioPago tm ON tm.ID = m.TipoMedioPagoID LEFT JOIN Moneda mo ON mo.ID = m.MonedaID LEFT JOIN PlanPagos pp ON pp.ID = m.PlanPagosID
                 WHERE m.Extornado = 0 AND (@p0 IS NULL OR m.CajaID = @p0) AND (@p0 IS NOT NULL OR c.SucursalID = @p5) AND (@p1 IS NULL OR m.MonedaID = @p1)

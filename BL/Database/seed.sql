@@ -270,7 +270,7 @@ INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo) VALUES (
 INSERT INTO Caja (ID, NombreCaja, SucursalID, GenerarAsientoResumido) VALUES (5000, 'Caja Principal', 1, 0);
 UPDATE POS SET CajaAcumulaID = 5000 WHERE ID = 1;
 INSERT INTO ArqueoCaja (ID, CajaID, TipoArqueo, Fecha, Comentarios, UsuarioID) VALUES (5000, 5000, 1, '2024-01-01 08:00:00.000', 'Apertura inicial', 1);
--- Tipos de movimiento de caja (Signo: 1 ingreso, -1 egreso). VENTA y DEVOLUCION registran pagos de ventas (MovimientoCaja.FacturaMedioPago),
+-- Tipos de movimiento de caja (Signo: 1 suma a la caja, -1 saca de ella: Signo.Ingreso al banco o la tesorería). VENTA y DEVOLUCION registran pagos de ventas (MovimientoCaja.FacturaMedioPago),
 -- VUELTO el vuelto en efectivo de una venta.
 INSERT INTO TipoMovimientoCaja (ID, Codigo, Nombre, Signo, RequiereDescripcion, EsDeposito, HabilitadoMovimientoManual) VALUES
     (5000, 'VENTA', 'Venta', 1, 0, 0, 0),
@@ -290,6 +290,7 @@ INSERT INTO TipoMovimientoCaja (ID, Codigo, Nombre, Signo, RequiereDescripcion, 
     (5014, 'VUELTO', 'Vuelto', -1, 0, 0, 0);
 -- Documento interno con que se imprime el cierre Z en rollo (su mapeo de impresora).
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo) VALUES (5000, 'CIERRE_Z', 'Cierre Z', 18);
+INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, IsImpresoraTicketCambio) VALUES (5000, 1, 5000, 'Microsoft Print to PDF', 0, 0);
 -- Parámetros de los arqueos y movimientos de caja (de la sucursal 1): el efectivo se cuenta viendo lo teórico, no se cierra con
 -- devoluciones de IVA pendientes, el cierre muestra la remesa, al abrir no se confirman los formularios preimpresos, no hay
 -- movimientos sin saldo y la cotización entre monedas extranjeras es la vigente.
