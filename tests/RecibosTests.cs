@@ -165,7 +165,10 @@ namespace RalbeFen.Tests
             Assert.Equal(guardada.TotalFinalIVAIncl, data.ImportePendiente);
             Assert.Equal(compra.Item2.Deposito.ID, facade.GetDepositoFacturaCompra(guardada.GetEntityID()).ID);
 
-            var pago = new Recibo { TipoDocumento = Tipo("RECIBO_PROV"), Moneda = local, IDProveedor = IDProveedor, MontoTotal = cuota.Monto };
+            // El tipo que RegistroPago ofrece para pagar a proveedores: ModificarCobranza lo cobra en modo compra (cheques emitidos o recibidos).
+            TipoDocumento reciboProveedor = facade.GetTiposDocumento(TipoDoc.Recibo_Pago_Compra).Single();
+            Assert.Equal(TipoDoc.ReciboCompra, reciboProveedor.Tipo);
+            var pago = new Recibo { TipoDocumento = reciboProveedor, Moneda = local, IDProveedor = IDProveedor, MontoTotal = cuota.Monto };
             pago.VencimientosPagos.Add(new ReciboVencimientoPago { IDVencimientoCompra = cuota.ID, IDFacturaTEMP = data.ID, MontoPago = cuota.Monto, ValorCotizacion = 1 });
             facade.SaveRecibo(pago, new EntityID<POS>(1), new List<ReciboMedioPago>
                 { ReciboMedioPago.CreateFromFacturaMedioPago(new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = cuota.Monto, ValorCotizacion = 1 }) }, TipoConexion.SUCURSAL_LOCAL);

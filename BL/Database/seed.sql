@@ -320,12 +320,12 @@ INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo, ValorID)
     (5007, 5007, 1, '0', NULL);
 
 -- [Recibos, clientes y compras]
--- Tipos de documento de recibos (Tipo 11: de cobro, 13: de pago a proveedores), de facturas de compra (Tipo 10) y la factura de mora (crédito).
+-- Tipos de documento de recibos (Tipo 11: de cobro, 15: de pago a proveedores, ReciboCompra, de la clase que RegistroPago lista), de facturas de compra (Tipo 10) y la factura de mora (crédito).
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, EsContado, EsCredito, EsDevolucion, Manual, CalculaImpuestos, MueveStock) VALUES
     (6000, 'RECIBO', 'Recibo de cobro', 11, 0, 0, 0, 0, 0, 0),
     (6001, 'RECIBO_DEV', 'Recibo de devolución', 11, 0, 0, 1, 0, 0, 0),
     (6002, 'RECIBO_MAN', 'Recibo manual', 11, 0, 0, 0, 1, 0, 0),
-    (6003, 'RECIBO_PROV', 'Recibo de pago a proveedor', 13, 0, 0, 0, 0, 0, 0),
+    (6003, 'RECIBO_PROV', 'Recibo de pago a proveedor', 15, 0, 0, 0, 0, 0, 0),
     (6004, 'FC_COMPRA_CRED', 'Factura de compra crédito', 10, 0, 1, 0, 0, 1, 1),
     (6005, 'FC_COMPRA_CONT', 'Factura de compra contado', 10, 1, 0, 0, 0, 1, 1),
     (6006, 'FC_COMPRA_SERV', 'Factura de compra de servicios', 10, 0, 1, 0, 0, 1, 0),
