@@ -124,6 +124,35 @@ namespace IPoint.Entities.PresentationModelDefinitions
             get { return Producto == null ? TextoLinea : Producto.Nombre; }
         }
 
+        #region Factura de compra
+        string nroOrdenCompra;
+
+        /// <summary>La orden de compra de la que viene la línea (FacturaCompraEdit la pone), o la de su factura.</summary>
+        public string NroOrdenCompra
+        {
+            get { return nroOrdenCompra ?? (Factura == null ? null : Factura.OrdenCompraCliente); }
+            set { nroOrdenCompra = value; }
+        }
+
+        /// <summary>El código de barras del SKU (no el interno), o el escaneado.</summary>
+        public string CodigoBarras
+        {
+            get { return (SKUEmpresa == null || SKUEmpresa.CodigosBarras == null ? null : SKUEmpresa.CodigosBarras.Where(x => !x.EsInterno).Select(x => x.CodigoBarras).FirstOrDefault()) ?? CodigoEscaneado; }
+        }
+
+        /// <summary>El importe de la línea sin impuestos.</summary>
+        public decimal Importe
+        {
+            get { return PrecioLinea; }
+        }
+
+        /// <summary>El importe de la línea con impuestos.</summary>
+        public decimal ImporteIVAIncl
+        {
+            get { return PrecioLineaImpuestoInc; }
+        }
+        #endregion
+
         /// <summary>La línea tiene promociones aplicadas.</summary>
         public bool IsPromocion
         {

@@ -400,6 +400,12 @@ namespace IPoint.Entities
             get { return TotalFinalIVAIncl - TotalFinalSinIVA; }
         }
 
+        /// <summary>El IVA de las líneas (el de todas las tasas, sin el redondeo).</summary>
+        public decimal TotalIVA
+        {
+            get { return Lineas == null ? 0 : Lineas.Sum(x => x.PrecioLineaImpuestoInc - x.PrecioLinea); }
+        }
+
         /// <summary>Descuento de las promociones financieras (pagos con tarjeta) aplicado a la factura, impuestos incluidos.</summary>
         public decimal DescuentoTotalPromoFinancierasIVAInc
         {
