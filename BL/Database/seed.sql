@@ -285,7 +285,7 @@ INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo) VALUES (
 INSERT INTO Caja (ID, NombreCaja, SucursalID, GenerarAsientoResumido) VALUES (5000, 'Caja Principal', 1, 0);
 UPDATE POS SET CajaAcumulaID = 5000 WHERE ID = 1;
 INSERT INTO ArqueoCaja (ID, CajaID, TipoArqueo, Fecha, Comentarios, UsuarioID) VALUES (5000, 5000, 1, '2024-01-01 08:00:00.000', 'Apertura inicial', 1);
--- Tipos de movimiento de caja (Signo: 1 ingreso, -1 egreso). VENTA y DEVOLUCION registran pagos de ventas (MovimientoCaja.FacturaMedioPago),
+-- Tipos de movimiento de caja (Signo: 1 suma a la caja, -1 saca de ella: Signo.Ingreso al banco o la tesorería). VENTA y DEVOLUCION registran pagos de ventas (MovimientoCaja.FacturaMedioPago),
 -- VUELTO el vuelto en efectivo de una venta.
 INSERT INTO TipoMovimientoCaja (ID, Codigo, Nombre, Signo, RequiereDescripcion, EsDeposito, HabilitadoMovimientoManual) VALUES
     (5000, 'VENTA', 'Venta', 1, 0, 0, 0),
@@ -305,6 +305,7 @@ INSERT INTO TipoMovimientoCaja (ID, Codigo, Nombre, Signo, RequiereDescripcion, 
     (5014, 'VUELTO', 'Vuelto', -1, 0, 0, 0);
 -- Documento interno con que se imprime el cierre Z en rollo (su mapeo de impresora).
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo) VALUES (5000, 'CIERRE_Z', 'Cierre Z', 18);
+INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, IsImpresoraTicketCambio) VALUES (5000, 1, 5000, 'Microsoft Print to PDF', 0, 0);
 -- Parámetros de los arqueos y movimientos de caja (de la sucursal 1): el efectivo se cuenta viendo lo teórico, no se cierra con
 -- devoluciones de IVA pendientes, el cierre muestra la remesa, al abrir no se confirman los formularios preimpresos, no hay
 -- movimientos sin saldo y la cotización entre monedas extranjeras es la vigente.
@@ -334,12 +335,12 @@ INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo, ValorID)
     (5007, 5007, 1, '0', NULL);
 
 -- [Recibos, clientes y compras]
--- Tipos de documento de recibos (Tipo 11: de cobro, 13: de pago a proveedores), de facturas de compra (Tipo 10) y la factura de mora (crédito).
+-- Tipos de documento de recibos (Tipo 11: de cobro, 15: de pago a proveedores, ReciboCompra, de la clase que RegistroPago lista), de facturas de compra (Tipo 10) y la factura de mora (crédito).
 INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, EsContado, EsCredito, EsDevolucion, Manual, CalculaImpuestos, MueveStock) VALUES
     (6000, 'RECIBO', 'Recibo de cobro', 11, 0, 0, 0, 0, 0, 0),
     (6001, 'RECIBO_DEV', 'Recibo de devolución', 11, 0, 0, 1, 0, 0, 0),
     (6002, 'RECIBO_MAN', 'Recibo manual', 11, 0, 0, 0, 1, 0, 0),
-    (6003, 'RECIBO_PROV', 'Recibo de pago a proveedor', 13, 0, 0, 0, 0, 0, 0),
+    (6003, 'RECIBO_PROV', 'Recibo de pago a proveedor', 15, 0, 0, 0, 0, 0, 0),
     (6004, 'FC_COMPRA_CRED', 'Factura de compra crédito', 10, 0, 1, 0, 0, 1, 1),
     (6005, 'FC_COMPRA_CONT', 'Factura de compra contado', 10, 1, 0, 0, 0, 1, 1),
     (6006, 'FC_COMPRA_SERV', 'Factura de compra de servicios', 10, 0, 1, 0, 0, 1, 0),
