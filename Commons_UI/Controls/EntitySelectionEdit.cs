@@ -178,6 +178,9 @@ namespace MileLio.Commons.UI.Controls
                 object encontrada = buscar(wait);
                 if (encontrada == null && codigo != null)
                 {
+                    // Un código que no se encontró no deja seleccionada la entidad anterior (Enter la agregaría de nuevo).
+                    Entity = null;
+                    texto.Text = codigo;
                     EntityNotFoundEventArgs args = new EntityNotFoundEventArgs(codigo);
                     if (EntityNotFound != null)
                         EntityNotFound(this, args);
