@@ -85,6 +85,15 @@ namespace RalbeFen.Tests
             Assert.Equal(SessionManager.GetInstance().Usuario.ID, guardado.Usuario.ID);
             Assert.Empty(Facade.GetUserGadgets(1));
 
+            // al cerrar, GadgetControl.SaveUserGadget guarda la posición y el tamaño, y luego la nota (SaveGadgetSettings)
+            gadget.PosicionX = 300; gadget.Width = 250; gadget.Height = 140;
+            Facade.SaveUserGadget(gadget);
+            gadget.Settings = "Texto=Chau";
+            Facade.SaveUserGadget(gadget);
+            guardado = Assert.Single(Facade.GetUserGadgets(2));
+            Assert.Equal(new[] { 300d, 50d, 250d, 140d }, new[] { guardado.PosicionX, guardado.PosicionY, guardado.Width, guardado.Height });
+            Assert.Equal("Texto=Chau", guardado.Settings);
+
             Facade.DeleteUserGadget(guardado.ID);
             Assert.Empty(Facade.GetUserGadgets(2));
         }

@@ -269,8 +269,8 @@ namespace MileLio.Commons.UI.BaseWindows
             if (!cerrando.TryGetValue(e.Item, out caso))
                 return;
             cerrando.Remove(e.Item);
-            if (caso is IGadgetWindow)
-                GadgetsContainerWindows.Remove((IGadgetWindow)caso);
+            if (caso is IGadgetWindow) // la página sigue en GadgetsContainerWindows (OnAppClosing guarda sus gadgets) y se vuelve a abrir la misma
+                e.Item.Content = null;
             caso.DocumentoCerrado();
         }
 

@@ -120,7 +120,8 @@ namespace IPoint.Gadgets
         /// <summary>Pasa a Settings lo que el usuario cambió en el contenido y lo guarda con el gadget del usuario.</summary>
         public void SaveGadgetSettings()
         {
-            LeerControl();
+            if (Control != null)
+                LeerControl();
             if (gadgetUsuario == null || Facade == null)
                 return;
             gadgetUsuario.Settings = GetSettingsAsString();
