@@ -88,7 +88,7 @@ namespace MileLio.Commons.Utils
         /// <summary>Donde se guardan los logs ya enviados a soporte.</summary>
         public static string GetOldLogsFolder()
         {
-            return System.IO.Path.Combine(LogHelper.GetLogsFolder(), "Enviados");
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogHelper.GetLogsFolder()), "LogsEnviados");
         }
 
         /// <summary>Avisa si la pantalla es más chica que la resolución mínima de la aplicación (1024 x 768).</summary>
