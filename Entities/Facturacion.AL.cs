@@ -561,6 +561,8 @@ namespace IPoint.Entities
         public decimal? TarjetaCreditoMontoAbsInteresEmpresa { get; set; }
         public decimal? TarjetaCreditoMontoDtoEstadoCta { get; set; }
         public decimal? TarjetaCreditoMontoDtoFactura { get; set; }
+        /// <summary>Parte del interés que paga el cliente: se suma al total de la factura (y se guarda con el pago).</summary>
+        public decimal MontoInteserClienteTemp { get; set; }
         public decimal? TarjetaCreditoMontoReintegroImp { get; set; }
         public string TarjetaCreditoTextoReintegroImp { get; set; }
 
@@ -579,8 +581,6 @@ namespace IPoint.Entities
         #region No se guardan
         /// <summary>Propina de la transacción con tarjeta (solo mientras se cobra).</summary>
         public decimal TarjetaCreditoPropinaTmp { get; set; }
-        /// <summary>Parte del interés que absorbe el cliente (solo mientras se cobra).</summary>
-        public decimal MontoInteserClienteTemp { get; set; }
         /// <summary>Vale elegido mientras se cobra.</summary>
         public Vale ValeTemp { get; set; }
         public bool IsValeViaConsulta { get; set; }

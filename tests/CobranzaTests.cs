@@ -67,6 +67,24 @@ namespace RalbeFen.Tests
             return pago;
         }
 
+        /// <summary>El pago con tarjeta como lo arma SetFacturaMedioPagoTCProperties con la opción de financiación elegida.</summary>
+        FacturaMedioPago PagarConTarjeta(Factura factura, PlanPagos plan, PromocionFinanciera promo, decimal montoDtoFactura)
+        {
+            decimal interes = Math.Round((decimal)(plan.Interes / 100d) * (factura.TotalFinalIVAIncl - montoDtoFactura), 2);
+            decimal interesCliente = Math.Round(interes * (decimal)(promo == null ? plan.PorcentajeInteresAbsorcionCliente : promo.PorcentajeInteresAbsorcionCliente) / 100m, 2);
+            FacturaMedioPago pago = Pagar(factura, facade.GetTiposMedioPagoSucursalHabilitados(qh).First(t => t.TipoMPago == TipoMPago.TarjetaCredito), local,
+                factura.TotalFinalIVAIncl - montoDtoFactura + interesCliente);
+            pago.TarjetaCreditoPlanPagos = plan;
+            pago.TarjetaCreditoPromocionFinanciera = promo;
+            pago.TarjetaCreditoNumero = 4242;
+            pago.TarjetaCreditoMontoInteres = interes;
+            pago.MontoInteserClienteTemp = interesCliente;
+            if (montoDtoFactura != 0)
+                pago.TarjetaCreditoMontoDtoFactura = montoDtoFactura;
+            facade.CalculateFacturaTotals(factura, false);
+            return pago;
+        }
+
         decimal MovimientosCaja(string tipo, long idFactura, Moneda moneda)
         {
             return facade.GetAllObject<MovimientoCaja>().Where(m => m.TipoMovimientoCaja.Codigo == tipo && m.IDDocumento == idFactura && m.Moneda.ID == moneda.ID).Sum(m => m.Monto);
@@ -146,6 +164,34 @@ namespace RalbeFen.Tests
             Assert.Equal(movimientos, facade.GetAllObject<MovimientoCaja>().Count);
             Assert.Equal(stockAntes, facade.GetStock(sku.GetEntityID(), deposito));
             Assert.Equal(numero, facade.GetSiguienteNumeroDocumento(contado.GetEntityID(), qh).Numero);
+        }
+
+        [Fact]
+        public void ElInteresDeLaTarjetaYElDescuentoDeLaPromocionDelBancoEntranEnElTotal()
+        {
+            PlanPagos seisCuotas = facade.GetPlanesPagoSucursal(qh).Single(p => p.Nombre == "VISA 6 cuotas");
+            SKUEmpresa sku;
+            Factura factura = Venta(out sku);
+            decimal lineas = factura.TotalFinalIVAIncl;
+            FacturaMedioPago pago = PagarConTarjeta(factura, seisCuotas, null, 0m);
+
+            // VISA 6 cuotas: el cliente paga el 10% de interés, que es parte del total: no hay vuelto.
+            Assert.Equal(Math.Round(lineas * 1.1m, 2), factura.TotalFinalIVAIncl);
+            Assert.Equal(0m, facade.GetReturnFactura(factura, null, qh).VueltoEfectivoEnMonedaFactura);
+            Factura grabada = facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null).Item2;
+            Assert.Equal(0m, MovimientosCaja(BranchFacade.TipoMovCaja_Vuelto, grabada.ID, local));
+            Factura vista = facade.GetFacturaForFacturacion(new EntityID<Factura>(grabada.ID), new QueryHelper());
+            facade.CalculateFacturaTotals(vista, true);
+            Assert.Equal(pago.Monto, vista.TotalFinalIVAIncl);
+
+            // La promoción del banco descuenta el 10% de la factura: el pago con descuento la cierra.
+            Factura conPromo = Venta(out sku);
+            PagarConTarjeta(conPromo, seisCuotas, facade.GetObjectByID<PromocionFinanciera>(2000, qh), Math.Round(lineas * 0.1m, 2));
+            Assert.Equal(lineas - Math.Round(lineas * 0.1m, 2), conPromo.TotalFinalIVAIncl);
+            grabada = facade.CreateFactura(conPromo, null, null, 0m, 0m, deposito, null).Item2;
+            vista = facade.GetFacturaForFacturacion(new EntityID<Factura>(grabada.ID), new QueryHelper());
+            facade.CalculateFacturaTotals(vista, true);
+            Assert.Equal(conPromo.TotalFinalIVAIncl, vista.TotalFinalIVAIncl);
         }
 
         [Fact]

@@ -192,7 +192,8 @@ namespace IPoint.Branch.BL
         /// <summary>
         /// Calcula las líneas y los totales de la factura: en cada línea el precio con o sin impuestos (desde el último que se le dio),
         /// y su importe con los descuentos de la línea, de las promociones y de la factura; en la factura los totales sin y con
-        /// impuestos y el monto gravado. conservarLineas: las líneas ya están calculadas (factura grabada), sólo se suman.
+        /// impuestos y el monto gravado; el total con impuestos suma el interés de tarjeta que paga el cliente y resta el descuento
+        /// de las promociones financieras de sus pagos. conservarLineas: las líneas ya están calculadas (factura grabada), sólo se suman.
         /// </summary>
         public void CalculateFacturaTotals(Factura factura, bool conservarLineas)
         {
@@ -205,7 +206,8 @@ namespace IPoint.Branch.BL
                     CalcularLinea(linea, factura.Descuento);
             factura.TotalFinalSinIVA = factura.Lineas.Sum(x => x.PrecioLinea);
             factura.MontoGravado = factura.Lineas.Where(x => x.Impuesto != 0).Sum(x => x.PrecioLinea);
-            factura.TotalFinalIVAIncl = factura.Lineas.Sum(x => x.PrecioLineaImpuestoInc) + factura.Redondeo;
+            factura.TotalFinalIVAIncl = factura.Lineas.Sum(x => x.PrecioLineaImpuestoInc) + factura.Redondeo
+                + factura.MediosPago.Sum(x => x.MontoInteserClienteTemp) - factura.DescuentoTotalPromoFinancierasIVAInc;
             factura.Monto = factura.TotalFinalIVAIncl;
         }
 

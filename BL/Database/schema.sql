@@ -580,6 +580,7 @@ CREATE TABLE FacturaMedioPago (
     TarjetaCreditoMontoInteres REAL,
     TarjetaCreditoMontoAbsInteresBanco REAL,
     TarjetaCreditoMontoAbsInteresEmpresa REAL,
+    MontoInteserClienteTemp REAL NOT NULL DEFAULT 0,
     TarjetaCreditoMontoDtoEstadoCta REAL,
     TarjetaCreditoMontoDtoFactura REAL,
     TarjetaCreditoMontoReintegroImp REAL,
