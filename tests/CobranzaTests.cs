@@ -195,6 +195,30 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
+        public void ElPagoConPuntosUsaElMedioDePuntosYNoPasaDelSaldoDeLaTarjeta()
+        {
+            TipoMedioPago puntos = facade.GetTiposMedioPagoSucursalHabilitados(qh).Single(t => t.HabilitadoCobranza && t.TipoMPago == TipoMPago.TarjetaFidelizacion);
+            FidelizacionCliente tarjeta = facade.SearchTarjetaFidelizacion(600000001, qh);
+            SKUEmpresa sku;
+            Factura factura = Venta(out sku);
+            // Como AddMedioPago_Click con la tarjeta de fidelización: el pago lleva la tarjeta y los puntos que canjea.
+            FacturaMedioPago pago = Pagar(factura, puntos, local, factura.TotalFinalIVAIncl);
+            pago.TarjetaFidFidelizacionCliente = tarjeta;
+            pago.ExternoNumero = facade.ConvertMonedaToPuntos(pago.Monto, local.GetEntityID(), tarjeta.TarjetaFidelizacion, false).ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+            Assert.Throws<BusinessException>(() => facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null));
+            Assert.Equal(1000m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
+
+            Factura otra = Venta(out sku);
+            pago = Pagar(otra, puntos, local, 400m);
+            pago.TarjetaFidFidelizacionCliente = tarjeta;
+            pago.ExternoNumero = "800";
+            Pagar(otra, efectivo, local, otra.TotalFinalIVAIncl - 400m);
+            facade.CreateFactura(otra, null, null, 0m, 0m, deposito, null);
+            Assert.Equal(200m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
+        }
+
+        [Fact]
         public void LasOpcionesDeFinanciacionSonLosPlanesDeLaSucursalYLasPromocionesDeCadaBanco()
         {
             var opciones = facade.GetPlanesYPromosHabilitadasSucursal(qh);

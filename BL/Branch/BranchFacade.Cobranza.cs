@@ -417,10 +417,15 @@ namespace IPoint.Branch.BL
                     if (mp.Vale != null && !tipo.EsDevolucion)
                         MarcarValeUtilizado(mp.Vale, ahora);
                     if (mp.TarjetaFidFidelizacionCliente != null)
-                        Datos.ExecuteNonQuery("UPDATE FidelizacionCliente SET Puntos = Puntos - @p0 WHERE ID = @p1",
-                            signo * (string.IsNullOrWhiteSpace(mp.ExternoNumero) ? ConvertMonedaToPuntos(mp.Monto, mp.Moneda.GetEntityID(),
-                                Datos.GetObjectByID<FidelizacionCliente>(mp.TarjetaFidFidelizacionCliente.ID).TarjetaFidelizacion, false)
-                                : decimal.Parse(mp.ExternoNumero, System.Globalization.CultureInfo.InvariantCulture)), mp.TarjetaFidFidelizacionCliente.ID);
+                    {
+                        FidelizacionCliente tarjeta = Datos.GetObjectByID<FidelizacionCliente>(mp.TarjetaFidFidelizacionCliente.ID);
+                        decimal puntos = string.IsNullOrWhiteSpace(mp.ExternoNumero) ? ConvertMonedaToPuntos(mp.Monto, mp.Moneda.GetEntityID(), tarjeta.TarjetaFidelizacion, false)
+                            : decimal.Parse(mp.ExternoNumero, System.Globalization.CultureInfo.InvariantCulture);
+                        if (!tipo.EsDevolucion && puntos > tarjeta.Puntos + 0.005m)
+                            throw new BusinessException(StringUtils.FormatString("La tarjeta {0} tiene {1:N2} puntos y el canje necesita {2:N2}.", tarjeta.Numero, tarjeta.Puntos, puntos),
+                                ExceptionType.Validation);
+                        Datos.ExecuteNonQuery("UPDATE FidelizacionCliente SET Puntos = Puntos - @p0 WHERE ID = @p1", signo * puntos, tarjeta.ID);
+                    }
                     if (caja != null && !mp.EsTarjetaFidelizacion && !new[] { TipoMPago.CuentaCorriente, TipoMPago.Descuento, TipoMPago.Ninguno, TipoMPago.TarjetaFidelizacion }.Contains(mp.TipoMPago))
                         Datos.Save(new MovimientoCaja
                         {

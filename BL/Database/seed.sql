@@ -47,10 +47,11 @@ INSERT INTO TipoMedioPago (ID, Codigo, Nombre, TipoMPago, EsDepositable, Habilit
     (1001, 'TARJETA', 'Tarjeta de crédito', 2, 0, 1, 1),
     (1002, 'CHEQUE', 'Cheque', 3, 1, 1, 1),
     (1003, 'CTA_CTE', 'Cuenta corriente', 4, 0, 1, 0),
-    (1004, 'VALE', 'Vale', 5, 0, 1, 1);
+    (1004, 'VALE', 'Vale', 5, 0, 1, 1),
+    (1005, 'PUNTOS', 'Puntos', 7, 0, 1, 0);
 INSERT INTO TipoMedioPagoEmpresa (ID, TipoMedioPagoID, EmpresaID, MonedaID) VALUES
     (1000, 1000, 1, 1000), (1001, 1000, 1, 1001), (1002, 1001, 1, 1000), (1003, 1001, 1, 1001),
-    (1004, 1002, 1, 1000), (1005, 1003, 1, 1000), (1006, 1004, 1, 1000);
+    (1004, 1002, 1, 1000), (1005, 1003, 1, 1000), (1006, 1004, 1, 1000), (1007, 1005, 1, 1000);
 -- El depósito de ventas de la sucursal 1.
 INSERT INTO Deposito (ID, Nombre, SucursalID) VALUES (1000, 'Depósito de ventas', 1);
 UPDATE Sucursal SET DepositoVentasID = 1000 WHERE ID = 1;

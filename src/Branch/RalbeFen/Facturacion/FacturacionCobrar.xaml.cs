@@ -180,6 +180,7 @@ namespace RalbeFen.Facturacion
             if (!this.BrdTipoCheque.IsEnabled) this.BrdTipoCheque.Background = new SolidColorBrush(Color.FromRgb(169, 164, 164));
 
             this.BrdTipoFidelizacion.IsEnabled = this.TiposMedioPago.Any(x => x.TipoMPago == TipoMPago.Ninguno);
+            this.BrdTipoFidelizacion.IsEnabled |= this.TiposMedioPago.Any(x => x.TipoMPago == TipoMPago.TarjetaFidelizacion);
             if (!this.BrdTipoFidelizacion.IsEnabled) this.BrdTipoFidelizacion.Background = new SolidColorBrush(Color.FromRgb(169, 164, 164));
 
             this.LblTotalAPagar.Text = this.Window.IsDevolucion ? RalbeFen.Properties.Labels.Facturacion_Cobranza_TotalDevolver : RalbeFen.Properties.Labels.Facturacion_Cobranza_TotalPagar;
