@@ -90,7 +90,7 @@ namespace IPoint.Entities
         public Factura()
         {
             Lineas = new List<FacturaLinea>();
-            MediosPago = new List<FacturaMedioPago>();
+            MediosPago = new TrackableCollection<FacturaMedioPago>();
             TerminosPago = new List<FacturaTerminoPago>();
             Vencimientos = new List<FacturaVencimiento>();
             Formularios = new List<DocumentoFormulario>();
@@ -157,7 +157,7 @@ namespace IPoint.Entities
 
         #region Colecciones (las carga el BL)
         public List<FacturaLinea> Lineas { get; set; }
-        public List<FacturaMedioPago> MediosPago { get; set; }
+        public TrackableCollection<FacturaMedioPago> MediosPago { get; set; }
         public List<FacturaTerminoPago> TerminosPago { get; set; }
         public List<FacturaVencimiento> Vencimientos { get; set; }
         public List<DocumentoFormulario> Formularios { get; set; }
@@ -253,13 +253,13 @@ namespace IPoint.Entities
 
         public IEnumerable<FacturaMedioPago> MediosPagoTarjeta
         {
-            get { return (MediosPago ?? new List<FacturaMedioPago>()).Where(x => x.TipoMPago == TipoMPago.TarjetaCredito); }
+            get { return (MediosPago ?? new TrackableCollection<FacturaMedioPago>()).Where(x => x.TipoMPago == TipoMPago.TarjetaCredito); }
         }
 
         /// <summary>Lo pagado con vales.</summary>
         public decimal TotalPagoVales
         {
-            get { return (MediosPago ?? new List<FacturaMedioPago>()).Where(x => x.Vale != null).Sum(x => x.Monto); }
+            get { return (MediosPago ?? new TrackableCollection<FacturaMedioPago>()).Where(x => x.Vale != null).Sum(x => x.Monto); }
         }
 
         long IFactura.Referencia
@@ -403,7 +403,7 @@ namespace IPoint.Entities
         /// <summary>Descuento de las promociones financieras (pagos con tarjeta) aplicado a la factura, impuestos incluidos.</summary>
         public decimal DescuentoTotalPromoFinancierasIVAInc
         {
-            get { return (MediosPago ?? new List<FacturaMedioPago>()).Sum(x => x.TarjetaCreditoMontoDtoFactura ?? 0); }
+            get { return (MediosPago ?? new TrackableCollection<FacturaMedioPago>()).Sum(x => x.TarjetaCreditoMontoDtoFactura ?? 0); }
         }
 
         /// <summary>Descuento de las reglas de promoción de las líneas, sin impuestos.</summary>

@@ -39,7 +39,7 @@ namespace RalbeFen.Tests
             var factura = new Factura { TipoDocumento = contado, Moneda = local, Cliente = ana, FechaDocumento = DateTime.Now };
             factura.AddLinea(facade.CreateLineaFacturaRetail(facade.GetObjectByID<SKUEmpresa>(1001, qh), 1, null, local, null, facade.Sucursal, null, null, true, null, qh), false);
             facade.CalculateFacturaTotals(factura, false);
-            factura.MediosPago.AddRange(pagos);
+            factura.MediosPago = new TrackableCollection<FacturaMedioPago>(pagos);
             decimal resto = factura.TotalFinalIVAIncl - pagos.Sum(p => p.Monto);
             if (resto > 0)
                 factura.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = facade.GetTipoMedioPagoEfectivo(qh), Moneda = local, Monto = resto });

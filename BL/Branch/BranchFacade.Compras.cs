@@ -350,7 +350,7 @@ namespace IPoint.Branch.BL
             }
             foreach (FacturaVencimiento v in tipo.EsCredito ? factura.Vencimientos : new List<FacturaVencimiento>())
                 Datos.Save(new FacturaCompraVencimiento { FacturaCompra = compra, Cuota = v.Cuota, FechaVencimiento = v.FechaVencimiento, Monto = v.Monto });
-            foreach (FacturaMedioPago mp in tipo.EsCredito ? new List<FacturaMedioPago>() : factura.MediosPago)
+            foreach (FacturaMedioPago mp in tipo.EsCredito ? new TrackableCollection<FacturaMedioPago>() : factura.MediosPago)
                 Datos.Save(new FacturaCompraMedioPago
                 {
                     FacturaCompra = compra, TipoMedioPago = mp.TipoMedioPago, Moneda = mp.Moneda, Monto = mp.Monto, ValorCotizacion = mp.ValorCotizacion, Descripcion = mp.Descripcion,

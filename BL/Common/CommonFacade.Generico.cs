@@ -106,7 +106,7 @@ namespace IPoint.Common.BL
             object valor = propiedad.GetValue(objeto, null);
             // Una colección vacía de una entidad guardada (la que crea su constructor) tampoco está cargada.
             bool sinCargar = valor == null || (valor is IList && ((IList)valor).Count == 0 && objeto is Entity && ((Entity)objeto).ID != 0);
-            if (sinCargar && objeto is Entity && propiedad.PropertyType.IsGenericType && propiedad.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
+            if (sinCargar && objeto is Entity && propiedad.PropertyType.IsGenericType && (propiedad.PropertyType.GetGenericTypeDefinition() == typeof(List<>) || propiedad.PropertyType.GetGenericTypeDefinition() == typeof(TrackableCollection<>)))
                 valor = Datos.CargarColeccion((Entity)objeto, propiedad, cargadas);
             if (valor is IList)
                 foreach (object elemento in (IList)valor)
