@@ -271,6 +271,9 @@ namespace IPoint.Entities
         public Promocion Promocion { get; set; }
         public PromocionesGrupo PromocionesGrupo { get; set; }
         public decimal Descuento { get; set; }
+        /// <summary>La factura (promociones de la factura) o la línea (promociones de la línea) en que se aplicó.</summary>
+        public Factura Factura { get; set; }
+        public PresentationModelDefinitions.FacturaLinea FacturaLinea { get; set; }
 
         public long IDPromocion
         {

@@ -116,6 +116,13 @@ namespace RalbeFen.Tests
             Assert.Single(resultado.PromocionesAplicadas);
             Assert.Equal(10m, factura.Lineas[0].DescuentoPromoReglas);
             Assert.Equal(405m, factura.TotalFinalSinIVA);
+
+            // Grabada, la factura vista (VerFactura: Facturacion de sólo lectura) muestra la promoción aplicada en su línea.
+            factura.MediosPago.Add(Efectivo(factura.TotalFinalIVAIncl));
+            factura = facade.CreateFactura(factura, null, null, 0, 0, null).Item2;
+            Factura vista = facade.GetFacturaForFacturacion(new EntityID<Factura>(factura.ID), new QueryHelper());
+            var aplicadas = vista.PromocionesAplicadas.Where(x => x.Promocion.TipoPromocionComision == TipoPromocionComision.Normal).Concat(vista.Lineas.SelectMany(l => l.PromocionesAplicadas));
+            Assert.Equal(resultado.PromocionesAplicadas.Single().Promocion.ID, aplicadas.Single().Promocion.ID);
         }
 
         [Fact]

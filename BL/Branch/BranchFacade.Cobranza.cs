@@ -379,6 +379,7 @@ namespace IPoint.Branch.BL
                 {
                     Datos.ExecuteNonQuery("DELETE FROM MovimientoCaja WHERE FacturaMedioPagoID IN (SELECT ID FROM FacturaMedioPago WHERE FacturaID = @p0)", factura.ID);
                     Datos.ExecuteNonQuery("DELETE FROM FacturaMedioPago WHERE FacturaID = @p0", factura.ID);
+                    Datos.ExecuteNonQuery("DELETE FROM PromocionAplicada WHERE FacturaID = @p0 OR FacturaLineaID IN (SELECT ID FROM FacturaLinea WHERE FacturaID = @p0)", factura.ID);
                     Datos.ExecuteNonQuery("DELETE FROM FacturaLinea WHERE FacturaID = @p0", factura.ID);
                 }
                 GuardarValeVendido(factura, true);
@@ -393,6 +394,7 @@ namespace IPoint.Branch.BL
                     linea.ID = 0;
                     linea.Factura = factura;
                     Datos.Save(linea);
+                    GuardarPromocionesAplicadas(linea.PromocionesAplicadas, null, linea);
                     if (moverStock && tipo.MueveStock && linea.SKUEmpresa != null && linea.Cantidad != 0)
                     {
                         if (deposito == null)
@@ -400,6 +402,7 @@ namespace IPoint.Branch.BL
                         RegistrarMovimientoStock(linea.SKUEmpresa.GetEntityID(), deposito.GetEntityID(), -(double)signo * linea.Cantidad, comprobante);
                     }
                 }
+                GuardarPromocionesAplicadas(factura.PromocionesAplicadas, factura, null);
                 GuardarCondicionesCredito(factura, pagoContadoFacturaCredito);
                 #endregion
 
@@ -463,6 +466,18 @@ namespace IPoint.Branch.BL
                 #endregion
             });
             return Tuple.Create(retorno, factura);
+        }
+
+        /// <summary>Guarda las promociones aplicadas en la factura o en la línea.</summary>
+        void GuardarPromocionesAplicadas(List<PromocionAplicada> promociones, Factura factura, FacturaLinea linea)
+        {
+            foreach (PromocionAplicada promocion in promociones ?? new List<PromocionAplicada>())
+            {
+                promocion.ID = 0;
+                promocion.Factura = factura;
+                promocion.FacturaLinea = linea;
+                Datos.Save(promocion);
+            }
         }
 
         /// <summary>El vuelto en efectivo que sale de la caja, en la moneda dada.</summary>

@@ -583,9 +583,11 @@ namespace IPoint.Branch.BL
             Factura factura = Datos.GetObjectByID<Factura>(idFactura.ID, Cargadas(queryHelper));
             if (factura == null)
                 return null;
-            LoadPropertiesIfNull(factura, queryHelper, x => x.Lineas, x => x.MediosPago, x => x.TerminosPago, x => x.Formularios, x => x.PropiedadesFactura, x => x.Remitos);
+            LoadPropertiesIfNull(factura, queryHelper, x => x.Lineas, x => x.MediosPago, x => x.TerminosPago, x => x.Formularios, x => x.PropiedadesFactura, x => x.Remitos,
+                x => x.PromocionesAplicadas);
             foreach (FacturaLinea linea in factura.Lineas)
             {
+                LoadPropertiesIfNull(linea, queryHelper, x => x.PromocionesAplicadas);
                 linea.PrecioOriginalTemp = linea.PrecioUnitario;
                 if (linea.SKUEmpresa != null)
                     LoadPropertiesIfNull(linea.SKUEmpresa, queryHelper, x => x.CodigosBarras, x => x.Componentes);

@@ -919,7 +919,9 @@ CREATE TABLE PromocionAplicada (
     ID INTEGER PRIMARY KEY,
     PromocionID INTEGER REFERENCES Promocion(ID),
     PromocionesGrupoID INTEGER REFERENCES PromocionesGrupo(ID),
-    Descuento REAL NOT NULL DEFAULT 0
+    Descuento REAL NOT NULL DEFAULT 0,
+    FacturaID INTEGER REFERENCES Factura(ID),
+    FacturaLineaID INTEGER REFERENCES FacturaLinea(ID)
 );
 
 CREATE TABLE PromocionEnGrupo (
