@@ -132,6 +132,7 @@ namespace RalbeFen.Tests
             Agregar(factura, CodigoRemera, 2);
             factura.Observaciones = "Vuelve en un rato";
             facade.CalculateFacturaTotals(factura, false);
+            factura.MediosPago.Add(Efectivo(1000m));
 
             long id = facade.SuspenderFactura(factura);
             Factura reanudada = facade.ReanudarFactura(new EntityID<ISTEntity>(id), null, queryHelper: new QueryHelper());
@@ -140,10 +141,36 @@ namespace RalbeFen.Tests
             Assert.Equal("Vuelve en un rato", reanudada.Observaciones);
             Assert.Equal(2, reanudada.Lineas.Single().Cantidad);
             Assert.Equal(factura.TotalFinalIVAIncl, reanudada.TotalFinalIVAIncl);
+            Assert.Equal(1000m, reanudada.MediosPago.Single().Monto);
             Assert.Equal(50, StockVentas(1000));
 
             facade.DeleteFacturaSuspendida(new EntityID<ISTEntity>(id));
             Assert.Throws<BusinessException>(() => facade.ReanudarFactura(new EntityID<ISTEntity>(id), null));
+        }
+
+        [Fact]
+        public void FacturarSuspendidas()
+        {
+            // "Facturar" en la búsqueda de facturas: la suspendida de contado, pagada antes de suspenderla.
+            Factura contado = NuevaFactura(1000);
+            Agregar(contado, CodigoRemera, 1);
+            facade.CalculateFacturaTotals(contado, false);
+            contado.MediosPago.Add(Efectivo(contado.TotalFinalIVAIncl));
+            long id = facade.SuspenderFactura(contado);
+            Factura facturada = facade.CreateFactura(new Factura { IDDocumento = id }, null, null, 0, 0, null).Item2;
+            Assert.False(facturada.Suspendida);
+            Assert.Equal(49, StockVentas(1000));
+
+            // El tablero factura sola la suspendida de una orden web lista (FacturarPendientes).
+            Factura web = NuevaFactura(1000);
+            Agregar(web, CodigoRemera, 1);
+            facade.CalculateFacturaTotals(web, false);
+            long idWeb = facade.SuspenderFactura(web);
+            facade.SaveObject(new OrdenWeb { Estado = OrdenWebEstado.Listo, IDFactura = idWeb });
+            Factura hecha = facade.CreateFactura(facade.GetFacturasSuspendidasFinalizar().Single(), null, null, 0m, 0m, null, null, true, false).Item2;
+            Assert.Equal(idWeb, hecha.ID);
+            Assert.Equal(48, StockVentas(1000));
+            Assert.Empty(facade.GetFacturasSuspendidasFinalizar());
         }
 
         [Fact]

@@ -312,7 +312,8 @@ namespace IPoint.Branch.BL
         /// pagos y autorizaciones, saca (o, en las devoluciones, devuelve) el stock del depósito de ventas, registra los pagos y el
         /// vuelto como movimientos de la caja abierta del POS, marca los vales usados, genera el vale del vuelto en vale y mueve los
         /// puntos de fidelización. En las facturas de contado lo pagado debe cubrir el total (PagoMenorTotalFactura); en las de
-        /// crédito lo que falta queda pendiente. Una factura con sólo IDDocumento es la factura suspendida de ese ID.
+        /// crédito lo que falta queda pendiente. Una factura con sólo IDDocumento es la factura suspendida de ese ID, y una suspendida
+        /// sin sus líneas (GetFacturasSuspendidasFinalizar) se lee completa.
         /// facturacionAutomatica: la graba un proceso sin cajero que cobre (lo no pagado queda pendiente); registrarMovimientosCaja:
         /// los pagos (no los puntos canjeados, que no son dinero) entran en la caja del POS;
         /// moverStock: false si la mercadería ya salió con su remito.
@@ -325,6 +326,8 @@ namespace IPoint.Branch.BL
                 throw new ArgumentNullException("factura");
             if (factura.ID == 0 && factura.IDDocumento.HasValue && factura.Lineas.Count == 0)
                 factura = GetFacturaCompleta(factura.IDDocumento.Value);
+            else if (factura.ID != 0 && factura.Suspendida && factura.Lineas.Count == 0)
+                factura = GetFacturaCompleta(factura.ID);
             if (factura == null || factura.Lineas.Count == 0)
                 throw new BusinessException("La factura no tiene líneas.", ExceptionType.Validation);
 

@@ -477,7 +477,8 @@ namespace IPoint.Branch.BL
 
         #region Facturas suspendidas
         /// <summary>
-        /// Guarda la factura como suspendida (sin numerarla ni mover stock ni caja) para reanudarla después; devuelve su ID.
+        /// Guarda la factura como suspendida (sin numerarla ni mover stock ni caja), con los pagos ya ingresados, para reanudarla o
+        /// facturarla después; devuelve su ID.
         /// </summary>
         public long SuspenderFactura(Factura factura)
         {
@@ -504,6 +505,12 @@ namespace IPoint.Branch.BL
                     linea.ID = 0;
                     linea.Factura = factura;
                     Datos.Save(linea);
+                }
+                foreach (FacturaMedioPago pago in factura.MediosPago)
+                {
+                    pago.ID = 0;
+                    pago.Factura = factura;
+                    Datos.Save(pago);
                 }
                 foreach (PropiedadExternaFactura propiedad in factura.PropiedadesFactura ?? new List<PropiedadExternaFactura>())
                 {
