@@ -124,7 +124,7 @@ namespace RalbeFen.Facturacion
                 TextEdit_ImportePendiente.IsEnabled = false;
             else
                 TextEdit_ImportePendiente.IsEnabled = true;
-            ImporteEntrega = Termino.PtajePagoContado == 100 ? 0 : Decimal.Truncate((decimal)Termino.PtajePagoContado * MontoFactura / 100);
+            ImporteEntrega = Termino.PtajePagoContado == 100 ? 0 : Math.Round((decimal)Termino.PtajePagoContado * MontoFactura / 100, 0);
             this.OnPropertyChanged("ImporteEntrega");
         }
 
