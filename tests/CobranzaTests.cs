@@ -1,9 +1,11 @@
 using IPoint.Branch.BL;
+using IPoint.Common.BL.Model;
 using IPoint.Common.BL.ParamObjects;
 using IPoint.Common.BL.Utils;
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
 using MileLio.Commons.Exceptions;
+using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using System;
 using System.Linq;
@@ -216,6 +218,18 @@ namespace RalbeFen.Tests
             Pagar(otra, efectivo, local, otra.TotalFinalIVAIncl - 400m);
             facade.CreateFactura(otra, null, null, 0m, 0m, deposito, null);
             Assert.Equal(200m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
+        }
+
+        [Fact]
+        public void ElCorreoDeLaFacturaTieneSuDisenoYElAdminConsultaValesPorCedula()
+        {
+            // SendFacturaPorMail (TicketCambioWizzard): el diseño del mapeo de impresora del tipo de documento en el POS.
+            MapeoImpresoraLocal mapeo = facade.FindMapeoImpresora(contado.ID, facade.Pos.ID, qh);
+            ReporteLayout reporte = facade.GetEmptyObjectByID<ReporteLayout>(mapeo.IDReporteLayout.Value, null);
+            Assert.Equal(TipoReporte.Factura, reporte.TipoReporte);
+
+            // "Consultar vales" (AutorizacionWindow con PAGAR_VALE_POR_CI): el usuario de la sesión tiene la función.
+            Assert.True(facade.UsuarioTienePermiso(FuncionesSeguridadCodes.PAGAR_VALE_POR_CI, facade.Sucursal, facade.GetPermisosUsuario(facade.CallerUser.GetEntityID())));
         }
 
         [Fact]

@@ -11,6 +11,7 @@ INSERT INTO PermisoFuncionUsuario (UsuarioID, CodigoFuncion) VALUES
     (1, 'MODIFICAR_COBRANZA'),
     (1, 'ANULAR_DOCUMENTO'),
     (1, 'COMPENSAR_MEDIOS_PAGO'),
+    (1, 'PAGAR_VALE_POR_CI'),
     -- Los que piden los menús (SetMenuItemsVisibility): documentos de venta y vales, remitos, proveedores y órdenes web.
     (1, 'FACTURACION_MINORISTA'),
     (1, 'REMITOS'),
@@ -571,3 +572,6 @@ INSERT INTO Propiedades_Sucursal (ID, ID_SUCURSAL, Interfaz, Clave, Valor) VALUE
 -- Un reporte personalizado (menú Gadgets > Reportes): su Archivo es la consulta de sus datos.
 INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES
     (9000, 5, 'Ventas del día por POS', 0, 'SELECT p.Descripcion AS POS, COUNT(*) AS Facturas, SUM(f.TotalFinalIVAIncl) AS Total FROM Factura f JOIN POS p ON p.ID = f.POSID WHERE date(f.FechaDocumento) = date(''now'', ''localtime'') AND f.Suspendida = 0 GROUP BY p.Descripcion');
+-- El diseño de factura: con él el POS imprime y envía por correo las facturas de venta (TicketCambioWizzard, MainDashboard).
+INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES (9001, 1, 'Factura', 1, 'Factura.repx');
+UPDATE MapeoImpresoraLocal SET IDReporteLayout = 9001 WHERE TipoDocumentoID IN (SELECT ID FROM TipoDocumento WHERE Tipo = 5);
