@@ -1,9 +1,11 @@
 using IPoint.Branch.BL;
+using IPoint.Common.BL.Model;
 using IPoint.Common.BL.ParamObjects;
 using IPoint.Common.BL.Utils;
 using IPoint.Entities;
 using IPoint.Entities.PresentationModelDefinitions;
 using MileLio.Commons.Exceptions;
+using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using System;
 using System.Linq;
@@ -64,6 +66,24 @@ namespace RalbeFen.Tests
             var pago = new FacturaMedioPago { Monto = monto, TipoMedioPago = tipo, Moneda = moneda, EfectivoComentarios = "", Descripcion = "", AllowPrintVoucher = true };
             pago.TarjetaCreditoFechaCobro = facade.GetFechaCobroMedioPago(pago, DateTime.Today, qh);
             factura.MediosPago.Add(pago);
+            return pago;
+        }
+
+        /// <summary>El pago con tarjeta como lo arma SetFacturaMedioPagoTCProperties con la opción de financiación elegida.</summary>
+        FacturaMedioPago PagarConTarjeta(Factura factura, PlanPagos plan, PromocionFinanciera promo, decimal montoDtoFactura)
+        {
+            decimal interes = Math.Round((decimal)(plan.Interes / 100d) * (factura.TotalFinalIVAIncl - montoDtoFactura), 2);
+            decimal interesCliente = Math.Round(interes * (decimal)(promo == null ? plan.PorcentajeInteresAbsorcionCliente : promo.PorcentajeInteresAbsorcionCliente) / 100m, 2);
+            FacturaMedioPago pago = Pagar(factura, facade.GetTiposMedioPagoSucursalHabilitados(qh).First(t => t.TipoMPago == TipoMPago.TarjetaCredito), local,
+                factura.TotalFinalIVAIncl - montoDtoFactura + interesCliente);
+            pago.TarjetaCreditoPlanPagos = plan;
+            pago.TarjetaCreditoPromocionFinanciera = promo;
+            pago.TarjetaCreditoNumero = 4242;
+            pago.TarjetaCreditoMontoInteres = interes;
+            pago.MontoInteserClienteTemp = interesCliente;
+            if (montoDtoFactura != 0)
+                pago.TarjetaCreditoMontoDtoFactura = montoDtoFactura;
+            facade.CalculateFacturaTotals(factura, false);
             return pago;
         }
 
@@ -146,6 +166,70 @@ namespace RalbeFen.Tests
             Assert.Equal(movimientos, facade.GetAllObject<MovimientoCaja>().Count);
             Assert.Equal(stockAntes, facade.GetStock(sku.GetEntityID(), deposito));
             Assert.Equal(numero, facade.GetSiguienteNumeroDocumento(contado.GetEntityID(), qh).Numero);
+        }
+
+        [Fact]
+        public void ElInteresDeLaTarjetaYElDescuentoDeLaPromocionDelBancoEntranEnElTotal()
+        {
+            PlanPagos seisCuotas = facade.GetPlanesPagoSucursal(qh).Single(p => p.Nombre == "VISA 6 cuotas");
+            SKUEmpresa sku;
+            Factura factura = Venta(out sku);
+            decimal lineas = factura.TotalFinalIVAIncl;
+            FacturaMedioPago pago = PagarConTarjeta(factura, seisCuotas, null, 0m);
+
+            // VISA 6 cuotas: el cliente paga el 10% de interés, que es parte del total: no hay vuelto.
+            Assert.Equal(Math.Round(lineas * 1.1m, 2), factura.TotalFinalIVAIncl);
+            Assert.Equal(0m, facade.GetReturnFactura(factura, null, qh).VueltoEfectivoEnMonedaFactura);
+            Factura grabada = facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null).Item2;
+            Assert.Equal(0m, MovimientosCaja(BranchFacade.TipoMovCaja_Vuelto, grabada.ID, local));
+            Factura vista = facade.GetFacturaForFacturacion(new EntityID<Factura>(grabada.ID), new QueryHelper());
+            facade.CalculateFacturaTotals(vista, true);
+            Assert.Equal(pago.Monto, vista.TotalFinalIVAIncl);
+
+            // La promoción del banco descuenta el 10% de la factura: el pago con descuento la cierra.
+            Factura conPromo = Venta(out sku);
+            PagarConTarjeta(conPromo, seisCuotas, facade.GetObjectByID<PromocionFinanciera>(2000, qh), Math.Round(lineas * 0.1m, 2));
+            Assert.Equal(lineas - Math.Round(lineas * 0.1m, 2), conPromo.TotalFinalIVAIncl);
+            grabada = facade.CreateFactura(conPromo, null, null, 0m, 0m, deposito, null).Item2;
+            vista = facade.GetFacturaForFacturacion(new EntityID<Factura>(grabada.ID), new QueryHelper());
+            facade.CalculateFacturaTotals(vista, true);
+            Assert.Equal(conPromo.TotalFinalIVAIncl, vista.TotalFinalIVAIncl);
+        }
+
+        [Fact]
+        public void ElPagoConPuntosUsaElMedioDePuntosYNoPasaDelSaldoDeLaTarjeta()
+        {
+            TipoMedioPago puntos = facade.GetTiposMedioPagoSucursalHabilitados(qh).Single(t => t.HabilitadoCobranza && t.TipoMPago == TipoMPago.TarjetaFidelizacion);
+            FidelizacionCliente tarjeta = facade.SearchTarjetaFidelizacion(600000001, qh);
+            SKUEmpresa sku;
+            Factura factura = Venta(out sku);
+            // Como AddMedioPago_Click con la tarjeta de fidelización: el pago lleva la tarjeta y los puntos que canjea.
+            FacturaMedioPago pago = Pagar(factura, puntos, local, factura.TotalFinalIVAIncl);
+            pago.TarjetaFidFidelizacionCliente = tarjeta;
+            pago.ExternoNumero = facade.ConvertMonedaToPuntos(pago.Monto, local.GetEntityID(), tarjeta.TarjetaFidelizacion, false).ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+            Assert.Throws<BusinessException>(() => facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null));
+            Assert.Equal(1000m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
+
+            Factura otra = Venta(out sku);
+            pago = Pagar(otra, puntos, local, 400m);
+            pago.TarjetaFidFidelizacionCliente = tarjeta;
+            pago.ExternoNumero = "800";
+            Pagar(otra, efectivo, local, otra.TotalFinalIVAIncl - 400m);
+            facade.CreateFactura(otra, null, null, 0m, 0m, deposito, null);
+            Assert.Equal(200m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
+        }
+
+        [Fact]
+        public void ElCorreoDeLaFacturaTieneSuDisenoYElAdminConsultaValesPorCedula()
+        {
+            // SendFacturaPorMail (TicketCambioWizzard): el diseño del mapeo de impresora del tipo de documento en el POS.
+            MapeoImpresoraLocal mapeo = facade.FindMapeoImpresora(contado.ID, facade.Pos.ID, qh);
+            ReporteLayout reporte = facade.GetEmptyObjectByID<ReporteLayout>(mapeo.IDReporteLayout.Value, null);
+            Assert.Equal(TipoReporte.Factura, reporte.TipoReporte);
+
+            // "Consultar vales" (AutorizacionWindow con PAGAR_VALE_POR_CI): el usuario de la sesión tiene la función.
+            Assert.True(facade.UsuarioTienePermiso(FuncionesSeguridadCodes.PAGAR_VALE_POR_CI, facade.Sucursal, facade.GetPermisosUsuario(facade.CallerUser.GetEntityID())));
         }
 
         [Fact]

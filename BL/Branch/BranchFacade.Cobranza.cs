@@ -312,7 +312,8 @@ namespace IPoint.Branch.BL
         /// pagos y autorizaciones, saca (o, en las devoluciones, devuelve) el stock del depósito de ventas, registra los pagos y el
         /// vuelto como movimientos de la caja abierta del POS, marca los vales usados, genera el vale del vuelto en vale y mueve los
         /// puntos de fidelización. En las facturas de contado lo pagado debe cubrir el total (PagoMenorTotalFactura); en las de
-        /// crédito lo que falta queda pendiente. Una factura con sólo IDDocumento es la factura suspendida de ese ID.
+        /// crédito lo que falta queda pendiente. Una factura con sólo IDDocumento es la factura suspendida de ese ID, y una suspendida
+        /// sin sus líneas (GetFacturasSuspendidasFinalizar) se lee completa.
         /// facturacionAutomatica: la graba un proceso sin cajero que cobre (lo no pagado queda pendiente); registrarMovimientosCaja:
         /// los pagos (no los puntos canjeados, que no son dinero) entran en la caja del POS;
         /// moverStock: false si la mercadería ya salió con su remito.
@@ -325,6 +326,8 @@ namespace IPoint.Branch.BL
                 throw new ArgumentNullException("factura");
             if (factura.ID == 0 && factura.IDDocumento.HasValue && factura.Lineas.Count == 0)
                 factura = GetFacturaCompleta(factura.IDDocumento.Value);
+            else if (factura.ID != 0 && factura.Suspendida && factura.Lineas.Count == 0)
+                factura = GetFacturaCompleta(factura.ID);
             if (factura == null || factura.Lineas.Count == 0)
                 throw new BusinessException("La factura no tiene líneas.", ExceptionType.Validation);
 
@@ -379,6 +382,7 @@ namespace IPoint.Branch.BL
                 {
                     Datos.ExecuteNonQuery("DELETE FROM MovimientoCaja WHERE FacturaMedioPagoID IN (SELECT ID FROM FacturaMedioPago WHERE FacturaID = @p0)", factura.ID);
                     Datos.ExecuteNonQuery("DELETE FROM FacturaMedioPago WHERE FacturaID = @p0", factura.ID);
+                    Datos.ExecuteNonQuery("DELETE FROM PromocionAplicada WHERE FacturaID = @p0 OR FacturaLineaID IN (SELECT ID FROM FacturaLinea WHERE FacturaID = @p0)", factura.ID);
                     Datos.ExecuteNonQuery("DELETE FROM FacturaLinea WHERE FacturaID = @p0", factura.ID);
                 }
                 GuardarValeVendido(factura, true);
@@ -393,6 +397,7 @@ namespace IPoint.Branch.BL
                     linea.ID = 0;
                     linea.Factura = factura;
                     Datos.Save(linea);
+                    GuardarPromocionesAplicadas(linea.PromocionesAplicadas, null, linea);
                     if (moverStock && tipo.MueveStock && linea.SKUEmpresa != null && linea.Cantidad != 0)
                     {
                         if (deposito == null)
@@ -400,6 +405,7 @@ namespace IPoint.Branch.BL
                         RegistrarMovimientoStock(linea.SKUEmpresa.GetEntityID(), deposito.GetEntityID(), -(double)signo * linea.Cantidad, comprobante);
                     }
                 }
+                GuardarPromocionesAplicadas(factura.PromocionesAplicadas, factura, null);
                 GuardarCondicionesCredito(factura, pagoContadoFacturaCredito);
                 #endregion
 
@@ -417,10 +423,15 @@ namespace IPoint.Branch.BL
                     if (mp.Vale != null && !tipo.EsDevolucion)
                         MarcarValeUtilizado(mp.Vale, ahora);
                     if (mp.TarjetaFidFidelizacionCliente != null)
-                        Datos.ExecuteNonQuery("UPDATE FidelizacionCliente SET Puntos = Puntos - @p0 WHERE ID = @p1",
-                            signo * (string.IsNullOrWhiteSpace(mp.ExternoNumero) ? ConvertMonedaToPuntos(mp.Monto, mp.Moneda.GetEntityID(),
-                                Datos.GetObjectByID<FidelizacionCliente>(mp.TarjetaFidFidelizacionCliente.ID).TarjetaFidelizacion, false)
-                                : decimal.Parse(mp.ExternoNumero, System.Globalization.CultureInfo.InvariantCulture)), mp.TarjetaFidFidelizacionCliente.ID);
+                    {
+                        FidelizacionCliente tarjeta = Datos.GetObjectByID<FidelizacionCliente>(mp.TarjetaFidFidelizacionCliente.ID);
+                        decimal puntos = string.IsNullOrWhiteSpace(mp.ExternoNumero) ? ConvertMonedaToPuntos(mp.Monto, mp.Moneda.GetEntityID(), tarjeta.TarjetaFidelizacion, false)
+                            : decimal.Parse(mp.ExternoNumero, System.Globalization.CultureInfo.InvariantCulture);
+                        if (!tipo.EsDevolucion && puntos > tarjeta.Puntos + 0.005m)
+                            throw new BusinessException(StringUtils.FormatString("La tarjeta {0} tiene {1:N2} puntos y el canje necesita {2:N2}.", tarjeta.Numero, tarjeta.Puntos, puntos),
+                                ExceptionType.Validation);
+                        Datos.ExecuteNonQuery("UPDATE FidelizacionCliente SET Puntos = Puntos - @p0 WHERE ID = @p1", signo * puntos, tarjeta.ID);
+                    }
                     if (caja != null && !mp.EsTarjetaFidelizacion && !new[] { TipoMPago.CuentaCorriente, TipoMPago.Descuento, TipoMPago.Ninguno, TipoMPago.TarjetaFidelizacion }.Contains(mp.TipoMPago))
                         Datos.Save(new MovimientoCaja
                         {
@@ -458,6 +469,18 @@ namespace IPoint.Branch.BL
                 #endregion
             });
             return Tuple.Create(retorno, factura);
+        }
+
+        /// <summary>Guarda las promociones aplicadas en la factura o en la línea.</summary>
+        void GuardarPromocionesAplicadas(List<PromocionAplicada> promociones, Factura factura, FacturaLinea linea)
+        {
+            foreach (PromocionAplicada promocion in promociones ?? new List<PromocionAplicada>())
+            {
+                promocion.ID = 0;
+                promocion.Factura = factura;
+                promocion.FacturaLinea = linea;
+                Datos.Save(promocion);
+            }
         }
 
         /// <summary>El vuelto en efectivo que sale de la caja, en la moneda dada.</summary>

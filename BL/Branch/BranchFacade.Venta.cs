@@ -192,7 +192,8 @@ namespace IPoint.Branch.BL
         /// <summary>
         /// Calcula las líneas y los totales de la factura: en cada línea el precio con o sin impuestos (desde el último que se le dio),
         /// y su importe con los descuentos de la línea, de las promociones y de la factura; en la factura los totales sin y con
-        /// impuestos y el monto gravado. conservarLineas: las líneas ya están calculadas (factura grabada), sólo se suman.
+        /// impuestos y el monto gravado; el total con impuestos suma el interés de tarjeta que paga el cliente y resta el descuento
+        /// de las promociones financieras de sus pagos. conservarLineas: las líneas ya están calculadas (factura grabada), sólo se suman.
         /// </summary>
         public void CalculateFacturaTotals(Factura factura, bool conservarLineas)
         {
@@ -205,7 +206,8 @@ namespace IPoint.Branch.BL
                     CalcularLinea(linea, factura.Descuento);
             factura.TotalFinalSinIVA = factura.Lineas.Sum(x => x.PrecioLinea);
             factura.MontoGravado = factura.Lineas.Where(x => x.Impuesto != 0).Sum(x => x.PrecioLinea);
-            factura.TotalFinalIVAIncl = factura.Lineas.Sum(x => x.PrecioLineaImpuestoInc) + factura.Redondeo;
+            factura.TotalFinalIVAIncl = factura.Lineas.Sum(x => x.PrecioLineaImpuestoInc) + factura.Redondeo
+                + factura.MediosPago.Sum(x => x.MontoInteserClienteTemp) - factura.DescuentoTotalPromoFinancierasIVAInc;
             factura.Monto = factura.TotalFinalIVAIncl;
         }
 
@@ -475,7 +477,8 @@ namespace IPoint.Branch.BL
 
         #region Facturas suspendidas
         /// <summary>
-        /// Guarda la factura como suspendida (sin numerarla ni mover stock ni caja) para reanudarla después; devuelve su ID.
+        /// Guarda la factura como suspendida (sin numerarla ni mover stock ni caja), con los pagos ya ingresados, para reanudarla o
+        /// facturarla después; devuelve su ID.
         /// </summary>
         public long SuspenderFactura(Factura factura)
         {
@@ -502,6 +505,12 @@ namespace IPoint.Branch.BL
                     linea.ID = 0;
                     linea.Factura = factura;
                     Datos.Save(linea);
+                }
+                foreach (FacturaMedioPago pago in factura.MediosPago)
+                {
+                    pago.ID = 0;
+                    pago.Factura = factura;
+                    Datos.Save(pago);
                 }
                 foreach (PropiedadExternaFactura propiedad in factura.PropiedadesFactura ?? new List<PropiedadExternaFactura>())
                 {
@@ -581,9 +590,11 @@ namespace IPoint.Branch.BL
             Factura factura = Datos.GetObjectByID<Factura>(idFactura.ID, Cargadas(queryHelper));
             if (factura == null)
                 return null;
-            LoadPropertiesIfNull(factura, queryHelper, x => x.Lineas, x => x.MediosPago, x => x.TerminosPago, x => x.Formularios, x => x.PropiedadesFactura, x => x.Remitos);
+            LoadPropertiesIfNull(factura, queryHelper, x => x.Lineas, x => x.MediosPago, x => x.TerminosPago, x => x.Formularios, x => x.PropiedadesFactura, x => x.Remitos,
+                x => x.PromocionesAplicadas);
             foreach (FacturaLinea linea in factura.Lineas)
             {
+                LoadPropertiesIfNull(linea, queryHelper, x => x.PromocionesAplicadas);
                 linea.PrecioOriginalTemp = linea.PrecioUnitario;
                 if (linea.SKUEmpresa != null)
                     LoadPropertiesIfNull(linea.SKUEmpresa, queryHelper, x => x.CodigosBarras, x => x.Componentes);

@@ -11,6 +11,7 @@ INSERT INTO PermisoFuncionUsuario (UsuarioID, CodigoFuncion) VALUES
     (1, 'MODIFICAR_COBRANZA'),
     (1, 'ANULAR_DOCUMENTO'),
     (1, 'COMPENSAR_MEDIOS_PAGO'),
+    (1, 'PAGAR_VALE_POR_CI'),
     -- Los que piden los menús (SetMenuItemsVisibility): documentos de venta y vales, remitos, proveedores y órdenes web.
     (1, 'FACTURACION_MINORISTA'),
     (1, 'REMITOS'),
@@ -47,10 +48,11 @@ INSERT INTO TipoMedioPago (ID, Codigo, Nombre, TipoMPago, EsDepositable, Habilit
     (1001, 'TARJETA', 'Tarjeta de crédito', 2, 0, 1, 1),
     (1002, 'CHEQUE', 'Cheque', 3, 1, 1, 1),
     (1003, 'CTA_CTE', 'Cuenta corriente', 4, 0, 1, 0),
-    (1004, 'VALE', 'Vale', 5, 0, 1, 1);
+    (1004, 'VALE', 'Vale', 5, 0, 1, 1),
+    (1005, 'PUNTOS', 'Puntos', 7, 0, 1, 0);
 INSERT INTO TipoMedioPagoEmpresa (ID, TipoMedioPagoID, EmpresaID, MonedaID) VALUES
     (1000, 1000, 1, 1000), (1001, 1000, 1, 1001), (1002, 1001, 1, 1000), (1003, 1001, 1, 1001),
-    (1004, 1002, 1, 1000), (1005, 1003, 1, 1000), (1006, 1004, 1, 1000);
+    (1004, 1002, 1, 1000), (1005, 1003, 1, 1000), (1006, 1004, 1, 1000), (1007, 1005, 1, 1000);
 -- El depósito de ventas de la sucursal 1.
 INSERT INTO Deposito (ID, Nombre, SucursalID) VALUES (1000, 'Depósito de ventas', 1);
 UPDATE Sucursal SET DepositoVentasID = 1000 WHERE ID = 1;
@@ -586,3 +588,6 @@ INSERT INTO Propiedades_Sucursal (ID, ID_SUCURSAL, Interfaz, Clave, Valor) VALUE
 -- Un reporte personalizado (menú Gadgets > Reportes): su Archivo es la consulta de sus datos.
 INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES
     (9000, 5, 'Ventas del día por POS', 0, 'SELECT p.Descripcion AS POS, COUNT(*) AS Facturas, SUM(f.TotalFinalIVAIncl) AS Total FROM Factura f JOIN POS p ON p.ID = f.POSID WHERE date(f.FechaDocumento) = date(''now'', ''localtime'') AND f.Suspendida = 0 GROUP BY p.Descripcion');
+-- El diseño de factura: con él el POS imprime y envía por correo las facturas de venta (TicketCambioWizzard, MainDashboard).
+INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES (9001, 1, 'Factura', 1, 'Factura.repx');
+UPDATE MapeoImpresoraLocal SET IDReporteLayout = 9001 WHERE TipoDocumentoID IN (SELECT ID FROM TipoDocumento WHERE Tipo = 5);
