@@ -70,8 +70,15 @@ namespace RalbeFen.Tests
             Facade.ExecuteNonSelectSQL("UPDATE ParametroInst SET ValorID = 9007 WHERE ID = 9026");
             string enviado = Facade.ExecuteAfterFactura(new FacturaSelectionData { ID = 1, TipoDocumentoNombre = "Ticket", NumeroInterno = 7, MonedaSimbolo = "$", TotalFinalIVAIncl = 150 }, false);
 
-            Assert.Equal("00000042.txt", enviado);
+            Assert.Equal("FACTURA_00000042.txt", enviado);
             Assert.Contains("FACTURA", File.ReadAllText(Path.Combine(envios, enviado)));
+
+            // El reenvío forzado (Parallel.ForEach, como Principal2) y un cierre de caja (secuencia propia): ningún archivo pisa a otro.
+            Facade.ExecuteNonSelectSQL("UPDATE ParametroInst SET ValorID = 9009 WHERE ID = 9027");
+            Facade.ExecuteNonSelectSQL("INSERT INTO ArqueoCaja (ID, CajaID, TipoArqueo, Fecha) VALUES (9900, 5000, 2, '2026-01-01 20:00:00.000')");
+            System.Threading.Tasks.Parallel.For(0, 100, i => Facade.ExecuteAfterFactura(new FacturaSelectionData { ID = i, TipoDocumentoNombre = "Ticket", NumeroInterno = i, MonedaSimbolo = "$" }, false));
+            Assert.Equal("CIERRE_00000001.txt", Facade.ExecuteAfterCierreCaja(new EntityID<ArqueoCaja>(9900)));
+            Assert.Equal(102, Directory.GetFiles(envios).Length);
         }
 
         [Fact]

@@ -24,8 +24,9 @@ namespace IPoint.Common.BL
 
         #region Class members
         static readonly Dictionary<string, HashSet<string>> columnasPorTabla = new Dictionary<string, HashSet<string>>();
-        SqliteConnection conexionActual;
-        SqliteTransaction transaccionActual;
+        // La conexión y la transacción en curso son de cada hilo: un hilo no usa ni cierra las de otro.
+        readonly System.Threading.ThreadLocal<SqliteConnection> conexionActual = new System.Threading.ThreadLocal<SqliteConnection>();
+        readonly System.Threading.ThreadLocal<SqliteTransaction> transaccionActual = new System.Threading.ThreadLocal<SqliteTransaction>();
         #endregion
 
         #region Constructors
@@ -82,40 +83,40 @@ namespace IPoint.Common.BL
         /// </summary>
         public void EjecutarEnTransaccion(Action accion)
         {
-            if (transaccionActual != null)
+            if (transaccionActual.Value != null)
             {
                 accion();
                 return;
             }
             try
             {
-                using (conexionActual = new SqliteConnection(ConnectionString))
+                using (conexionActual.Value = new SqliteConnection(ConnectionString))
                 {
-                    conexionActual.Open();
-                    using (transaccionActual = conexionActual.BeginTransaction())
+                    conexionActual.Value.Open();
+                    using (transaccionActual.Value = conexionActual.Value.BeginTransaction())
                     {
                         try
                         {
                             accion();
-                            transaccionActual.Commit();
+                            transaccionActual.Value.Commit();
                         }
                         finally
                         {
-                            transaccionActual = null;
+                            transaccionActual.Value = null;
                         }
                     }
                 }
             }
             finally
             {
-                conexionActual = null;
+                conexionActual.Value = null;
             }
         }
 
         R Ejecutar<R>(string sql, object[] parametros, Func<SqliteCommand, R> ejecutar)
         {
-            if (conexionActual != null)
-                return EjecutarComando(conexionActual, sql, parametros, ejecutar);
+            if (conexionActual.Value != null)
+                return EjecutarComando(conexionActual.Value, sql, parametros, ejecutar);
             using (var conexion = new SqliteConnection(ConnectionString))
             {
                 conexion.Open();
@@ -127,7 +128,7 @@ namespace IPoint.Common.BL
         {
             using (var comando = conexion.CreateCommand())
             {
-                comando.Transaction = transaccionActual;
+                comando.Transaction = transaccionActual.Value;
                 comando.CommandText = sql;
                 for (int i = 0; parametros != null && i < parametros.Length; i++)
                     comando.Parameters.AddWithValue("@p" + i, AValorDB(parametros[i]));

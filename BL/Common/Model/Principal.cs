@@ -53,8 +53,8 @@ namespace IPoint.Common.BL.Model
     }
 
     /// <summary>
-    /// Interfaz con el shopping por archivos: cada registro queda como un archivo de texto, nombrado por su secuencia, en la
-    /// carpeta que el shopping recoge.
+    /// Interfaz con el shopping por archivos: cada registro queda como un archivo de texto, nombrado por su tipo (FACTURA, CIERRE ...)
+    /// y su secuencia (facturas y cierres tienen secuencias propias), en la carpeta que el shopping recoge.
     /// </summary>
     public class InterfazShoppingArchivo : IShopping
     {
@@ -71,7 +71,7 @@ namespace IPoint.Common.BL.Model
         public string Enviar(long secuencia, string registro)
         {
             Directory.CreateDirectory(carpeta);
-            string archivo = Path.Combine(carpeta, secuencia.ToString("D8") + ".txt");
+            string archivo = Path.Combine(carpeta, registro.Split(';')[2] + "_" + secuencia.ToString("D8") + ".txt");
             File.WriteAllText(archivo, registro);
             return Path.GetFileName(archivo);
         }
