@@ -148,7 +148,7 @@ namespace RalbeFen
                 OrdenesWebLineaNotificaciones = this.FacadeMainServerConnection.GetWebOrderNotificationData(true);
                 UpdateOMSNotifications(OrdenesWebLineaNotificaciones);
                 var ordenesWebAReservar = OrdenesWebLineaNotificaciones.Select(x => new EntityID<IPoint.Entities.OrdenWeb>(x.IDOrdenWeb));
-                var ordenes = Facade.GetOrdenesWebAsociadas(ordenesWebAReservar);
+                var ordenes = this.FacadeMainServerConnection.GetOrdenesWebAsociadas(ordenesWebAReservar);
                 var idsucursalActual = SessionManager.GetInstance().Sucursal.IDSucursal;
                 foreach (var o in ordenes)
                 {

@@ -275,7 +275,7 @@ namespace RalbeFen
                                 EntityID<Deposito> idDeposito = Facade.GetDepositoVentasSucursal(idSucursal);
                                 var resultFac = branch.CreateFactura(factu, null, null, 0, 0, idDeposito);
 
-                                var facTemp = pri.PrintFactura(IDsHelper.GetEntityID<Factura>(resultFac.Item2), true, null, waitHelper, false);
+                                var facTemp = branch.PrintFactura(resultFac.Item2.ID, IDsHelper.GetEntityID<POS>(SessionManager.GetInstance().Pos), ShowVencimientosEnFacturas, null, print: false);
                             }
                         }
                         catch (Exception error)
