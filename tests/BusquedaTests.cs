@@ -146,7 +146,7 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
-        public void BorrarUnaFacturaDevuelveElStockYSacaSusPagosDeLaCaja()
+        public void BorrarUnaFacturaDevuelveElStockSacaSusPagosDeLaCajaYNoDejaSuID()
         {
             double stockAntes = Stock();
             decimal cajaAntes = EfectivoEnCaja();
@@ -159,6 +159,8 @@ namespace RalbeFen.Tests
             Assert.Equal(stockAntes, Stock());
             Assert.Equal(cajaAntes, EfectivoEnCaja());
             Assert.Null(facade.GetFactura(factura.GetEntityID()));
+            // El ID de la factura borrada no se vuelve a dar (sus autorizaciones y movimientos no pasan a otra).
+            Assert.NotEqual(factura.ID, Vender(1, efectivo).ID);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using IPoint.Branch.BL;
+using IPoint.Common.BL.Utils;
 using IPoint.Entities;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Utils;
@@ -113,13 +114,50 @@ namespace RalbeFen.Tests
             Assert.True(BranchFacade.CanStartUpApp(SucursalID, PosID));
         }
 
+        /// <summary>Una venta de contado de una unidad del código, como la arma y graba Facturacion.</summary>
+        Factura Vender(string codigo, Cliente cliente)
+        {
+            var qh = new QueryHelper();
+            var factura = new Factura { TipoDocumento = Facade.GetObjectByID<TipoDocumento>(1000, qh), Moneda = Facade.GetMonedaLocal(qh), Cliente = cliente, FechaDocumento = Facade.GetFechaActual(),
+                Sucursal = Facade.Sucursal, POS = Facade.Pos, EnvioVenta = new EnvioVenta(), DatosSecundarios = new DocumentoDatosSecundarios() };
+            SKUEmpresa sku = Facade.GetSKUEmpersaForFacturacion(null, codigo, null, null, false, qh);
+            factura.AddLinea(Facade.CreateLineaFacturaRetail(sku, 1, cliente, factura.Moneda, null, Facade.Sucursal, "{0}", null, true, codigo, qh), false);
+            Facade.CalculateFacturaTotals(factura, false);
+            factura.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = Facade.GetTipoMedioPagoEfectivo(qh), Moneda = factura.Moneda, Monto = factura.TotalFinalIVAIncl });
+            return Facade.CreateFactura(factura, null, null, 0, 0, null).Item2;
+        }
+
         [Fact]
-        public void CambiarLaClavePideLaActualYElLoginSigueConLaNueva()
+        public void LaSincronizacionTraeElProductoNuevoConSuPrecioYLlevaLaVentaASuClienteSinPisarLaFacturaWeb()
+        {
+            // En el servidor central: un producto nuevo con su código interno (SKUEmpresa y SKUCodigoBarras se nombran entre sí) y su precio, y una factura web.
+            BranchFacade servidor = SessionManager.GetInstance().BranchFacadeMainServerConnection;
+            servidor.ExecuteNonSelectSQL("INSERT INTO Producto (ID, CodigoInterno, Nombre) VALUES (9900, 'GOR001', 'Gorro'); INSERT INTO ProductoEmpresa (ID, ProductoID, EmpresaID, ImpuestoID, HabilitadoVenta, Activo) VALUES (9900, 9900, 1, 1000, 1, 1); " +
+                "INSERT INTO SKU (ID, ProductoID) VALUES (9900, 9900); INSERT INTO SKUEmpresa (ID, SKUID, ProductoEmpresaID, Nombre) VALUES (9900, 9900, 9900, 'Gorro'); " +
+                "INSERT INTO SKUCodigoBarras (ID, SKUEmpresaID, CodigoBarras, EsInterno) VALUES (9900, 9900, 'GOR001', 1); UPDATE SKUEmpresa SET CodigoInternoID = 9900 WHERE ID = 9900; " +
+                "INSERT INTO PrecioSKU (ID, ListaPrecioID, SKUEmpresaID, ProductoEmpresaID, MonedaID, Precio) VALUES (9900, 1000, 9900, 9900, 1000, 500); " +
+                "INSERT INTO Factura (TipoDocumentoID, SucursalID, Suspendida, TotalFinalIVAIncl) VALUES (1000, 1, 1, 4392)");
+            // En la sucursal: un cliente nuevo y una venta a él.
+            var cliente = new ClienteFinalRetail { Nombre = "Ana", Apellido = "Pérez", DocumentoIdentidad = "41234567" };
+            Facade.SaveObject(cliente);
+            Factura venta = Vender("REM001", cliente);
+
+            Facade.InvokeReplicationSyncAgent(null);
+
+            Assert.Equal(610m, Vender("GOR001", null).TotalFinalIVAIncl);
+            Assert.Equal(4392.0, servidor.ExecuteSelectSQL("SELECT TotalFinalIVAIncl FROM Factura WHERE Suspendida = 1").Rows[0][0]);
+            Assert.Equal((double)venta.TotalFinalIVAIncl, servidor.ExecuteSelectSQL("SELECT TotalFinalIVAIncl FROM Factura WHERE ID = " + venta.ID).Rows[0][0]);
+            Assert.Equal("Ana", servidor.GetObjectByID<Cliente>(cliente.ID, new QueryHelper()).Nombre);
+        }
+
+        [Fact]
+        public void CambiarLaClavePideLaActualYElLoginSigueConLaNuevaTambienTrasSincronizar()
         {
             var ex = Assert.Throws<BusinessException>(() => Facade.CambiarClaveUsr("OTRA", "NUEVA"));
             Assert.Equal(ExceptionType.Warning, ex.ExceptionType);
 
             Facade.CambiarClaveUsr("TEST", "nueva");
+            Facade.InvokeReplicationSyncAgent(null);
 
             SessionManager.GetInstance().Login("Admin", StringUtils.EncryptMD5("NUEVA", true), SucursalID, PosID);
             Assert.Equal("Admin", SessionManager.GetInstance().Usuario.NombreUsuario);

@@ -482,12 +482,13 @@ namespace IPoint.Branch.BL
         /// <summary>Las tablas que trae del servidor central (los maestros) y las que le lleva (los documentos de la sucursal).</summary>
         static readonly string[] TablasDelServidor = { "Moneda", "MonedaCotizacion", "TipoDocumento", "Parametro", "ParametroValor", "ParametroInst", "Usuario", "PermisoFuncionUsuario",
             "Producto", "ProductoEmpresa", "SKU", "SKUEmpresa", "SKUCodigoBarras", "ListaPrecio", "CategoriaProducto", "Calidad", "UnidadGestion", "Talle", "Temporada",
-            "TipoProducto", "Notificacion", "ObjetivoSucursal", "OrdenWeb", "OrdenWebLinea" };
-        static readonly string[] TablasDeLaSucursal = { "Factura", "FacturaLinea", "FacturaMedioPago", "ArqueoCaja", "MovimientoCaja", "Remito", "RemitoLinea", "Recibo" };
+            "TipoProducto", "Notificacion", "ObjetivoSucursal", "OrdenWeb", "OrdenWebLinea", "PrecioSKU" };
+        static readonly string[] TablasDeLaSucursal = { "Cliente", "Factura", "FacturaLinea", "FacturaMedioPago", "ArqueoCaja", "MovimientoCaja", "Remito", "RemitoLinea", "Recibo" };
 
         /// <summary>
-        /// Sincroniza con el servidor central: trae los maestros y lleva los documentos de la sucursal (por ID); registra la sesión.
-        /// informar recibe el avance (con incluirDetalle, tabla por tabla).
+        /// Sincroniza con el servidor central: trae los maestros y lleva los documentos de la sucursal (por ID; cada base numera los suyos
+        /// en su rango, NumerarEnElRangoDeLaBase), todo en una transacción en cada base, con las claves foráneas controladas al final;
+        /// registra la sesión. informar recibe el avance (con incluirDetalle, tabla por tabla).
         /// </summary>
         public void InvokeReplicationSyncAgent(Action<string> informar, bool incluirDetalle = false)
         {
@@ -498,8 +499,14 @@ namespace IPoint.Branch.BL
             var resumen = new List<string>();
             try
             {
-                int traidas = TablasDelServidor.Sum(t => Copiar(servidor, Datos, t, incluirDetalle ? informar : null));
-                int llevadas = TablasDeLaSucursal.Sum(t => Copiar(Datos, servidor, t, incluirDetalle ? informar : null));
+                int traidas = 0, llevadas = 0;
+                Datos.EjecutarEnTransaccion(() => servidor.EjecutarEnTransaccion(() =>
+                {
+                    Datos.ExecuteNonQuery("PRAGMA defer_foreign_keys = ON");
+                    servidor.ExecuteNonQuery("PRAGMA defer_foreign_keys = ON");
+                    traidas = TablasDelServidor.Sum(t => Copiar(servidor, Datos, t, incluirDetalle ? informar : null));
+                    llevadas = TablasDeLaSucursal.Sum(t => Copiar(Datos, servidor, t, incluirDetalle ? informar : null));
+                }));
                 resumen.Add(StringUtils.FormatString("Filas recibidas: {0}. Filas enviadas: {1}.", traidas, llevadas));
                 Datos.ExecuteNonQuery("UPDATE SesionSincronizacion SET Fin = @p0, Estado = 2, Resumen = @p1 WHERE ID = @p2", DateTime.Now, resumen[0], sesion);
                 informar(resumen[0]);

@@ -129,8 +129,8 @@ namespace IPoint.Common.BL
 
         #region Usuario
         /// <summary>
-        /// Cambia la contraseña del usuario de la sesión: la actual puede estar guardada tal cual o cifrada; la nueva se guarda
-        /// como la envía el login (MD5 en mayúsculas).
+        /// Cambia la contraseña del usuario de la sesión, en la base y en el servidor central: la actual puede estar guardada tal cual o
+        /// cifrada; la nueva se guarda como la envía el login (MD5 en mayúsculas).
         /// </summary>
         public void CambiarClaveUsr(string claveActual, string claveNueva)
         {
@@ -142,6 +142,8 @@ namespace IPoint.Common.BL
                 throw new BusinessException(Messages.Facade_UsuarioInvalido, ExceptionType.Warning);
             usuario.Password = StringUtils.EncryptMD5(claveNueva.ToUpperInvariant(), true);
             Datos.ExecuteNonQuery("UPDATE Usuario SET Password = @p0 WHERE ID = @p1", usuario.Password, usuario.ID);
+            // También en el servidor central, de donde la sincronización trae los usuarios.
+            new AccesoDatos(ConexionServidorCentral(0)).ExecuteNonQuery("UPDATE Usuario SET Password = @p0 WHERE ID = @p1", usuario.Password, usuario.ID);
             CallerUser.Password = usuario.Password;
         }
         #endregion
@@ -264,6 +266,19 @@ namespace IPoint.Common.BL
         {
             Func<string, string> archivo = c => System.IO.Path.GetFullPath(new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(c).DataSource);
             return !string.Equals(archivo(PropertiesManager.GetConnectionString()), archivo(ConexionServidorCentral(0)), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Numera las filas nuevas de la base (sus tablas AUTOINCREMENT: los documentos) en un rango propio, para que la sincronización
+        /// nunca pise filas de otra base: las de la base de una sucursal desde su ID × 10.000.000; las del servidor central, que recibe
+        /// las de todas, desde 2.000.000.000.
+        /// </summary>
+        void NumerarEnElRangoDeLaBase()
+        {
+            Func<string, string> archivo = c => System.IO.Path.GetFullPath(new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(c).DataSource);
+            long desde = string.Equals(archivo(Datos.ConnectionString), archivo(ConexionServidorCentral(0)), StringComparison.OrdinalIgnoreCase) ? 2000000000L : Sucursal.ID * 10000000L;
+            Datos.ExecuteNonQuery("INSERT INTO sqlite_sequence (name, seq) SELECT name, 0 FROM sqlite_master WHERE type = 'table' AND sql LIKE '%AUTOINCREMENT%' " +
+                "AND name NOT IN (SELECT name FROM sqlite_sequence); UPDATE sqlite_sequence SET seq = @p0 WHERE seq < @p0", desde);
         }
 
         /// <summary>

@@ -67,6 +67,7 @@ namespace IPoint.Common.BL
             Pos = Datos.GetObjectByID<POS>(posID.ID);
             if (Sucursal == null || Pos == null || Pos.Sucursal == null || Pos.Sucursal.ID != Sucursal.ID)
                 throw new BusinessException("La sucursal o el POS configurados no existen en la base de datos.", ExceptionType.Error);
+            NumerarEnElRangoDeLaBase();
             // La caja del POS con sus fondos fijos y la caja a donde remesa con sus POS (los usan los arqueos y las remesas).
             LoadPropertiesIfNull(Pos, null, x => x.CajaAcumula.FondosFijos, x => x.CajaAcumula.CajaADondeRemesa.POSs);
             // Los depósitos de la sucursal (los préstamos de mercadería salen del primero).

@@ -71,7 +71,7 @@ CREATE TABLE PermisoFuncionUsuario (
 -- Empleado) comparte la tabla de su raíz, con la columna Clase que nombra la clase de cada fila.
 
 CREATE TABLE ArqueoCaja (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     CajaID INTEGER REFERENCES Caja(ID),
     TipoArqueo INTEGER,
     Fecha TEXT,
@@ -168,7 +168,7 @@ CREATE TABLE ChequeEmitido (
 );
 
 CREATE TABLE Cliente (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     Clase TEXT NOT NULL,
     Nombre TEXT,
     Email TEXT,
@@ -357,7 +357,7 @@ CREATE TABLE EstructuraUnidadGestion (
 );
 
 CREATE TABLE Factura (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     TipoDocumentoID INTEGER REFERENCES TipoDocumento(ID),
     SerieInterna TEXT,
     NumeroInterno INTEGER,
@@ -439,7 +439,7 @@ CREATE TABLE FacturaCompra (
 );
 
 CREATE TABLE FacturaCompraVencimiento (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
     Cuota INTEGER NOT NULL DEFAULT 0,
     FechaVencimiento TEXT NOT NULL,
@@ -448,7 +448,7 @@ CREATE TABLE FacturaCompraVencimiento (
 );
 
 CREATE TABLE FacturaCompraLinea (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
     SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
     TextoLinea TEXT,
@@ -462,7 +462,7 @@ CREATE TABLE FacturaCompraLinea (
 );
 
 CREATE TABLE FacturaCompraMedioPago (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaCompraID INTEGER REFERENCES FacturaCompra(ID),
     TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
     MonedaID INTEGER REFERENCES Moneda(ID),
@@ -489,7 +489,7 @@ CREATE TABLE FacturaCompraMedioPago (
 );
 
 CREATE TABLE FacturaLinea (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaID INTEGER REFERENCES Factura(ID),
     "Index" INTEGER,
     SKUEmpresaID INTEGER REFERENCES SKUEmpresa(ID),
@@ -522,7 +522,7 @@ CREATE TABLE FacturaLinea (
 );
 
 CREATE TABLE FacturaMedioPago (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaID INTEGER REFERENCES Factura(ID),
     TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
     MonedaID INTEGER REFERENCES Moneda(ID),
@@ -589,7 +589,7 @@ CREATE TABLE FacturaMedioPago (
 );
 
 CREATE TABLE FacturaTerminoPago (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaID INTEGER REFERENCES Factura(ID),
     TerminoPagoID INTEGER REFERENCES TerminoPago(ID),
     MonedaID INTEGER REFERENCES Moneda(ID),
@@ -598,7 +598,7 @@ CREATE TABLE FacturaTerminoPago (
 );
 
 CREATE TABLE FacturaVencimiento (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaID INTEGER REFERENCES Factura(ID),
     Cuota INTEGER,
     FechaVencimiento TEXT,
@@ -732,7 +732,7 @@ CREATE TABLE MotivoReimpresionDocumento (
 );
 
 CREATE TABLE MovimientoCaja (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     CajaID INTEGER REFERENCES Caja(ID),
     TipoMovimientoCajaID INTEGER REFERENCES TipoMovimientoCaja(ID),
     TipoMedioPagoID INTEGER REFERENCES TipoMedioPago(ID),
@@ -966,7 +966,7 @@ CREATE TABLE PromocionFinanciera (
 );
 
 CREATE TABLE PropiedadExternaFactura (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     FacturaID INTEGER REFERENCES Factura(ID),
     IDSistema TEXT,
     ImagenSistema TEXT,
@@ -987,7 +987,7 @@ CREATE TABLE Proveedor (
 );
 
 CREATE TABLE Recibo (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     EmpresaID INTEGER REFERENCES Empresa(ID),
     SucursalID INTEGER REFERENCES Sucursal(ID),
     ClienteID INTEGER REFERENCES Cliente(ID),
@@ -1006,7 +1006,7 @@ CREATE TABLE Recibo (
 );
 
 CREATE TABLE ReciboDocumentoPago (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ReciboID INTEGER REFERENCES Recibo(ID),
     IDDocumentoPago INTEGER NOT NULL DEFAULT 0,
     MontoPago REAL NOT NULL DEFAULT 0,
@@ -1060,7 +1060,7 @@ CREATE TABLE ReciboMedioPago (
 );
 
 CREATE TABLE ReciboVencimientoPago (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ReciboID INTEGER REFERENCES Recibo(ID),
     IDVencimiento INTEGER,
     IDVencimientoCompra INTEGER,
@@ -1071,7 +1071,7 @@ CREATE TABLE ReciboVencimientoPago (
 );
 
 CREATE TABLE Remito (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     EstadoRemito INTEGER NOT NULL DEFAULT 0,
     ClienteID INTEGER REFERENCES Cliente(ID),
     SucursalOrigenID INTEGER REFERENCES Sucursal(ID),
@@ -1087,7 +1087,7 @@ CREATE TABLE Remito (
 );
 
 CREATE TABLE RemitoLinea (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     RemitoID INTEGER NOT NULL REFERENCES Remito(ID),
     SKUEmpresaID INTEGER NOT NULL REFERENCES SKUEmpresa(ID),
     Cantidad REAL NOT NULL DEFAULT 0
