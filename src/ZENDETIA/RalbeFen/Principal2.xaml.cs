@@ -276,6 +276,7 @@ namespace RalbeFen
                                 var resultFac = branch.CreateFactura(factu, null, null, 0, 0, idDeposito);
 
                                 var facTemp = branch.PrintFactura(resultFac.Item2.ID, IDsHelper.GetEntityID<POS>(SessionManager.GetInstance().Pos), ShowVencimientosEnFacturas, null, print: false);
+                                FacturaFinished(facTemp, waitHelper);
                             }
                         }
                         catch (Exception error)
