@@ -10,7 +10,7 @@ using Xunit;
 
 namespace RalbeFen.Tests
 {
-    /// <summary>El inicio y la ventana principal: el menú de documentos, la interfaz con el shopping, los gadgets y el login.</summary>
+    /// <summary>El inicio y la ventana principal: el menú de documentos, la interfaz con el shopping, los gadgets, el login y la sincronización con el servidor central.</summary>
     public class PrincipalTests : BaseDatosTemporal
     {
         static readonly EntityID<Sucursal> SucursalID = new EntityID<Sucursal>(1);
