@@ -123,8 +123,8 @@ namespace RalbeFen.Tests
             Assert.True(BranchFacade.CanStartUpApp(SucursalID, PosID));
         }
 
-        /// <summary>Una venta de contado de una unidad del código, como la arma y graba Facturacion.</summary>
-        Factura Vender(string codigo, Cliente cliente)
+        /// <summary>Una venta de contado de una unidad del código, como la arma y graba (o suspende) Facturacion.</summary>
+        Factura Vender(string codigo, Cliente cliente, bool suspender = false)
         {
             var qh = new QueryHelper();
             var factura = new Factura { TipoDocumento = Facade.GetObjectByID<TipoDocumento>(1000, qh), Moneda = Facade.GetMonedaLocal(qh), Cliente = cliente, FechaDocumento = Facade.GetFechaActual(),
@@ -132,6 +132,8 @@ namespace RalbeFen.Tests
             SKUEmpresa sku = Facade.GetSKUEmpersaForFacturacion(null, codigo, null, null, false, qh);
             factura.AddLinea(Facade.CreateLineaFacturaRetail(sku, 1, cliente, factura.Moneda, null, Facade.Sucursal, "{0}", null, true, codigo, qh), false);
             Facade.CalculateFacturaTotals(factura, false);
+            if (suspender)
+                return Facade.GetObjectByID<Factura>(Facade.SuspenderFactura(factura), qh);
             factura.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = Facade.GetTipoMedioPagoEfectivo(qh), Moneda = factura.Moneda, Monto = factura.TotalFinalIVAIncl });
             return Facade.CreateFactura(factura, null, null, 0, 0, null).Item2;
         }
@@ -150,13 +152,15 @@ namespace RalbeFen.Tests
             var cliente = new ClienteFinalRetail { Nombre = "Ana", Apellido = "Pérez", DocumentoIdentidad = "41234567" };
             Facade.SaveObject(cliente);
             Factura venta = Vender("REM001", cliente);
+            Factura suspendida = Vender("REM001", cliente, true);
 
             Facade.InvokeReplicationSyncAgent(null);
 
             Assert.Equal(610m, Vender("GOR001", null).TotalFinalIVAIncl);
-            Assert.Equal(4392.0, servidor.ExecuteSelectSQL("SELECT TotalFinalIVAIncl FROM Factura WHERE Suspendida = 1").Rows[0][0]);
+            Assert.Equal(4392.0, servidor.ExecuteSelectSQL("SELECT TotalFinalIVAIncl FROM Factura WHERE Suspendida = 1 AND ID <> " + suspendida.ID).Rows[0][0]);
             Assert.Equal((double)venta.TotalFinalIVAIncl, servidor.ExecuteSelectSQL("SELECT TotalFinalIVAIncl FROM Factura WHERE ID = " + venta.ID).Rows[0][0]);
             Assert.Equal("Ana", servidor.GetObjectByID<Cliente>(cliente.ID, new QueryHelper()).Nombre);
+            Assert.Equal(2L, servidor.ExecuteSelectSQL("SELECT COUNT(*) FROM Factura WHERE Suspendida = 1").Rows[0][0]);
         }
 
         [Fact]

@@ -483,7 +483,8 @@ namespace IPoint.Branch.BL
         static readonly string[] TablasDelServidor = { "Moneda", "MonedaCotizacion", "TipoDocumento", "Parametro", "ParametroValor", "ParametroInst", "Usuario", "PermisoFuncionUsuario",
             "Producto", "ProductoEmpresa", "SKU", "SKUEmpresa", "SKUCodigoBarras", "ListaPrecio", "CategoriaProducto", "Calidad", "UnidadGestion", "Talle", "Temporada",
             "TipoProducto", "Notificacion", "ObjetivoSucursal", "OrdenWeb", "OrdenWebLinea", "PrecioSKU" };
-        static readonly string[] TablasDeLaSucursal = { "Cliente", "Factura", "FacturaLinea", "FacturaMedioPago", "ArqueoCaja", "MovimientoCaja", "Remito", "RemitoLinea", "Recibo" };
+        static readonly string[] TablasDeLaSucursal = { "Cliente", "Factura", "FacturaLinea", "FacturaMedioPago", "ArqueoCaja", "MovimientoCaja", "Remito", "RemitoLinea", "Recibo",
+            "Direccion", "EnvioVenta", "DocumentoDatosSecundarios", "Vale", "FidelizacionCliente" };
 
         /// <summary>
         /// Sincroniza con el servidor central: trae los maestros y lleva los documentos de la sucursal (por ID; cada base numera los suyos

@@ -303,7 +303,7 @@ CREATE TABLE DepositoUbicacion (
 );
 
 CREATE TABLE Direccion (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ClienteID INTEGER REFERENCES Cliente(ID),
     Calle TEXT,
     Numero TEXT,
@@ -315,7 +315,7 @@ CREATE TABLE Direccion (
 );
 
 CREATE TABLE DocumentoDatosSecundarios (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     LugarEntrega TEXT
 );
 
@@ -340,7 +340,7 @@ CREATE TABLE EntradaSalida (
 );
 
 CREATE TABLE EnvioVenta (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     EstimadoEntrega TEXT,
     DireccionEnvioID INTEGER REFERENCES Direccion(ID),
     DireccionFacturacionID INTEGER REFERENCES Direccion(ID),
@@ -615,7 +615,7 @@ CREATE TABLE FallaMercaderia (
 );
 
 CREATE TABLE FidelizacionCliente (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ClienteRetailID INTEGER REFERENCES Cliente(ID),
     TarjetaFidelizacionID INTEGER REFERENCES TarjetaFidelizacion(ID),
     Numero INTEGER,
@@ -1303,7 +1303,7 @@ CREATE TABLE VistaGrilla (
 );
 
 CREATE TABLE Vale (
-    ID INTEGER PRIMARY KEY,
+    ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ClienteID INTEGER REFERENCES Cliente(ID),
     SucursalID INTEGER REFERENCES Sucursal(ID),
     MonedaID INTEGER REFERENCES Moneda(ID),
