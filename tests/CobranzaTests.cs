@@ -211,12 +211,13 @@ namespace RalbeFen.Tests
             Assert.Throws<BusinessException>(() => facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null));
             Assert.Equal(1000m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
 
-            Factura otra = Venta(out sku);
-            pago = Pagar(otra, puntos, local, 400m);
+            // El cajero corrige los pagos de la misma venta y vuelve a cobrarla.
+            factura.MediosPago.Clear();
+            pago = Pagar(factura, puntos, local, 400m);
             pago.TarjetaFidFidelizacionCliente = tarjeta;
             pago.ExternoNumero = "800";
-            Pagar(otra, efectivo, local, otra.TotalFinalIVAIncl - 400m);
-            facade.CreateFactura(otra, null, null, 0m, 0m, deposito, null);
+            Pagar(factura, efectivo, local, factura.TotalFinalIVAIncl - 400m);
+            facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null);
             Assert.Equal(200m, facade.SearchTarjetaFidelizacion(600000001, new QueryHelper()).Puntos);
         }
 

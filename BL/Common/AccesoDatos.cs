@@ -230,7 +230,7 @@ namespace IPoint.Common.BL
         }
 
         /// <summary>
-        /// Inserta la entidad si su ID es 0 (y le asigna el nuevo ID), o la actualiza.
+        /// Inserta la entidad si su ID es 0 (y le asigna el nuevo ID), o la actualiza (o, si su fila no existe, la inserta con su ID).
         /// </summary>
         public void Save(Entity entidad)
         {
@@ -246,18 +246,19 @@ namespace IPoint.Common.BL
                 valores.Add(Tuple.Create(columna.Item1, valor));
             }
             object[] parametros = valores.Select(v => v.Item2).ToArray();
-            if (entidad.ID == 0)
-            {
-                string sql = "INSERT INTO " + tabla + " (" + string.Join(", ", valores.Select(v => "\"" + v.Item1 + "\"")) + ") VALUES (" +
-                    string.Join(", ", valores.Select((v, i) => "@p" + i)) + "); SELECT last_insert_rowid();";
-                entidad.ID = Convert.ToInt64(ExecuteScalar(sql, parametros));
-            }
-            else
+            if (entidad.ID != 0)
             {
                 string sql = "UPDATE " + tabla + " SET " + string.Join(", ", valores.Select((v, i) => "\"" + v.Item1 + "\" = @p" + i)) +
                     " WHERE ID = @p" + valores.Count;
-                ExecuteNonQuery(sql, parametros.Concat(new object[] { entidad.ID }).ToArray());
+                if (ExecuteNonQuery(sql, parametros.Concat(new object[] { entidad.ID }).ToArray()) > 0)
+                    return;
+                // No hay fila: su alta se deshizo con la transacción que falló y se reintenta; se inserta con su ID.
+                valores.Add(Tuple.Create("ID", (object)entidad.ID));
+                parametros = valores.Select(v => v.Item2).ToArray();
             }
+            string alta = "INSERT INTO " + tabla + " (" + string.Join(", ", valores.Select(v => "\"" + v.Item1 + "\"")) + ") VALUES (" +
+                string.Join(", ", valores.Select((v, i) => "@p" + i)) + "); SELECT last_insert_rowid();";
+            entidad.ID = Convert.ToInt64(ExecuteScalar(alta, parametros));
         }
 
         public void Delete(Entity entidad)
