@@ -36,7 +36,6 @@ namespace MileLio.Commons.UI.BaseWindows
             IsModificationControlEnabled = false;
             Items = new List<EntitySelectionData>();
             SelectedItemsList = new List<EntitySelectionData>();
-            DataContext = this;
             AfterLoaded += (s, e) => EnlazarControl();
         }
         #endregion
