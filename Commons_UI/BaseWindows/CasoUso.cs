@@ -28,6 +28,7 @@ namespace MileLio.Commons.UI.BaseWindows
         Action<CasoUso> quitarDelContenedor;
         string titulo;
         bool cerrando;
+        bool guardando;
         bool adjunto;
         #endregion
 
@@ -56,7 +57,7 @@ namespace MileLio.Commons.UI.BaseWindows
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Loaded += (s, e) => AlCargar();
             ContentRendered += (s, e) => RaiseOpened();
-            PreviewKeyDown += (s, e) =>
+            KeyDown += (s, e) => // después de la vista: el Escape que atiende un control o la vista no cierra la ventana
             {
                 if (e.Key != Key.Escape)
                     return;
@@ -105,6 +106,18 @@ namespace MileLio.Commons.UI.BaseWindows
         public bool IsReadOnly { get; set; }
         public bool IsModified { get; set; }
         public bool IsClosed { get; private set; }
+
+        /// <summary>Adjunto, el caso de uso está cargado cuando lo está su contenido (como la ventana que se muestra sola).</summary>
+        public new bool IsLoaded
+        {
+            get { return quitarDelContenedor != null ? Content is FrameworkElement && ((FrameworkElement)Content).IsLoaded : base.IsLoaded; }
+        }
+
+        /// <summary>Adjunto, el caso de uso está a la vista mientras su documento esté abierto (como la ventana que se muestra sola).</summary>
+        public new bool IsVisible
+        {
+            get { return quitarDelContenedor != null || base.IsVisible; }
+        }
         public bool IsModificationControlEnabled { get; set; }
         public bool ConfirmOnCancel { get; set; }
         public bool DisposeContextOnClosed { get; set; }
@@ -272,6 +285,8 @@ namespace MileLio.Commons.UI.BaseWindows
         public void DocumentoCerrado()
         {
             quitarDelContenedor = null;
+            if (IsClosed) // se cerró con Close(), que quitó su documento
+                return;
             cerrando = true;
             try
             {
@@ -326,10 +341,23 @@ namespace MileLio.Commons.UI.BaseWindows
                 IsModified = true;
         }
 
+        /// <summary>
+        /// Guarda (DoSave); si DoSave cierra la ventana, el cierre no pregunta por los cambios que está guardando.
+        /// </summary>
         public bool Save(bool closing, WaitCursorHelper wait)
         {
-            if (!Validate(wait) || !DoSave(closing, wait))
+            if (!Validate(wait))
                 return false;
+            guardando = true;
+            try
+            {
+                if (!DoSave(closing, wait))
+                    return false;
+            }
+            finally
+            {
+                guardando = false;
+            }
             IsModified = false;
             if (Saved != null)
                 Saved(this, EventArgs.Empty);
@@ -459,7 +487,7 @@ namespace MileLio.Commons.UI.BaseWindows
             {
                 using (WaitCursorHelper wait = WaitCursor())
                 {
-                    if (IsModified && ConfirmOnCancel && !IsReadOnly)
+                    if (IsModified && ConfirmOnCancel && !IsReadOnly && !guardando)
                     {
                         switch (PromptSave(wait))
                         {
@@ -498,6 +526,8 @@ namespace MileLio.Commons.UI.BaseWindows
                 OnClosed(this, e, wait);
             if (DisposeContextOnClosed && _QueryHelper != null)
                 _QueryHelper.Dispose();
+            if (quitarDelContenedor != null) // adjunto y cerrado con Close(): su documento se quita de la ventana principal
+                quitarDelContenedor(this);
         }
 
         protected virtual void OnClosed(object sender, EventArgs e, WaitCursorHelper wait)

@@ -134,10 +134,16 @@ namespace MileLio.Commons.UI.BaseWindows
 
         #region Methods
         /// <summary>
-        /// Busca con los filtros actuales y muestra el resultado en la grilla.
+        /// Busca con los filtros actuales y muestra el resultado en la grilla (antes de que la ventana se cargue, al cargarse).
         /// </summary>
         public void ExecuteSearch(WaitCursorHelper wait = null, bool calledFromSearchButton = true)
         {
+            if (EntitySelectionControl != null && EntitySelectionControl.Tag != this)
+            {
+                // la vista todavía no está (sus filtros se cargan con ella): la búsqueda corre al abrirse
+                EntitySelectionControl.FilterOnLoad = true;
+                return;
+            }
             if (GetHasValidationErrors())
             {
                 if (calledFromSearchButton)

@@ -88,6 +88,8 @@ namespace MileLio.Commons.UI.Controls
             panel.Children.Add(buscar);
             panel.Children.Add(texto);
             Content = panel;
+            Focusable = true; // Focus() del control pone el cursor en su texto (OnGotKeyboardFocus); Tab va directo al texto
+            IsTabStop = false;
         }
         #endregion
 
@@ -190,7 +192,10 @@ namespace MileLio.Commons.UI.Controls
                     return;
                 }
                 if (encontrada != null)
+                {
                     Entity = encontrada;
+                    texto.SelectAll(); // el próximo código que se escriba (o escanee) reemplaza lo que muestra
+                }
                 if (ClearInputAfterSearch)
                     texto.Text = string.Empty;
             }
@@ -212,6 +217,13 @@ namespace MileLio.Commons.UI.Controls
                 if (nueva != null && cambio.NewValue == null)
                     Entity = null;
             }
+        }
+
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this)
+                texto.Focus();
         }
 
         public string GetNotFoundMessage(string code)

@@ -88,6 +88,12 @@ namespace MileLio.Commons.UI.Controls
         {
             value = value ?? editValue;
             TextBox texto = new TextBox { Text = FormatearValor(value, maskType, mask), CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal, MaxLength = maxLength ?? 0 };
+            if (value == null && maskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(mask))
+            {
+                // los literales con que empieza la máscara ("$" en "$\d+") ya están escritos, como en el editor con máscara
+                texto.Text = Regex.Unescape(Regex.Match(PatronMascara(mask), @"^(\\\W|[^\\\[\](){}.*+?|])*").Value);
+                texto.CaretIndex = texto.Text.Length;
+            }
             MessageInputField campo = Agregar(name, caption, required, texto, () => LeerTexto(texto.Text, maskType, mask), v => texto.Text = FormatearValor(v, maskType, mask));
             campo.MaskType = maskType;
             campo.Mask = mask;
@@ -134,7 +140,7 @@ namespace MileLio.Commons.UI.Controls
 
         public void AddComboField(string name, string caption, bool required, IEnumerable items, string displayMember = null, object selected = null, bool editable = false, string toolTip = null, EditValueChangedEventHandler valueChanged = null)
         {
-            LookUpEditExtended combo = new LookUpEditExtended { ItemsSource = items, DisplayMember = displayMember, IsEditable = editable, ToolTip = toolTip, Required = required };
+            ComboBoxEdit combo = new ComboBoxEdit { ItemsSource = items, DisplayMember = displayMember, IsTextEditable = editable, ToolTip = toolTip };
             combo.EditValue = selected;
             if (valueChanged != null)
                 combo.EditValueChanged += valueChanged;
@@ -156,7 +162,7 @@ namespace MileLio.Commons.UI.Controls
                 celda.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 12, 0));
                 fila.AppendChild(celda);
             }
-            LookUpEditExtended combo = (LookUpEditExtended)Campo(name).Control;
+            ComboBoxEdit combo = (ComboBoxEdit)Campo(name).Control;
             combo.DisplayMemberPath = null;
             combo.ItemTemplate = new DataTemplate { VisualTree = fila };
         }
@@ -241,7 +247,7 @@ namespace MileLio.Commons.UI.Controls
                 string error = null;
                 if (campo.Required && vacio)
                     error = "Debe completar " + campo.Name + ".";
-                else if (texto != null && !vacio && campo.MaskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(campo.Mask) && !Regex.IsMatch(texto.Text, "^(" + campo.Mask + ")$"))
+                else if (texto != null && !vacio && campo.MaskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(campo.Mask) && !Regex.IsMatch(texto.Text, "^(" + PatronMascara(campo.Mask) + ")$"))
                     error = "El valor de " + campo.Name + " no es válido.";
                 else if (texto != null && !vacio && EsNumerica(campo.MaskType) && LeerTexto(texto.Text, campo.MaskType, null) is string)
                     error = "El valor de " + campo.Name + " debe ser un número.";
@@ -253,6 +259,15 @@ namespace MileLio.Commons.UI.Controls
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// Una máscara RegEx como expresión de .NET: la máscara se cumple entera y no tiene anclas, así que un ^ o un $
+        /// fuera de [...] es un literal (el "$" de "$\d+(\,\d{1,2})?").
+        /// </summary>
+        static string PatronMascara(string mask)
+        {
+            return Regex.Replace(mask, @"\\.|\[(\\.|[^\]])*\]|[$^]", m => m.Length == 1 ? "\\" + m.Value : m.Value);
         }
 
         static bool EsNumerica(MaskType? tipo)

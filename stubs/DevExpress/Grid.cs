@@ -523,6 +523,7 @@ namespace DevExpress.Xpf.Grid
             grid.RowEditEnding += OnRowEditEnding;
             grid.InitializingNewItem += (s, e) => (View as TableView)?.RaiseInitNewRow(new InitNewRowEventArgs(GetRowHandle(e.NewItem)));
             grid.MouseDoubleClick += (s, e) => View?.RaiseMouseDoubleClick(e);
+            grid.ContextMenu = new ContextMenu(); // WPF raises ContextMenuOpening only where a menu is set: its items are made on opening
             grid.ContextMenuOpening += OnContextMenuOpening;
             grid.Sorting += OnGridSorting;
 
@@ -1372,11 +1373,10 @@ namespace DevExpress.Xpf.Grid
         private void OnContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             var tv = View as TableView;
-            if (tv == null || tv.RowCellMenuCustomizations.Count == 0) { grid.ContextMenu = null; return; }
-            var menu = new ContextMenu();
+            grid.ContextMenu.Items.Clear();
+            if (tv == null || tv.RowCellMenuCustomizations.Count == 0) { e.Handled = true; return; }
             foreach (var control in DevExpress.Xpf.Bars.BarItemVisuals.CreateMenuEntries(tv.RowCellMenuCustomizations, true))
-                menu.Items.Add(control);
-            grid.ContextMenu = menu;
+                grid.ContextMenu.Items.Add(control);
         }
 
         private static IEnumerable<T> Descendants<T>(DependencyObject root) where T : DependencyObject
