@@ -235,6 +235,20 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
+        public void ElCierreFiscalHaceUnCierreZQueOcupaLaMemoriaFiscal()
+        {
+            // Como Principal2.HayImpresoraFiscal y PrintCierreZ (el cierre fiscal del cierre de caja), y la memoria que lee CheckConfiguracionImpresoraFiscal.
+            IPoint.Common.BL.Model.MapeoImpresoraLocal mapeo = facade.GetMapeoImpresoraLocal(facade.Pos.GetEntityID(), null)
+                .Single(x => x.IsImpresionCustomizada && x.NombreImpresoraSistema == "Impresora Fiscal");
+            var impresora = new IPoint.ImpresionFiscal.ImpresionFiscal();
+            int? disponibles = impresora.GetCierresZDisponibles_HistoryCapacity(mapeo.GetParamsImpresora());
+
+            facade.GetImprimible(mapeo.ImplImprimible.Value).RealizarCierre(_realizarCierre: true, _vendedorID: 0, _parametrosImpresora: mapeo.GetParamsImpresora());
+
+            Assert.Equal(disponibles - 1, impresora.GetCierresZDisponibles_HistoryCapacity(mapeo.GetParamsImpresora()));
+        }
+
+        [Fact]
         public void LaDevolucionDeIVADeUnaPromocionGeneraUnaNotaDeCreditoALaTarjeta()
         {
             TipoMedioPago tarjeta = facade.GetAllObject<TipoMedioPago>().First(x => x.TipoMPago == TipoMPago.TarjetaCredito);

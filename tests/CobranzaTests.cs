@@ -38,10 +38,10 @@ namespace RalbeFen.Tests
         }
 
         #region Helpers
-        /// <summary>Una venta de contado de 2 unidades de un artículo con precio y stock, con sus totales (como la arma Facturacion).</summary>
-        Factura Venta(out SKUEmpresa sku)
+        /// <summary>Una venta de contado (o del tipo dado) de 2 unidades de un artículo con precio y stock, con sus totales (como la arma Facturacion).</summary>
+        Factura Venta(out SKUEmpresa sku, TipoDocumento tipo = null)
         {
-            var factura = new Factura { TipoDocumento = contado, Moneda = local, Empresa = facade.Empresa, Sucursal = facade.Sucursal, POS = facade.Pos, FechaDocumento = DateTime.Now };
+            var factura = new Factura { TipoDocumento = tipo ?? contado, Moneda = local, Empresa = facade.Empresa, Sucursal = facade.Sucursal, POS = facade.Pos, FechaDocumento = DateTime.Now };
             sku = null;
             foreach (SKUEmpresa candidato in facade.GetAllObject<SKUEmpresa>(qh).Where(s => facade.GetStock(s.GetEntityID(), deposito) >= 2))
             {
@@ -123,6 +123,28 @@ namespace RalbeFen.Tests
             Factura otra = Venta(out sku);
             Pagar(otra, efectivo, local, otra.TotalFinalIVAIncl);
             Assert.Equal(numero + 1, facade.CreateFactura(otra, null, null, 0m, 0m, deposito, null).Item2.NumeroInterno);
+        }
+
+        [Fact]
+        public void VentaFiscalNumeradaPorElEstadoDeLaImpresoraFiscal()
+        {
+            // Como Facturacion al abrir el ticket fiscal: su impresora (la fiscal del POS), su estado y el número siguiente.
+            TipoDocumento fiscal = facade.GetAllObject<TipoDocumento>(qh).Single(t => t.Fiscal);
+            MapeoImpresoraLocal mapeo = facade.FindMapeoImpresora(fiscal.ID, facade.Pos.ID, qh);
+            Assert.True(mapeo.IsImpresionCustomizada && mapeo.NombreImpresoraSistema == "Impresora Fiscal");
+            var impresora = new IPoint.ImpresionFiscal.ImpresionFiscal();
+            long siguiente = IPoint.ImpresionFiscal.ImpresionFiscal.GetNumeroComprobante(impresora.StatusRequest(mapeo.GetParamsImpresora()), fiscal.EsDevolucion, (int)fiscal.CondicionIVA) + 1;
+
+            // Cobrada e impresa como FacturacionCobrar y Principal2.PrintFactura: la impresora fiscal imprime ese número.
+            SKUEmpresa sku;
+            Factura factura = Venta(out sku, fiscal);
+            Pagar(factura, efectivo, local, factura.TotalFinalIVAIncl);
+            impresora.StatusRequest(mapeo.GetParamsImpresora());
+            var grabada = facade.CreateFactura(factura, null, null, 0m, 0m, deposito, null).Item2;
+            facade.PrintFactura(grabada.ID, facade.Pos.GetEntityID(), false, null, false, true);
+
+            Assert.Equal(siguiente, IPoint.ImpresionFiscal.ImpresionFiscal.GetNumeroComprobante(impresora.StatusRequest(mapeo.GetParamsImpresora()), fiscal.EsDevolucion, (int)fiscal.CondicionIVA));
+            Assert.Throws<InvalidOperationException>(() => impresora.StatusRequest(null));
         }
 
         [Fact]

@@ -584,7 +584,7 @@ namespace IPoint.Branch.BL
                 if (tipo.Fiscal && allowFiscalPrinter)
                     new IPoint.ImpresionFiscal.ImpresionFiscal().ImprimirComprobante(mapeo == null ? null : mapeo.GetParamsImpresora(), tipo.Nombre + " " + data.SerieYNroInterno,
                         data.Lineas.Select(l => StringUtils.FormatString("{0} x {1} {2:0.00}", l.Cantidad, l.TextoLinea, l.PrecioUnitarioImpuestoInc)).ToArray(),
-                        data.AllMediosPago.Select(mp => StringUtils.FormatString("{0} {1} {2:0.00}", mp.Detalle, mp.MonedaSimbolo, mp.Monto)).ToArray());
+                        data.AllMediosPago.Select(mp => StringUtils.FormatString("{0} {1} {2:0.00}", mp.Detalle, mp.MonedaSimbolo, mp.Monto)).ToArray(), tipo.EsDevolucion, (int)tipo.CondicionIVA);
                 else
                     ImprimirReporte(data, mapeo, forceDownloadPDF ? "Factura_" + data.SerieYNroInterno : null);
             }
@@ -603,7 +603,7 @@ namespace IPoint.Branch.BL
             MapeoImpresoraLocal mapeo = vale.TipoDocumento == null ? null : FindMapeoImpresora(vale.TipoDocumento.ID, idPos);
             if (vale.TipoDocumento != null && vale.TipoDocumento.Fiscal)
                 new IPoint.ImpresionFiscal.ImpresionFiscal().ImprimirComprobante(mapeo == null ? null : mapeo.GetParamsImpresora(), vale.TipoDocumento.Nombre + " " + vale.SerieYNroInterno,
-                    new[] { StringUtils.FormatString("Vale {0} {1:0.00}", vale.Moneda == null ? string.Empty : vale.Moneda.Simbolo, vale.MontoIVAInc) }, new string[0]);
+                    new[] { StringUtils.FormatString("Vale {0} {1:0.00}", vale.Moneda == null ? string.Empty : vale.Moneda.Simbolo, vale.MontoIVAInc) }, new string[0], false, (int)vale.TipoDocumento.CondicionIVA);
             else
                 ImprimirReporte(vale, mapeo, null);
         }

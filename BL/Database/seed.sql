@@ -277,6 +277,11 @@ INSERT INTO TipoDocumento (ID, Codigo, Nombre, Tipo, Modo, ModoImpresion, Condic
 INSERT INTO NumeradorDocumento (ID, TipoDocumentoID, Serie, UltimoNumero) VALUES (4000, 4002, 'F', 0);
 INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, IDImpresoraVirtual) VALUES
     (4000, 1, 4000, 'Microsoft Print to PDF', 0, 4000);
+-- El POS 1 (número fiscal 1) imprime el ticket fiscal en su impresora fiscal (HayImpresoraFiscal: el menú Impresora fiscal),
+-- por el puerto COM1 y con la implementación de impresión de la impresora fiscal (ImplImprimible 1: cierres X y Z, auditoría).
+UPDATE POS SET NumeroFiscal = 1 WHERE ID = 1;
+INSERT INTO MapeoImpresoraLocal (ID, POSID, TipoDocumentoID, NombreImpresoraSistema, IsImpresionCustomizada, ParamsImpresora, ImplImprimible) VALUES
+    (4001, 1, 4002, 'Impresora Fiscal', 1, 'COM1;9600', 1);
 -- La reimpresión no pide elegir diseño e impresora (sucursal 1).
 INSERT INTO Parametro (ID, Codigo, Nombre) VALUES (4000, 'ELEGIR_REPORTE_IMPRESORA_REMITO', 'Elegir diseño e impresora al reimprimir');
 INSERT INTO ParametroInst (ID, ParametroID, SucursalID, ValorPrimitivo) VALUES (4000, 4000, 1, '0');
