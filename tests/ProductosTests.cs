@@ -121,13 +121,15 @@ namespace RalbeFen.Tests
         }
 
         [Fact]
-        public void LasEtiquetasAgreganElArticuloPorSuCodigoDeBarras()
+        public void LasEtiquetasAgreganElArticuloPorSuCodigoDeBarrasYSeImprimenConElDisenoDeEtiqueta()
         {
             string codigo = "7790001000028";
 
             SKUEmpresaSelectionData sku = facade.BuscarSKUsEmpresa(codigo).FirstOrDefault(s => s.CodigoInterno == codigo || s.CodigosBarra.Any(c => c.Item1 == codigo));
 
             Assert.Equal(1001, sku.ID);
+            // Imprimir (ReportHelper.selectReportPopup): los diseños de etiqueta; con uno solo, se elige sin preguntar.
+            Assert.Single(facade.GetAllObject<ReporteLayout>(), x => x.TipoReporte == TipoReporte.etiquetaCodBarras && x.PorDefecto);
         }
 
         [Fact]

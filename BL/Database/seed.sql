@@ -595,4 +595,6 @@ INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES
     (9000, 5, 'Ventas del día por POS', 0, 'SELECT p.Descripcion AS POS, COUNT(*) AS Facturas, SUM(f.TotalFinalIVAIncl) AS Total FROM Factura f JOIN POS p ON p.ID = f.POSID WHERE date(f.FechaDocumento) = date(''now'', ''localtime'') AND f.Suspendida = 0 GROUP BY p.Descripcion');
 -- El diseño de factura: con él el POS imprime y envía por correo las facturas de venta (TicketCambioWizzard, MainDashboard).
 INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES (9001, 1, 'Factura', 1, 'Factura.repx');
+-- El diseño de etiqueta de código de barras: con él se imprimen las etiquetas (ImpresionEtiquetas, ConsultaArticulo, FacturaCompraEdit, PasajeCalidad).
+INSERT INTO ReporteLayout (ID, TipoReporte, Nombre, PorDefecto, Archivo) VALUES (9002, 4, 'Etiqueta', 1, 'Etiqueta.repx');
 UPDATE MapeoImpresoraLocal SET IDReporteLayout = 9001 WHERE TipoDocumentoID IN (SELECT ID FROM TipoDocumento WHERE Tipo = 5);
