@@ -79,10 +79,10 @@ namespace RalbeFen.Tests
             return facade.GetStock(sku.GetEntityID(), deposito.GetEntityID());
         }
 
-        /// <summary>El efectivo en moneda local que la caja del POS tiene (el saldo teórico de un arqueo nuevo).</summary>
-        decimal EfectivoEnCaja()
+        /// <summary>El efectivo (o el medio dado) en moneda local que la caja del POS tiene (el saldo teórico de un arqueo nuevo).</summary>
+        decimal EfectivoEnCaja(TipoMedioPago medio = null)
         {
-            return facade.CreateNewArqueoCaja(TipoArqueo.COMP_SALDO).Valores.Where(v => v.TipoMedioPago.ID == efectivo.ID && v.Moneda.ID == local.ID).Sum(v => v.MontoTeorico);
+            return facade.CreateNewArqueoCaja(TipoArqueo.COMP_SALDO).Valores.Where(v => v.TipoMedioPago.ID == (medio ?? efectivo).ID && v.Moneda.ID == local.ID).Sum(v => v.MontoTeorico);
         }
 
         List<FacturaSelectionData> Buscar(Cliente cliente = null, bool? suspendidas = null, string lote = null, POS pos = null)
@@ -231,6 +231,24 @@ namespace RalbeFen.Tests
             facade.ModificarCobranza(conVale.GetEntityID(), new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = externo, Moneda = local, Monto = 600m, ValorCotizacion = 1 } });
             Assert.Equal(600m, facade.GetFactura(conVale.GetEntityID()).AllMediosPago.Single().Monto);
             Assert.Null(facade.GetObjectByID<Vale>(3000).FechaUso);
+        }
+
+        [Fact]
+        public void ModificarLaCobranzaDeUnaVentaConVueltoSacaElVueltoUnaVez()
+        {
+            // Pagada con 250 en efectivo (el de la caja, el del vuelto): 50 de vuelto, como la graba FacturacionCobrar.
+            TipoMedioPago efectivoCaja = facade.GetTipoMedioPagoEfectivo(qh);
+            decimal cajaAntes = EfectivoEnCaja(efectivoCaja);
+            Factura factura = Venta(2);
+            factura.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = efectivoCaja, Moneda = local, Monto = 250m });
+            factura = facade.CreateFactura(factura, null, null, 50m, 0m, deposito.GetEntityID(), null).Item2;
+            Assert.Equal(cajaAntes + 200m, EfectivoEnCaja(efectivoCaja));
+
+            // Como BtnAceptar_Click de ModificarCobranza: el total en efectivo, y después con otro medio.
+            facade.ModificarCobranza(factura.GetEntityID(), new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = efectivoCaja, Moneda = local, Monto = 200m, ValorCotizacion = 1 } });
+            Assert.Equal(cajaAntes + 200m, EfectivoEnCaja(efectivoCaja));
+            facade.ModificarCobranza(factura.GetEntityID(), new List<FacturaMedioPago> { new FacturaMedioPago { TipoMedioPago = externo, Moneda = local, Monto = 200m, ValorCotizacion = 1 } });
+            Assert.Equal(cajaAntes, EfectivoEnCaja(efectivoCaja));
         }
 
         [Fact]

@@ -442,7 +442,8 @@ namespace IPoint.Branch.BL
         /// <summary>
         /// Reemplaza los pagos de una factura por los dados, que deben sumar su total (en su moneda), como los pide ModificarCobranza.
         /// Los vales con que se había pagado quedan otra vez disponibles. En la caja abierta del POS: los pagos reemplazados salen
-        /// (sus movimientos se extornan si la factura es de la apertura actual; si no, se registran los opuestos) y entran los nuevos.
+        /// (sus movimientos se extornan si la factura es de la apertura actual; si no, se registran los opuestos), con el vuelto que
+        /// dieron si superaban el total, y entran los nuevos.
         /// </summary>
         public void ModificarCobranza(EntityID<Factura> facturaID, List<FacturaMedioPago> mediosPago)
         {
@@ -464,8 +465,13 @@ namespace IPoint.Branch.BL
             TipoMovimientoCaja tipoMovimiento = TipoMovimientoCajaPorCodigo(factura.TipoDocumentoEsDevolucion ? TipoMovCaja_Devolucion : TipoMovCaja_Venta);
             Moneda monedaLocal = GetMonedaLocal();
             DateTime ahora = DateTime.Now;
+            bool conVuelto = actuales.Sum(x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false)) - factura.TotalFinalIVAIncl > 0.01m;
             Datos.EjecutarEnTransaccion(() =>
             {
+                // El vuelto en efectivo de la venta (ligado sólo al documento) sale con los pagos que lo dieron.
+                if (conVuelto)
+                    RevertirMovimientosCaja(Datos.GetAll<MovimientoCaja>("Extornado = 0 AND FacturaMedioPagoID IS NULL AND IDDocumento = @p0 AND TipoMovimientoCajaID = @p1",
+                        factura.ID, TipoMovimientoCajaPorCodigo(TipoMovCaja_Vuelto).ID), deLaAperturaActual ? null : caja, comprobante);
                 foreach (FacturaMedioPago anterior in actuales)
                 {
                     if (anterior.Vale != null)
