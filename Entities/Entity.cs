@@ -1,14 +1,25 @@
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Utils;
+using System.ComponentModel;
 
 namespace IPoint.Entities
 {
     /// <summary>
     /// Base de las entidades: cada una se guarda en la tabla de su nombre, con su ID como clave.
     /// </summary>
-    public abstract class Entity : ISTEntity
+    public abstract class Entity : ISTEntity, INotifyPropertyChanged
     {
         public long ID { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Avisa a las vistas que muestran la entidad que esas propiedades cambiaron (las que calcula el BL, como los totales).</summary>
+        public void RaisePropertiesChanged(params string[] propiedades)
+        {
+            if (PropertyChanged != null)
+                foreach (string propiedad in propiedades)
+                    PropertyChanged(this, new PropertyChangedEventArgs(propiedad));
+        }
 
         public override bool Equals(object obj)
         {

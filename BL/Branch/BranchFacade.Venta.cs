@@ -209,6 +209,12 @@ namespace IPoint.Branch.BL
             factura.TotalFinalIVAIncl = factura.Lineas.Sum(x => x.PrecioLineaImpuestoInc) + factura.Redondeo
                 + factura.MediosPago.Sum(x => x.MontoInteserClienteTemp) - factura.DescuentoTotalPromoFinancierasIVAInc;
             factura.Monto = factura.TotalFinalIVAIncl;
+            // Las vistas de la factura muestran lo calculado: los precios e importes de cada línea y los totales.
+            foreach (FacturaLinea linea in factura.Lineas)
+                linea.RaisePropertiesChanged(nameof(FacturaLinea.PrecioUnitario), nameof(FacturaLinea.PrecioUnitarioImpuestoInc), nameof(FacturaLinea.PrecioLinea),
+                    nameof(FacturaLinea.PrecioLineaImpuestoInc), nameof(FacturaLinea.Importe), nameof(FacturaLinea.ImporteIVAIncl));
+            factura.RaisePropertiesChanged(nameof(Factura.TotalFinalSinIVA), nameof(Factura.MontoGravado), nameof(Factura.TotalFinalIVAIncl), nameof(Factura.Monto),
+                nameof(Factura.SubTotal), nameof(Factura.TotalIVA));
         }
 
         /// <summary>Sincroniza los precios con y sin impuestos de la línea y calcula su importe con los descuentos.</summary>
