@@ -308,7 +308,7 @@ namespace RalbeFen
                             {
                                 var param = Facade.GetValorParametro(SessionManager.GetInstance().Pos, ParametrosCodes.IMPRESION_TICKET_CAMBIO);
                                 var showPopupFac = (int)factura.Lineas.Where(lin => lin.Cantidad > 0).Select(lin => lin.Cantidad).Sum();
-                                TicketCambioWizzard ticketDevolucionWizzard = new TicketCambioWizzard(new RalbeFenApp(), factura.GetSelectionEntityID(), param.GetLOV().Codigo, Facade, this, true, showPopupFac);
+                                TicketCambioWizzard ticketDevolucionWizzard = new TicketCambioWizzard(new RalbeFenApp(), factura.GetSelectionEntityID(), param.GetLOV().Codigo, FacadeMainServerConnection, this, true, showPopupFac);
                                 ticketDevolucionWizzard.ShowPopup(this, waitHelper);
                                 DOIMPRIMIRTICKECAMBIO = false;
                             }
