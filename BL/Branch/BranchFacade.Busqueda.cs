@@ -455,7 +455,8 @@ namespace IPoint.Branch.BL
             foreach (FacturaMedioPago mp in nuevos)
                 if (mp.TipoMedioPago == null || mp.Moneda == null)
                     throw new BusinessException("Cada pago debe tener medio de pago y moneda.", ExceptionType.Validation);
-            decimal total = nuevos.Sum(x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false));
+            Func<FacturaMedioPago, decimal> enMonedaFactura = x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false);
+            decimal total = nuevos.Sum(enMonedaFactura);
             if (Math.Abs(total - factura.TotalFinalIVAIncl) > 0.01m)
                 throw new BusinessException(string.Format(PagosNoCubrenMsg, total, factura.TotalFinalIVAIncl), ExceptionType.Validation);
             Caja caja = CajaDelPOS(null);
@@ -465,7 +466,7 @@ namespace IPoint.Branch.BL
             TipoMovimientoCaja tipoMovimiento = TipoMovimientoCajaPorCodigo(factura.TipoDocumentoEsDevolucion ? TipoMovCaja_Devolucion : TipoMovCaja_Venta);
             Moneda monedaLocal = GetMonedaLocal();
             DateTime ahora = DateTime.Now;
-            bool conVuelto = actuales.Sum(x => x.Moneda.ID == factura.IDMoneda ? x.Monto : ConvertPrecio(x.Monto, x.Moneda, factura.Moneda, false)) - factura.TotalFinalIVAIncl > 0.01m;
+            bool conVuelto = actuales.Sum(enMonedaFactura) - factura.TotalFinalIVAIncl > 0.01m;
             Datos.EjecutarEnTransaccion(() =>
             {
                 // El vuelto en efectivo de la venta (ligado sólo al documento) sale con los pagos que lo dieron.
