@@ -760,9 +760,9 @@ namespace IPoint.Branch.BL
             {
                 ID_Movimiento_Caja = Convert.ToInt64(f["ID_Movimiento_Caja"]),
                 Fecha_Hora = (DateTime)AccesoDatos.DeValorDB(f["Fecha_Hora"], typeof(DateTime)),
-                ID_Moneda = Convert.ToInt64(f["ID_Moneda"]),
+                ID_Moneda = f["ID_Moneda"] == DBNull.Value ? 0 : Convert.ToInt64(f["ID_Moneda"]),
                 Moneda_Simbolo = f["Moneda_Simbolo"] as string,
-                ID_Tipo_Medio_Pago = Convert.ToInt64(f["ID_Tipo_Medio_Pago"]),
+                ID_Tipo_Medio_Pago = f["ID_Tipo_Medio_Pago"] == DBNull.Value ? 0 : Convert.ToInt64(f["ID_Tipo_Medio_Pago"]),
                 Tipo_Medio_Pago_Nombre = f["Tipo_Medio_Pago_Nombre"] as string,
                 Tipo_Mov_Caja_Codigo = f["Tipo_Mov_Caja_Codigo"] as string,
                 Tipo_Mov_Caja_Nombre = f["Tipo_Mov_Caja_Nombre"] as string,
