@@ -245,9 +245,11 @@ namespace IPoint.Branch.BL
                     foreach (FacturaCompraLinea linea in GetFacturaCompraLinea(compra.ID))
                         RegistrarMovimientoStock(linea.SKUEmpresa.GetEntityID(), compra.Deposito.GetEntityID(), -linea.Cantidad * SignoCompra(compra.TipoDocumento),
                             "Modificación de la compra " + Documento.GetSerieYNumero(compra.SerieInterna, compra.NumeroInterno));
+                PagarCompraDeCaja(compra, true);
                 foreach (string tabla in new[] { "FacturaCompraLinea", "FacturaCompraMedioPago", "FacturaCompraVencimiento" })
                     Datos.ExecuteNonQuery("DELETE FROM " + tabla + " WHERE FacturaCompraID = @p0", compra.ID);
                 GuardarFacturaCompra(compra, factura, parametros);
+                PagarCompraDeCaja(compra);
                 if (compra.ImportePendiente.HasValue && pagado != 0)
                 {
                     compra.ImportePendiente = Math.Round(compra.ImportePendiente.Value - pagado, 2);
@@ -279,8 +281,11 @@ namespace IPoint.Branch.BL
                 throw new BusinessException(StringUtils.FormatString("Ya se ingresó la factura {0} de ese proveedor.", factura.SerieYNroInterno), ExceptionType.Validation);
         }
 
-        /// <summary>Lo que se pagó de una compra de contado sale de la caja abierta del POS (si el POS tiene caja), como movimientos COMPRA_CONTADO.</summary>
-        void PagarCompraDeCaja(FacturaCompra compra)
+        /// <summary>
+        /// Lo que se pagó de una compra de contado sale de la caja abierta del POS (si el POS tiene caja), como movimientos COMPRA_CONTADO;
+        /// revertir (al modificarla) lo devuelve a la caja, con los montos en negativo.
+        /// </summary>
+        void PagarCompraDeCaja(FacturaCompra compra, bool revertir = false)
         {
             List<FacturaCompraMedioPago> medios = Datos.GetAll<FacturaCompraMedioPago>("FacturaCompraID = @p0", compra.ID)
                 .Where(mp => mp.TipoMedioPago != null && !new[] { TipoMPago.Ninguno, TipoMPago.CuentaCorriente, TipoMPago.Descuento }.Contains(mp.TipoMedioPago.TipoMPago)).ToList();
@@ -289,10 +294,10 @@ namespace IPoint.Branch.BL
                 return;
             AperturaAbiertaOError(pos.CajaAcumula);
             TipoMovimientoCaja tipo = TipoMovimiento(TipoMovCaja_CompraContado, null);
-            string comprobante = "Compra " + Documento.GetSerieYNumero(compra.SerieInterna, compra.NumeroInterno);
+            string comprobante = (revertir ? "Modificación de la compra " : "Compra ") + Documento.GetSerieYNumero(compra.SerieInterna, compra.NumeroInterno);
             foreach (FacturaCompraMedioPago mp in medios)
             {
-                MovimientoCaja movimiento = NuevoMovimiento(pos.CajaAcumula, tipo, Tuple.Create(mp.TipoMedioPago.ID, mp.Moneda.ID, (long?)null), mp.Monto, Cotizacion(mp.ValorCotizacion),
+                MovimientoCaja movimiento = NuevoMovimiento(pos.CajaAcumula, tipo, Tuple.Create(mp.TipoMedioPago.ID, mp.Moneda.ID, (long?)null), revertir ? -mp.Monto : mp.Monto, Cotizacion(mp.ValorCotizacion),
                     DateTime.Now, comprobante + (compra.Proveedor == null ? string.Empty : " a " + compra.Proveedor.Nombre), comprobante, null, false);
                 movimiento.IDDocumento = compra.ID;
                 Datos.Save(movimiento);
