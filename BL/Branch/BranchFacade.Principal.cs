@@ -708,9 +708,13 @@ namespace IPoint.Branch.BL
             if (cae == null)
                 throw new BusinessException(StringUtils.FormatString("El servidor no tiene un CAE vigente del tipo {0} con {1} números disponibles.", tipoCFE, cantidad), ExceptionType.Validation);
             long desde = Math.Max(Convert.ToInt64(cae["CAEUltimoNroUtilizado"]), Convert.ToInt64(cae["CAEDNro"]) - 1) + 1, hasta = desde + cantidad - 1;
-            servidor.ExecuteNonQuery("UPDATE CAE SET CAEUltimoNroUtilizado = @p0 WHERE ID = @p1", hasta, cae["ID"]);
-            SaveCAE(Convert.ToString(cae["CAERucE"]), Convert.ToString(cae["CAETCFE"]), Convert.ToString(cae["CAESerie"]), desde.ToString(), hasta.ToString(), Convert.ToString(cae["CAENroAutorizacion"]),
-                (DateTime)AccesoDatos.DeValorDB(cae["CAEFechaAutorizacion"], typeof(DateTime)), (DateTime)AccesoDatos.DeValorDB(cae["CAEFechaVencimiento"], typeof(DateTime)), 0);
+            servidor.EjecutarEnTransaccion(() =>
+            {
+                if (servidor.ExecuteNonQuery("UPDATE CAE SET CAEUltimoNroUtilizado = @p0 WHERE ID = @p1 AND MAX(CAEUltimoNroUtilizado, CAEDNro - 1) = @p2", hasta, cae["ID"], desde - 1) == 0)
+                    throw new BusinessException("Los números del CAE fueron tomados por otra instalación; vuelva a pedir el rango.", ExceptionType.Validation);
+                SaveCAE(Convert.ToString(cae["CAERucE"]), Convert.ToString(cae["CAETCFE"]), Convert.ToString(cae["CAESerie"]), desde.ToString(), hasta.ToString(), Convert.ToString(cae["CAENroAutorizacion"]),
+                    (DateTime)AccesoDatos.DeValorDB(cae["CAEFechaAutorizacion"], typeof(DateTime)), (DateTime)AccesoDatos.DeValorDB(cae["CAEFechaVencimiento"], typeof(DateTime)), 0);
+            });
         }
 
         /// <summary>
