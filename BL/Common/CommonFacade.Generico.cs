@@ -18,14 +18,14 @@ namespace IPoint.Common.BL
         public T GetObjectByID<T>(long id, QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
         {
             T entidad = Datos.GetObjectByID<T>(id, Contexto(queryHelper, sinSeguimiento));
-            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            LoadPropertiesIfNull(entidad, sinSeguimiento ? null : queryHelper, includeProperties);
             return entidad;
         }
 
         public T GetEmptyObjectByID<T>(long id, QueryHelper queryHelper = null, bool sinSeguimiento = false, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
         {
             T entidad = Datos.GetObjectByID<T>(id, Contexto(queryHelper, sinSeguimiento));
-            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            LoadPropertiesIfNull(entidad, sinSeguimiento ? null : queryHelper, includeProperties);
             return entidad;
         }
 
@@ -33,7 +33,7 @@ namespace IPoint.Common.BL
         {
             List<T> entidades = Datos.GetAll<T>(Contexto(queryHelper, sinSeguimiento), null);
             foreach (T entidad in entidades)
-                LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+                LoadPropertiesIfNull(entidad, sinSeguimiento ? null : queryHelper, includeProperties);
             return entidades;
         }
 
@@ -56,7 +56,7 @@ namespace IPoint.Common.BL
         public T GetObjectByCode<T>(string codigo, QueryHelper queryHelper, bool sinSeguimiento, params Expression<Func<T, object>>[] includeProperties) where T : Entity, new()
         {
             T entidad = Datos.GetAll<T>(Contexto(queryHelper, sinSeguimiento), "Codigo = @p0", codigo).FirstOrDefault();
-            LoadPropertiesIfNull(entidad, queryHelper, includeProperties);
+            LoadPropertiesIfNull(entidad, sinSeguimiento ? null : queryHelper, includeProperties);
             return entidad;
         }
 
