@@ -207,7 +207,7 @@ namespace IPoint.Common.BL
                 "SUM(f.TotalFinalIVAIncl * (CASE WHEN IFNULL(f.ValorCotizacion, 0) > 0 THEN f.ValorCotizacion ELSE 1 END) * (CASE WHEN t.EsDevolucion = 1 THEN -1 ELSE 1 END)), " +
                 "SUM(IFNULL(f.ImportePendiente, 0) * (CASE WHEN IFNULL(f.ValorCotizacion, 0) > 0 THEN f.ValorCotizacion ELSE 1 END) * (CASE WHEN t.EsDevolucion = 1 THEN -1 ELSE 1 END)), " +
                 "MIN(f.FechaDocumento), MAX(f.FechaDocumento), " +
-                "(SELECT SUM(l.Cantidad) FROM FacturaLinea l JOIN Factura f2 ON f2.ID = l.FacturaID WHERE f2.ClienteID = @p0 AND IFNULL(f2.Suspendida, 0) = 0) " +
+                "(SELECT SUM(l.Cantidad * (CASE WHEN t2.EsDevolucion = 1 THEN -1 ELSE 1 END)) FROM FacturaLinea l JOIN Factura f2 ON f2.ID = l.FacturaID JOIN TipoDocumento t2 ON t2.ID = f2.TipoDocumentoID WHERE f2.ClienteID = @p0 AND IFNULL(f2.Suspendida, 0) = 0) " +
                 "FROM Factura f JOIN TipoDocumento t ON t.ID = f.TipoDocumentoID WHERE f.ClienteID = @p0 AND IFNULL(f.Suspendida, 0) = 0";
             DataRow fila = Datos.ExecuteSelect(sql, cliente.ID).Rows[0];
             Moneda monedaLocal = Sucursal == null || Sucursal.Empresa == null ? null : Sucursal.Empresa.Moneda;
