@@ -43,8 +43,8 @@ namespace MileLio.Commons.Utils
         Cancel = 0,
         Yes = 1,
         No = 2,
-        ConfirmedLeft = 3,
-        ConfirmedRight = 4,
+        ConfirmedLeft = Yes,
+        ConfirmedRight = No,
 
         CANCEL = Cancel,
         Cancelar = Cancel,
