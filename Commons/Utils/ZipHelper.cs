@@ -44,13 +44,14 @@ namespace MileLio.Commons.Utils
         public static void DecompressFile(string zipFile, string folder)
         {
             string destino = Path.GetFullPath(folder);
+            string prefijo = destino.EndsWith(Path.DirectorySeparatorChar.ToString()) ? destino : destino + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(destino);
             using (ZipArchive zip = ZipFile.OpenRead(zipFile))
             {
                 foreach (ZipArchiveEntry entry in zip.Entries)
                 {
                     string ruta = Path.GetFullPath(Path.Combine(destino, entry.FullName));
-                    if (!ruta.StartsWith(destino, System.StringComparison.OrdinalIgnoreCase))
+                    if (!ruta.StartsWith(prefijo, System.StringComparison.OrdinalIgnoreCase))
                         throw new IOException("El zip contiene una ruta fuera de la carpeta de destino: " + entry.FullName);
                     if (string.IsNullOrEmpty(entry.Name))
                     {
