@@ -23,7 +23,7 @@ namespace MileLio.Commons.UI.BaseWindows
 
         #region Properties
         public Type EntityType { get; private set; }
-        public long? EntityID { get; private set; }
+        public long? EntityID { get; protected set; }
         #endregion
 
         #region Methods
@@ -102,6 +102,8 @@ namespace MileLio.Commons.UI.BaseWindows
             if (IsReadOnly || Entidad == null)
                 return true;
             Facade.SaveObject(Entidad);
+            if (!EntityID.HasValue)
+                EntityID = Entidad.ID;
             return true;
         }
         #endregion
