@@ -143,7 +143,7 @@ namespace MileLio.Commons.UI.Controls
             }
             SearchEntityByCodeHandler buscar = SerachEntityByCode ?? SearchMatchingEntities;
             if (buscar != null)
-                Ejecutar(w => buscar(codigo, w) ?? BuscarCoincidentes(codigo, w), codigo, wait);
+                Ejecutar(w => (SerachEntityByCode == null ? null : SerachEntityByCode(codigo, w)) ?? BuscarCoincidentes(codigo, w), codigo, wait);
         }
 
         /// <summary>
