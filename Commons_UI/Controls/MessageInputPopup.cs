@@ -88,13 +88,14 @@ namespace MileLio.Commons.UI.Controls
         {
             value = value ?? editValue;
             TextBox texto = new TextBox { Text = FormatearValor(value, maskType, mask), CharacterCasing = upperCase ? CharacterCasing.Upper : CharacterCasing.Normal, MaxLength = maxLength ?? 0 };
+            string prefijo = null;
             if (value == null && maskType == DevExpress.Xpf.Editors.MaskType.RegEx && !string.IsNullOrEmpty(mask))
             {
                 // los literales con que empieza la máscara ("$" en "$\d+") ya están escritos, como en el editor con máscara
-                texto.Text = Regex.Unescape(Regex.Match(PatronMascara(mask), @"^(\\\W|[^\\\[\](){}.*+?|])*").Value);
+                texto.Text = prefijo = Regex.Unescape(Regex.Match(PatronMascara(mask), @"^(\\\W|[^\\\[\](){}.*+?|])*").Value);
                 texto.CaretIndex = texto.Text.Length;
             }
-            MessageInputField campo = Agregar(name, caption, required, texto, () => LeerTexto(texto.Text, maskType, mask), v => texto.Text = FormatearValor(v, maskType, mask));
+            MessageInputField campo = Agregar(name, caption, required, texto, () => texto.Text == prefijo ? null : LeerTexto(texto.Text, maskType, mask), v => texto.Text = FormatearValor(v, maskType, mask));
             campo.MaskType = maskType;
             campo.Mask = mask;
             return this;
@@ -287,7 +288,7 @@ namespace MileLio.Commons.UI.Controls
             if (tipo == DevExpress.Xpf.Editors.MaskType.LongInt)
             {
                 long entero;
-                return long.TryParse(texto.Trim(), NumberStyles.Integer, CultureInfo.CurrentCulture, out entero) ? (object)entero : texto;
+                return long.TryParse(texto.Trim(), NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out entero) ? (object)entero : texto;
             }
             if (tipo == DevExpress.Xpf.Editors.MaskType.Numeric)
             {
