@@ -130,12 +130,21 @@ namespace MileLio.Commons.UI.Util
             var propiedades = typeof(T).GetProperties().Where(p => p.GetIndexParameters().Length == 0).ToList();
             var texto = new StringBuilder();
             if (conEncabezado)
-                texto.AppendLine(string.Join(separador, propiedades.Select(p => p.Name)));
+                texto.AppendLine(string.Join(separador, propiedades.Select(p => Quote(p.Name, separador))));
             foreach (T fila in filas)
-                texto.AppendLine(string.Join(separador, propiedades.Select(p => System.Convert.ToString(p.GetValue(fila, null), CultureInfo.CurrentCulture))));
+                texto.AppendLine(string.Join(separador, propiedades.Select(p => Quote(System.Convert.ToString(p.GetValue(fila, null), CultureInfo.CurrentCulture), separador))));
             string archivo = Path.Combine(carpeta, nombreArchivo + ".csv");
             File.WriteAllText(archivo, texto.ToString(), Encoding.UTF8);
             return archivo;
+        }
+
+        private static string Quote(string valor, string separador)
+        {
+            if (valor == null)
+                return string.Empty;
+            if (valor.Contains("\"") || valor.Contains("\n") || valor.Contains("\r") || (!string.IsNullOrEmpty(separador) && valor.Contains(separador)))
+                return "\"" + valor.Replace("\"", "\"\"") + "\"";
+            return valor;
         }
     }
 }
