@@ -50,7 +50,7 @@ namespace RalbeFen.Stock
         public DateTime? FechaDesde { get; set; }
         public DateTime? FechaHasta { get; set; }
         public bool AgruparPorProducto { get; set; } = false;
-        private static ModoPrestamo _ModoPrestamo { get; set; }
+        private ModoPrestamo _ModoPrestamo { get; set; }
         public int? CantArticulo { get => _cantArticulo;
             set { _cantArticulo = value; RaisePropertyChanged(this, x => x.CantArticulo); }
         }
@@ -72,7 +72,7 @@ namespace RalbeFen.Stock
         public static Prestamos OpenPrestamo(IIPointApp app, EntityID<Cliente> clienteID, ModoPrestamo modo)
         {
             Prestamos a = new Prestamos(app);
-            _ModoPrestamo = modo;
+            a._ModoPrestamo = modo;
             BranchFacade facade = new BranchFacade(app.SessionManager.Usuario.GetEntityID(), app.SessionManager.Sucursal.GetEntityID(), new EntityID<POS>(app.SessionManager.POSid.Value), true);
             var cliente = facade.GetClienteForFacturacion(clienteID.ID);
             a.Cliente = cliente;
@@ -199,6 +199,13 @@ namespace RalbeFen.Stock
                             MessageHandler.ShowErrorMessage(this.ContainerWindow, Labels.Prestamo_ArticuloNoPrestado, wait, null);
                             return null;
                         }
+                        var presToSelect = LstPrestamos.Where(x => x.IDSKUEmpresa == sku.IDSKUEmpresa && !x.Seleccionado).FirstOrDefault();
+                        if (presToSelect != null)
+                        {
+                            GridPrestamos.SelectedItems.Add(presToSelect);
+                            presToSelect.Seleccionado = true;
+                        }
+                        continue;
                     }
                     SKUEmpresaSelectionData skuSelData = new SKUEmpresaSelectionData();
                     skuSelData = skuSelData.CreateSelectionDataFromEntity(sku) as SKUEmpresaSelectionData;
@@ -236,7 +243,7 @@ namespace RalbeFen.Stock
                     for (int i = 0; i < CantArticulo; i++)
                     {
                         // Busco el Primero de la Grilla segun SKU
-                        PrestamoMercaderiaSelectionData presToAdd = LstPrestamos.Where(x => StringUtils.EqualsIgnoreCase(x.SKUEmpresa.CodigoInterno, code) && !x.Seleccionado).FirstOrDefault();
+                        PrestamoMercaderiaSelectionData presToAdd = LstPrestamos.Where(x => x.IDSKUEmpresa == sku.IDSKUEmpresa && !x.Seleccionado).FirstOrDefault();
                         if (presToAdd == null)
                         {
                             MessageHandler.ShowErrorMessage(this.ContainerWindow, String.Format(Labels.Prestamos_NoMasArtEstadoPrestado, code), wait, null);
@@ -298,6 +305,13 @@ namespace RalbeFen.Stock
                                 MessageHandler.ShowErrorMessage(this.ContainerWindow, Labels.Prestamo_ArticuloNoPrestado, wait, null);
                                 return null;
                             }
+                            var presToSelect = LstPrestamos.Where(x => x.IDSKUEmpresa == skuEmpresa.IDSKUEmpresa && !x.Seleccionado).FirstOrDefault();
+                            if (presToSelect != null)
+                            {
+                                GridPrestamos.SelectedItems.Add(presToSelect);
+                                presToSelect.Seleccionado = true;
+                            }
+                            continue;
                         }
 
                         //Generamos una SKUEmpresaSelectionData para setear en el Prestamo
@@ -923,6 +937,13 @@ namespace RalbeFen.Stock
         }
         private void UnGroupPrestamos()
         {
+            foreach (var pre in LstPrestamos)
+            {
+                if (AllPrestamos.Contains(pre))
+                    pre.Cantidad = 1;
+                else
+                    AllPrestamos.Add(pre);
+            }
             this.LstPrestamos = AllPrestamos;
         }
     }
