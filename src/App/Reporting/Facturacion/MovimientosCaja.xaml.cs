@@ -330,11 +330,11 @@ namespace RalbeFen.Facturacion
                     }
                     var aperturaList =
                         Facade.GetArqueosCaja(null, SessionManager.GetInstance().Sucursal,
-                                              SessionManager.GetInstance().Sucursal.Cajas.FirstOrDefault(), FechaDesde.Value,
+                                              SessionManager.GetInstance().Sucursal.Cajas.FirstOrDefault(), FechaDesde ?? DateTime.MinValue,
                                               FechaHasta.GetDateCeilingOrMaxDate(), null, TipoArqueo.APERTURA, false, this._QueryHelper);
                     var cierreList =
                         Facade.GetArqueosCaja(null, SessionManager.GetInstance().Sucursal,
-                                              SessionManager.GetInstance().Sucursal.Cajas.FirstOrDefault(), FechaDesde.Value,
+                                              SessionManager.GetInstance().Sucursal.Cajas.FirstOrDefault(), FechaDesde ?? DateTime.MinValue,
                                               FechaHasta.GetDateCeilingOrMaxDate(), null, TipoArqueo.CIERRE, false, this._QueryHelper);
 
 
