@@ -65,6 +65,9 @@ namespace RalbeFen.Misc
                 txtHasta.Visibility = Visibility.Collapsed;
                 txtSeparador.Visibility = Visibility.Collapsed;
                 txtNumeroPreImpresoHasta.Visibility = Visibility.Collapsed;
+
+                NumeroPreImpresoHasta = NumeroPreImpresoDesde;
+                RaisePropertyChanged(this, x => x.NumeroPreImpresoHasta);
             }
         }
 
