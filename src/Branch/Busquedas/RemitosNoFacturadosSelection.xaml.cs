@@ -269,6 +269,8 @@ namespace RalbeFen.Busquedas
 
         private void BtnAcceptPopup_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             using (WaitCursorHelper wait = this.WaitCursor())
             {
                 List<RemitoSelectionData> remitosOK = new List<RemitoSelectionData>();
@@ -334,6 +336,11 @@ namespace RalbeFen.Busquedas
                         catch { }
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, this, null);
             }
         }
 
