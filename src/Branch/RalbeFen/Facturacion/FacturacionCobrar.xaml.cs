@@ -432,7 +432,9 @@ namespace RalbeFen.Facturacion
                                     if (this.Factura.Cliente == null)
                                     {
                                         AskForClienteAndSetCliente("", wCursor, false);
+                                        if (this.Factura.Cliente == null) return;
                                         this._ReturnFactura = Facade.GetReturnFactura(this.Factura, tarjFidel, Window.QueryHelper);
+                                        if (this._ReturnFactura == null) return;
                                     }
                                     var serieNumeroVale = new ValeSeriaNumeroPopup { Owner = this, Title = RalbeFen.Properties.Labels.Facturacion_Cobranza_ValeSerieNumero_Title };
                                     if (serieNumeroVale.ShowDialog() != true) return;
