@@ -42,7 +42,12 @@ namespace RalbeFen.Busquedas
 
                 GridDetailPagos.ItemsSource = null;
 
-                if (facturaSelectionData == null) return;
+                if (facturaSelectionData == null)
+                {
+                    CurrentFacturaParaFacturar = false;
+                    RaisePropertyChanged(x => x.CurrentFacturaParaFacturar);
+                    return;
+                }
 
                 bool hasMediosPago = facturaSelectionData.MediosPagoSinVale.Any();
                 bool hasTerminosPago = facturaSelectionData.TerminosPago.Any();
