@@ -256,7 +256,7 @@ namespace RalbeFen.Compras
                 
                 var selecteditems = skuEmpresaSelection.SelectedItemsList;
                 var cant = this.CantidadArticulo;
-                int cantidad = (int)CantidadArticulo;
+                double cantidad = CantidadArticulo;
 
 
                 foreach (SKUEmpresaSelectionData s in selecteditems)
@@ -1506,7 +1506,7 @@ namespace RalbeFen.Compras
                                     Actual.SerieInterna,
                                     Actual.NumeroInterno,
                                     null,
-                                    null).FirstOrDefault();
+                                    null).FirstOrDefault(x => (x.IDProveedor ?? 0) == FCompraParams.IDProveedor);
 
 
                     ArchControl.NewDocID = creada.ID;
@@ -1563,8 +1563,12 @@ namespace RalbeFen.Compras
             
 	        btnEditProveedor.IsEnabled = true;
              
-            Actual.NumeroInterno = int.Parse(ordenData[0].NroDocProveedor);
-            txtNumeroFactura.Text = Actual.NumeroInterno.ToString();
+            int nroDocProveedor;
+            if (int.TryParse(ordenData[0].NroDocProveedor, out nroDocProveedor))
+            {
+                Actual.NumeroInterno = nroDocProveedor;
+                txtNumeroFactura.Text = Actual.NumeroInterno.ToString();
+            }
             LoadArticlesFromOrders(ordenData, orden);
             SetUnmodifiableFields();
             ActualizarDescuento();
@@ -1581,7 +1585,7 @@ namespace RalbeFen.Compras
                     .ToList();
                 List<SKUEmpresa> skus = Facade.GetSKUsEmpresaByIDs(skuIDs, true);
                 skuIDs = skuIDs.OrderByDescending(x => x.ID).ToList();
-                skus = skus.OrderByDescending(x => x.SKU.ID).ToList();
+                skus = skus.OrderByDescending(x => x.ID).ToList();
                 var cantEntregada = order.SKUs.Select(x =>
                     new { IDSKUEmp = x.IDSKUEmpresa, Cantidad = x.CantEntregada })
                     .OrderByDescending(x => x.IDSKUEmp)
@@ -1871,18 +1875,7 @@ namespace RalbeFen.Compras
 
             if (FacturaCompraSelection.TerminoPagoIDTerminoPago != null)
             {
-                if (terminoPago > 2 && terminoPago < 11)
-                {
-                    this.cmbTerminosDePago.SelectedIndex = (int)terminoPago.Value - 2;
-                }
-                else if (terminoPago > 11)
-                {
-                    this.cmbTerminosDePago.SelectedIndex = (int)terminoPago.Value - 3;
-                }
-                else
-                {
-                    this.cmbTerminosDePago.SelectedIndex = (int)terminoPago.Value;
-                }
+                this.cmbTerminosDePago.SelectedIndex = TerminosDePago.FindIndex(x => x.ID == terminoPago.Value);
 
             }
         }
