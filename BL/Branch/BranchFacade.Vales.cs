@@ -174,6 +174,13 @@ namespace IPoint.Branch.BL
             Datos.ExecuteNonQuery("UPDATE FacturaMedioPago SET TarjetaCreditoEsDevolucion = 1, FechaModificacion = @p0, UsrModificacion = @p1 WHERE ID = @p2",
                 DateTime.Now, CallerUser.NombreUsuario, medioPagoID.ID);
         }
+
+        /// <summary>Marca el pago con tarjeta de un recibo como devuelto (la terminal confirmó su devolución); un pago se devuelve una sola vez.</summary>
+        public void SetMPTarjetaCreditoDevuleto(EntityID<ReciboMedioPago> medioPagoID)
+        {
+            if (Datos.ExecuteNonQuery("UPDATE ReciboMedioPago SET TarjetaCreditoEsDevolucion = 1 WHERE ID = @p0 AND TarjetaCreditoEsDevolucion = 0", medioPagoID.ID) == 0)
+                throw new BusinessException("El pago con tarjeta del recibo no existe o ya fue devuelto.", ExceptionType.Validation);
+        }
         #endregion
     }
 }

@@ -167,7 +167,7 @@ namespace RalbeFen.Facturacion
                             }
 
                             realMedio.TarjetaCreditoBIN = vr.TarjetaBin;
-                            realMedio.TarjetaCreditoLote = int.Parse(vr.Lote);
+                            realMedio.TarjetaCreditoLote = int.TryParse(vr.Lote, out int tLote) ? tLote : (int?)null;
                             realMedio.TarjetaCreditoTitular = vr.TitularTarjeta;
                             realMedio.TarjetaCreditoDocIdentidad = vr.DocumentoIdentidad;
                             realMedio.TarjetaCreditoNroTicket = vr.NroTicket;
@@ -325,7 +325,7 @@ namespace RalbeFen.Facturacion
                             }
 
                             realMedio.TarjetaCreditoBIN = vr.TarjetaBin;
-                            realMedio.TarjetaCreditoLote = int.Parse(vr.Lote);
+                            realMedio.TarjetaCreditoLote = int.TryParse(vr.Lote, out int tLote) ? tLote : (int?)null;
                             realMedio.TarjetaCreditoTitular = vr.TitularTarjeta;
                             realMedio.TarjetaCreditoDocIdentidad = vr.DocumentoIdentidad;
                             realMedio.TarjetaCreditoNroTicket = vr.NroTicket;
@@ -345,7 +345,7 @@ namespace RalbeFen.Facturacion
                             if (cv.ConfirmTransaction(realMedio.TarjetaCreditoDocTransact, vr))
                             {
                                 // Grabamos dónde se devolvió el medio de pago
-                                Facade.SetMPTarjetaCreditoDevuleto(new EntityID<FacturaMedioPago>(realMedio.ID));
+                                Facade.SetMPTarjetaCreditoDevuleto(new EntityID<ReciboMedioPago>(realMedio.ID));
                             }
                             else
                             {
