@@ -595,8 +595,8 @@ namespace RalbeFen.Facturacion
         private decimal GetPuntoRestantesTarjetaFidelizacion(FidelizacionCliente tarjetaCliente)
         {
             decimal usados = GetPuntoUtilizadosEnMediosPagoPorTarjeta(tarjetaCliente);
-            tarjetaCliente.Puntos = tarjetaCliente.Puntos- usados;
-            return tarjetaCliente.Puntos;
+            decimal restantes = tarjetaCliente.Puntos - usados;
+            return restantes;
         }
         #endregion
         #region MileLio Property Changed
