@@ -334,7 +334,7 @@ namespace RalbeFen.Facturacion
                                 ultimos4 = res.NroTarjeta.Substring(res.NroTarjeta.Length - 4);
                             if (!res.TarjetaBin.IsNullOrWhiteSpace())
                                 valdiationformat = res.TarjetaBin;
-                            lote = int.Parse(res.Lote);
+                            lote = int.TryParse(res.Lote, out int tLote) ? tLote : (int?)null;
                             titularTarjeta = res.TitularTarjeta;
                             documentoIdentidad = res.DocumentoIdentidad;
                             nroTicket = res.NroTicket;
@@ -1287,7 +1287,7 @@ namespace RalbeFen.Facturacion
 
                                             fmp.TarjetaCreditoNumero = tLargoUltimos4;
                                         }
-                                        fmp.TarjetaCreditoLote = int.Parse(res.Lote);
+                                        fmp.TarjetaCreditoLote = int.TryParse(res.Lote, out int tLote) ? tLote : (int?)null;
                                         fmp.TarjetaCreditoBIN = res.TarjetaBin;
                                         fmp.TarjetaCreditoTitular = res.TitularTarjeta;
                                         fmp.TarjetaCreditoDocIdentidad = res.DocumentoIdentidad;
@@ -1349,6 +1349,8 @@ namespace RalbeFen.Facturacion
                                                 res.DocumentoIdentidad);
                                             var errU = LogHelper.LogUnhandledException(ex, msg);
                                             MailUtils.SendMailToSupport(errU.Item1, errU.Item2, true);
+                                            fmp.TarjetaCreditoEsDevolucion = false;
+                                            continueWithRemove = false;
                                         }
                                     }
                                 }
