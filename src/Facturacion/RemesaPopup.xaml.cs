@@ -186,6 +186,7 @@ namespace RalbeFen.Facturacion
                 if (compareTipo != 0)
                 {
                     e.Result = compareTipo;
+                    e.Handled = true;
                 }
                 else
                 {

@@ -1117,6 +1117,7 @@ namespace RalbeFen.Facturacion
             if (compTV != 0)
             {
                e.Result = compTV;
+               e.Handled = true;
             }
             else
             {
