@@ -356,8 +356,8 @@ namespace RalbeFen.Facturacion
                     if (StringUtils.IsNullOrWhiteSpace(email))
                         return;
 
-                    btnPrintFactura_Click(sender, e);
-                    BtnSendMail_Click(sender, e);
+                    ReimprimirCFE(wait);
+                    SendFacturaPorMail(wait);
 
                     if (_impresionTicketCambioParam.Equals(ParametrosValues.IMPRESION_TICKET_CAMBIO_NO_IMPRIMIR))
                     {
