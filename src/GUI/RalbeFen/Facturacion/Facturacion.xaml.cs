@@ -478,12 +478,13 @@ namespace RalbeFen.Facturacion
         private void ResetWindow(WaitCursorHelper wait)
         {
             FacturacionCobrarData = null;
+            var actualAnterior = Actual;
             Actual = null;
 
             QueryHelper.ReCreateContext();
 
             if (IsReadOnly)
-                ConstructorForFacturacionSelection(Actual.GetEntityID(), false);
+                ConstructorForFacturacionSelection(actualAnterior.GetEntityID(), false);
             else
             {
                 var idTipoDoc = TipoDocFacturacionNormalOriginal;
