@@ -536,6 +536,7 @@ namespace RalbeFen.Facturacion
                 {
                     MessageHandler.ShowErrorMessage(ContainerWindow,
                         StringUtils.FormatString(Messages.Devolucion_FacturaSuspendida, NroDocTransact), wait);
+                    MedioPagoTC = null;
                     return;
                 }
 
