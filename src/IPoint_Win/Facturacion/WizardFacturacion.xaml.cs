@@ -410,9 +410,9 @@ namespace RalbeFen.Facturacion
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            this.Close();
             WizardFacturacion win = new WizardFacturacion(_App);
-            win.ShowDialog();
+            win.Show();
+            this.Close();
         }
 
         private void BtnPagar_Click(object sender, RoutedEventArgs es)
