@@ -126,7 +126,7 @@ namespace RalbeFen.Misc
 
                 int port = 200;
                 string rut = SessionManager.GetInstance().Empresa.NroRegImpositivo;
-                string command = string.Format("{0} {1} {2}", rutaFirmador, rut, port);
+                string command = string.Format("\"{0}\" {1} {2}", rutaFirmador, rut, port);
 
                 File.WriteAllText(NewFileStarterBat, command);
 
@@ -275,6 +275,9 @@ namespace RalbeFen.Misc
         private void BackgroundExtracting_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Close();
+
+            if (e.Error != null)
+                throw e.Error;
 
             //Obtenemos la versión que está instalada de Firmador 
             int VersionActual = GetVersionInstalada();
