@@ -123,7 +123,7 @@ namespace RalbeFen
 
                 #region Normales
 
-                foreach (var tipoDoc in TiposDocumentosValePermitidos)
+                foreach (var tipoDoc in TiposDocumentosValePermitidos.Where(x => !x.TipoDocumento.Manual))
                 {
                     var name = "DynamicVlN_NN_NNOMANUALN_N" + tipoDoc.TipoDocumento.Codigo + "N_N" + tipoDoc.Moneda.Codigo;
 
@@ -175,7 +175,7 @@ namespace RalbeFen
 
                 #region Manuales
 
-                foreach (var tipoDoc in TiposDocumentosValePermitidos)
+                foreach (var tipoDoc in TiposDocumentosValePermitidos.Where(x => x.TipoDocumento.Manual))
                 {
                     var name = "DynamicVlN_NN_NMANUALN_N" + tipoDoc.TipoDocumento.Codigo + "N_N" + tipoDoc.Moneda.Codigo;
 
