@@ -36,6 +36,7 @@ namespace RalbeFen.Misc
         public List<FacturaSelectionData.FacturaLineaSelectionData> UltimosProductosComprados { get; private set; }
 
         private BackgroundWorker bgWorker;
+        private bool reloadPending;
 
         private string tmpTxt = "";
 
@@ -67,7 +68,10 @@ namespace RalbeFen.Misc
 
             RaisePropertyChanged(nameof(Actual));
 
-            bgWorker.RunWorkerAsync();
+            if (bgWorker.IsBusy)
+                reloadPending = true;
+            else
+                bgWorker.RunWorkerAsync();
         }
 
         private void ClearData()
@@ -100,6 +104,15 @@ namespace RalbeFen.Misc
             try
             {
                 Debug.WriteLine("Run Worked Completed");
+                if (reloadPending)
+                {
+                    reloadPending = false;
+                    if (Actual != null)
+                    {
+                        bgWorker.RunWorkerAsync();
+                        return;
+                    }
+                }
                 SetRedesSocialesVisibility();
                 if (e.Error != null)
                     txtError.Text = e.Error.Message;
