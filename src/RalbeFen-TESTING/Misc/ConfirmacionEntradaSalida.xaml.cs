@@ -29,11 +29,13 @@ namespace RalbeFen.Misc
             Timer timer = new Timer();
             timer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
             timer.Interval = 3000;
+            timer.AutoReset = false;
             timer.Enabled = true;
         }
 
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
+            ((Timer)source).Dispose();
             this.Dispatcher.BeginInvoke(new Action(() => { Close(); }));
         }
     }
