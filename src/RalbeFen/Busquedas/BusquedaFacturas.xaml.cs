@@ -178,7 +178,8 @@ namespace RalbeFen.Busquedas
                         {
                             var Mediospago = Principal.PrintFactura(factAnulada.GetEntityID(), true, null, wait, true);
 
-                            if (Mediospago == null)
+                            // la impresión no se completó: si el documento de anulación quedó (resolver luego), igualmente se gestionan las devoluciones
+                            if (Mediospago == null && Facade.GetFactura(factAnulada.GetEntityID()) == null)
                                 return;
                         }
                         else
