@@ -183,7 +183,7 @@ namespace RalbeFen.Busquedas
                                                                                "Debe Ejecutar el siguiente script en el servidor de facturación electrónica " +
                                                                                "para poder sincronizar los comprobantes: " + Environment.NewLine +
                                                                                "use eFactura;" + Environment.NewLine +
-                                                                               "update fefactura set FEFacturaIdUnico = ARREGLADO_ +FEFacturaIdUnico where FEFacturaIdUnico='R2B#' + CONVERT(NVARCHAR(50),"+currentFactura.ID+") and EmpresaID= "+idIntegracion, wait);
+                                                                               "update fefactura set FEFacturaIdUnico = 'ARREGLADO_' +FEFacturaIdUnico where FEFacturaIdUnico='R2B#' + CONVERT(NVARCHAR(50),"+currentFactura.ID+") and EmpresaID= "+idIntegracion, wait);
 
                         ExecuteSearch(wait, false);
                     }
@@ -256,7 +256,7 @@ namespace RalbeFen.Busquedas
                 buttonItem.IsVisible = IsAuditoriaFacturas;
 
                 buttonItem.Links.ToList()
-                          .ForEach(x => x.IsVisible = !IsAuditoriaFacturas);
+                          .ForEach(x => x.IsVisible = IsAuditoriaFacturas);
             }
             catch (Exception ex)
             {
@@ -431,6 +431,18 @@ namespace RalbeFen.Busquedas
             }
 
             if (!anyPendiente && totalPendiente != null) SelectionControl.GridData.GroupSummary.Remove(totalPendiente);
+            if (anyPendiente && totalPendiente == null)
+            {
+                totalPendiente = new GridSummaryItem()
+                {
+                    FieldName = fieldSaldoPendienteFactura,
+                    SummaryType = DevExpress.Data.SummaryItemType.Sum,
+                    ShowInColumn = fieldSaldoPendienteFactura,
+                    DisplayFormat = "{0:0,0.00}"
+                };
+
+                SelectionControl.GridData.GroupSummary.Add(totalPendiente);
+            }
         }
 
         public void SetFactura(EntityID<Factura> idFactura)
