@@ -221,7 +221,7 @@ namespace RalbeFen.Misc
 			catch { }//Puede tirar excepciones por webapiexcep si no anda el webapi, pero no me interesa tratar esto, y afecta a todo el Proceso de Actualización de Datos.
 			
 			//SincroDate
-			try { lastSyncDate = Facade.GetLastMergeSessionStatus().LastSyncDate ?? DateTime.Today.AddYears(10); } catch { }//intento pedir el ultimoIDMerge para ver si cayó la sincronización
+			try { lastSyncDate = Facade.GetLastMergeSessionStatus().LastSyncDate; } catch { }//intento pedir el ultimoIDMerge para ver si cayó la sincronización
 			string minCantComprobantesToShow = "";
 			if(minCantComprobantes != null)
 			{
@@ -623,6 +623,7 @@ namespace RalbeFen.Misc
 		}
 
 		private IPoint.Entities.ReporteLayout reporteDefaultEnvioMailFactura = null;		
+		private object tipoDocumentoReporteEnvioMailFactura = null;
 		private FacturaSelectionData Facturar(Factura facturaForFacturacion, bool llamadaDesdeProcesoAutomatico)
         {
             try
@@ -646,13 +647,16 @@ namespace RalbeFen.Misc
 			try
 			{
 				bool sendOriginal = true;
-				if (this.reporteDefaultEnvioMailFactura == null)
+				if (this.reporteDefaultEnvioMailFactura == null || !object.Equals(this.tipoDocumentoReporteEnvioMailFactura, facturaSelectioData.IDTipoDocumento))
 				{
 					EntityID<IPoint.Entities.POS> posID = new EntityID<IPoint.Entities.POS>(this.App.SessionManager.POSid.Value);
+					this.tipoDocumentoReporteEnvioMailFactura = null;
 					this.reporteDefaultEnvioMailFactura = null;
 					IPoint.Common.BL.Model.MapeoImpresoraLocal mapeo = this.Facade.FindMapeoImpresora(facturaSelectioData.IDTipoDocumento, this.App.SessionManager.POSid.Value, this._QueryHelper);
 					if (mapeo != null)
 						this.reporteDefaultEnvioMailFactura = this.Facade.GetEmptyObjectByID<ReporteLayout>(mapeo.IDReporteLayout.Value, null);
+					if (this.reporteDefaultEnvioMailFactura != null)
+						this.tipoDocumentoReporteEnvioMailFactura = facturaSelectioData.IDTipoDocumento;
 
 					if (this.reporteDefaultEnvioMailFactura == null)
 						throw new MileLio.Commons.Exceptions.BusinessException(StringUtils.FormatString("Error al enviar el correo con la factura. No se pudo obtener el reporte de impresión para {0}. Revise el mapeo de impresoras", facturaSelectioData.TipoDocumentoNombre), ExceptionType.FUNCTIONAL);
