@@ -181,7 +181,7 @@ namespace RalbeFen
 
                 MessageInputPopup popup = new MessageInputPopup(Properties.Labels.Principal_UPDSecuencialInterfazShopping_PopupPeriodoTitle);
                 popup.AddComboField(Properties.Labels.Principal_NombreSecuencial, null, true, Numeradores.Keys.ToList(), null, null, false, null, secuencial_Changed);
-                popup.AddLabel(Properties.Labels.Principal_ValorActual, null, Numeradores?.First().Value);                                             
+                popup.AddLabel(Properties.Labels.Principal_ValorActual, null, Numeradores?.FirstOrDefault().Value);                                             
                 popup.AddTextField(Properties.Labels.Principal_NuevoValor, null, true, Dev.Editors.MaskType.Numeric, "F0");
 
                 bool? result = popup.ShowWindowDialog(wait);
