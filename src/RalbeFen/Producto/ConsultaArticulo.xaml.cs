@@ -322,8 +322,8 @@ namespace RalbeFen.Producto
                         string stockTeo = ConsultaStock.CantDisponibleTeorica.ToString();
                         this.LblProducto.Text = producto;
                         this.LblPrecio.Text = PrecioValue;
-                        precioArticulo = Convert.ToInt32(precio);
-                        precioArticuloConDescuento = Convert.ToInt32(precio);
+                        precioArticulo = precio;
+                        precioArticuloConDescuento = precio;
                         this.LblPrecioDesc.Text = string.Format("{0} {1}", moneda, string.Format("{0:0,0.00}", precio));
                         this.LblStock.Text = stock;
                         this.LblStockTeo.Text = stockTeo;
@@ -996,7 +996,7 @@ namespace RalbeFen.Producto
 
         private void LoadDataMultipleSelectionGrid()
         {
-            if (this.MultipleSelectionGridData.ItemsSource != null) return;
+            if (this.MultipleSelectionGridData.ItemsSource != null || ReRunBackgroundWork) return;
 
             long unidad = SKUs.First().SKU.IDUnidadGestion;
             UnidadGestion unidadGestion = Facade.GetObjectByID<UnidadGestion>(unidad, null, true, x => x.EstructurasUnidadesGestion[0].Categoria);
