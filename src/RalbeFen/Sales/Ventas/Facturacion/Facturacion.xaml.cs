@@ -443,7 +443,10 @@ namespace RalbeFen.Facturacion
                 if (e.Value != null && e.Value.ToString().Length > 10)
                     e.SetError(StringUtils.FormatString(Messages.Validation_IntegerOverflow, EntitiesFields.Property_Numero, 10, 1), DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
 
-                if (e.Value == null || int.Parse(e.Value.ToString()) <= 0)
+                int numero;
+                if (e.Value == null)
+                    e.SetError(StringUtils.FormatString(Messages.Validation_Empty, EntitiesFields.Property_Numero), DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
+                else if (e.Value.ToString().Length <= 10 && (!int.TryParse(e.Value.ToString(), out numero) || numero <= 0))
                     e.SetError(StringUtils.FormatString(Messages.Validation_Empty, EntitiesFields.Property_Numero), DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
 
             }
