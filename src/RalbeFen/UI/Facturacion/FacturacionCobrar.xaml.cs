@@ -123,7 +123,7 @@ namespace RalbeFen.Facturacion
                                     fmp.TarjetaCreditoNumero = lastFourDigits;
                                 }
 
-                                fmp.TarjetaCreditoLote = Int32.Parse(resPre.Lote);
+                                fmp.TarjetaCreditoLote = int.TryParse(resPre.Lote, out int tLote) ? tLote : (int?)null;
                                 fmp.TarjetaCreditoBIN = resPre.TarjetaBin;
                                 fmp.TarjetaCreditoTitular = resPre.TitularTarjeta;
                                 fmp.TarjetaCreditoDocIdentidad = resPre.DocumentoIdentidad; //Importante para los Vales
@@ -168,11 +168,12 @@ namespace RalbeFen.Facturacion
 
                                     Tuple<string, string> logInfo = LogHelper.LogUnhandledException(be, contextoError);
                                     MailUtils.SendMailToSupport(logInfo.Item1, logInfo.Item2, true);
+                                    removeFMP = false;
                                 }
                             }
                         }
                     }
-                    else
+                    else if (fmp.TipoMPago == TipoMPago.TarjetaCredito)
                     {
                         removeFMP = false;
                     }
