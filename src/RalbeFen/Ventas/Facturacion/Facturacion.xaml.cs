@@ -243,11 +243,29 @@ namespace RalbeFen.Facturacion
             ArchControl.App = App;
             ArchControl.Actual = Actual;
             ArchControl.IDDocumento = Actual.ID;
+            DependencyObject archParent = LogicalTreeHelper.GetParent(ArchControl);
+            Panel archPanel = archParent as Panel;
+            ContentControl archContentParent = archParent as ContentControl;
+            int archIndex = -1;
+            Visibility archVisibility = ArchControl.Visibility;
+            if (archPanel != null)
+            {
+                archIndex = archPanel.Children.IndexOf(ArchControl);
+                archPanel.Children.Remove(ArchControl);
+            }
+            else if (archContentParent != null)
+                archContentParent.Content = null;
             Window archWin = new Window() { Title = "Adjuntar archivos", Content = ArchControl, Width = 800, Height = 550, ResizeMode = ResizeMode.NoResize };
 
             ArchControl.Visibility = Visibility.Visible;
 
             archWin.ShowDialog();
+            archWin.Content = null;
+            ArchControl.Visibility = archVisibility;
+            if (archPanel != null)
+                archPanel.Children.Insert(archIndex, ArchControl);
+            else if (archContentParent != null)
+                archContentParent.Content = ArchControl;
             UploadedFiles = ArchControl.FileAmount;
             BMenuOpciones.Subtitle1 = string.Format("Archivos adjuntos: {0}", UploadedFiles);
         }
