@@ -447,7 +447,7 @@ namespace RalbeFen.Facturacion
         }
         private void agregarChequesCompensacion_Click(object sender, RoutedEventArgs e)
         {
-            this.chequesACompensar = new List<ConsultaMediosPagoData>();
+            this.chequesACompensar = this.chequesACompensar ?? new List<ConsultaMediosPagoData>();
             List<ConsultaMediosPagoData> chequesACompensar2 = new List<ConsultaMediosPagoData>();
             using (var waitCursor = new WaitCursorHelper(this))
             {
@@ -458,9 +458,10 @@ namespace RalbeFen.Facturacion
                     chequesACompensar2 = dep.SelectedItemsList.Cast<ConsultaMediosPagoData>().ToList();
                 }
             }
-            this.chequesACompensar.AddRange(chequesACompensar2.Except(this.chequesACompensar));
+            this.chequesACompensar.AddRange(chequesACompensar2.Where(x => !this.chequesACompensar.Any(c => c.ID == x.ID)));
 
             GridDataChequesACompensar.ItemsSource = this.chequesACompensar;
+            GridDataChequesACompensar.RefreshData();
             Actual.Monto = this.chequesACompensar.Sum(x => (decimal)x.Venta);
         }
 
