@@ -82,7 +82,7 @@ namespace RalbeFen.Facturacion
                                 cant = (l.Cantidad > 0 ? l.Cantidad : -1);
                                 if (l.Cantidad < 0) cant = l.Cantidad < -1 ? -1 : l.Cantidad;
 
-                                l.TotalLinea = (totalOriginal / divisor) * (decimal)cant;
+                                l.TotalLinea = (totalOriginal / divisor) * (decimal)(l.Cantidad - cant);
                                 l.Cantidad = l.Cantidad - cant;
                             }
                         }
