@@ -150,7 +150,7 @@ namespace RalbeFen.Facturacion
                         return null;
                     }
 
-                    if (Monto < Facade.ConvertPrecio(Math.Min(PlanPagosTarjeta.ImporteDesde ?? 0, promoFinanciera?.ImporteDesde ?? 0), monedaLocal, Moneda))
+                    if (Monto < Facade.ConvertPrecio(Math.Min(PlanPagosTarjeta.ImporteDesde ?? 0, promoFinanciera?.ImporteDesde ?? PlanPagosTarjeta.ImporteDesde ?? 0), monedaLocal, Moneda))
                     {
                         MessageHandler.ShowErrorMessage(this, string.Format(Properties.Messages.FacturacionCobrar_TC_ImporteMinimo, PlanPagosTarjeta.Cuotas, PlanPagosTarjeta.ImporteDesde), wait);
                         return null;
@@ -338,7 +338,7 @@ namespace RalbeFen.Facturacion
                                 if (TryUseValeVencido(ValeSearch.Vale, wait))
                                 {
                                     if (busquedaPorConsulta)
-                                        MensajeVale = string.Format(Properties.Labels.Facturacion_Cobranza_ValeDisponible_ViaConsulta, ValeSearch.Vale.Cliente.Nombre, (Vale.Cliente as ClienteRetail).Apellido);
+                                        MensajeVale = string.Format(Properties.Labels.Facturacion_Cobranza_ValeDisponible_ViaConsulta, ValeSearch.Vale.Cliente.Nombre, (ValeSearch.Vale.Cliente as ClienteRetail)?.Apellido ?? "");
                                     else
                                         MensajeVale = string.Format(Properties.Labels.Facturacion_Cobranza_ValeVencido, ValeSearch.FechaVencimiento.GetValueOrDefault().ToShortDateString());
                                     LblMensajeVale.Foreground = new SolidColorBrush(Colors.Blue);
