@@ -199,7 +199,7 @@ namespace RalbeFen.Facturacion
                         nroAutorizacion = creditValidationResult.NroAutorizacion;
                         if (!StringUtils.IsNullOrWhiteSpace(creditValidationResult.NroTarjeta)) ultimos4Digitos = creditValidationResult.NroTarjeta.Substring(creditValidationResult.NroTarjeta.Length - 4);
                         if (!StringUtils.IsNullOrWhiteSpace(creditValidationResult.TarjetaBin)) bin = creditValidationResult.TarjetaBin;
-                        lote = int.Parse(creditValidationResult.Lote);
+                        lote = !StringUtils.IsNullOrWhiteSpace(creditValidationResult.Lote) ? (int?)int.Parse(creditValidationResult.Lote) : null;
                         titular = creditValidationResult.TitularTarjeta;
                         docIdentidad = creditValidationResult.DocumentoIdentidad;
                         nroTicket = creditValidationResult.NroTicket;
