@@ -193,7 +193,11 @@ namespace RalbeFen.Misc
             {
                 SucursalEmpleadosVar empleadoVar = popup.EmpleadoVar;
                 //no tener una excepcion que comenzo ayer como ayer.
-                if (empleadoVar.VigenciaDesde < DateTimeUtil.GetDateFloor(DateTime.Today)) MessageHandler.ShowErrorMessage(ContainerWindow, t.ExcepcionesEmpleados_New_VigenciaInvalida, wait);
+                if (empleadoVar.VigenciaDesde < DateTimeUtil.GetDateFloor(DateTime.Today))
+                {
+                    MessageHandler.ShowErrorMessage(ContainerWindow, t.ExcepcionesEmpleados_New_VigenciaInvalida, wait);
+                    return false;
+                }
                 empleadoVar = Facade.SaveExcepcionEmpleado(empleadoVar.Empleado.GetEntityID(), empleadoVar.TipoEmpleado.GetEntityID(), empleadoVar.VigenciaDesde, empleadoVar.VigenciaHasta, empleadoVar.Comentarios);
                 return true;
             }
