@@ -381,6 +381,7 @@ namespace RalbeFen
             {
                 MessageHandler.ShowInformationMessage(this, "La aplicación está momentáneamente fuera de servicio debido a tareas de mantenimiento.");
                 Close();
+                return;
             }
             if (!CommonFacade.IsLicenceValid("RalbeFen"))
             {
