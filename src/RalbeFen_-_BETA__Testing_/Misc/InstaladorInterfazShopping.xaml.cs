@@ -51,6 +51,8 @@ namespace RalbeFen.Misc
 
         private void BackgroundExtracting_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                ExceptionHandler.HandleException(e.Error, this);
             this.Close();
         }
 
