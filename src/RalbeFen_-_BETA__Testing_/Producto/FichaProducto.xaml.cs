@@ -81,7 +81,7 @@ namespace RalbeFen.Producto
                     }
                     else
                     {
-                        if (ImgURL != null)
+                        if (ImgURL != null || Actual.Producto.ImagenPrincipal == null)
                         {
                             return ImgURL;
                         }
