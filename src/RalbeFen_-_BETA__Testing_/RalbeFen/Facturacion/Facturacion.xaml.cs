@@ -427,13 +427,12 @@ namespace RalbeFen.Facturacion
                         return;
 
                     bool suspended = SuspenderFactura(_wait);
+                    if (suspended)
+                        ResetWindow(_wait);
 
                     RalbeFen.Busquedas.FacturaSelection selection = FacturaSelection.GetInstanceForReanudacion(new RalbeFenApp(new CasoUsoID(Principal.SubMenu_Consultas_Facturas)), TipoDocumento, Moneda, true, false);
                     if (selection.ShowPopup(Principal, _wait))
                     {
-                        if (suspended)
-                            ResetWindow(_wait);
-
                         FacturaSelectionData fSelection = selection.SelectedItem as FacturaSelectionData;
                         //Reanudar la factura seleccionada
                         Factura f = Facade.ReanudarFactura(selection.SelectedItem.GetSelectionEntityID(), PrincipalBase.AllCategoriasProducto, queryHelper: QueryHelper);
@@ -442,6 +441,7 @@ namespace RalbeFen.Facturacion
                         {
                             Facturacion vf = Facturacion.CreateFacturacionNormal(base.App, f.TipoDocumento.ID,f.Moneda.ID);
                             vf.SetFactura(f, true, _wait);
+                            Task.Run(() => Facade.DeleteFacturaSuspendida(selection.SelectedItem.GetSelectionEntityID()) );
                             App.Attach(vf, ContainerWindow, _wait);
                             this.Close(_wait);
                         }
