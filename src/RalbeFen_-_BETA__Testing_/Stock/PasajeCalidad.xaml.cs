@@ -133,7 +133,12 @@ namespace RalbeFen.Stock
 			try
 			{
 				if (Actual.Producto != null)
+				{
+					var skuSeleccionado = SKU;
 					NewActualForPasaje();
+					SKU = skuSeleccionado;
+					RaisePropertyChanged(x => x.SKU);
+				}
 
 				if (SKU == null)
 					Actual.Producto = null;
@@ -188,7 +193,7 @@ namespace RalbeFen.Stock
 					);
 					MessageHandler.ShowInformationMessage(ContainerWindow, MileLio.Commons.UI.Properties.Labels.PasajeCalidad_PasajeOK, wait);
 
-					if (ImprimirEtiqueta)
+					if (ImprimirEtiqueta && !string.IsNullOrEmpty(Actual.NuevoCodigoInterno))
 					{
 						if (selReportSelectionData == null)
 							return;
