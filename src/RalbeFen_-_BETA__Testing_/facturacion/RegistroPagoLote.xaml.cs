@@ -349,7 +349,7 @@ namespace RalbeFen.Facturacion
 
                             if (fPagoExiste == null)
                                 this.FacturasPendientes.Add(fPago);
-                            else if (fPagoExiste.Vencimiento.Cuota > fPago.Vencimiento.Cuota)
+                            else if (fPagoExiste.Vencimiento?.Cuota > fPago.Vencimiento?.Cuota)
                             {
                                 this.FacturasPendientes.Remove(fPagoExiste);
                                 this.FacturasPendientes.Add(fPago);
