@@ -128,7 +128,7 @@ namespace RalbeFen.Facturacion
         {
             try
             {
-                if (WindowGenerated)
+                if (WindowGenerated && Formularios.TrueForAll(f => !string.IsNullOrEmpty(f.Serie) && f.Numero > 0))
                     this.DialogResult = true;
             }
             catch (Exception ex) { ExceptionHandler.HandleException(ex, this); }
