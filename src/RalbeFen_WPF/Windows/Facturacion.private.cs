@@ -145,9 +145,10 @@ namespace RalbeFen.Facturacion
                     else
                         return false;
                 }
-                return autorizado;
+                if (!autorizado)
+                    return false;
             }
-            else if (Actual.Lineas.Any(x => x.Cantidad <= 0 && x.TotalLinea == 0))
+            if (Actual.Lineas.Any(x => x.Cantidad <= 0 && x.TotalLinea == 0))
             {
                 MessageHandler.ShowErrorMessage(ContainerWindow, Properties.Messages.Facturacion_LineasNegativasConImporteCero, wait);
                 return false;
