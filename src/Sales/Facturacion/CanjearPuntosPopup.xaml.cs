@@ -47,7 +47,7 @@ namespace RalbeFen.Facturacion
             EquivalentePuntosSaldo = string.Format(" ({0} ptos)", Math.Round(MontoSaldo / cotizacion / tfa.TasaConversionPuntosML, 2));
 
             //Tomo el maximo de puntos a utilizar.
-            MaxPuntos = Math.Ceiling(Math.Min(TotalFactura, MontoSaldo));
+            MaxPuntos = Math.Floor(Math.Min(TotalFactura, MontoSaldo));
 
             InitializeComponent();
         }
