@@ -391,7 +391,17 @@ namespace RalbeFen.Facturacion
                     {
                         TxtCotizacion.SetValidationRulesActive(true);
                         ItemCotizacion.Visibility = Visibility.Visible;
+                        if (MonedaDestino != null && Actual.Moneda != null)
+                        {
+                            if (MonedaDestino.ID == Actual.Moneda.ID)
+                                CotizacionActual = 0;
+                            else if (MonedaLocal.ID == Actual.Moneda.ID)
+                                CotizacionActual = AllCotizaciones.Where(x => x.IDMoneda == MonedaDestino.ID).Select(x => x.Venta).FirstOrDefault();
+                            else
+                                CotizacionActual = AllCotizaciones.Where(x => x.IDMoneda == MonedaDestino.ID).Select(x => x.Compra).FirstOrDefault();
+                        }
                     }
+                    RaisePropertyChanged(() => CotizacionActual);
 
                     if (Actual.Moneda != null)
                         ItemMonto.Label = StringUtils.FormatString(Labels.MovimientoCaja_MontoMonedaDestino, Actual.Moneda.Simbolo);
@@ -459,7 +469,7 @@ namespace RalbeFen.Facturacion
 
         private void agregarChequesDeposito_Click(object sender, RoutedEventArgs e)
         {
-            chequesADepositar = new List<ConsultaMediosPagoData>();
+            chequesADepositar = chequesADepositar ?? new List<ConsultaMediosPagoData>();
             var newCheques = new List<ConsultaMediosPagoData>();
 
             using (var wait = new WaitCursorHelper(this))
@@ -473,9 +483,10 @@ namespace RalbeFen.Facturacion
                     newCheques = selector.SelectedItemsList.Cast<ConsultaMediosPagoData>().ToList();
                 }
             }
-            chequesADepositar.AddRange(newCheques.Except(chequesADepositar));
+            chequesADepositar.AddRange(newCheques.Where(x => !chequesADepositar.Any(c => c.ID == x.ID)));
 
             GridDataChequesDepositar.ItemsSource = chequesADepositar;
+            GridDataChequesDepositar.RefreshData();
             Actual.Monto = chequesADepositar.Sum(x=>x.Venta);
             expanderChequesADepositar.IsExpanded = true;
         }
