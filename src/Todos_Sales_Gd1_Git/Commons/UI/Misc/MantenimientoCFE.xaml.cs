@@ -151,18 +151,25 @@ namespace MileLio.Commons.UI.Misc
 
         private void bEliminar_ItemClick_1(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
-            DataRowView dr = this.GridData.GetFocusedRow() as DataRowView;
-
-            string ruceAut = dr.Row["CAERucE"].ToString();
-            string tcfeAut = dr.Row["CAETCFE"].ToString();
-            string serieAut = dr.Row["CAESerie"].ToString();
-            string dNroAut = dr.Row["CAEDNro"].ToString();
-
-            Facade.DeleteCAE(ruceAut, tcfeAut, serieAut, dNroAut);
-
-            using (WaitCursorHelper wait = new WaitCursorHelper(this))
+            try
             {
-                this.DoSearch(wait);
+                DataRowView dr = this.GridData.GetFocusedRow() as DataRowView;
+
+                string ruceAut = dr.Row["CAERucE"].ToString();
+                string tcfeAut = dr.Row["CAETCFE"].ToString();
+                string serieAut = dr.Row["CAESerie"].ToString();
+                string dNroAut = dr.Row["CAEDNro"].ToString();
+
+                Facade.DeleteCAE(ruceAut, tcfeAut, serieAut, dNroAut);
+
+                using (WaitCursorHelper wait = new WaitCursorHelper(this))
+                {
+                    this.DoSearch(wait);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, this);
             }
         }
 
@@ -176,16 +183,16 @@ namespace MileLio.Commons.UI.Misc
 
         private void bActualizarUltimoNro_ItemClick(object sender, ItemClickEventArgs e)
         {
-            DataRowView dr = this.GridData.GetFocusedRow() as DataRowView;
-
-            string ruceAut = dr.Row["CAERucE"].ToString();
-            string tcfeAut = dr.Row["CAETCFE"].ToString();
-            string serieAut = dr.Row["CAESerie"].ToString();
-            string dNroAut = dr.Row["CAEDNro"].ToString();
-
             String nuevo = null;
             try
             {
+                DataRowView dr = this.GridData.GetFocusedRow() as DataRowView;
+
+                string ruceAut = dr.Row["CAERucE"].ToString();
+                string tcfeAut = dr.Row["CAETCFE"].ToString();
+                string serieAut = dr.Row["CAESerie"].ToString();
+                string dNroAut = dr.Row["CAEDNro"].ToString();
+
                 using (WaitCursorHelper wait = new WaitCursorHelper(this))
                 {
                     MessageInputPopup input = new MessageInputPopup(Labels.ReporteLayoutSelection_Title);
