@@ -223,6 +223,7 @@ namespace RalbeFen.Facturacion
         {
             this.IsEditarPagosRecibo = true;
             this.UseLocalConexion = UseLocalConexion;
+            SetConexionVisibility();
             if (idRecibo == null)
                 throw new ArgumentNullException("idRecibo");
 
@@ -262,7 +263,9 @@ namespace RalbeFen.Facturacion
         {
             if (idProveedor == null)
                 throw new ArgumentNullException("idProveedor");
+            this.idFacturaPagarParam = idFactura;
             this.UseLocalConexion = UseLocalConexion;
+            SetConexionVisibility();
 
             CargarProveedor(idProveedor);
         }
@@ -272,7 +275,9 @@ namespace RalbeFen.Facturacion
         {
             if (idCliente == null)
                 throw new ArgumentNullException("idCliente");
+            this.idFacturaPagarParam = idFactura;
             this.UseLocalConexion = UseLocalConexion;
+            SetConexionVisibility();
 
             CargarCliente(idCliente);
         }
@@ -803,6 +808,8 @@ namespace RalbeFen.Facturacion
 
 
                 }
+                if (FacturasPendientes == null)
+                    return;
                 foreach (var pf in FacturasPendientes)
                 {
                     if (pf.Pagar > 0 && ExisteVencimientoPrevio(pf))
@@ -941,7 +948,8 @@ namespace RalbeFen.Facturacion
                                 var recibo = Facade.GetRecibosByFilter(new List<long> { this.Actual.ID }, TipoConexion).FirstOrDefault();
                                 if (recibo == null)
                                     pendientes = null;
-                                pendientes.Add(new PagoFacturaSelectionData(recibo));
+                                else
+                                    pendientes.Add(new PagoFacturaSelectionData(recibo));
                             }
 
                             if (!tipo.Manual)
