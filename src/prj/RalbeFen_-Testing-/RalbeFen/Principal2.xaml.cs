@@ -727,8 +727,11 @@ namespace RalbeFen
                         MapeoImpresoraLocal iImpresora = impresoras.Where(x => x.IsImpresionCustomizada
                                                             && x.NombreImpresoraSistema == "Impresora Fiscal").FirstOrDefault();
 
-                        var uri = "http://" + iImpresora.DireccionIPImpresora + "/";
-                        System.Diagnostics.Process.Start(uri);
+                        if (iImpresora != null)
+                        {
+                            var uri = "http://" + iImpresora.DireccionIPImpresora + "/";
+                            System.Diagnostics.Process.Start(uri);
+                        }
                     }
                     else if(item == SubMenu_Caja_ImpresoraFiscal_ReimprimirDocumento)
                     {
