@@ -662,7 +662,7 @@ namespace RalbeFen.Facturacion
         {
             try
             {
-                if (e.Value == null || !(int.Parse(e.Value.ToString()) > 0))
+                if (e.Value == null || !int.TryParse(e.Value.ToString(), out int numero) || numero <= 0)
                     e.SetError(StringUtils.FormatString(Properties.Messages.Validation_Empty, EntitiesFields.Property_Numero), ErrorType.Critical);
             }
             catch (Exception ex)
@@ -714,6 +714,8 @@ namespace RalbeFen.Facturacion
                             else
                                 e.SetError(StringUtils.FormatString(Properties.Messages.Validation_Empty, EntitiesFields.Property_Descuento), DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
                         }
+                        else
+                            e.SetError(StringUtils.FormatString(Properties.Messages.Validation_Empty, EntitiesFields.Property_Descuento), DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
 
                         return;
                     }
@@ -894,7 +896,7 @@ namespace RalbeFen.Facturacion
             if (cliente != null)
             {
                 //* Cambia condiciones de IVA entre inicio y consumidor final
-                if (cliente != null && cliente.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL && Factura.TipoDocumento.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL)
+                if (cliente != null && cliente.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL && Factura.TipoDocumento != null && Factura.TipoDocumento.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL)
                 {
                     if (cliente.CondicionIVA != Factura.TipoDocumento.CondicionIVA)
                     {
@@ -922,7 +924,7 @@ namespace RalbeFen.Facturacion
                 }
             }
             Factura.Cliente = cliente;
-            if (Factura.TipoDocumento.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL)
+            if (Factura.TipoDocumento != null && Factura.TipoDocumento.CondicionIVA != CondicionIVA.CONSUMIDOR_FINAL)
             {
                 if(StringUtils.IsNullOrEmpty(Factura.EmpresaCliente))
                     Factura.EmpresaCliente = cliente != null ? cliente.EmpresaCliente : null;
