@@ -120,6 +120,8 @@ namespace RalbeFen.Facturacion
         private void CmbTerminoPago_EditValueChanged(object sender, EditValueChangedEventArgs e)
         {
             Termino = CmbTerminoPago.SelectedItem as TerminoPago;
+            if (Termino == null)
+                return;
             if (Termino.PtajePagoContado == 0)
                 TextEdit_ImportePendiente.IsEnabled = false;
             else
