@@ -193,6 +193,14 @@ namespace RalbeFen.Tests
             MovimientoCaja salida = facade.GetAllObject<MovimientoCaja>().Single(m => m.IDDocumento == guardada.ID);
             Assert.Equal(BranchFacade.TipoMovCaja_CompraContado, salida.TipoMovimientoCaja.Codigo);
             Assert.Equal(244m, salida.Monto);
+
+            // Modificada (FacturaCompraEdit), la caja devuelve lo pagado antes y saca lo nuevo.
+            var modificada = Compra(3003, 3, 100);
+            modificada.Item1.TipoDocumento = Tipo("FC_COMPRA_CONT");
+            modificada.Item1.TerminosPago.Clear();
+            modificada.Item1.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 366, ValorCotizacion = 1 });
+            facade.MantenimientoFacturaCompra(modificada.Item1, modificada.Item2, facade.GetFacturasCompra(new List<long> { guardada.ID }).Single());
+            Assert.Equal(366m, facade.GetAllObject<MovimientoCaja>().Where(m => m.IDDocumento == guardada.ID).Sum(m => m.Monto));
         }
 
         [Fact]
@@ -293,6 +301,15 @@ namespace RalbeFen.Tests
             Assert.Equal(1, estadistica.CantidadCompras);
             Assert.Equal(1000m, estadistica.SaldoPendiente);
             Assert.Single(facade.GetUltimasFacturasCliente(ana, 5, TipoIncluirImagen.UltimaVersion, TipoIncluirImagen.UltimaVersion));
+            Assert.Equal(1, estadistica.UnidadesCompradas);
+
+            // Las unidades devueltas restan de las compradas.
+            var nota = new Factura { TipoDocumento = Tipo("NC_CONTADO"), Moneda = local, Cliente = ana, TotalFinalIVAIncl = 1000, Monto = 1000, TotalFinalSinIVA = 1000 };
+            nota.AddLinea(new FacturaLinea { SKUEmpresa = Articulo(), TextoLinea = "Remera", Cantidad = 1, PrecioUnitario = 1000, PrecioUnitarioImpuestoInc = 1000,
+                PrecioLinea = 1000, PrecioLineaImpuestoInc = 1000 }, false);
+            nota.MediosPago.Add(new FacturaMedioPago { TipoMedioPago = efectivo, Moneda = local, Monto = 1000, ValorCotizacion = 1 });
+            facade.CreateFactura(nota, null, null, 0, 0, null);
+            Assert.Equal(0, facade.GetEstadisticaCliente(ana, null).UnidadesCompradas);
         }
     }
 }
