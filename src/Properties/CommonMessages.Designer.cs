@@ -7,7 +7,7 @@ namespace RalbeFen.Properties {
     // To add or remove a member, edit your .ResX file then rerun ResGen
     // with the /str option, or rebuild your VS project.
     // The program names this class (using c = RalbeFen.Properties.CommonMessages; in
-    // RalbeFen_-_BETA-testing-/Misc/EntradaSalida.xaml.cs) but reads none of its strings,
+    // Misc/EntradaSalida.xaml.cs) but reads none of its strings,
     // so CommonMessages.resx holds no entries.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
