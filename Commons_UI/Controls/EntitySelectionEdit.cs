@@ -141,8 +141,7 @@ namespace MileLio.Commons.UI.Controls
                 Entity = null;
                 return;
             }
-            SearchEntityByCodeHandler buscar = SerachEntityByCode ?? SearchMatchingEntities;
-            if (buscar != null)
+            if (SerachEntityByCode != null || SearchMatchingEntities != null)
                 Ejecutar(w => (SerachEntityByCode == null ? null : SerachEntityByCode(codigo, w)) ?? BuscarCoincidentes(codigo, w), codigo, wait);
         }
 

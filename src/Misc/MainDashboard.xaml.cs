@@ -623,7 +623,7 @@ namespace RalbeFen.Misc
 		}
 
 		private IPoint.Entities.ReporteLayout reporteDefaultEnvioMailFactura = null;		
-		private object tipoDocumentoReporteEnvioMailFactura = null;
+		private long? tipoDocumentoReporteEnvioMailFactura = null;
 		private FacturaSelectionData Facturar(Factura facturaForFacturacion, bool llamadaDesdeProcesoAutomatico)
         {
             try
@@ -647,7 +647,7 @@ namespace RalbeFen.Misc
 			try
 			{
 				bool sendOriginal = true;
-				if (this.reporteDefaultEnvioMailFactura == null || !object.Equals(this.tipoDocumentoReporteEnvioMailFactura, facturaSelectioData.IDTipoDocumento))
+				if (this.reporteDefaultEnvioMailFactura == null || this.tipoDocumentoReporteEnvioMailFactura != facturaSelectioData.IDTipoDocumento)
 				{
 					EntityID<IPoint.Entities.POS> posID = new EntityID<IPoint.Entities.POS>(this.App.SessionManager.POSid.Value);
 					this.tipoDocumentoReporteEnvioMailFactura = null;
