@@ -822,8 +822,6 @@ namespace RalbeFen.Facturacion
                     throw new BusinessException(Labels.RegistroPago_ImportePositivo);
                 if (ImporteACuenta > Actual.MontoTotal)
                     throw new BusinessException("No puede asignar Importe a Cuenta mayor al importe del Recibo");
-                if (FacturasPendientes == null)
-                    return;
                 decimal totalAPagar = FacturasPendientes.Sum(x => x.ImporteAPagar).Value;
                 List<PagoFacturaSelectionData> porPagar = FacturasPendientes.Where(x => x.Pagar.GetValueOrDefault() != 0).ToList();
                 if (!porPagar.Any() && this.ImporteACuenta == 0)
