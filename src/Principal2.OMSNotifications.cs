@@ -121,7 +121,7 @@ namespace RalbeFen
                 var reservado1 = rdioReservadoAlerta.IsChecked.Value;
                 var aReservar = rdioAReservarAlerta.IsChecked.Value;
 
-                if (aReservar)
+                if (reservado1)
                 {
                     AlertGrid.ItemsSource = LineAlertNotifications.Where(x => x.Reservado).ToList();
                 }
