@@ -321,6 +321,7 @@ namespace RalbeFen.Facturacion
                     if (linea == null)
                         return;
 
+                    var direction = linea.Cantidad > 0 ? 1 : -1;
                     //Resta una unidad en la linea origen
                     if (linea.Cantidad > 0)
                         linea.Cantidad--;
@@ -328,7 +329,6 @@ namespace RalbeFen.Facturacion
                         linea.Cantidad++;
 
                     //Crea la linea con una unidad positiva o negativa (en caso de ser una factura de devolucion)
-                    var direction = linea.Cantidad > 0 ? 1 : -1;
                     var nuevaLinea = Facade.CreateLineaFacturaRetail(linea.SKUEmpresa, direction, Moneda, linea.PrecioUnitario, linea.PrecioUnitarioLista, Facade.Sucursal, FormatoTextoFacturaLineaParam.GetString(), PrincipalBase.AllCategoriasProducto, TipoDocumento.CalculaImpuestos, linea.CodigoEscaneado, null);
 
                     nuevaLinea.Descuento = linea.Descuento;
