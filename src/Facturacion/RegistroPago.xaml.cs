@@ -927,11 +927,13 @@ namespace RalbeFen.Facturacion
                 
                 
                 var pendientes = FacturasPendientes.Where(x => x.Data.ImportePendienteConSigno - x.Pagar != 0).ToList();
+                bool guardado = false;
                 try
                 {
                     using (WaitCursor())
                     {
                         Facade.SaveRecibo(Actual, new EntityID<POS>(ISessionManager.POSid.Value), this.ConvertToReciboMedioPago(medios.MediosPago.ToList()), TipoConexion);
+                        guardado = true;
 
                         if (!ReciboCerrado && !IsCompra)
                         {
@@ -958,8 +960,10 @@ namespace RalbeFen.Facturacion
                 catch (Exception exc)
                 {
                     MileLio.Commons.Utils.ExceptionHandler.HandleException(exc, this);
+                    if (!guardado && !ReciboCerrado)
+                        Actual.ID = 0; //No se guardó: el recibo sigue siendo nuevo
                 }
-                finally
+                if (guardado) //Si no se guardó quedan los datos cargados para corregir y reintentar
                 {
                     CreateActual();
                     this.GridFacturasPendientes.FilterCriteria = null;
