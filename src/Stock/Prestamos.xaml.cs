@@ -546,6 +546,8 @@ namespace RalbeFen.Stock
                 if (deleted != null)
                 {
                     LstPrestamos.Remove(deleted);
+                    if (AgruparPorProducto) //La fila agrupada son todas las unidades del producto
+                        AllPrestamos.RemoveAll(x => x.SKUEmpresa.IDProducto == deleted.SKUEmpresa.IDProducto);
                 }
                 GridPrestamos.ItemsSource = LstPrestamos;
                 GridPrestamos.RefreshData();
